@@ -1,0 +1,13 @@
+namespace C1.Data.SchemaObjects
+{
+	public enum ReferentialIntegrityRuleEnum
+	{
+		/// <summary>
+		/// Cascade is zero, so relations cascade unless told otherwise.
+		/// </summary>
+		Cascade = 0,
+		None,
+		SetDefault,
+		SetNull,
+	}
+}
