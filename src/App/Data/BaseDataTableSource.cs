@@ -155,7 +155,7 @@ namespace App.Data
 			if (tableView == null)
 				return false;
 
-			if (tableView.DataAccessMode != DataAccessModeEnum.RecordBased)
+			if (tableView.DataAccessMode != DataAccessModeEnum.Static)
 			{
 				if (tableView.DataAccessMode != DataAccessModeEnum.VirtualAutomatic
 					|| !tableView.VirtualConsolidateRows)

@@ -100,7 +100,7 @@ namespace App.Data
 						if (_diagTable != null && diagRel != null) {
 							_relationName = diagRel.Name;
 							_diagRelation = _diagTable.FindRelationByName(diagRel.Name);
-							if (_tableView.DataAccessMode != DataAccessModeEnum.RowBased)
+							if (_tableView.DataAccessMode != DataAccessModeEnum.Static)
 								throw new InvalidDataOperationException(MessageStrings.VirtualModeNotAllowedInChild, _diagTable.Table);
 						}
 					} else if (_table != null) {

@@ -233,7 +233,7 @@ namespace App.Data
 
 				if (m_notificationModeFlagsUpdateValidator != null)
 				{
-					m_notificationModeFlagsUpdateValidator.RemoveUpdateValidator();
+					m_notificationModeFlagsUpdateValidator.Reset();
 				}
 
 				m_notificationModeFlagsUpdateValidator = null;

@@ -1,4 +1,5 @@
 using System;
+using fp = App.Data.BoundDataView;
 using System.Collections;
 using System.ComponentModel;
 using System.Drawing;

@@ -22,10 +22,13 @@ using System.Runtime.CompilerServices;
 using System.Web;
 using System.Web.UI;
 using System.Runtime.Remoting.Messaging;
+using C1.Data.Design;
+using C1.Data.SchemaObjects;
 
 
 namespace App.Data
 {
+	using Internal = C1.Data.Internal;
 	/// <summary>
 	/// The <see cref="C1SchemaDef"/> component defines the data schema for use in .NET applications.
 	/// <para/>
@@ -43,7 +46,7 @@ namespace App.Data
 		private string _info = "none";
 		private bool _dirtySchemaXML = false;
 		private string _serializedSchemaXML = "";
-		private App.Data.SchemaObjects.Schema _schemaObject = null;
+		private C1.Data.SchemaObjects.Schema _schemaObject = null;
 		private Bitmap _dummyImage = new Bitmap(1, 1);
 		private System.Web.UI.Page _currentPage = null;
 		private string _schemaDefName = "";
@@ -136,7 +139,7 @@ namespace App.Data
 				_license = null;
                 if (_dataObjectsAssemblyFlagsValidator != null)
                 {
-                    _dataObjectsAssemblyFlagsValidator.Dispose();
+                    _dataObjectsAssemblyFlagsValidator.Reset();
                 }
                 _dataObjectsAssemblyFlagsValidator = null;
 			}
@@ -189,9 +192,9 @@ namespace App.Data
 				&& _currentPage.Application != null 
 				&& !this.IsDesignMode)
 			{
-				App.Data.SchemaObjects.Schema schema = 
+				C1.Data.SchemaObjects.Schema schema = 
 					_currentPage.Application[GetSchemaKey()] as 
-					App.Data.SchemaObjects.Schema;
+					C1.Data.SchemaObjects.Schema;
 				if (schema != null)
 				{
 					_schemaRetrieved = true;
@@ -240,7 +243,7 @@ namespace App.Data
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
-		public void SetSchema(App.Data.SchemaObjects.Schema schema)
+		public void SetSchema(C1.Data.SchemaObjects.Schema schema)
 		{
 			_schemaObject = schema;
 		}
@@ -262,7 +265,7 @@ namespace App.Data
 			// The cached schema may carry logic bindings from other components. Every binding
 			// except a plain C1DataRow is dropped before rebinding to this definition's
 			// components. _schemaObject must already be loaded here.
-			foreach (App.Data.SchemaObjects.Table table in _schemaObject.Tables)
+			foreach (C1.Data.SchemaObjects.Table table in _schemaObject.Tables)
 			{
 				if (table._logicObject != null && (table._logicObject.GetType() != typeof(C1DataRow)))
 				{
@@ -270,9 +273,9 @@ namespace App.Data
 				}
 
 			}
-			foreach (App.Data.SchemaObjects.Diagram diagram in _schemaObject.DataSetDefs)
+			foreach (C1.Data.SchemaObjects.Diagram diagram in _schemaObject.DataSetDefs)
 			{
-				foreach (App.Data.SchemaObjects.TableView view in diagram.TableViews)
+				foreach (C1.Data.SchemaObjects.TableView view in diagram.TableViews)
 				{
 					if (view._logicObject != null && (view._logicObject.GetType() != typeof(C1DataRow)))
 					{
@@ -286,7 +289,7 @@ namespace App.Data
 				C1TableLogic logic = comp as C1TableLogic;
 				if (logic != null && _schemaObject.Tables.IndexOf(logic.Table) != -1)
 				{
-					App.Data.SchemaObjects.Table table = _schemaObject.Tables[logic.Table];
+					C1.Data.SchemaObjects.Table table = _schemaObject.Tables[logic.Table];
 					table._logicObject = new TableLogicRow(logic);
 				}
 				else
@@ -294,8 +297,8 @@ namespace App.Data
 					C1DataSetLogic datasetLogic = comp as C1DataSetLogic;
 					if (datasetLogic != null && _schemaObject.DataSetDefs.IndexOf(datasetLogic.DataSetDef) != -1)
 					{
-						App.Data.SchemaObjects.Diagram diagram = _schemaObject.DataSetDefs[datasetLogic.DataSetDef];
-						foreach (App.Data.SchemaObjects.TableView view in diagram.TableViews)
+						C1.Data.SchemaObjects.Diagram diagram = _schemaObject.DataSetDefs[datasetLogic.DataSetDef];
+						foreach (C1.Data.SchemaObjects.TableView view in diagram.TableViews)
 						{
 							view._logicObject = new DataSetLogicRow(datasetLogic);
 
@@ -311,23 +314,23 @@ namespace App.Data
 
 		internal void ApplyAdapterMappings()
 		{
-			App.Data.SchemaObjects.Schema schema = Schema;
+			C1.Data.SchemaObjects.Schema schema = Schema;
 
 			foreach (Component comp in this.Components)
 			{
 				C1TableLogic logic = comp as C1TableLogic;
 				if (logic != null && schema.Tables.IndexOf(logic.Table) != -1)
 				{
-					App.Data.SchemaObjects.Table table = schema.Tables[logic.Table];
+					C1.Data.SchemaObjects.Table table = schema.Tables[logic.Table];
 					if (logic.DataAdapter != null)
 					{
-						App.Data.SchemaObjects.DbTable dbTable = 
-							table as App.Data.SchemaObjects.DbTable;
+						C1.Data.SchemaObjects.DbTable dbTable = 
+							table as C1.Data.SchemaObjects.DbTable;
 						// A data adapter is only valid on a SQL-based DbTable. At run time
 						// anything else throws; at design time it is ignored so the designer can
 						// still load.
 						if (dbTable == null || dbTable.DataMode != 
-							App.Data.SchemaObjects.DataModeEnum.SqlBased)
+							C1.Data.SchemaObjects.DataModeEnum.SqlBased)
 						{
 							if (!IsDesignMode)
 							{
@@ -353,7 +356,7 @@ namespace App.Data
 			}
 		}
 
-		internal void BindDiagramSessionRows(App.Data.Internal.DiagramSession session)
+		internal void BindDiagramSessionRows(C1.Data.Internal.DiagramSession session)
 		{
 
 			// All rowset logic is cleared first, so a table whose logic component is gone does not
@@ -368,7 +371,7 @@ namespace App.Data
 				C1TableLogic logic = comp as C1TableLogic;
 				if (logic != null && _schemaObject.Tables.IndexOf(logic.Table) != -1)
 				{
-					App.Data.SchemaObjects.SimpleTable table = _schemaObject.Tables[logic.Table] as App.Data.SchemaObjects.SimpleTable;
+					C1.Data.SchemaObjects.SimpleTable table = _schemaObject.Tables[logic.Table] as C1.Data.SchemaObjects.SimpleTable;
 
 					BaseRowset di = session.FindTableRowset(table);
 					if (di != null)
@@ -384,8 +387,8 @@ namespace App.Data
 					C1DataSetLogic datasetLogic = comp as C1DataSetLogic;
 					if (datasetLogic != null && _schemaObject.DataSetDefs.IndexOf(datasetLogic.DataSetDef) != -1)
 					{
-						App.Data.SchemaObjects.Diagram diagram = _schemaObject.DataSetDefs[datasetLogic.DataSetDef];
-						foreach (App.Data.SchemaObjects.TableView view in diagram.TableViews)
+						C1.Data.SchemaObjects.Diagram diagram = _schemaObject.DataSetDefs[datasetLogic.DataSetDef];
+						foreach (C1.Data.SchemaObjects.TableView view in diagram.TableViews)
 						{
 
 							BaseRowset di = session.FindTableViewRowset(view);
@@ -400,7 +403,7 @@ namespace App.Data
 		}
 
 		protected internal virtual DataSetEventStatusEnum OnBeforeUpdate(string diagramName,
-			App.Data.Internal.DiagramSession diagramSession)
+			C1.Data.Internal.DiagramSession diagramSession)
 		{
 			C1DataSetLogic logic = FindDataSetLogic(diagramName);
 			if (logic != null)
@@ -411,7 +414,7 @@ namespace App.Data
 		}
 
 		protected internal virtual DataSetEventStatusEnum OnAfterUpdate(string diagramName,
-			App.Data.Internal.DiagramSession diagramSession, DataSetEventStatusEnum status, Exception errors)
+			C1.Data.Internal.DiagramSession diagramSession, DataSetEventStatusEnum status, Exception errors)
 		{
 			C1DataSetLogic logic = FindDataSetLogic(diagramName);
 			if (logic != null)
@@ -423,7 +426,7 @@ namespace App.Data
 		}
 
 		protected internal virtual DataSetEventStatusEnum OnBeforeGenerateSql(
-			App.Data.SchemaObjects.TableView diagEntity, FilterConditions filter, DataSetEventStatusEnum status, ref object command, ref string sql)
+			C1.Data.SchemaObjects.TableView diagEntity, FilterConditions filter, DataSetEventStatusEnum status, ref object command, ref string sql)
 		{
 			C1DataSetLogic logic = FindDataSetLogic(diagEntity.Diagram.Name);
 			if (logic != null)
@@ -435,7 +438,7 @@ namespace App.Data
 		}
 
 		protected internal virtual DataSetEventStatusEnum OnAfterGenerateSql(
-			App.Data.SchemaObjects.TableView diagEntity,
+			C1.Data.SchemaObjects.TableView diagEntity,
 			FilterConditions filter, DataSetEventStatusEnum status, ref object command, ref string sql,
 			string clauseFields, string clauseFrom, string clauseWhere, string clauseOrderBy)
 		{
@@ -450,7 +453,7 @@ namespace App.Data
 		}
 
 		protected internal virtual RowEventStatusEnum OnBeforeUpdateRow(
-			App.Data.Internal.DiagramSession diagramSession,
+			C1.Data.Internal.DiagramSession diagramSession,
 			string diagramName, C1DataRow row, ref object insertCommand, ref object deleteCommand,
 			ref object updateCommand, ref object selectCommand)
 		{
@@ -474,7 +477,7 @@ namespace App.Data
 		}
 
 		protected internal virtual RowEventStatusEnum OnAfterUpdateRow(
-			App.Data.Internal.DiagramSession diagramSession, 
+			C1.Data.Internal.DiagramSession diagramSession, 
 			string diagramName, C1DataRow row, RowEventStatusEnum status, 
 			ref Exception errors, ref SqlResultStatusEnum sqlStatus,
 			object insertCommand, object deleteCommand, object updateCommand, object selectCommand)
@@ -497,7 +500,7 @@ namespace App.Data
 		}
 
 		internal  DataSetEventStatusEnum RaiseBeforeExecuteReader(Internal.DiagramSession diagramSession,
-			string diagramName, App.Data.SchemaObjects.TableView diagEntity, 
+			string diagramName, C1.Data.SchemaObjects.TableView diagEntity, 
 			FilterConditions filter,
 			DataSetEventStatusEnum status, object cmd, string sql,
 			ref IDataReader reader)
@@ -513,7 +516,7 @@ namespace App.Data
 		}
 
 		internal  DataSetEventStatusEnum RaiseAfterExecuteReader(Internal.DiagramSession diagramSession,
-			string diagramName, App.Data.SchemaObjects.TableView diagEntity, 
+			string diagramName, C1.Data.SchemaObjects.TableView diagEntity, 
 			FilterConditions filter,
 			DataSetEventStatusEnum status, object cmd,
 			string sql, IDataReader reader)
@@ -653,7 +656,7 @@ namespace App.Data
 
 		[C1.Util.Localization.C1Description("C1SchemaDef.Schema", "Returns or sets the Schema object.")]
 		[C1.Util.Localization.C1Category("Schema")]
-		public override App.Data.SchemaObjects.Schema Schema
+		public override C1.Data.SchemaObjects.Schema Schema
 		{
 			get
 			{
@@ -673,7 +676,7 @@ namespace App.Data
 					{
 						if (appState != null)
 						{
-							_schemaObject = appState[GetSchemaKey()] as App.Data.SchemaObjects.Schema;
+							_schemaObject = appState[GetSchemaKey()] as C1.Data.SchemaObjects.Schema;
 							if (_schemaObject != null)
 							{
 								return _schemaObject;
@@ -683,7 +686,7 @@ namespace App.Data
 					// An empty XML string yields a new, empty Schema rather than a parse attempt.
 					if (_serializedSchemaXML == "")
 					{
-						_schemaObject = new App.Data.SchemaObjects.Schema();
+						_schemaObject = new C1.Data.SchemaObjects.Schema();
 					}
 					else
 					{
@@ -693,7 +696,7 @@ namespace App.Data
 						writer.Close();
 						System.IO.MemoryStream memStream2 = new System.IO.MemoryStream(memStream1.GetBuffer());
 						memStream1.Close();
-						_schemaObject= App.Data.SchemaObjects.Schema.Load(memStream2);
+						_schemaObject= C1.Data.SchemaObjects.Schema.Load(memStream2);
 						memStream2.Close();
 					}
 					// CreateSchema fires only when a schema is built here, whether empty or
@@ -737,7 +740,7 @@ namespace App.Data
 		[Browsable(false)]
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		public virtual App.Data.Internal.DiagramSessionPools ObjectPool
+		public virtual C1.Data.Internal.DiagramSessionPools ObjectPool
 		{
 			get
 			{
@@ -753,7 +756,7 @@ namespace App.Data
 				{
 					if (_localOpPool == null)
 					{
-						_localOpPool = new App.Data.Internal.DiagramSessionPools();
+						_localOpPool = new C1.Data.Internal.DiagramSessionPools();
 					}
 					return _localOpPool;
 				}
@@ -763,10 +766,10 @@ namespace App.Data
 					// The entry is checked again under the lock, so concurrent requests end up
 					// with the same pool.
 					_globalOpPool = appState[GetSessionPoolKey()]
-						as App.Data.Internal.DiagramSessionPools;
+						as C1.Data.Internal.DiagramSessionPools;
 					if (_globalOpPool != null) 
 						return _globalOpPool;
-					_globalOpPool = new App.Data.Internal.DiagramSessionPools();
+					_globalOpPool = new C1.Data.Internal.DiagramSessionPools();
 					appState[GetSessionPoolKey()] = _globalOpPool;
 				}
 				finally
@@ -784,7 +787,7 @@ namespace App.Data
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		[Browsable(false)]
-		public App.Data.Internal.IC1DataCache Cache
+		public C1.Data.Internal.IC1DataCache Cache
 		{
 			get
 			{
@@ -799,7 +802,7 @@ namespace App.Data
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		[Browsable(false)]
-		public App.Data.Internal.IC1DataChangesCache ChangesCache
+		public C1.Data.Internal.IC1DataChangesCache ChangesCache
 		{
 			get
 			{

@@ -1,11 +1,11 @@
 using System;
 using System.ComponentModel;
 using System.Data;
-using Util = C1.Util;
 using SchemaObjects = C1.Data.SchemaObjects;
 
 namespace App.Data
 {
+	using Util = C1.Util;
 	/// <summary>
 	/// Module - program constants.
 	/// </summary>

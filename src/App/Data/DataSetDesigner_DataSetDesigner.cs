@@ -86,7 +86,7 @@ namespace App.Data {
                         // below.
                         int stamp = _diagramSession.DataCache.GetUniqueStamp();
                         foreach (TableView view in viewsToLoad) {
-                            if (view.DataAccessMode != DataAccessMode.Online)
+                            if (view.DataAccessMode != DataAccessModeEnum.Static)
                                 throw new SchemaException(MessageStrings.CachedViewsMustBeStatic, view.Name, view.GetType());
                             // Memory-resident views are skipped here. They are handled by the
                             // fetch loops that follow, which require them to be read-only.

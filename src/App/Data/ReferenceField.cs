@@ -1,6 +1,6 @@
 using System.Runtime;
 using System.Collections;
-using App.Data.SchemaObjects;
+using C1.Data.SchemaObjects;
 
 namespace App.Data
 {
@@ -10,7 +10,7 @@ namespace App.Data
 		{
 		}
 
-		internal override int __n4750ebde8756b5116b82df9d(int c)
+		internal override int GetReferencedRowNo(int c)
 		{
 			return c;
 		}
@@ -26,7 +26,7 @@ namespace App.Data
 			c.Add(d);
 		}
 
-		internal override int __n58d77fecda0d887be3e1e562(int c)
+		internal override int FindReferencedRowNo(int c)
 		{
 			return c;
 		}

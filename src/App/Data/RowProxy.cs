@@ -1,5 +1,8 @@
 using System;
 using System.ComponentModel;
+using bx = App.Data.CommitStep;
+using bz = App.Data.ChildLoadStep;
+using ca = App.Data.TableAction;
 
 namespace App.Data
 {

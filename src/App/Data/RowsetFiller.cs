@@ -237,7 +237,7 @@ namespace App.Data
 			if (_isClean)
 			{
 				foreach(C1.Data.SchemaObjects.TableView tv in _diagram.TableViews)
-					if ((!_isFilledTables.Contains(tv.Name)) && (tv.DataAccessMode == C1.Data.SchemaObjects.DataAccessMode.NonPersistent))
+					if ((!_isFilledTables.Contains(tv.Name)) && (tv.DataAccessMode == C1.Data.SchemaObjects.DataAccessModeEnum.Static))
 					{
 						ArrayList rows = GetRows(tv.Name);
 						string sort = tv.FillSort;

@@ -5,6 +5,7 @@ using System.ComponentModel.Design; // IDesignerHost, IDesignerEventService
 using System.Collections;
 using C1.Data.SchemaObjects;
 using C1.Util;
+using Localization = C1.Util.Localization;
 using System.Windows.Forms;
 
 namespace App.Data

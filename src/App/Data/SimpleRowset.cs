@@ -3,8 +3,8 @@ namespace App.Data
 	using System;
 	using System.ComponentModel;
 	using System.Data;
-	using App.Data.Internal;
-	using App.Data.SchemaObjects;
+	using C1.Data.Internal;
+	using C1.Data.SchemaObjects;
 
 	internal class SimpleRowset : BaseRowset
 	{

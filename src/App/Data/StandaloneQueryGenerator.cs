@@ -164,7 +164,7 @@ namespace App.Data
 
             // Non-ANSI syntax uses a comma-separated table list. The join conditions are added to
             // WHERE in GenerateSqlWhere, with "(+)" for Oracle outer joins.
-            if (this.RowsetReader.Connection.SqlInfo.Syntax != SqlSyntaxEnum.Ansi)
+            if (this.RowsetReader.Connection.SqlInfo.Syntax != SqlSyntaxEnum.SQL2)
             {
                 for (int i = 0; i < this.TableGenerators.Count; i++)
                 {
@@ -471,7 +471,7 @@ namespace App.Data
             }
 
             // For non-ANSI syntax, the join conditions go into WHERE instead of using ON clauses.
-            if (this.RowsetReader.Connection.SqlInfo.Syntax != SqlSyntaxEnum.Ansi)
+            if (this.RowsetReader.Connection.SqlInfo.Syntax != SqlSyntaxEnum.SQL2)
             {
                 for (int i = 1; i < this.TableGenerators.Count; i++)
                 {

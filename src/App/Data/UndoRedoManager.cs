@@ -3,6 +3,7 @@ using System.Collections;
 
 namespace App.Data
 {
+	using Internal = C1.Data.Internal;
     /// <summary>
     /// Groups several row/field edits into one action. Only fields queued for rows not already in
     /// this batch are deferred; they run as a second batch once this one's children finish.

@@ -397,7 +397,7 @@ namespace App.Data{
 
     #region IResolve成员
     //检查行是否在节点的依赖关系集合中
-    bool IRowCalculation.VH(int row)		
+    bool IRowCalculation.HandleRowChanged(int row)		
     {
       return dependencies.ValidateRow(row);
     }
@@ -410,11 +410,11 @@ namespace App.Data{
       return false;
     }
     //设定一行在更新集合中
-    void IRowCalculation.VJ(int row)
+    void IRowCalculation.InterestingRowNosChanged(int row)
     {
       dependencies.MarkRowPending(row);
     }
-    int IRowCalculation.VK()
+    int IRowCalculation.GetColumnOrdinal()
     { 
       return dependencies.ColumnIndex;
     }

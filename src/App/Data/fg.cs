@@ -347,7 +347,7 @@ namespace App.Data
                 if (_view != null && _view.HasAddedOrDeletedRows)
                 {
                     DataRowVersionEnum version = DataRowVersionEnum.Original;
-                    if (row.RowState == OperationEnum.dll)
+                    if (row.RowState == DataRowStateEnum.Added)
                         version = DataRowVersionEnum.Default;
 
                     object versionValue = row.GetValueInternal(_rowsetField.Ordinal, true, version, false);

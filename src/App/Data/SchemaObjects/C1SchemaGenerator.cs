@@ -16,7 +16,7 @@ using C1.Util.Localization;
 using C1.Util.Xml.Serialization;
 
 
-namespace App.Data.SchemaObjects
+namespace C1.Data.SchemaObjects
 {
     #region ** schema
     /// <summary>

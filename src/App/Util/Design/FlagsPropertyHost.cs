@@ -126,7 +126,7 @@ internal class FlagsPropertyHost : IValueComparer {
     isApplyingValue = false;
     return result;
   }
-  void IValueComparer.__n5acefd28492054539aa5e541() {
+  void IValueComparer.Reset() {
     FlagsConverter.enumHash.Remove(FlagsConverter.CalcHashKey(instance, hostProperty));
   }
 }

@@ -1108,7 +1108,7 @@ namespace C1.Data.Design {
 				return;
 			if (recreateAll)
 				t.Fields.Clear();
-			if (t.DataMode == DataModeEnum.ServerTbl)
+			if (t.DataMode == DataModeEnum.Bound)
 			{
 				if (t.Connection.ConnectionType == ConnectionTypeEnum.Custom)
 				{

@@ -80,7 +80,7 @@ namespace C1.Data.Designer
 			if(t1 is C1.Data.SchemaObjects.DbTable)
 			{
 				C1.Data.SchemaObjects.DbTable t = (C1.Data.SchemaObjects.DbTable)t1;
-				if(t.DataMode == C1.Data.SchemaObjects.DataModeEnum.TableBased && t.Connection == this.cur)
+				if(t.DataMode == C1.Data.SchemaObjects.DataModeEnum.Bound && t.Connection == this.cur)
 				{
 					for(int i = 0; i < t.Fields.Count; i++)
 					{
@@ -408,7 +408,7 @@ namespace C1.Data.Designer
 								}
 								
 							}
-							else if(t.DataMode == C1.Data.SchemaObjects.DataModeEnum.TableBased)
+							else if(t.DataMode == C1.Data.SchemaObjects.DataModeEnum.Bound)
 							{
 								DiffNode node = new DiffNode(Consts.imgTableError, ComparisonMessages.BoundTableNoDatabaseTableError, t, t.DbTableName);
 								this.errorCount++;
@@ -701,7 +701,7 @@ namespace C1.Data.Designer
 			}
 			// Cardinality is checked only when the joins match, so a relation with wrong joins is
 			// not also reported for cardinality.
-			if(good && cur.Cardinality!=C1.Data.SchemaObjects.CardinalityPairEnum.OneToMany)
+			if(good && cur.Cardinality!=C1.Data.SchemaObjects.RelationCardinalityEnum.OneToMany)
 			{
 				good = false;
 				if(node!=null)

@@ -1,4 +1,5 @@
 using System;
+using App.Data;
 
 namespace C1.Data.Internal
 {

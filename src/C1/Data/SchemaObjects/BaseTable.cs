@@ -6,10 +6,9 @@ namespace C1.Data.SchemaObjects
 	using System.Data.Common;
 	using System.Data.OleDb;
 	using App.Data;
+	using ConstraintCollection = App.Data.ConstraintCollection;
 	using C1.Util;
-	using C1.Util.Data;
 	using C1.Util.Localization;
-	using C1.Util.Serialization;
 	using C1.Util.Xml.Serialization;
 	using System.Windows.Forms;
 	using System.Xml;

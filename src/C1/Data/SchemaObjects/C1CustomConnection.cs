@@ -46,7 +46,7 @@ namespace C1.Data.SchemaObjects
 		#endregion
 
 		#region Overriden methods of extended class (ADODB.Connection)
-		internal override IDbConnection CreateDbConnectionInternal()
+		internal override IDbConnection CreateInternalDbConnection()
 		{
 			Init();
 			return _customConnectionConstructor.Invoke(null) as IDbConnection;

@@ -65,7 +65,7 @@ namespace C1.Data.SchemaObjects
 		#endregion
 
 		#region Overridden methods of extended class (ADODB.Connection)
-		internal override IDbConnection CreateDbConnectionInternal()
+		internal override IDbConnection CreateInternalDbConnection()
 		{
 			Init();
 			return _oraConnectionConstructor.Invoke(null) as IDbConnection;

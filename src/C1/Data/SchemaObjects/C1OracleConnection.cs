@@ -60,7 +60,7 @@ namespace C1.Data.SchemaObjects
 			InitInitSqlInfo();
 		}
 
-		internal override IDbConnection CreateDbConnectionInternal()
+		internal override IDbConnection CreateInternalDbConnection()
 		{
 			Init();
 			return _oraConnectionConstructor.Invoke(null) as IDbConnection;

@@ -9,7 +9,6 @@ namespace C1.Data.SchemaObjects
 	using App.Data;
 	using C1.Util;
 	using C1.Util.Localization;
-	using C1.Util.Serialization;
 	using C1.Util.Xml.Serialization;
 
 	/// <summary>

@@ -5,6 +5,8 @@ using System.ComponentModel;
 using System.Drawing.Design;
 using C1.Util.Localization;
 using C1.Data.Designer;
+using App.Data;
+using ConstraintCollection = App.Data.ConstraintCollection;
 using C1.Util.Xml.Serialization;
 
 namespace C1.Data.SchemaObjects

@@ -3,7 +3,6 @@ using C1.Util.Xml.Serialization;
 using System.Collections;
 using System.ComponentModel;
 
-using C1.WinDataSchemaDesigner;
 
 namespace C1.Data.SchemaObjects
 {

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 
 using App.Data;
-using C1.WinDataSchemaDesigner;
 using C1.Util.Localization;
 using C1.Util.Xml.Serialization;
 

@@ -3,11 +3,11 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Collections;
-using App.Data.SchemaObjects;
+using C1.Data.SchemaObjects;
 using App.Data;
-using App.Data.Designer.Common;
+using C1.Data.Designer.Common;
 
-namespace App.Data.Designer.GUI
+namespace C1.Data.Designer.GUI
 {
 	/// <summary>
 	/// Summary description for DiagramsListCtrl.

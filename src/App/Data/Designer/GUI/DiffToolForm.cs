@@ -2,10 +2,10 @@ using System;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Drawing;
-using App.Data.Designer.Common;
+using C1.Data.Designer.Common;
 using App.Data.Designer.Common.ADOX;
 
-namespace App.Data.Designer.GUI
+namespace C1.Data.Designer.GUI
 {
 	/// <summary>
 	/// Summary description for DiffToolForm.

@@ -2,9 +2,9 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Drawing;
 using App.Data.Designer.Common.ADOX;
-using App.Data.Designer.Common;
+using C1.Data.Designer.Common;
 
-namespace App.Data.Designer.GUI
+namespace C1.Data.Designer.GUI
 {
 	/// <summary>
 	/// Summary description for DiffWelcomeScreenCtrl.

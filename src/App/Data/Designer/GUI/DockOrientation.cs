@@ -1,7 +1,7 @@
 using System.Drawing.Drawing2D;
 using System.Drawing.Text;
 
-namespace App.Data.Designer.GUI
+namespace C1.Data.Designer.GUI
 {
 	/// <summary>
 	/// The constructor is private, so Vertical and Horizontal are the only instances and can be

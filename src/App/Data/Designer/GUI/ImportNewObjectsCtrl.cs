@@ -1,10 +1,10 @@
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using App.Data.Designer.Common;
+using C1.Data.Designer.Common;
 
 
-namespace App.Data.Designer.GUI
+namespace C1.Data.Designer.GUI
 {
 	/// <summary>
 	/// Control for choosing objects to import into the schema.
@@ -47,7 +47,7 @@ namespace App.Data.Designer.GUI
 		/// </summary>
 		private void InitializeComponent()
 		{
-			this.doubleTreeViewCtrl1 = new App.Data.Designer.Common.DoubleTreeViewCtrl();
+			this.doubleTreeViewCtrl1 = new C1.Data.Designer.Common.DoubleTreeViewCtrl();
 			this.labelBottom = new System.Windows.Forms.Label();
 			this.SuspendLayout();
 			// 
@@ -84,7 +84,7 @@ namespace App.Data.Designer.GUI
 		//========================================================
 		#region private members
 
-		private App.Data.Designer.Common.DoubleTreeViewCtrl doubleTreeViewCtrl1;
+		private C1.Data.Designer.Common.DoubleTreeViewCtrl doubleTreeViewCtrl1;
 		/// <summary>
 		/// Anchored Bottom, Left and Right but not Top, so the label stays pinned under the trees
 		/// when the panel grows taller, while the trees (anchored on all four sides) take up the

@@ -208,7 +208,7 @@ namespace C1.Data.Designer.GUI
             }
             // Refresh child fields if necessary
             if ((e.ChangedItem.PropertyDescriptor.Name == "SelectCommandText" && _dbTable.DataMode == DataModeEnum.SqlBased) || 
-                  (e.ChangedItem.PropertyDescriptor.Name == "DbTableName" && _dbTable.DataMode == DataModeEnum.Normal))
+                  (e.ChangedItem.PropertyDescriptor.Name == "DbTableName" && _dbTable.DataMode == DataModeEnum.Bound))
             {
                MainForm.Designer.RefreshTableFields(_dbTable, true);
             }

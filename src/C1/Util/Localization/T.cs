@@ -1,0 +1,61 @@
+using System;
+using System.ComponentModel;
+
+namespace C1.Util.Localization
+{
+	/// <summary>
+	/// Passes user-visible texts through one place, so that they can be localized; this build
+	/// carries no translations, so each text is returned as it is.
+	/// </summary>
+	public sealed class T
+	{
+		private T() {}
+
+		public static string NH(string text)
+		{
+			return text;
+		}
+	}
+
+	/// <summary>Description of a schema object property: a key and its text.</summary>
+	[AttributeUsage(AttributeTargets.All)]
+	public sealed class RAttribute : DescriptionAttribute
+	{
+		public RAttribute(string key, string description) : base(T.NH(description)) {}
+	}
+
+	/// <summary>Category of a schema object property.</summary>
+	[AttributeUsage(AttributeTargets.All)]
+	public sealed class SAttribute : CategoryAttribute
+	{
+		public SAttribute(string category) : base(T.NH(category)) {}
+	}
+
+	/// <summary>Description of a component member: a key and its text.</summary>
+	[AttributeUsage(AttributeTargets.All)]
+	public sealed class C1DescriptionAttribute : DescriptionAttribute
+	{
+		public C1DescriptionAttribute(string key, string description) : base(T.NH(description)) {}
+	}
+
+	/// <summary>Category of a component member.</summary>
+	[AttributeUsage(AttributeTargets.All)]
+	public sealed class C1CategoryAttribute : CategoryAttribute
+	{
+		public C1CategoryAttribute(string category) : base(T.NH(category)) {}
+	}
+
+	/// <summary>Description of a data source member: a key and its text.</summary>
+	[AttributeUsage(AttributeTargets.All)]
+	public sealed class LocalizedDescriptionAttribute : DescriptionAttribute
+	{
+		public LocalizedDescriptionAttribute(string key, string description) : base(T.NH(description)) {}
+	}
+
+	/// <summary>Category of a data source member.</summary>
+	[AttributeUsage(AttributeTargets.All)]
+	public sealed class LocalizedCategoryAttribute : CategoryAttribute
+	{
+		public LocalizedCategoryAttribute(string category) : base(T.NH(category)) {}
+	}
+}
