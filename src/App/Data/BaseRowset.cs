@@ -249,7 +249,7 @@ namespace App.Data
 
             foreach (RowsetRelation detail in this.ChildLinks)
             {
-                int rowIndex = detail.GetLinkedRowIndex(index);
+                int rowIndex = detail.GetReferencedRowNo(index);
                 if (rowIndex != -1)
                 {
                     detail.ReferencedRowset.CommitRow(rowIndex);
@@ -680,7 +680,7 @@ namespace App.Data
                 ActionContext context = this.Session.GetActionContext ();
                 if (context != null)
                 {
-                    context.CurrentQueue.Enqueue (new RowChange (this, (index == -1) ? null : (RowProxy)this.RowList[index], state, changeType, rowset, row, field, relation));
+                    context.CurrentQueue.AddChange (new RowChange (this, (index == -1) ? null : (RowProxy)this.RowList[index], state, changeType, rowset, row, field, relation));
                     return;
                 }
             }
@@ -1160,7 +1160,7 @@ namespace App.Data
         {
             foreach (RowsetRelation detail in this.ChildLinks)
             {
-                detail.ResetState (-1);
+                detail.InterestingRowNosChanged (-1);
             }
         }
         /// <summary>
@@ -1515,7 +1515,7 @@ namespace App.Data
         {
             foreach (BaseField field in this)
             {
-                field.ResetState (index);
+                field.InterestingRowNosChanged (index);
             }
         }
         /// <summary>
@@ -1528,7 +1528,7 @@ namespace App.Data
             {
                 RelatedField related = candidate as RelatedField;
 
-                if (related != null && related.SourceField == field)
+                if (related != null && related.ReferencedField == field)
                 {
                     if(relation == null || related.Relation == relation)
                         return related;

@@ -215,7 +215,7 @@ internal class BindingRowList : ITypedList, IBindingList
 		// dereferenced.
 		if ( listChange == ListChangedType.ItemChanged && indexChanged != -1 && r.AddNewLinks != null )
 		{
-			r.AddNewLinks.bvy( listChange );
+			r.AddNewLinks.NotifyAll( listChange );
 		}
 
 		{
@@ -267,7 +267,7 @@ internal class BindingRowList : ITypedList, IBindingList
 		
 		if(transaction != null)
 		{
-			transaction.CurrentQueue.TQ(new RowChange(sourceRowset, r, DependencyState.OnlyLocal, ListChangedType.ItemDeleted, null, null, null, null)); 
+			transaction.CurrentQueue.AddChange(new RowChange(sourceRowset, r, DependencyState.OnlyLocal, ListChangedType.ItemDeleted, null, null, null, null)); 
 		}
 	}
 

@@ -400,7 +400,7 @@ namespace App.Data
 				// now; with no context a deferred refresh does nothing.
 				ActionContext context = _diagTable.CurrentSession.GetCurrentContext();
 				if (context != null) {
-					context.CurrentQueue.Enqueue(this);
+					context.CurrentQueue.AddRefresher(this);
 					return;
 				}
 			} else {

@@ -359,8 +359,8 @@ namespace App.Data
 		[R("C1DataRow.GetFieldError", "Gets the error description for a field.")]
 		public string GetFieldError(string fieldName)
 		{
-			// FindFieldIndex returns -1 for an unknown name, and that becomes ArgumentException.
-			int ind = rowProxy.Rowset2.Columns.FindFieldIndex(fieldName);
+			// IndexOfName returns -1 for an unknown name, and that becomes ArgumentException.
+			int ind = rowProxy.Rowset2.Columns.IndexOfName(fieldName);
 			if (ind == -1)
 				throw new ArgumentException();
 			return GetFieldError(ind);
@@ -399,7 +399,7 @@ namespace App.Data
 		[R("C1DataRow.SetFieldError", "Sets the error description for a field in the row.")]
 		public void SetFieldError(string fieldName, string error)
 		{
-			int ind = rowProxy.Rowset2.Columns.FindFieldIndex(fieldName);
+			int ind = rowProxy.Rowset2.Columns.IndexOfName(fieldName);
 			if (ind == -1)
 				throw new ArgumentException();
 			rowProxy.SetColumnError(ind, error);

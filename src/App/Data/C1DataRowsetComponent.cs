@@ -20,7 +20,7 @@ namespace App.Data
         private int oldRowNo;
 
         internal PositionRestoreAction(BaseDataSourceComponent dataSourceComp, bool reportError, bool restorePosition, CurrencyManager currencyManager, int oldRowNo, ActionPhase phase)
-            : base(dataSourceComp.DataTable.DefaultRowset.CurrentSession, dataSourceComp.DataTable.DefaultRowset, phase)
+            : base(dataSourceComp.DataTable.Rowset.CurrentSession, dataSourceComp.DataTable.Rowset, phase)
         {
             this.component = dataSourceComp;
             this.reportError = reportError;
@@ -772,7 +772,7 @@ namespace App.Data
             }
             // The result type depends on the aggregate, so for example Count gives a type
             // different from the column's.
-            if (this.CurrentRowset != null && this.CurrentRowset.Columns.IndexOfField(this.Term.FieldName) != -1)
+            if (this.CurrentRowset != null && this.CurrentRowset.Columns.IndexOfName(this.Term.FieldName) != -1)
             {
                 this.ResolvedField = this.CurrentRowset.Columns[this.Term.FieldName];
                 this.Term.ColumnType = Operand.GetResultType(this.Term.Aggregation, this.ResolvedField.DataType);

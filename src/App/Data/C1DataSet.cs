@@ -155,7 +155,7 @@ namespace App.Data
 			m_notificationModeFlagsUpdateValidator = App.Util.Design.FlagsConverter.GetUpdateValidator(
 				this, "NotificationModeFlags");
 
-			m_dynamicConnections.FlowModification = true;
+			m_dynamicConnections.IsLocked = true;
 		}
 
 		// Constructors for 3-rd party component developers.
@@ -511,7 +511,7 @@ namespace App.Data
 
 			m_diagram.RowsetSession.AcceptChanges();
 
-			m_schemaDef.AcceptDiagramChanges(m_diagram, m_dataSetDef, null);
+			m_schemaDef.OnTableChangesAccepted(m_diagram, m_dataSetDef, null);
 		}
 
 		/// <summary>Rolls back all changes made to this data set since it was filled with data or the
@@ -527,7 +527,7 @@ namespace App.Data
 
 			m_diagram.RowsetSession.RejectChanges();
 
-			m_schemaDef.RejectDiagramChanges(m_diagram, m_dataSetDef, null);
+			m_schemaDef.OnTableChangesRejected(m_diagram, m_dataSetDef, null);
 		}
 
 		/// <summary>Gets a value indicating whether the data set has changes, including new rows.</summary>
@@ -1275,15 +1275,15 @@ namespace App.Data
 				// (no service class and no URL), otherwise three-tier.
 				if (ds.m_webPage != null)
 				{
-					schemaDef.RuntimeLevel = RunsAtEnum.WebForms;
+					schemaDef.RunsAtOverride = RunsAtEnum.WebForms;
 				}
 				else if (ds.IsTwoTierClient)
 				{
-					schemaDef.RuntimeLevel = RunsAtEnum.TwoTierClient;
+					schemaDef.RunsAtOverride = RunsAtEnum.TwoTierClient;
 				}
 				else				
 				{
-					schemaDef.RuntimeLevel = RunsAtEnum.ThreeTierClient;
+					schemaDef.RunsAtOverride = RunsAtEnum.ThreeTierClient;
 				}
 
 				if (ds.InDesignMode)

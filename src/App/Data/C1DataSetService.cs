@@ -100,7 +100,7 @@ namespace App.Data
 			{
 				connections = new C1.Data.SchemaObjects.ConnectionCollection (null);
 			}
-			connections.ContainsOnlyDynamicConnections = true;
+			connections.IsLocked = true;
 			return GetData (session, filterConditions, virtInfo, diagEntityNames, connections);
 		}
 
@@ -131,7 +131,7 @@ namespace App.Data
 			{
 				connections = new C1.Data.SchemaObjects.ConnectionCollection (null);
 			}
-			connections.ContainsOnlyDynamicConnections = true;
+			connections.IsLocked = true;
 			return UpdateData (session, diagramName, changesDataSet, ref error, connections);
 		}
 

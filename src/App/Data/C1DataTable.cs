@@ -1289,7 +1289,7 @@ namespace App.Data
 		/// </returns>
 		public DataField this[string name]
 		{
-			get { return _rowset.Columns.GetByName(name).DataField; }
+			get { return _rowset.Columns[name].DataField; }
 		}
 	}
 

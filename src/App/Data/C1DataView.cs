@@ -446,7 +446,7 @@ namespace App.Data
 			}
 			// The parent row must come from the table the relation names as its parent; the two
 			// are compared by reference, so an equal but separate schema object is rejected.
-			if ((object)parentRow.DataTable.Rowset.die != (object)re.Parent)
+			if ((object)parentRow.DataTable.Rowset.Entity != (object)re.Parent)
 			{
 				throw new ArgumentException(MessageStrings.InvalidParentRow);
 			}
@@ -568,7 +568,7 @@ namespace App.Data
 			RefreshView(!m_isDynamic, true);
 			if (m_internalView != null && m_internalView.DiagramTableRef != null)
 			{
-				m_internalView.DiagramTableRef.XC();
+				m_internalView.DiagramTableRef.Synchronize();
 			}
 			if (m_childViews != null)
 			{
@@ -718,16 +718,17 @@ namespace App.Data
 				ListChangedEventArgs lce = new ListChangedEventArgs(lct, fi);
 				try
 				{
-					// Both XM and XN are called on the same object, and XN runs in finally so it
-					// still runs when XM or a ListChanged handler throws.
-					if (m_internalView.DiagramTableRef.XM(lce))
+					// Both ShouldRaise and EndPendingEdit are called on the same object, and
+					// EndPendingEdit runs in finally so it still runs when ShouldRaise or a
+					// ListChanged handler throws.
+					if (m_internalView.DiagramTableRef.ShouldRaise(lce))
 					{
 						m_listChanged(this, lce);
 					}
 				}
 				finally
 				{
-					m_internalView.DiagramTableRef.XN();
+					m_internalView.DiagramTableRef.EndPendingEdit();
 				}
 			}
 		}
@@ -1008,7 +1009,7 @@ namespace App.Data
 				{
 					return null;
 				}
-				return m_internalView.DiagramTableRef.diu;
+				return m_internalView.DiagramTableRef.Table;
 			}
 		}
 

@@ -61,6 +61,7 @@ namespace App.Data
 		private DataObjectsAssemblyFlags _dataObjectsAssemblyFlags = DataObjectsAssemblyFlags.None;
 		private Util.Design.IValueComparer _dataObjectsAssemblyFlagsValidator;
 		private RunsAtEnum _runsAt = RunsAtEnum.DirectClient;
+		private bool _runtimeOverDesignTime = false;
 		private EventHandler _createSchemaEvent = null;
 		/// <summary>
 		/// The field initializer runs inside the constructor, so this captures the assembly that
@@ -267,9 +268,9 @@ namespace App.Data
 			// components. _schemaObject must already be loaded here.
 			foreach (C1.Data.SchemaObjects.Table table in _schemaObject.Tables)
 			{
-				if (table._logicObject != null && (table._logicObject.GetType() != typeof(C1DataRow)))
+				if (table.UserDataRow != null && (table.UserDataRow.GetType() != typeof(C1DataRow)))
 				{
-					table._logicObject = null;
+					table.UserDataRow = null;
 				}
 
 			}
@@ -277,9 +278,9 @@ namespace App.Data
 			{
 				foreach (C1.Data.SchemaObjects.TableView view in diagram.TableViews)
 				{
-					if (view._logicObject != null && (view._logicObject.GetType() != typeof(C1DataRow)))
+					if (view.UserDataRow != null && (view.UserDataRow.GetType() != typeof(C1DataRow)))
 					{
-						view._logicObject = null;
+						view.UserDataRow = null;
 					}
 				}
 			}
@@ -290,7 +291,7 @@ namespace App.Data
 				if (logic != null && _schemaObject.Tables.IndexOf(logic.Table) != -1)
 				{
 					C1.Data.SchemaObjects.Table table = _schemaObject.Tables[logic.Table];
-					table._logicObject = new TableLogicRow(logic);
+					table.UserDataRow = new TableLogicRow(logic);
 				}
 				else
 				{
@@ -300,7 +301,7 @@ namespace App.Data
 						C1.Data.SchemaObjects.Diagram diagram = _schemaObject.DataSetDefs[datasetLogic.DataSetDef];
 						foreach (C1.Data.SchemaObjects.TableView view in diagram.TableViews)
 						{
-							view._logicObject = new DataSetLogicRow(datasetLogic);
+							view.UserDataRow = new DataSetLogicRow(datasetLogic);
 
 						}
 					}
@@ -566,6 +567,44 @@ namespace App.Data
 			if (logic != null)
 			{
 				logic.OnDataTableDetached(diagramSession, table);
+			}
+		}
+
+		internal void OnTableChangesAccepted(Internal.DiagramSession diagramSession, string diagramName,
+			C1DataTable table)
+		{
+			// A null table stands for all the tables of the data set; then only the dataset logic is
+			// notified.
+			if (table != null && table.Rowset is SimpleRowset)
+			{
+				C1TableLogic tableLogic = FindTableLogic(table.SchemaTable.Name);
+				if (tableLogic != null)
+				{
+					tableLogic.OnTableChangesAccepted(diagramSession, table);
+				}
+			}
+			C1DataSetLogic logic = FindDataSetLogic(diagramName);
+			if (logic != null)
+			{
+				logic.OnTableChangesAccepted(diagramSession, table);
+			}
+		}
+
+		internal void OnTableChangesRejected(Internal.DiagramSession diagramSession, string diagramName,
+			C1DataTable table)
+		{
+			if (table != null && table.Rowset is SimpleRowset)
+			{
+				C1TableLogic tableLogic = FindTableLogic(table.SchemaTable.Name);
+				if (tableLogic != null)
+				{
+					tableLogic.OnTableChangesRejected(diagramSession, table);
+				}
+			}
+			C1DataSetLogic logic = FindDataSetLogic(diagramName);
+			if (logic != null)
+			{
+				logic.OnTableChangesRejected(diagramSession, table);
 			}
 		}
 
@@ -897,6 +936,21 @@ namespace App.Data
 			set
 			{
 				_runsAt = value;
+			}
+		}
+
+		/// <summary>
+		/// Set when the component is loaded at run time for a data set that is in design mode.
+		/// </summary>
+		internal bool RuntimeOverDesignTime
+		{
+			get
+			{
+				return _runtimeOverDesignTime;
+			}
+			set
+			{
+				_runtimeOverDesignTime = value;
 			}
 		}
 

@@ -55,7 +55,7 @@ namespace App.Data
 			if (link == null) {
 				// With no explicit relation, the link is found by searching the tree for the
 				// rowset owning the source field.
-				link = firstLink.FindLink(sourceField.Rowset);
+				link = FindLinkFor(sourceField.Rowset);
 			}
 			RelatedField result = new RelatedField(field, link, sourceField.Ordinal);
 			Columns.AddField(result);
@@ -129,7 +129,7 @@ namespace App.Data
 			LinkNode link = FindLinkFor(target);
 			if (link == null) return -1;
 
-			return link.GetReferencedRowIndex(index);
+			return link.GetReferencedRowNo(index);
 		}
 
 		internal override void PrepareRows()
@@ -146,7 +146,7 @@ namespace App.Data
 				// Unlike the single-source rowsets, missing key fields are skipped rather than
 				// rejected, and the key is the concatenation of each link's matched fields in link
 				// order.
-				RelatedField[] matchedFields = ColumnList.MatchFields(sourceFields, link);
+				RelatedField[] matchedFields = ColumnList.FindLinks(sourceFields, link);
 				if (matchedFields != null) {
 					for (int i = 0; i < matchedFields.Length; i ++) {
 						if (matchedFields[i] != null) {
@@ -230,10 +230,10 @@ namespace App.Data
 				for (int i = 0; i < action.FieldCount; i ++) {
 					RelatedField field = action.GetField(i) as RelatedField;
 					if (field != null) {
-						int fieldIndex = field.SourceField.Ordinal;
+						int fieldIndex = field.ReferencedField.Ordinal;
 						int rowIndex = row == null ? -1 : field.GetReferencedRowNo(row.RowIndex2);
-						RowProxy linkedRow = rowIndex == -1 ? null : (RowProxy) field.SourceRowset.Rows[rowIndex];
-						action.Spawn(field.SourceRowset, linkedRow, fieldIndex, phase, true, false);
+						RowProxy linkedRow = rowIndex == -1 ? null : (RowProxy) field.ReferencingRowset.Rows[rowIndex];
+						action.Spawn(field.ReferencingRowset, linkedRow, fieldIndex, phase, true, false);
 					}
 				}
 			}
@@ -242,7 +242,7 @@ namespace App.Data
 					LinkNode node = relation as LinkNode;
 					if (node != null) {																		 
 						if (action.MatchesRelation(relation)) {
-							int rowIndex = row == null ? -1 : relation.GetReferencedRowIndex(row.RowIndex2);
+							int rowIndex = row == null ? -1 : relation.GetReferencedRowNo(row.RowIndex2);
 							RowProxy linkedRow = rowIndex == -1 ? null : (RowProxy) relation.ReferencedRowset.Rows[rowIndex];
 							action.Spawn(relation.ReferencedRowset, linkedRow, -1, phase, true, false);
 						}
@@ -261,7 +261,7 @@ namespace App.Data
 
 		internal void RemoveRow(int index)
 		{
-			Rows.RemoveRowAt(index);
+			Rows.RemoveItemAt(index);
 		}
 
 		internal LinkRelation LastLink()
@@ -306,6 +306,12 @@ namespace App.Data
 			{
 				return firstLink;
 			}
+		}
+
+		/// <summary>The link whose rows a data cache may restore without lookup; see LinkRelation.IsMaster.</summary>
+		internal LinkRelation GetMasterRelation()
+		{
+			throw new NotImplementedException();
 		}
 
 		internal override bool AllowAddNew

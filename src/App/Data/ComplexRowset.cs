@@ -103,7 +103,7 @@ namespace App.Data
 		
 		internal override void RemoveSlot(int index)
 		{
-			Rows.RemoveRowAt(index);
+			Rows.RemoveItemAt(index);
 			// Removing from both lists before the notification keeps the two rowsets the same
 			// length.
 			ComplexEntity.RemoveRow(index);
@@ -131,7 +131,7 @@ namespace App.Data
 			BaseField[] sourceFields = childRelation.ReferencedRowset.Fields;
 			if (sourceFields == null) return;
 			
-			RelatedField[] matchedFields = ColumnList.MatchFields(sourceFields, null);
+			RelatedField[] matchedFields = ColumnList.FindLinks(sourceFields, null);
 			if (matchedFields == null || matchedFields.Length != sourceFields.Length) {
 				if (sourceFields.Length > 0) {
 					throw new SchemaException(MessageStrings.PrimaryKeyFieldsMissingInView + Entity.Name, Entity.Name, typeof(C1.Data.SchemaObjects.TableView));
@@ -167,7 +167,7 @@ namespace App.Data
 			if (field != null) {
 				RelatedField relatedField = field as RelatedField;
 				if (relatedField != null) {
-					entityField = relatedField.SourceField;
+					entityField = relatedField.ReferencedField;
 					entityFieldIndex = entityField.Ordinal;
 				}
 			}
@@ -183,7 +183,7 @@ namespace App.Data
 			foreach (DerivedRowset listener in Listeners) {
 				RowProxy listenerRow = row == null ? null : (RowProxy) listener.Rows[row.RowIndex2];
 				int listenerFieldIndex = -1;
-				RelatedField listenerField = field == null ? null : listener.Columns.FindMatchingField(field, null);
+				RelatedField listenerField = field == null ? null : listener.Columns.FindLink(field, null);
 				if (listenerField != null) {
 					listenerFieldIndex = listenerField.Ordinal;
 				}
@@ -196,7 +196,7 @@ namespace App.Data
 			foreach (DerivedRowset listener in Listeners) {
 				RowProxy listenerRow = row == null ? null : (RowProxy) listener.Rows[row.RowIndex2];
 				int listenerFieldIndex = -1;
-				RelatedField listenerField = field == null ? null : listener.Columns.FindMatchingField(field, null);
+				RelatedField listenerField = field == null ? null : listener.Columns.FindLink(field, null);
 				if (listenerField != null) {
 					listenerFieldIndex = listenerField.Ordinal;
 				}
@@ -220,12 +220,12 @@ namespace App.Data
 					if (field != null) {
 						// Field actions pass through two levels: this field's source is a
 						// definition field, whose own source lies in a linked rowset.
-						RelatedField innerField = field.SourceField as RelatedField;
+						RelatedField innerField = field.ReferencedField as RelatedField;
 						if (innerField != null) {
-							int fieldIndex = innerField.SourceField.Ordinal;
+							int fieldIndex = innerField.ReferencedField.Ordinal;
 							int rowIndex = row == null ? -1 : innerField.GetReferencedRowNo(row.RowIndex2);
-							RowProxy linkedRow = rowIndex == -1 ? null : (RowProxy) innerField.SourceRowset.Rows[rowIndex];
-							action.Spawn(innerField.SourceRowset, linkedRow, fieldIndex, phase, true, false);
+							RowProxy linkedRow = rowIndex == -1 ? null : (RowProxy) innerField.ReferencingRowset.Rows[rowIndex];
+							action.Spawn(innerField.ReferencingRowset, linkedRow, fieldIndex, phase, true, false);
 						}
 					}
 				}
@@ -235,7 +235,7 @@ namespace App.Data
 					LinkNode node = relation as LinkNode;
 					if (node != null) {																		 
 						if (action.MatchesRelation(relation)) {
-							int rowIndex = row == null ? -1 : relation.GetReferencedRowIndex(row.RowIndex2);
+							int rowIndex = row == null ? -1 : relation.GetReferencedRowNo(row.RowIndex2);
 							RowProxy linkedRow = rowIndex == -1 ? null : (RowProxy) relation.ReferencedRowset.Rows[rowIndex];
 							action.Spawn(relation.ReferencedRowset, linkedRow, -1, phase, true, false);
 						}

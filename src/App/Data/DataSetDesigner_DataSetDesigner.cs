@@ -70,15 +70,15 @@ namespace App.Data {
                         _diagramSession.DataCache.LoadStateAndLock(diagram.Name.GetHashCode());
                         // Cached tables must each have at least one primary key field. A table
                         // without one aborts the fetch, and the finally block still unlocks.
-                        foreach (Table table in _tables) {
+                        foreach (Table cachedTable in _tables) {
                             isPK = false;
-                            foreach (Field f in table.Fields)
+                            foreach (Field f in cachedTable.Fields)
                                 if (f.PrimaryKey) {
                                     isPK = true;
                                     break;
                                 }
                             if (!isPK)
-                                throw new SchemaException(MessageStrings.CachedTablesNeedPrimaryKeys, table.Name, table.GetType());
+                                throw new SchemaException(MessageStrings.CachedTablesNeedPrimaryKeys, cachedTable.Name, cachedTable.GetType());
                         }
 
                         memResidentViewList = new ListDictionary();
@@ -304,7 +304,7 @@ namespace App.Data {
 
                         dataReader = null;
                         if (fetchInfo == null)
-                            _diagramSession.SchemaDef.FireBeginFetchEvent(_diagramSession, _diagramSession.OwnerDiagram.Name, null, filters, DataSetEventStatusEnum.Continue, null, "", ref dataReader);
+                            _diagramSession.SchemaDef.RaiseBeforeExecuteReader(_diagramSession, _diagramSession.OwnerDiagram.Name, null, filters, DataSetEventStatusEnum.Continue, null, "", ref dataReader);
 
                         try {
                             IDictionaryEnumerator et = mapTableView2Container.GetEnumerator();
@@ -316,7 +316,7 @@ namespace App.Data {
                             // event has a matching end. Both events are skipped for a single-view
                             // virtual fetch.
                             if (fetchInfo == null)
-                                _diagramSession.SchemaDef.FireEndFetchEvent(_diagramSession, _diagramSession.OwnerDiagram.Name, null, filters, DataSetEventStatusEnum.Continue, null, "", dataReader);
+                                _diagramSession.SchemaDef.RaiseAfterExecuteReader(_diagramSession, _diagramSession.OwnerDiagram.Name, null, filters, DataSetEventStatusEnum.Continue, null, "", dataReader);
                         }
                     }
                     catch (Exception exFetch) {
@@ -401,7 +401,7 @@ namespace App.Data {
             layerK.RecursiveOrderFieldsToCache(table);
             System.Collections.ArrayList keys = new System.Collections.ArrayList();
             foreach (ReaderField item in ((TableReaderNode)layerK.UpdateModeContainers[0]).Fields) {
-                StorageField r = (StorageField)dbTable.BindTableField(item.EntityField);
+                StorageField r = (StorageField)dbTable.CreateField(item.EntityField);
                 _diagramSession.SetTableRowsetField(item.EntityField.Table, item.EntityField, r);
 
                 if (item.EntityField.PrimaryKey)
@@ -410,7 +410,7 @@ namespace App.Data {
 
             // A table with no primary key fields gets no key set.
             if (keys.Count > 0)
-                dbTable.SetKeyFields((StorageField[])keys.ToArray(typeof(StorageField)));
+                dbTable.SetPrimaryKey((StorageField[])keys.ToArray(typeof(StorageField)));
 
             dbTable.Attach(_diagramSession.RowsetSession, _diagramSession.ExposedDataSet);
         }
@@ -777,7 +777,7 @@ namespace App.Data {
             r.parentNode = null;
             SimpleRowset firstRowset = _diagramSession.FindTableRowset((SimpleTable)firstTableView.Table) as SimpleRowset;
 
-            r.fetchSpec = parentContainer.ComplexEntity.CreateFirmRelation(firstRowset, null, firstTableView, null,
+            r.fetchSpec = parentContainer.ComplexEntity.CreateLink(firstRowset, null, firstTableView, null,
                 MessageStrings.ComplexRefName + (_k++) + t.Name);
             r.parentRelation = null;
 
@@ -820,12 +820,12 @@ namespace App.Data {
                                     DataRelation r3 = _diagramSession.FindDataRelation(viewRel.Relation, out relParentToChild);
                                     string relationName = MessageStrings.ComplexRefName + (_k++) + t.Name;
                                     if (relLevelType == 0) {
-                                        relCtx.fetchSpec = parentContainer.ComplexEntity.CreateSoftRelation(entTableView,
+                                        relCtx.fetchSpec = parentContainer.ComplexEntity.CreateDualKeyLink(entTableView,
                                                                         sourceRelCtx.fetchSpec, tvView, r3,
                                                                         relationName);
                                     }
                                     else {
-                                        relCtx.fetchSpec = parentContainer.ComplexEntity.CreateFirmRelation(entTableView,
+                                        relCtx.fetchSpec = parentContainer.ComplexEntity.CreateLink(entTableView,
                                                                         sourceRelCtx.fetchSpec, tvView, r3,
                                                                         relationName);
                                     }
@@ -861,10 +861,10 @@ namespace App.Data {
                     BaseField entTable = _diagramSession.FindTableRowsetField((SimpleTable)cTableField.TableViewField.TableField.Table, cTableField.TableViewField.TableField);
                     ViewJoinNode ctvRel = handleCol.FindNode(cTableField.TableViewField.TableView);
                     RowsetRelation entField = (ctvRel == null) ? null : ctvRel.fetchSpec;
-                    parentContainer.ComplexEntity.BindTableField(cTableField, entTable, entField);
+                    parentContainer.ComplexEntity.CreateProxyField(cTableField, entTable, entField);
                 }
                 else
-                    parentContainer.ComplexEntity.BindTableField(cTableField);
+                    parentContainer.ComplexEntity.CreateFieldDefinition(cTableField);
             }
 
             // bind the table view fields
@@ -900,7 +900,7 @@ namespace App.Data {
             bool applyToDiagram = container.Diagram != null && fetchInfo == null;
             queryContext.FetchPage(filters, ref info);
             if (applyToDiagram)
-                container.Diagram.ApplySort(filters, info, info.Sort);
+                container.Diagram.ApplyFilter(filters, info, info.Sort);
         }
 
         private bool IsEntityInMemory(TableView view) {

@@ -58,7 +58,7 @@ namespace App.Data
 		internal override int MapIndex(BaseRowset target, int index)
 		{
 			if (target == this)	return index;
-			if (target == parentRelation.ReferencedRowset)	return parentRelation.GetReferencedRowIndex(index);
+			if (target == parentRelation.ReferencedRowset)	return parentRelation.GetReferencedRowNo(index);
 			return -1;
 		}
 
@@ -70,7 +70,7 @@ namespace App.Data
 			BaseField[] sourceFields = parentRelation.ReferencedRowset.Fields;
 			if (sourceFields == null) return;
 
-			RelatedField[] matchedFields = ColumnList.MatchFields(sourceFields, null);
+			RelatedField[] matchedFields = ColumnList.FindLinks(sourceFields, null);
 			if (matchedFields == null || matchedFields.Length != sourceFields.Length) {
 				if (sourceFields.Length > 0) {
 					throw new SchemaException(MessageStrings.PrimaryKeyFieldsMissingInView + Entity.Name, Entity.Name, typeof(C1.Data.SchemaObjects.TableView));
@@ -102,7 +102,7 @@ namespace App.Data
 
 		internal void RemoveRow(int index)
 		{
-			Rows.RemoveRowAt(index);
+			Rows.RemoveItemAt(index);
 		}
 
 	}

@@ -137,7 +137,16 @@ namespace App.Data
 		Var,
 		Current,
 		BeforeChange,
-		Original
+		Original,
+		// Node kinds of a calculation expression (Operand.GetResultType), after Original so the
+		// aggregate scan does not reach them.
+		nodeDeclaration,
+		nodeVariableReference,
+		nodeVectorReference,
+		nodeCompare,
+		nodeArithmetic,
+		nodeFunction,
+		nodeConst
 	}
 
 	/// <summary>Stage of an action item in the action queue.</summary>
@@ -159,7 +168,8 @@ namespace App.Data
 		EndPositionChange,
 		WhereCurrent,
 		WhereOldchanged,
-		WhereNewchanged
+		WhereNewchanged,
+		eCellvalue
 	}
 
 	/// <summary>Where an action item is queued, or the execution mode of a context.</summary>

@@ -11,6 +11,7 @@ namespace App.Data
 		RowProxy ParentRow { get; }
 		bool HasIdenticalRows { get; }
 		void FireChangeNotification(ListChangedType changeType, int rowNo);
+		void FireChangeNotification(ListChangedType changeType, RowProxy row);
 		void ResetAddNew(RowProxy row, int rowNo);
 	}
 }

@@ -44,13 +44,13 @@ namespace App.Data {
 
 			ConstraintAction cstr;
 			if (field.ConstraintSet != null) {
-				foreach (ConstraintValidator constraint in field.ConstraintSet.dhu) {
+				foreach (ConstraintValidator constraint in field.ConstraintSet.Validators) {
 					cstr = new ConstraintAction(Row, constraint, ActionPhase.Before);
 					AttachChild(cstr, true, true);
 				}
 			}
 			if (Row.Rowset2.FieldConstraintSet != null) {
-				foreach (ConstraintValidator constraint in Row.Rowset2.FieldConstraintSet.dhu) { 
+				foreach (ConstraintValidator constraint in Row.Rowset2.FieldConstraintSet.Validators) { 
 					cstr = new ConstraintAction(Row, constraint, ActionPhase.Before);
 					AttachChild(cstr, true, true);
 				}
@@ -67,7 +67,7 @@ namespace App.Data {
 					// the pre-execution event
 					try {
 						// must set the value again since the event handlers can mess this up
-						Row.__nde3f615d6db2b0785f82eded(FieldNo, ref val);
+						Row.ColumnChanging(FieldNo, ref val);
 					}
 					catch (System.Exception ex) {
 						throw DataActionCanceledException.Wrap(RowsetTarget.Table, FieldSpec.DataField, ex);
@@ -78,7 +78,7 @@ namespace App.Data {
 				case ActionPhase.After:
 					// the post-execution event
 					BaseField columnToNotify = FieldSpec;
-					columnToNotify.__n72abdfcd75400cfee271e737(Row.RowIndex2, val, Row.Rowset2, Row, columnToNotify, true);
+					columnToNotify.Set(Row.RowIndex2, val, Row.Rowset2, Row, columnToNotify, true);
 					
 					// The changed field is queued so a row update follows it.
 					Context.AddFieldSet(this, Row, columnToNotify);

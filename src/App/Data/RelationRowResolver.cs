@@ -313,7 +313,7 @@ namespace App.Data
             {
                 return new BaseField[0];
             }
-            return DataRelationLink.GetRelationFields(dataRelation, true, inverse);
+            return DataRelationLink.GetMatchingFields(dataRelation, true, inverse);
         }
 
         internal override ICollection GetParentRecords()
@@ -322,7 +322,7 @@ namespace App.Data
             {
                 return new BaseField[0];
             }
-            return DataRelationLink.GetRelationFields(dataRelation, false, inverse);
+            return DataRelationLink.GetMatchingFields(dataRelation, false, inverse);
         }
     }
 }

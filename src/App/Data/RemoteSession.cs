@@ -91,7 +91,7 @@ namespace App.Data
 			{
 				return null;
 			}
-			c1Schema.RunsAt = RunsAtEnum.ThreeTierServer;
+			c1Schema.RunsAtOverride = RunsAtEnum.ThreeTierServer;
 			schemaHolder.Add (schemaClassName, c1Schema);
 			return c1Schema.Schema;
 		}

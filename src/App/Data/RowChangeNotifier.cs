@@ -82,7 +82,7 @@ namespace App.Data
             {
                 if (!this.Row.IsLocked)
                 {
-                    this.Row.Rowset2.Columns.InvalidateRow(this.Row.RowIndex2);
+                    this.Row.Rowset2.Columns.ResetFields(this.Row.RowIndex2);
                     // While the row holds a Proposed version and the session suppresses events in
                     // edit mode, the item-changed event is held back. The row is still
                     // invalidated.
@@ -99,7 +99,7 @@ namespace App.Data
                 // listeners never read stale values.
                 foreach (RowProxy row in this.RowsetTarget.Rows)
                 {
-                    this.RowsetTarget.Columns.InvalidateRow(row.RowIndex2);
+                    this.RowsetTarget.Columns.ResetFields(row.RowIndex2);
                 }
                 this.Notify(this.RowsetTarget, null, DependencyState.Changed, ListChangedType.Reset, null, null, null, null);
             }

@@ -242,16 +242,16 @@ namespace App.Data
 						}
 					}
 				}
-				// The session call pairs with caa in the finally block, so it is undone even if
-				// EndEdit throws.
-				Rowset.CurrentSession.bzz(storageRow);
+				// The session call pairs with EndRowEdit in the finally block, so it is undone even
+				// if EndEdit throws.
+				Rowset.CurrentSession.BeginRowEdit(storageRow);
 				try
 				{
 					storageRow.EndEdit();
 				}
 				finally
 				{
-					Rowset.CurrentSession.caa();
+					Rowset.CurrentSession.EndRowEdit();
 				}
 				if (!i && (Rowset.CurrentSession.NotificationMode & ListChangedFlags.NotifyEndEdit) != 0 && this.HasPendingChanges)
 				{
@@ -522,7 +522,7 @@ namespace App.Data
 		{
 			this.CheckDisposed();
 			this.SetColumnError(c, "");
-			UserRow.__nde3f615d6db2b0785f82eded(c, ref d);
+			UserRow.NotifyBeforeSetField(c, ref d);
 		}
 		internal virtual void WriteFieldValues(int c, object d, object e)
 		{
@@ -547,7 +547,7 @@ namespace App.Data
 		internal virtual void SetRowFlag(bool c)
 		{
 			this.CheckDisposed();
-			UserRow.__ncba8452a843a70ba3b429baf(c);
+			UserRow.NotifyBeforeEndEdit(c);
 		}
 		internal virtual void SetReadOnly(bool c)
 		{
@@ -582,7 +582,7 @@ namespace App.Data
 		internal virtual void NotifyRowChanged()
 		{
 			this.CheckDisposed();
-			UserRow.__n5316ca1c5ddca8e6ceccfce5();
+			UserRow.NotifyAfterFirstChange();
 		}
 		internal virtual void AttachChildRow(RowProxy c)
 		{
@@ -621,7 +621,7 @@ namespace App.Data
 		internal bool HasVersionOfColumnByName(DataRowVersionEnum c, string d)
 		{
 			this.CheckDisposed();
-			BaseField e = Rowset.Columns.get_21G(d);
+			BaseField e = Rowset.Columns[d];
 			return e.HasVersion(RowIndex, c);
 		}
 		/// <summary>
@@ -716,7 +716,7 @@ namespace App.Data
 			}
 			this.CheckDisposed();
 			Rowset.DeleteInTransaction(Rowset, RowIndex, false, false);
-			foreach (BaseDataTableSource c in Rowset.Table.dks)
+			foreach (BaseDataTableSource c in Rowset.Table.Sources)
 			{
 				c.PrepareLeavingRow();
 			}
@@ -992,28 +992,33 @@ namespace App.Data
 				this.SetValueInternal(c, value);
 			}
 		}
-		[System.Runtime.CompilerServices.SpecialName]
-		internal object get_21N(string c)
+		internal object this[string c]
 		{
-			BaseField d = Rowset.Columns.get_21G(c);
-			return this.GetCurrentValue(d.Ordinal);
+			get
+			{
+				BaseField d = Rowset.Columns[c];
+				return this.GetCurrentValue(d.Ordinal);
+			}
+			set
+			{
+				BaseField d = Rowset.Columns[c];
+				this.SetValueInternal(d.Ordinal, value);
+			}
 		}
-		[System.Runtime.CompilerServices.SpecialName]
-		internal void set_21N(string c, object value)
+		internal object this[int c, DataRowVersionEnum version]
 		{
-			BaseField d = Rowset.Columns.get_21G(c);
-			this.SetValueInternal(d.Ordinal, value);
+			get
+			{
+				return this.GetValueInternal(c, true, version, true);
+			}
 		}
-		[System.Runtime.CompilerServices.SpecialName]
-		internal object get_21O(int c, DataRowVersionEnum version)
+		internal object this[string c, DataRowVersionEnum version]
 		{
-			return this.GetValueInternal(c, true, version, true);
-		}
-		[System.Runtime.CompilerServices.SpecialName]
-		internal object get_21P(string c, DataRowVersionEnum version)
-		{
-			BaseField d = Rowset.Columns.get_21G(c);
-			return this.GetValueInternal(d.Ordinal, true, version, true);
+			get
+			{
+				BaseField d = Rowset.Columns[c];
+				return this.GetValueInternal(d.Ordinal, true, version, true);
+			}
 		}
 		/// <summary>
 		/// Rows being added read as Detached. Otherwise an unchanged row still reports Modified

@@ -43,10 +43,10 @@ namespace App.Data
 				_rowset = _curRelation.ReferencedRowset;
 				_rows = _rowset.Rows;
 
-				int numberOfChildren = _curRelation.ChildCount;
+				int numberOfChildren = _curRelation.ChildLinkCount;
 				for (int childIdx = 0; childIdx < numberOfChildren; childIdx++)
 				{
-					LinkNode childRelation = _curRelation.GetParentChainDetailRelation(childIdx);
+					LinkNode childRelation = _curRelation.GetChildLink(childIdx);
 					RelationCursor childInfo = new RelationCursor(this, childRelation);
 					_children.Add(childInfo);
 				}
@@ -188,7 +188,7 @@ namespace App.Data
 			// for the whole batch.
 			_usingNotification = _rowsSession._WriteToNotification;
 			_rowsSession._WriteToNotification = true;
-			foreach (BaseRowset info in _rowsSession._AllRowsets)
+			foreach (BaseRowset info in _rowsSession.Tables)
 			{
 				info.Timestamp = 0L;
 			}
@@ -203,21 +203,21 @@ namespace App.Data
 			// BeginFill and EndFill must pair exactly once; a second BeginFill or an EndFill
 			// without BeginFill throws.
 			_batching	 = true;
-			foreach (BaseRowset rst in _rowsSession._AllRowsets)
+			foreach (BaseRowset rst in _rowsSession.Tables)
 			{
 				// All simple rowsets are cleared before any is rebuilt, so no rebuild reads rows
 				// that are about to be cleared.
 				if (rst is SimpleRowset)
 					rst.ClearRows();
 			}
-			foreach (BaseRowset rst in _rowsSession._AllRowsets)
+			foreach (BaseRowset rst in _rowsSession.Tables)
 			{
 				if (rst is SimpleRowset)
 					rst.Rebuild(false);
 			}
 			if (deleteData)
 			{
-				foreach (BaseRowset rst in _rowsSession._AllRowsets)
+				foreach (BaseRowset rst in _rowsSession.Tables)
 					if (!(rst is SimpleRowset) && (rst.Diagram == null))
 						rst.Clear();
 				// With clean storage, EndFill refills every non-persistent view that SetRows did
@@ -270,7 +270,7 @@ namespace App.Data
 			{
 				ArrayList rowCollection = new ArrayList();
 
-				LinkRelation vRowset = ((ComplexRowset)rowset).ComplexEntity.RootRelation;
+				LinkRelation vRowset = ((ComplexRowset)rowset).ComplexEntity.FirstLinkNode;
 				RelationCursor rootTInfo = new RelationCursor(null, vRowset);
 
 				int totalRowsets = 0;
@@ -278,7 +278,7 @@ namespace App.Data
 				while (rs != null)
 				{
 					totalRowsets++;
-					rs = rs.GetChainDetail();
+					rs = rs.NextLink();
 				}
 
 				_traversers = new RelationCursor[totalRowsets];
@@ -288,7 +288,7 @@ namespace App.Data
 				{
 					_traversers[counter] = rootTInfo.FindNode(rs);
 					counter++;
-					rs = rs.GetChainDetail();
+					rs = rs.NextLink();
 				}
 				
 

@@ -119,7 +119,7 @@ namespace App.Data
 			{
 				return true;
 			}
-			if (msgVal == C1.Data.SchemaObjects.SchemaConstants.cos ||
+			if (msgVal == C1.Data.SchemaObjects.SchemaConstants.VerifyingCode ||
 				msgVal == C1.Data.SchemaObjects.SchemaConstants.ErrorCode1000)
 			{
 				return true;
@@ -129,7 +129,7 @@ namespace App.Data
 
 		/// <summary>
 		/// Rebuilds every list and count from scratch, so calling it again never piles up old
-		/// results. The first entry is always the cos code and the last is always ErrorCode1000,
+		/// results. The first entry is always VerifyingCode and the last is always ErrorCode1000,
 		/// which carries the final error and warning counts.
 		/// </summary>
 		internal void ValidateSchema()
@@ -140,7 +140,7 @@ namespace App.Data
 			arrlstObjects.Clear();
 			arrlstMessages.Clear();
 			arrlstValues.Clear();
-			AddMessage(C1.Data.SchemaObjects.SchemaConstants.cos, null);
+			AddMessage(C1.Data.SchemaObjects.SchemaConstants.VerifyingCode, null);
 
 			#region Tables
 
@@ -331,7 +331,7 @@ namespace App.Data
 								AddMessage(C1.Data.SchemaObjects.SchemaConstants.ErrorCode100, tblGroup, tblGroup);
 								isMessageForTableGroupAdded = true;
 							}
-							AddMessage(C1.Data.SchemaObjects.SchemaConstants.cpu, tblGroup.CompositeTableDef, tblGroup.CompositeTableDef.ViewRelations[iRelFirst]);
+							AddMessage(C1.Data.SchemaObjects.SchemaConstants.ErrorCode112, tblGroup.CompositeTableDef, tblGroup.CompositeTableDef.ViewRelations[iRelFirst]);
 						}
 					}
 
@@ -573,7 +573,7 @@ namespace App.Data
 							AddMessage(C1.Data.SchemaObjects.SchemaConstants.ErrorCode200, dd, dd);
 							isMessageForDBDAdded = true;
 						}
-						AddMessage(C1.Data.SchemaObjects.SchemaConstants.cpu, dd, dd.ViewRelations[iRelFirst]);
+						AddMessage(C1.Data.SchemaObjects.SchemaConstants.ErrorCode203, dd, dd.ViewRelations[iRelFirst]);
 					}
 				}
 				#endregion

@@ -450,7 +450,7 @@ namespace App.Data
 						object objObj = CreateObjectCopy(arrConnections[i], schema);
 						Connection cn = (Connection)objObj;
 						cn.Name = Schema.GetUniqueName(schema.Connections, c_name + "_", c_name);
-						cn.OnAfterDeserialize(schema);
+						cn.AttachToSchema(schema);
 						schema.Connections.Add(cn);
 					}
 					CallCustomBeginPasteMethod1(schema, checkMode);

@@ -18,7 +18,7 @@ namespace App.Data
 		internal BaseField CreateField(TableField field)
 		{
 			StorageField ef = new StorageField(field, Columns.Count);
-			Columns.AddInternal(ef);
+			Columns.AddField(ef);
 
 			this.AddColumn(ef.Name, ef.DataType);
 			return ef;
@@ -89,7 +89,7 @@ namespace App.Data
 
 		internal override RowProxy WrapRow(StorageRow row)
 		{
-			C1DataRow userRowObj = TableEntity.RowPrototype.CloneRow();
+			C1DataRow userRowObj = TableEntity.UserDataRow.CloneRow();
 			StorageRowsetRow sr = new StorageRowsetRow(this, row, userRowObj);
 			
 			userRowObj.InnerRow = sr;
@@ -99,7 +99,7 @@ namespace App.Data
 
 		internal override void RemoveSlot(int virtualStoreRowIndex)
 		{
-			Rows.RemoveVirtual(virtualStoreRowIndex);
+			Rows.RemoveItemAt(virtualStoreRowIndex);
 		}
 
 		internal override void PrepareRows()

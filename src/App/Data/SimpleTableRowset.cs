@@ -74,7 +74,7 @@ namespace App.Data
 
 		internal override void RemoveSlot(int index)
 		{
-			Rows.RemoveRowAt(index);
+			Rows.RemoveItemAt(index);
 			NotifyRowRemoved(index);
 		}
 
@@ -82,14 +82,14 @@ namespace App.Data
 		{
 			// Deletion is delegated to the referenced rowset; this rowset loses the row later,
 			// when its compaction sees the storage row is no longer live.
-			int referencedIndex = link.GetReferencedRowIndex(index);
+			int referencedIndex = link.GetReferencedRowNo(index);
 			link.ReferencedRowset.DeleteInTransaction(source, referencedIndex, cascade, notify);
 		}
 
 		internal override int MapIndex(BaseRowset target, int index)
 		{
 			if (target == this)	return index;
-			if (target == link.ReferencedRowset)	return link.GetReferencedRowIndex(index);	  
+			if (target == link.ReferencedRowset)	return link.GetReferencedRowNo(index);	  
 			// -1 means the target is not reachable from here.
 			return -1;
 		}
@@ -103,7 +103,7 @@ namespace App.Data
 			BaseField[] sourceFields = link.ReferencedRowset.Fields;
 			if (sourceFields == null) return;
 			
-			RelatedField[] matchedFields = ColumnList.MatchFields(sourceFields, null);
+			RelatedField[] matchedFields = ColumnList.FindLinks(sourceFields, null);
 			// Every key field of the referenced rowset must have a matching field here; a view
 			// without them cannot locate rows. An empty key set is allowed and leaves FieldArray
 			// null.
@@ -126,7 +126,7 @@ namespace App.Data
 			int referencedIndex = link.ReferencedRowset.FindRow(keyValues);
 			// The key is looked up in the referenced rowset and its row number is then mapped back
 			// to this rowset's row.
-			return link.GetOwnerRowIndex(referencedIndex);
+			return link.FindReferencedRowNo(referencedIndex);
 		}
 		internal override void Visit(ActionItem action)
 		{
@@ -141,7 +141,7 @@ namespace App.Data
 			if (field != null) {
 				RelatedField relatedField = field as RelatedField;
 				if (relatedField != null) {
-					linkedFieldIndex = relatedField.SourceField.Ordinal;
+					linkedFieldIndex = relatedField.ReferencedField.Ordinal;
 				}
 			}
 
@@ -156,7 +156,7 @@ namespace App.Data
 			foreach (DerivedRowset listener in Listeners) {
 				RowProxy listenerRow = row == null ? null : (RowProxy) listener.Rows[row.RowIndex2];
 				int listenerFieldIndex = -1;
-				RelatedField listenerField = field == null ? null : listener.Columns.FindMatchingField(field, null);
+				RelatedField listenerField = field == null ? null : listener.Columns.FindLink(field, null);
 				if (listenerField != null) {
 					listenerFieldIndex = listenerField.Ordinal;
 				}
@@ -168,7 +168,7 @@ namespace App.Data
 			foreach (DerivedRowset listener in Listeners) {
 				RowProxy listenerRow = row == null ? null : (RowProxy) listener.Rows[row.RowIndex2];
 				int listenerFieldIndex = -1;
-				RelatedField listenerField = field == null ? null : listener.Columns.FindMatchingField(field, null);
+				RelatedField listenerField = field == null ? null : listener.Columns.FindLink(field, null);
 				if (listenerField != null) {
 					listenerFieldIndex = listenerField.Ordinal;
 				}

@@ -225,11 +225,11 @@ namespace App.Data
                     {
                         ColumnMark mark = new ColumnMark();
                         marks.Add(mark);
-                        mark.Column = tableView.Rows[i] as RowBinding;
+                        mark.Column = tableView.Rows[i] as RowProxy;
                     }
                     // A cached row still referenced from another open rowset through a required
                     // link is marked, so it is never overwritten with fetched data.
-                    foreach (BaseRowset otherRowset in cache.Session.RowsetSession.OpenRowsets)
+                    foreach (BaseRowset otherRowset in cache.Session.RowsetSession.Tables)
                     {
                         if ((object)otherRowset == (object)exposedColumns || otherRowset.Diagram == null)
                             continue;
@@ -279,7 +279,7 @@ namespace App.Data
                             // changes.
                             if (!refresh)
                             {
-                                RowBinding esRow = tableView.Rows[ri] as RowBinding;
+                                RowProxy esRow = tableView.Rows[ri] as RowProxy;
                                 if (reuseRows)
                                     ((ColumnMark)marks[ri]).IsMarked = true;
                                 if (esRow.HasUnacceptedChanges)
@@ -308,7 +308,7 @@ namespace App.Data
                             ColumnMark mark = (ColumnMark)marks[index];
                             if (mark.IsMarked)
                                 continue;
-                            RowBinding freeRow = mark.Column;
+                            RowProxy freeRow = mark.Column;
                             // Rows with suspended notifications or pending edits are not reused,
                             // since overwriting them would lose state.
                             if (freeRow.NotificationSuspendCount > 0 || freeRow.HasUnacceptedChanges)
@@ -507,7 +507,7 @@ namespace App.Data
         /// </summary>
         private class ColumnMark
         {
-            internal RowBinding Column;
+            internal RowProxy Column;
             internal bool IsMarked;
         }
 

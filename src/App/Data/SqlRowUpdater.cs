@@ -1,4 +1,5 @@
 using System;
+using C1.Data.SchemaObjects;
 
 namespace App.Data
 {
@@ -249,7 +250,7 @@ namespace App.Data
 							param.Value = row[param.SourceColumn, param.SourceVersion];
 							if (param.Value is string)
 							{
-								int myParamColumnsIndex = this.fields.GetColumnIndex(param.SourceColumn);
+								int myParamColumnsIndex = this.fields.IndexOfField(param.SourceColumn);
 								if (myParamColumnsIndex != -1)
 								{
 									ColumnBinding c1Column = this.fields[myParamColumnsIndex];
@@ -285,7 +286,7 @@ namespace App.Data
 					object fooDeleteCmd = _deleteCommand;
 					object fooUpdateCmd = _updateCommand;
 					object fooUpdateCmdX = updateCmdX;
-					updateStatus = writerSession.OwnerSession.RowUpdating.OnBeforeUpdateRow(writerSession.OwnerSession,writerSession.OwnerSession.OwnerDiagram.Name,rowProxy.UserRow2,ref fooInsertCmd,ref fooDeleteCmd,ref fooUpdateCmd,ref fooUpdateCmdX);
+					updateStatus = writerSession.OwnerSession.SchemaDef.OnBeforeUpdateRow(writerSession.OwnerSession,writerSession.OwnerSession.OwnerDiagram.Name,rowProxy.UserRow2,ref fooInsertCmd,ref fooDeleteCmd,ref fooUpdateCmd,ref fooUpdateCmdX);
 
 					bool mustRefresh = false;
 
@@ -585,7 +586,7 @@ namespace App.Data
 					// handler turns a concurrency conflict into success, the row is reported as
 					// succeeded and the error message is cleared.
 					SqlResultStatusEnum originalResult = retVal;
-					updateStatus = writerSession.OwnerSession.RowUpdating.OnAfterUpdateRow(
+					updateStatus = writerSession.OwnerSession.SchemaDef.OnAfterUpdateRow(
 						writerSession.OwnerSession,
 						writerSession.OwnerSession.OwnerDiagram.Name,
 						rowProxy.UserRow2,

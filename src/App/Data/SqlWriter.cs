@@ -58,7 +58,7 @@ namespace App.Data
                 if (substitute != null) connection = substitute;
             }
 
-            rowSet = WriterSession.OwnerSession.GetTableSession(entity);
+            rowSet = WriterSession.OwnerSession.FindTableRowset(entity);
         }
 
         internal void AddValidator(RelationLink validator)
@@ -171,7 +171,7 @@ namespace App.Data
                 // cast assumes every such generator is a StorageField.
                 if (tableField != null && tableField.DbFieldName != "")
                 {
-                    tableFieldGenerator = writerSession.OwnerSession.GetFieldGenerator(table, tableField);
+                    tableFieldGenerator = writerSession.OwnerSession.FindTableRowsetField(table, tableField);
                     storageField = tableFieldGenerator as StorageField;
                     binding = new ColumnBinding(this, tableField, storageField.StorageOrdinal, FindValidator(tableFld) != null);
                     fields.AddBinding(binding);

@@ -898,7 +898,7 @@ namespace App.Data
                 this.FetchStatus = this.RowsetReader.Connection != null ? DataSetEventStatusEnum.Continue : DataSetEventStatusEnum.Skip;
                 if (schemaDef != null)
                 {
-                    this.FetchStatus = schemaDef.OnBeforeFetch(this.RowsetReader.DiagramSession, this.RowsetReader.TableView.Diagram.Name, this.RowsetReader.TableView, this.TableFilters, this.FetchStatus, command, this.sqlText, ref reader);
+                    this.FetchStatus = schemaDef.RaiseBeforeExecuteReader(this.RowsetReader.DiagramSession, this.RowsetReader.TableView.Diagram.Name, this.RowsetReader.TableView, this.TableFilters, this.FetchStatus, command, this.sqlText, ref reader);
                 }
                 if (this.FetchStatus != DataSetEventStatusEnum.Skip)
                 {
@@ -996,7 +996,7 @@ namespace App.Data
             C1SchemaDef schemaDef = this.RowsetReader.DiagramSession.SchemaDef;
             if (schemaDef != null)
             {
-                schemaDef.OnAfterFetch(this.RowsetReader.DiagramSession, this.RowsetReader.TableView.Diagram.Name, this.RowsetReader.TableView, this.TableFilters, this.FetchStatus, command, this.sqlText, reader);
+                schemaDef.RaiseAfterExecuteReader(this.RowsetReader.DiagramSession, this.RowsetReader.TableView.Diagram.Name, this.RowsetReader.TableView, this.TableFilters, this.FetchStatus, command, this.sqlText, reader);
             }
             if (reader != null)
             {

@@ -17,10 +17,10 @@ namespace App.Data {
 
 			RelationLink entityWriter;
 
-			// Only relations for which RelationLink.NO returns non-null are kept; CreateWriters
-			// later attaches them to the writer of their table.
+			// Only relations for which RelationLink.FindForRelation returns non-null are kept;
+			// CreateWriters later attaches them to the writer of their table.
 			foreach (C1.Data.SchemaObjects.Relation relation in Session.Schema.Relations) { 
-				entityWriter = RelationLink.NO(Session, relation);
+				entityWriter = RelationLink.FindForRelation(Session, relation);
 				if (entityWriter != null) { 
 					RelationLinks.Add(entityWriter);
 				}
@@ -67,7 +67,7 @@ namespace App.Data {
 							foreach (TableWriterBase entityWriter in Writers) {
 								if (entityWriter.Connection != null) { 
 									entityWriter.Connection.Open();
-									if (!entityWriter.Connection.dni) { 
+									if (!entityWriter.Connection.InTransaction) { 
 										entityWriter.Connection.BeginTransaction();
 									}
 									openConns.Add(entityWriter.Connection);
@@ -166,11 +166,11 @@ namespace App.Data {
 						}
 						catch (System.Exception ex) {
 
-							// Rollback and commit apply only to connections whose dni flag is set.
+							// Rollback and commit apply only to connections whose InTransaction flag is set.
 							// Rollback errors are swallowed so the original exception is the one
 							// rethrown.
 							foreach (C1.Data.SchemaObjects.Connection conn in openConns) {
-								if (conn.dni) { 
+								if (conn.InTransaction) { 
 									try {
 										conn.RollbackTransaction();
 									}
@@ -186,7 +186,7 @@ namespace App.Data {
 						{
 
 							foreach (C1.Data.SchemaObjects.Connection conn in openConns) {
-								if (conn.dni) { 
+								if (conn.InTransaction) { 
 									conn.CommitTransaction();
 								}
 							}

@@ -63,7 +63,7 @@ namespace App.Data
 			// Start from the largest visible row limit any data table source of the same entity
 			// reports, so a newly created manager sizes its segments like the views already shown.
 			int viewStateVersion = 0;
-			C1DataSet dataSetObject = m_dataSet.CurrentSession.DataSetObject;
+			C1DataSet dataSetObject = m_dataSet.CurrentSession.DataSet;
 			if(dataSetObject != null)
 			{
 				foreach(BaseDataTableSource view in dataSetObject.TableSources)
@@ -320,7 +320,7 @@ namespace App.Data
 				{
 					// Binary search; a negative result is the bitwise complement of the insertion
 					// point.
-					int index = m_dataSet.Rows.IndexOf(keyValue.Values, m_sortColumnFields, true);
+					int index = m_dataSet.Rows.FindSortedIndex(keyValue.Values, m_sortColumnFields, true);
 					isEqual = (index >= 0);
 					if(index < 0)
 					{
@@ -380,7 +380,7 @@ namespace App.Data
 					VectorizeDataRows();
 				if(preferEqual && !isEqual)
 					return false;
-				m_currentKey = m_dataSet.Rows.IndexOf(keyValue.Values, m_sortColumnFields, true);
+				m_currentKey = m_dataSet.Rows.FindSortedIndex(keyValue.Values, m_sortColumnFields, true);
 				return (m_currentKey >= 0);
 			}
 		}
@@ -844,7 +844,7 @@ namespace App.Data
 				LazyConsolidate();
 			if(!m_consolidatedMode)
 			{
-				m_dataSet.Rows.SetChangeType(DependencyState.None, ListChangedType.Reset, -1);
+				m_dataSet.Rows.FireListChanged(DependencyState.None, ListChangedType.Reset, -1);
 				if(m_boundControl != null)
 				{
 					int visibleRowCount = m_boundControl.GetVisibleRowCount();
@@ -921,7 +921,7 @@ namespace App.Data
 				SnapshotBuilder mgr = CreateDataSet(fetchInfo);
 				if(mgr.RowCount != 0)
 					MigrateTo(mgr);
-				m_dataSet.Rows.SetChangeType(DependencyState.None, ListChangedType.Reset, -1);
+				m_dataSet.Rows.FireListChanged(DependencyState.None, ListChangedType.Reset, -1);
 			}
 		}
 
@@ -1180,10 +1180,10 @@ namespace App.Data
 				// ResetState clears consolidated mode, so it is set again right after.
 				ResetState();
 				m_consolidatedMode = true;
-				m_dataSet.Rows.SetChangeType(DependencyState.None, ListChangedType.Reset, -1);
+				m_dataSet.Rows.FireListChanged(DependencyState.None, ListChangedType.Reset, -1);
 				if(m_boundControl != null && m_currentKey != -1)
 					m_boundControl.ScrollToRow(m_currentKey, m_dataSet.Rows.Count);
-				foreach(BaseDataTableSource source in m_dataSet.Table.DataSources)
+				foreach(BaseDataTableSource source in m_dataSet.Table.Sources)
 					source.RaiseAsyncFetchComplete();
 			}
 		}

@@ -101,7 +101,7 @@ namespace App.Data
 				ConstraintAction constraint;
 				// The constraint checks are attached before the related-row step is spawned below,
 				// so they are queued ahead of it.
-				foreach (ConstraintValidator validator in RowsetTarget.RecordConstraintSet.Constraints)
+				foreach (ConstraintValidator validator in RowsetTarget.RecordConstraintSet.Validators)
 				{
 					constraint = new ConstraintAction(Row, validator, ActionPhase.DuringValidation);
 					AttachChild(constraint, true, true);
@@ -127,7 +127,7 @@ namespace App.Data
 				case ActionPhase.DuringValidation:
 					try
 					{
-						Row.LoadChildren(hasChangedChildren);
+						Row.SetRowFlag(hasChangedChildren);
 					}
 					catch (Exception socEx)
 					{
@@ -258,7 +258,7 @@ namespace App.Data
 					Row.MarkForModification();
 					break;
 				case ActionPhase.DuringUpdate:
-					Row.RemoveRow();
+					Row.NotifyRowChanged();
 					break;
 				default:
 					break;

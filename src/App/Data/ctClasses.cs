@@ -490,7 +490,7 @@ namespace App.Data{
     {
       //取得计算的值
       object value= expression.Compute(row);
-      resultField.__n72abdfcd75400cfee271e737(
+      resultField.Set(
         row,value,RowSet,(RowProxy)RowSet.Rows[row],resultField,false);		
       return true;
     }
@@ -577,7 +577,7 @@ namespace App.Data{
       }
       else
       {
-        resultField.__n72abdfcd75400cfee271e737(row,value,RowSet,(RowProxy)RowSet.Rows[row],resultField,false);
+        resultField.Set(row,value,RowSet,(RowProxy)RowSet.Rows[row],resultField,false);
       }
 
       return true;

@@ -157,7 +157,7 @@ namespace App.Data
 			_fieldName = fieldName;
 			_descending = descending;
 			if (_rowset != null)
-				_fieldIndex = _rowset.Columns.YF(fieldName);
+				_fieldIndex = _rowset.Columns.IndexOfName(fieldName);
 		}
 	#endregion
 		
@@ -186,7 +186,7 @@ namespace App.Data
 				if (_fieldIndex != -1)
 					return _fieldIndex;
 				if (_rowset != null)
-					_fieldIndex = _rowset.Columns.YF(_fieldName);
+					_fieldIndex = _rowset.Columns.IndexOfName(_fieldName);
 				return _fieldIndex;
 			}
 		}

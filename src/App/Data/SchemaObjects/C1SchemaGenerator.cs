@@ -14,6 +14,7 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using C1.Util.Localization;
 using C1.Util.Xml.Serialization;
+using App.Data;
 
 
 namespace C1.Data.SchemaObjects
@@ -443,6 +444,39 @@ namespace C1.Data.SchemaObjects
             case ConnectionTypeEnum.MSOracle: dels = C1MSOracleConnection.MsOracleConnectionKeywords; break;
             }
             return FilterConnectionString(str, dels, false);
+        }
+
+        /// <summary>
+        /// Drops the Password and Pwd parameters, with their values, and keeps the rest as written;
+        /// the list is the same for every connection type. A ';' inside a quoted value does not end
+        /// a parameter. Example: "User ID=sa;Password='a;b';Data Source=x" becomes
+        /// "User ID=sa;Data Source=x".
+        /// </summary>
+        internal static string StripPasswordFromConnectionString(string str, ConnectionTypeEnum ctk)
+        {
+            StringBuilder result = new StringBuilder(str.Length);
+            bool isInSQ = false, isInDQ = false;
+            int start = 0;
+            for (int i = 0; i <= str.Length; i++)
+            {
+                // The end of the string closes the last parameter like a ';'.
+                char chr = i < str.Length ? str[i] : ';';
+                if (chr == '\'' && !isInDQ) isInSQ = !isInSQ;
+                else if (chr == '"' && !isInSQ) isInDQ = !isInDQ;
+                else if (chr == ';' && !isInSQ && !isInDQ)
+                {
+                    string param = str.Substring(start, i - start);
+                    int eq = param.IndexOf('=');
+                    string name = (eq < 0 ? param : param.Substring(0, eq)).Trim();
+                    if (String.Compare(name, "Password", true) != 0 && String.Compare(name, "Pwd", true) != 0)
+                    {
+                        if (result.Length > 0) result.Append(';');
+                        result.Append(param);
+                    }
+                    start = i + 1;
+                }
+            }
+            return result.ToString();
         }
 
         /// <summary>

@@ -145,7 +145,7 @@ namespace C1.Data.Design {
 			finally
 			{
 				cnn.Close();
-				cnn.Dispose();
+				((IDisposable)cnn).Dispose();
 			}
 		}
 

@@ -75,7 +75,7 @@ namespace C1.Data.Design
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public static void RefreshSchema(C1SchemaDef schemaDef) 
 		{
-			schemaDef.re();
+			schemaDef.ResetSchema();
 		}
 		
 		/// <summary>
@@ -138,7 +138,7 @@ namespace C1.Data.Design
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public static void UpdateAdapterTableMappings(C1SchemaDef schemaDef) 
 		{
-			schemaDef.rg();
+			schemaDef.ApplyAdapterMappings();
 		}
 
 		/// <summary>

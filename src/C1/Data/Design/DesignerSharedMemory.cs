@@ -14,7 +14,11 @@ namespace C1.Data.Design
 		    None = 0,
 		    Loading = 1,
 		    NotFound = 2,
-		    Ready = 3
+		    Ready = 3,
+		    Idle = 4,
+		    SchemaChanged = 5,
+		    Exiting = 6,
+		    ExitingWithoutAsk = 7
 	    }
 
 	    /// <summary>

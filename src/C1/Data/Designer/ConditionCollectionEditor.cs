@@ -1,5 +1,6 @@
 using System;
 using C1.Data.SchemaObjects;
+using App.Data;
 
 namespace C1.Data.Designer
 {

@@ -3,6 +3,7 @@ using C1.Data.SchemaObjects;
 using C1.Data.Designer;
 using C1.Data.Designer.GUI;
 using System.Windows.Forms;
+using App.Data;
 
 namespace C1.Data.Designer
 {

@@ -2,6 +2,7 @@ using System;
 using C1.Data.SchemaObjects;
 using C1.Data.Designer;
 using C1.Data.Designer.GUI;
+using App.Data;
 
 namespace C1.Data.Designer
 {

@@ -8,6 +8,7 @@ using C1.Data.SchemaObjects;
 using C1.Data.Designer.Design;
 using C1.Data.Designer;
 using C1.Data.Designer.GUI;
+using App.Data;
 
 namespace C1.Data.Designer
 {

@@ -157,7 +157,7 @@ namespace C1.Data.Designer
 								// table; a null after at least one match just ends the alias loop.
 								if(count==0)
 								{
-									tableNode.Init(Consts.imgWarning, ComparisonMessages.DatabaseTableNoSchemaWarning, table);
+									tableNode.Init(Consts.imgWarning, ComparisonMessages.TableNotInSchemaWarning, table);
 									this.warningCount++;
 									(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(tableNode))))});
 								}

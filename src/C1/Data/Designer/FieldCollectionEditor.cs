@@ -7,6 +7,7 @@ using System.Windows.Forms.Design;
 using System.Collections;
 using C1.Data.Designer;
 using C1.Data.Designer.GUI;
+using App.Data;
 
 namespace C1.Data.Designer
 {
@@ -42,13 +43,13 @@ namespace C1.Data.Designer
                     defaultItem.DefaultItem = true;
                     ctxmenu.MenuItems.Add(Consts.strRetrieveNewFields, new EventHandler(this.OnRetrieveNewFieldsClick));
                     separator.Style = ToolBarButtonStyle.Separator;
-                    _ctrlEditor.ToolBar.Buttons.Add(separator);
+                    _ctrlEditor.toolBar.Buttons.Add(separator);
                     ToolBarButton btn = new ToolBarButton("");
                     btn.Style = ToolBarButtonStyle.DropDownButton;
                     btn.ImageIndex = Consts.imgRetrieveFields;
                     btn.ToolTipText = Consts.strRetrieveFields;
                     btn.DropDownMenu = ctxmenu;
-                    _ctrlEditor.ToolBar.Buttons.Add(btn);
+                    _ctrlEditor.toolBar.Buttons.Add(btn);
                 }
                 _HandlerAdded = true;
             }

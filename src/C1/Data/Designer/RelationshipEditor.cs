@@ -8,6 +8,7 @@ using System.Windows.Forms.Design;
 using C1.Data.Designer;
 using C1.Data.Designer.GUI;
 using System.Drawing;
+using App.Data;
 
 namespace C1.Data.Designer
 {

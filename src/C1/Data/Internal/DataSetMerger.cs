@@ -264,13 +264,13 @@ namespace C1.Data.Internal
 						// The wrapped row is removed from the rowset's list as well, plus the last
 						// row of each reference field's rowset, on the assumption that each was
 						// appended for this row.
-						view.Rows._list.RemoveAt(view.Rows.Count - 1);
+						view.Rows.Items.RemoveAt(view.Rows.Count - 1);
 						// need to remove child results too
 						if (leaves != null)
 						{
 							foreach (RowsetRelation result in leaves)
 							{
-								result.ReferencedRowset.Rows._list.RemoveAt(result.ReferencedRowset.Rows.Count - 1);
+								result.ReferencedRowset.Rows.Items.RemoveAt(result.ReferencedRowset.Rows.Count - 1);
 							}
 						}
 					}

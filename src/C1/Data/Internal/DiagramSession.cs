@@ -72,7 +72,7 @@ namespace C1.Data.Internal
 
             if (handleSchemaChanges)
             {
-                _schemaDef.OnBeforeChangingData();
+                _schemaDef.ClearStaleTableBindings();
             }
 
             if (!IsRemote)
@@ -131,7 +131,7 @@ namespace C1.Data.Internal
                         loader.LoadAll();
                         if (HasDataSet)
                         {
-                            _schemaDef.OnChangingDataCompleted(this);
+                            _schemaDef.BindDiagramSessionRows(this);
                         }
                         _session._StorageToObjectsMovementAllowed(HasDataSet);
                     }
@@ -269,7 +269,7 @@ namespace C1.Data.Internal
                         }
                     }
 
-                    foreach (BaseRowset rowset in _session.dataBaseRowsetsList)
+                    foreach (BaseRowset rowset in _session.Tables)
                     {
                         // A rowset is kept when it, or its storage rowset, is in the kept set.
                         if (clearAffectedRowsets == null || (!clearAffectedRowsets.Contains(rowset) && !clearAffectedRowsets.Contains(rowset.StorageRowset)))
@@ -306,7 +306,7 @@ namespace C1.Data.Internal
             {
                 DiagramLoader loader = new DiagramLoader(this);
                 loader.LoadAll();
-                _schemaDef.OnChangingDataCompleted(this);
+                _schemaDef.BindDiagramSessionRows(this);
 
                 _session._StorageToObjectsMovementAllowed(true);
             }
@@ -346,7 +346,7 @@ namespace C1.Data.Internal
                 if (diagEntityRowset.Diagram != null && virtualFetchInfo == null)
                 {
                     string filterString = FilterConditions.GetFillSort(filterConditions, (TableView) diagEntityRowset.Entity);
-                    diagEntityRowset.Diagram.SetFiltersInServer(filterConditions, null, filterString);
+                    diagEntityRowset.Diagram.ApplyFilter(filterConditions, null, filterString);
                 }
             }
             _session.OnDataSetChanged();
@@ -647,10 +647,10 @@ namespace C1.Data.Internal
 
         internal void MergeChanges(DataSet changes)
         {
-            _schemaDef.OnBeforeChangingData();
+            _schemaDef.ClearStaleTableBindings();
             DiagramLoader loader = new DiagramLoader(this);
             loader.LoadTables(true);
-            _schemaDef.OnChangingDataCompleted(this);
+            _schemaDef.BindDiagramSessionRows(this);
             _session._StorageToObjectsMovementAllowed(false);
 
             foreach (DataTable internalDataTable in changes.Tables)

@@ -938,7 +938,7 @@ namespace C1.Data.SchemaObjects
 		{			
 			// Recheck each composite definition's views that take part in a view relation using
 			// this join's relation.
-			if (join.Owner.InsertOrUpdateMode)
+			if (join.Owner.IsCloned)
 				return;
 			for (int i=0; i < join.OwnerSchema.Tables.Count; i++)
 				if (join.OwnerSchema.Tables[i] is CompositeTable)

@@ -14,6 +14,10 @@ namespace C1.Data.SchemaObjects
 		internal static readonly string InstanceErrorMessage = "SchemaManager class cannot be instantiated directly";
 
 		internal static readonly int None = 0;
+		/// <summary>
+		/// First message of a verification run; it shares None's slot, whose text is "Verifying...".
+		/// </summary>
+		internal static readonly int VerifyingCode = None;
 		internal static readonly int ErrorCode100 = 100;
 		internal static readonly int ErrorCode101 = 101;
 		internal static readonly int ErrorCode102 = 102;

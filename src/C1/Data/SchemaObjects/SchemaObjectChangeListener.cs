@@ -8,6 +8,15 @@ namespace C1.Data.SchemaObjects
 	{
 		internal abstract void OnSchemaReset();
 		internal abstract void OnObjectChanged(object obj);
+		internal abstract void SetDirty();
+		/// <summary>
+		/// Called with the paste target before a paste, and with null after it.
+		/// </summary>
+		internal abstract void OnBeginPaste(object destObject);
+		/// <summary>
+		/// Called with the Table or TableView whose design-time information changed.
+		/// </summary>
+		internal abstract void DesignTimeInfoChangeComplete(object schemaObject);
 
 		internal abstract void Entities_InsertComplete(Table e);
 		internal abstract void Entities_RemoveComplete(Table e);
@@ -39,6 +48,9 @@ namespace C1.Data.SchemaObjects
 		internal abstract void OnDiagramEntityRemoving(TableView view);
 		internal abstract void OnDiagramEntityAdded(TableView view);
 		internal abstract void OnDiagramEntityRemoved(TableView view);
+		internal abstract void DiagramEntity_EntityDefChangeComplete(TableView de);
+		internal abstract void ComplexEntityField_CheckFreePrimaries(TableView tv);
+		internal abstract void RetrieveFields(TableView tv);
 
 		internal abstract void DiagramEntityFields_InsertComplete(TableViewField f);
 		internal abstract void DiagramEntityFields_RemoveComplete(TableViewField f);

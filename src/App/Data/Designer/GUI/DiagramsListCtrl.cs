@@ -318,7 +318,7 @@ namespace C1.Data.Designer.GUI
 			// Equal indices mean nothing to move.
 			if(ind2 != ind1)
 			{
-                MainForm.CurrentSchema.DataSetDefs.Move(ind1, ind2);
+                MainForm.CurrentSchema.DataSetDefs.SwapDataSetDefs(ind1, ind2);
 				// After the list is rebuilt, the selection is restored by finding the node whose
 				// Tag is the moved definition.
 				MainForm.Designer.DiagramsListUpdate();
@@ -345,7 +345,7 @@ namespace C1.Data.Designer.GUI
 			int ind2 = MainForm.CurrentSchema.DataSetDefs.IndexOf(dataSetDefToSwap);
 			if(ind2 != ind1)
 			{
-                MainForm.CurrentSchema.DataSetDefs.Move(ind1, ind2);
+                MainForm.CurrentSchema.DataSetDefs.SwapDataSetDefs(ind1, ind2);
 				MainForm.Designer.DiagramsListUpdate();
 				TreeNode trNode = ComCtrlServices.FindTreeNodeByTag(listDiagrams, dataSetDef);
 				if(trNode != null)
@@ -377,7 +377,7 @@ namespace C1.Data.Designer.GUI
 				}
 				if(i != minInd)
 				{
-                    MainForm.CurrentSchema.DataSetDefs.Move(i, minInd);
+                    MainForm.CurrentSchema.DataSetDefs.SwapDataSetDefs(i, minInd);
 				}
 			}
 			MainForm.Designer.DiagramsListUpdate();

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using C1.Data.Designer.Common;
 using App.Data.Designer.Common.ADOX;
+using App.Data;
 
 namespace C1.Data.Designer.GUI
 {

@@ -5,6 +5,7 @@ using System.Windows.Forms.Design;
 using C1.Data.SchemaObjects;
 using C1.Data.Designer;
 using C1.Data.Designer.GUI;
+using App.Data;
 
 namespace C1.Data.Designer.Design
 {

@@ -447,11 +447,11 @@ namespace C1.Data.Designer.GUI
 			// Indexes are taken from the schema list, not the tree, and the move is followed by a
 			// rebind that rebuilds the nodes; the moved connection is then selected again by its
 			// Tag.
-			int index = MainForm.CurrentSchema.Connections.IndexOf(connection);
-			int indexNext = MainForm.CurrentSchema.Connections.IndexOf(connectionNext);
+			int index = MainForm.CurrentSchema.Connections.IndexOfReference(connection);
+			int indexNext = MainForm.CurrentSchema.Connections.IndexOfReference(connectionNext);
 			if (indexNext != index)
 			{
-				MainForm.CurrentSchema.Connections.Move(index, indexNext);
+				MainForm.CurrentSchema.Connections.SwapItems(index, indexNext);
 				MainForm.Designer.ReBindControlBase();
 				TreeNode selNode = ComCtrlServices.FindTreeNodeByTag(listConnections, connection);
 				if (selNode != null)
@@ -470,11 +470,11 @@ namespace C1.Data.Designer.GUI
 			if (node == null)
 				return;
 			Connection connectionPrev = (Connection)node.Tag;
-			int index = MainForm.CurrentSchema.Connections.IndexOf(connection);
-			int indexPrev = MainForm.CurrentSchema.Connections.IndexOf(connectionPrev);
+			int index = MainForm.CurrentSchema.Connections.IndexOfReference(connection);
+			int indexPrev = MainForm.CurrentSchema.Connections.IndexOfReference(connectionPrev);
 			if (indexPrev != index)
 			{
-				MainForm.CurrentSchema.Connections.Move(index, indexPrev);
+				MainForm.CurrentSchema.Connections.SwapItems(index, indexPrev);
 				MainForm.Designer.ReBindControlBase();
 				TreeNode selNode = ComCtrlServices.FindTreeNodeByTag(listConnections, connection);
 				if (selNode != null)
@@ -501,10 +501,9 @@ namespace C1.Data.Designer.GUI
 				}
 				if (i != indValue)
 				{
-					// Move is used in place of a swap, so the item at indValue is taken out and
-					// reinserted at i, and the items between shift down one; for example [c, a, b]
-					// with i = 0 gives [a, c, b].
-					MainForm.CurrentSchema.Connections.Move(i, indValue);
+					// The items at i and indValue trade places; for example [c, a, b] with i = 0
+					// gives [a, c, b].
+					MainForm.CurrentSchema.Connections.SwapItems(i, indValue);
 				}
 			}
 			MainForm.Designer.ReBindControlBase();

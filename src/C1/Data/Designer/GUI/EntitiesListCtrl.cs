@@ -264,7 +264,7 @@ namespace C1.Data.Designer.GUI
 			int index2 = MainForm.CurrentSchema.Tables.IndexOf(table2);
 			if(index2 != index1)
 			{				
-				MainForm.CurrentSchema.Tables.Swap(index1, index2);
+				MainForm.CurrentSchema.Tables.SwapTables(index1, index2);
 				// The tree is rebuilt, so the moved table is selected again by its tag.
 				MainForm.Designer.RefreshTables();
 
@@ -292,7 +292,7 @@ namespace C1.Data.Designer.GUI
 			int index2 = MainForm.CurrentSchema.Tables.IndexOf(table2);
 			if(index2 != index1)
 			{				
-				MainForm.CurrentSchema.Tables.Swap(index1, index2);
+				MainForm.CurrentSchema.Tables.SwapTables(index1, index2);
 				MainForm.Designer.RefreshTables();
 
 				TreeNode tNode = 
@@ -324,7 +324,7 @@ namespace C1.Data.Designer.GUI
 				}
 				if(i != index0)
 				{
-					MainForm.CurrentSchema.Tables.Swap(i, index0);
+					MainForm.CurrentSchema.Tables.SwapTables(i, index0);
 				}
 			}
 			MainForm.Designer.RefreshTables();

@@ -65,13 +65,13 @@ namespace C1.Data.Designer.GUI
                   this.importRelationsControl.SelectedObjectsTree.FullRowSelect = true;
             // Item 0 (tables) is checked by default; PrepareImport reads items 0, 1 and 2 as
             // tables, views and aliases.
-            this.importWelcomeScreenCtrl1.checkedListBoxObjectTypes.SetItemCheckState( 0, CheckState.Checked );
+            this.importWelcomeScreenCtrl1.objectTypesList.SetItemCheckState( 0, CheckState.Checked );
             for (int cnt = 0; cnt < MainForm.CurrentSchema.Connections.Count; cnt++)
             {
-               this.importWelcomeScreenCtrl1.comboBoxConnection.Items.Add( MainForm.CurrentSchema.Connections[cnt] );
+               this.importWelcomeScreenCtrl1.connectionComboBox.Items.Add( MainForm.CurrentSchema.Connections[cnt] );
             }
             if( MainForm.CurrentSchema.Connections.Count > 0 )
-               this.importWelcomeScreenCtrl1.comboBoxConnection.SelectedIndex = 0;
+               this.importWelcomeScreenCtrl1.connectionComboBox.SelectedIndex = 0;
          }
       }
 
@@ -216,9 +216,9 @@ namespace C1.Data.Designer.GUI
       /// </summary>
       private void PrepareImport()
       {
-         if ( importWelcomeScreenCtrl1.comboBoxConnection.SelectedItem is C1.Data.SchemaObjects.Connection )
+         if ( importWelcomeScreenCtrl1.connectionComboBox.SelectedItem is C1.Data.SchemaObjects.Connection )
          {
-            mCurrConn = (C1.Data.SchemaObjects.Connection)importWelcomeScreenCtrl1.comboBoxConnection.SelectedItem;
+            mCurrConn = (C1.Data.SchemaObjects.Connection)importWelcomeScreenCtrl1.connectionComboBox.SelectedItem;
          }
          if (mCurrConn == null)
             return;
@@ -231,9 +231,9 @@ namespace C1.Data.Designer.GUI
          this.importRelationsControl.SelectedObjectsTree.Nodes.Clear();
          mExistingTables.Clear();
          mImporter = new C1.Data.Design.SchemaImporter(MainForm.CurrentSchema, mCurrConn.ConnectionType);
-         mImporter.IncludeTables = this.importWelcomeScreenCtrl1.checkedListBoxObjectTypes.CheckedIndices.IndexOf(0) > -1;
-         mImporter.IncludeViews = this.importWelcomeScreenCtrl1.checkedListBoxObjectTypes.CheckedIndices.IndexOf(1) > -1;
-         mImporter.IncludeAliases = this.importWelcomeScreenCtrl1.checkedListBoxObjectTypes.CheckedIndices.IndexOf(2) > -1;
+         mImporter.IncludeTables = this.importWelcomeScreenCtrl1.objectTypesList.CheckedIndices.IndexOf(0) > -1;
+         mImporter.IncludeViews = this.importWelcomeScreenCtrl1.objectTypesList.CheckedIndices.IndexOf(1) > -1;
+         mImporter.IncludeAliases = this.importWelcomeScreenCtrl1.objectTypesList.CheckedIndices.IndexOf(2) > -1;
          mImporter.Open(mCurrConn.ConnectionString);
       }
 
@@ -581,7 +581,7 @@ namespace C1.Data.Designer.GUI
       {
          if (this.importWelcomeScreenCtrl1.Visible)
          {
-            if (this.importWelcomeScreenCtrl1.comboBoxConnection.SelectedIndex == -1)
+            if (this.importWelcomeScreenCtrl1.connectionComboBox.SelectedIndex == -1)
             {
                MessageBox.Show(Consts.strSpecifyConnecion, Consts.strProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                return;

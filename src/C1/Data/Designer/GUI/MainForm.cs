@@ -1429,7 +1429,7 @@ namespace C1.Data.Designer.GUI
 			// Status text is updated only while the progress form is shown modally.
 			if (diffProcessForm != null && diffProcessForm.Modal)
 			{
-				diffProcessForm.ajx.Text = d.StatusText;
+				diffProcessForm.statusLabel.Text = d.StatusText;
 			}
 		}
 
@@ -2545,7 +2545,7 @@ namespace C1.Data.Designer.GUI
 				DockPanel.ShowToolWindow(verificationCtrl, true);
 				OutputCtrl output = (OutputCtrl) verificationCtrl.ItemsControl;
 				output.SelectDiffView();
-				Connection connection = (Connection) f.akc.akf.SelectedItem;
+				Connection connection = (Connection) f.welcomeScreen.connectionComboBox.SelectedItem;
 				// Custom-provider connections are rejected before the thread starts, and the
 				// output stays on the diff view.
 				if (connection.ConnectionType == ConnectionTypeEnum.Custom)
@@ -2555,12 +2555,12 @@ namespace C1.Data.Designer.GUI
 				}
 				diffTreeView = output.diffTree;
 				diffConnection = connection;
-				diffIncludeFields = f.akc.checkBoxFields.Checked;
-				diffIncludeRelations = f.akc.checkBoxRelations.Checked;
+				diffIncludeFields = f.welcomeScreen.checkBoxFields.Checked;
+				diffIncludeRelations = f.welcomeScreen.checkBoxRelations.Checked;
 				// Checked list positions 0, 1 and 2 select tables, views and aliases respectively.
-				diffIncludeTables = f.akc.akh.CheckedIndices.IndexOf(0) > -1;
-				diffIncludeViews = f.akc.akh.CheckedIndices.IndexOf(1) > -1;
-				diffIncludeAliases = f.akc.akh.CheckedIndices.IndexOf(2) > -1;
+				diffIncludeTables = f.welcomeScreen.objectTypesList.CheckedIndices.IndexOf(0) > -1;
+				diffIncludeViews = f.welcomeScreen.objectTypesList.CheckedIndices.IndexOf(1) > -1;
+				diffIncludeAliases = f.welcomeScreen.objectTypesList.CheckedIndices.IndexOf(2) > -1;
 				ThreadStart start = new ThreadStart(RunDiff);
 				diffThread = new Thread(start);
 				diffProcessForm = new DiffProcessForm();

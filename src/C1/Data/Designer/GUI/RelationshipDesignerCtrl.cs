@@ -61,7 +61,7 @@ namespace C1.Data.Designer.GUI
 		private void InitializeComponent()
 		{
             this.splitter1 = new System.Windows.Forms.Splitter();
-            this.JoinsEditor = new C1.Data.Designer.GUI.BaseCollectionEditorCtrl();
+            this.JoinsEditor = new C1.Data.Designer.BaseCollectionEditorCtrl();
             this.pgdProps = new System.Windows.Forms.PropertyGrid();
             this.SuspendLayout();
             // 

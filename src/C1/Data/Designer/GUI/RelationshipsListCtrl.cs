@@ -328,7 +328,7 @@ namespace C1.Data.Designer.GUI
 
 			if (pos2 != pos1)
 			{
-				MainForm.CurrentSchema.Relations.Move(pos1, pos2);
+				MainForm.CurrentSchema.Relations.SwapRelations(pos1, pos2);
 				MainForm.Designer.RefreshSolutionTree();
 
 				TreeNode node1 = ComCtrlServices.FindTreeNodeByTag(listRelationships, rel1);
@@ -357,7 +357,7 @@ namespace C1.Data.Designer.GUI
 
 			if (pos2 != pos1)
 			{
-				MainForm.CurrentSchema.Relations.Move(pos1, pos2);
+				MainForm.CurrentSchema.Relations.SwapRelations(pos1, pos2);
 				MainForm.Designer.RefreshSolutionTree();
 
 				TreeNode node1 = ComCtrlServices.FindTreeNodeByTag(listRelationships, rel1);
@@ -388,7 +388,7 @@ namespace C1.Data.Designer.GUI
 					}
 				}
 				if (i != small_index)
-					MainForm.CurrentSchema.Relations.Move(i, small_index);
+					MainForm.CurrentSchema.Relations.SwapRelations(i, small_index);
 			}
 			MainForm.Designer.RefreshSolutionTree();
 			listRelationships.EndUpdate();

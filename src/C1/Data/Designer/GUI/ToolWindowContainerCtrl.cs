@@ -6,5 +6,29 @@ namespace C1.Data.Designer.GUI
 	/// <summary>The frame, with a caption, around a docked tool window.</summary>
 	public class ToolWindowContainerCtrl : UserControl
 	{
+		/// <summary>The caption; a hosted ToolWindowBaseCtrl mirrors its Text here.</summary>
+		internal Label label1;
+		private Control _client;
+
+		public ToolWindowContainerCtrl()
+		{
+			label1 = new Label();
+			label1.Dock = DockStyle.Top;
+			Controls.Add(label1);
+		}
+
+		/// <summary>The hosted tool window; it fills the container under the caption.</summary>
+		public Control Client
+		{
+			get { return _client; }
+			set
+			{
+				_client = value;
+				_client.Dock = DockStyle.Fill;
+				Controls.Add(_client);
+				_client.BringToFront();
+				label1.Text = _client.Text;
+			}
+		}
 	}
 }

@@ -6,5 +6,12 @@ namespace C1.Data.Designer.GUI
 	/// <summary>The tool window that holds the output of verification and comparison.</summary>
 	public class VerificationCtrl : ToolWindowBaseCtrl
 	{
+		public VerificationCtrl()
+		{
+			// The main form reads the output through ItemsControl.
+			OutputCtrl output = new OutputCtrl();
+			Controls.Add(output);
+			ItemsControl = output;
+		}
 	}
 }
