@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using bx = App.Data.CommitStep;
 using bz = App.Data.ChildLoadStep;
-using ca = App.Data.TableAction;
+using ca = App.Data.SaveStep;
 
 namespace App.Data
 {
