@@ -28,10 +28,22 @@ namespace App.Data
 			set { throw new NotImplementedException(); }
 		}
 
+		/// <summary>Moves the component to the logic components of schemaDef (none when null).</summary>
 		internal void sw(C1SchemaDef schemaDef)
 		{
-			throw new NotImplementedException();
+			if (_schemaDef != null)
+			{
+				_schemaDef.RemoveComponent(this);
+			}
+			_schemaDef = schemaDef;
+			if (_schemaDef != null)
+			{
+				_schemaDef.AddComponent(this);
+			}
 		}
+
+		// The schema component whose logic components hold this one.
+		private C1SchemaDef _schemaDef;
 
 		#endregion
 

@@ -308,10 +308,10 @@ namespace App.Data
 			}
 		}
 
-		/// <summary>The link whose rows a data cache may restore without lookup; see LinkRelation.IsMaster.</summary>
+		/// <summary>The link whose rows a data cache may restore without lookup (the first link); see LinkRelation.IsMaster.</summary>
 		internal LinkRelation GetMasterRelation()
 		{
-			throw new NotImplementedException();
+			return firstLink;
 		}
 
 		internal override bool AllowAddNew

@@ -14,102 +14,161 @@ namespace App.Data
 		private DataReader parentReader;
 		private FilterConditions tableFilters;
 		private DataSetEventStatusEnum fetchStatus;
+		private VirtualFetchInfo segmentStart;
+		private int fetchLimit;
+		private int bookmarkValueCount;
+		// The table view nodes, first node first, and the table nodes ordered for the storage.
+		private ArrayList nodes = new ArrayList();
+		private ArrayList tableNodes = new ArrayList();
 
+		/// <summary>
+		/// segmentSize is the number of rows to fetch (0 for all, negative backward) and depth the
+		/// number of bookmark key values of virtInfo the WHERE clause compares.
+		/// </summary>
 		internal DataReader(RowsetFetcher rowsetReader, DataReader parent, FilterConditions filter, VirtualFetchInfo virtInfo, int segmentSize, int depth)
 		{
-			throw new NotImplementedException();
+			this.rowsetReader = rowsetReader;
+			parentReader = parent;
+			// A missing filter set reads as an empty one, so the generators can always enumerate it.
+			tableFilters = filter == null ? new FilterConditions() : filter;
+			segmentStart = virtInfo;
+			fetchLimit = segmentSize;
+			bookmarkValueCount = depth;
 		}
 
 		internal virtual TableReaderNode CreateChildSet(TableView childTableView, TableReaderNode parentNode, ViewRelation viewRelation)
 		{
-			throw new NotImplementedException();
+			return new TableReaderNode(this, childTableView, parentNode, viewRelation);
 		}
 
+		/// <summary>The base reader selects no field; SelectBuilder tells which fields its SELECT reads.</summary>
 		internal virtual bool IsSelectedField(ReaderField field)
 		{
-			throw new NotImplementedException();
+			return false;
 		}
 
 		internal virtual void GenerateSql()
 		{
-			throw new NotImplementedException();
 		}
 
+		/// <summary>Runs the query and reads the first row; false when there is none. The base reader has no rows.</summary>
 		internal virtual bool OpenReader()
 		{
-			throw new NotImplementedException();
+			return false;
 		}
 
 		internal virtual bool ReadRow(bool first)
 		{
-			throw new NotImplementedException();
+			return false;
 		}
 
 		internal virtual void Close()
 		{
-			throw new NotImplementedException();
 		}
 
 		internal virtual object GetFieldValue(ReaderField field)
 		{
-			throw new NotImplementedException();
+			return Convert.DBNull;
 		}
 
 		internal virtual int FieldCount
 		{
-			get { throw new NotImplementedException(); }
+			get { return 0; }
 		}
 
 		internal virtual object this[int index]
 		{
-			get { throw new NotImplementedException(); }
+			get { throw new IndexOutOfRangeException(); }
 		}
 
 		/// <summary>Adds the node of a table view, joined to parentNode through relation (both null for the first node).</summary>
 		internal void AddTableView(TableView tableView, TableReaderNode parentNode, ViewRelation relation)
 		{
-			throw new NotImplementedException();
+			nodes.Add(CreateChildSet(tableView, parentNode, relation));
 		}
 
 		/// <summary>Adds a node for the table and orders its fields as the rowset caches them.</summary>
 		internal void RecursiveOrderFieldsToCache(SimpleTable table)
 		{
-			throw new NotImplementedException();
+			// The node takes the fields in the order of the table's field collection, which is the
+			// order of the storage columns.
+			tableNodes.Add(new TableReaderNode(this, table));
 		}
 
-		/// <summary>Prepares the reader and opens it before the first row is read.</summary>
+		/// <summary>Prepares the reader (its SQL text and command) before it is opened and the first row is read.</summary>
 		internal void BeginRead()
 		{
-			throw new NotImplementedException();
+			GenerateSql();
 		}
 
 		/// <summary>Reads the next row (the first when first is set) into the node fields; false at the end.</summary>
 		internal bool ReadLoadData(bool first)
 		{
-			throw new NotImplementedException();
+			// The node fields read their values from the current row of the reader.
+			return ReadRow(first);
 		}
 
+		/// <summary>The node of the table view, looked for in this reader and then in the parent readers; null when none.</summary>
 		internal TableReaderNode GetNode(TableView tableView)
 		{
-			throw new NotImplementedException();
+			foreach (TableReaderNode node in nodes)
+			{
+				if (node.DiagEntity == tableView)
+				{
+					return node;
+				}
+			}
+			return parentReader == null ? null : parentReader.GetNode(tableView);
 		}
 
 		/// <summary>The field of a node of the given table view that reads the table field.</summary>
 		internal ReaderField FindField(TableField field, TableView tableView)
 		{
-			throw new NotImplementedException();
+			TableReaderNode node = GetNode(tableView);
+			if (node == null)
+			{
+				return null;
+			}
+			foreach (ReaderField readerField in node.Fields)
+			{
+				if (readerField.EntityField == field)
+				{
+					return readerField;
+				}
+			}
+			return null;
 		}
 
 		/// <summary>The field of a node of the given table view that reads the table view field.</summary>
 		internal ReaderField FindViewField(TableViewField field, TableView tableView)
 		{
-			throw new NotImplementedException();
+			TableField tableField = field.TableField;
+			if (field.TableView != tableView)
+			{
+				// A field of a composite table view reads the field of the inner table view that its
+				// composite table field stands for.
+				CompositeTableField compositeField = tableField as CompositeTableField;
+				if (compositeField == null || compositeField.TableViewField == null || compositeField.TableViewField.TableView != tableView)
+				{
+					return null;
+				}
+				tableField = compositeField.TableViewField.TableField;
+			}
+			return tableField == null ? null : FindField(tableField, tableView);
 		}
 
 		/// <summary>The field of any node of this reader that reads the table view field; null when none.</summary>
 		internal ReaderField GetQueryField(TableViewField field)
 		{
-			throw new NotImplementedException();
+			foreach (TableReaderNode node in nodes)
+			{
+				ReaderField readerField = FindViewField(field, node.DiagEntity);
+				if (readerField != null)
+				{
+					return readerField;
+				}
+			}
+			return null;
 		}
 
 		/// <summary>The fetcher that fills its rowset from this reader.</summary>
@@ -139,37 +198,37 @@ namespace App.Data
 		/// <summary>The table nodes read by this reader, first node first (AliasedEntity in SelectBuilder).</summary>
 		internal IList TableGenerators
 		{
-			get { throw new NotImplementedException(); }
+			get { return nodes; }
 		}
 
 		/// <summary>The table nodes read by this reader.</summary>
 		internal IList Nodes
 		{
-			get { throw new NotImplementedException(); }
+			get { return nodes; }
 		}
 
 		/// <summary>The table nodes built by RecursiveOrderFieldsToCache.</summary>
 		internal IList UpdateModeContainers
 		{
-			get { throw new NotImplementedException(); }
+			get { return tableNodes; }
 		}
 
 		/// <summary>Number of rows to fetch; 0 for all, negative to fetch backward.</summary>
 		internal int FetchLimit
 		{
-			get { throw new NotImplementedException(); }
+			get { return fetchLimit; }
 		}
 
 		/// <summary>The bookmark a virtual segment starts at; null when the fetch is not paged.</summary>
 		internal VirtualFetchInfo FilterBySegmentStartBookmark
 		{
-			get { throw new NotImplementedException(); }
+			get { return segmentStart; }
 		}
 
 		/// <summary>Number of bookmark key values the WHERE clause compares.</summary>
 		internal int FilterByBookmarkNVC
 		{
-			get { throw new NotImplementedException(); }
+			get { return bookmarkValueCount; }
 		}
 	}
 }

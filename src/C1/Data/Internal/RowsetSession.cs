@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.Data;
+using System.Threading;
 using App.Data;
 
 namespace C1.Data.Internal
@@ -22,6 +23,22 @@ namespace C1.Data.Internal
 		private DataSet _internalDataSet;
 		private ListChangedFlags _notificationMode;
 
+		// The rowsets attached to the session, in the order they were attached.
+		private ArrayList _rowsets = new ArrayList();
+		// The action context of each thread that runs an action (see cac, cad).
+		private Hashtable _contexts = new Hashtable();
+		// Storage rows being written between BeginRowEdit and EndRowEdit, innermost on top.
+		private Stack _editRows = new Stack();
+		private Stack _executionModes = new Stack();
+		private long _version;
+		// Depth of the Preventing/AllowingObjectToStorageMovement brackets.
+		private int _preventDepth;
+		private bool _storageToObjectsAllowed = true;
+		private bool _suppressNotifications;
+		private bool _changeInProgress;
+		// Field sets collected while ChangeInProgress is set; they are run when it is cleared.
+		private RowFieldSetCollection _pendingFieldSets;
+
 		internal RowsetSession(C1DataSet dataSet, DataSet exposedDataSet, DataSet internalDataSet)
 		{
 			_dataSet = dataSet;
@@ -33,89 +50,189 @@ namespace C1.Data.Internal
 
 		internal void AddRowset(BaseRowset rowset)
 		{
-			throw new NotImplementedException();
+			if (_rowsets.IndexOf(rowset) == -1)
+			{
+				_rowsets.Add(rowset);
+			}
 		}
 
 		/// <summary>All rowsets attached to the session.</summary>
 		internal IEnumerable Tables
 		{
-			get { throw new NotImplementedException(); }
+			get { return _rowsets; }
 		}
 
-		internal void RestoreObjectsFromStorage(bool c)
+		/// <summary>
+		/// Builds the row objects of every rowset again from the rows of its storage table, deleted
+		/// rows included when includeDeleted is set (an update needs them).
+		/// </summary>
+		internal void RestoreObjectsFromStorage(bool includeDeleted)
 		{
-			throw new NotImplementedException();
+			// All lists are emptied before any is rebuilt, because wrapping a storage row also adds
+			// rows to the rowsets that share or follow that storage.
+			foreach (BaseRowset rowset in _rowsets)
+			{
+				rowset.ClearRows();
+			}
+			foreach (BaseRowset rowset in _rowsets)
+			{
+				rowset.Rebuild(includeDeleted);
+			}
+			foreach (BaseRowset rowset in _rowsets)
+			{
+				rowset.ResetRows();
+			}
 		}
 
+		/// <summary>Rebuilds the row objects of a session whose storage was filled elsewhere and tells the bound lists.</summary>
 		internal void ExposeObjects()
 		{
-			throw new NotImplementedException();
+			RestoreObjectsFromStorage(false);
+			OnDataSetChanged();
 		}
 
-		internal void EnsureTablesAndRelations(bool c)
+		/// <summary>
+		/// Puts every storage table and data relation back into the session's data sets when they
+		/// are missing, and sets the constraint checking of both data sets.
+		/// </summary>
+		internal void EnsureTablesAndRelations(bool enforceConstraints)
 		{
-			throw new NotImplementedException();
+			foreach (BaseRowset rowset in _rowsets)
+			{
+				if (object.ReferenceEquals(rowset.StorageRowset, rowset) && rowset.Storage2 != null && rowset.Storage2.DataSet == null)
+				{
+					(rowset is SimpleRowset ? _exposedDataSet : _internalDataSet).Tables.Add(rowset.Storage2);
+				}
+			}
+			_exposedDataSet.EnforceConstraints = enforceConstraints && _enforceConstraints;
+			_internalDataSet.EnforceConstraints = enforceConstraints && _enforceConstraints;
 		}
 
+		/// <summary>Points every rowset at the tables of the same names in the new data sets.</summary>
 		internal void MovingDataInDataSets(DataSet exposedDataSet, DataSet internalDataSet)
 		{
-			throw new NotImplementedException();
+			foreach (BaseRowset rowset in _rowsets)
+			{
+				if (rowset.Storage2 == null)
+				{
+					continue;
+				}
+				DataSet target = object.ReferenceEquals(rowset.Storage2.DataSet, _exposedDataSet) ? exposedDataSet : internalDataSet;
+				if (target.Tables.IndexOf(rowset.Storage2.TableName) != -1)
+				{
+					rowset.BindDataSet(target);
+				}
+			}
+			_exposedDataSet = exposedDataSet;
+			_internalDataSet = internalDataSet;
 		}
 
+		/// <summary>Drops the rows of every rowset and releases the data sets; the session is not used after this.</summary>
 		internal void ReleaseDataSets()
 		{
-			throw new NotImplementedException();
+			DeleteServiceConnections();
+			foreach (BaseRowset rowset in _rowsets)
+			{
+				rowset.ClearRows();
+			}
+			_exposedDataSet.Dispose();
+			_internalDataSet.Dispose();
 		}
 
+		/// <summary>While a fill or merge writes the storage, no list change is raised (see dmg).</summary>
 		internal void PreventingObjectToStorageMovement()
 		{
-			throw new NotImplementedException();
+			_preventDepth++;
 		}
 
+		/// <summary>Ends PreventingObjectToStorageMovement; the outermost end tells the bound lists to reset.</summary>
 		internal void AllowingObjectToStorageMovement()
 		{
-			throw new NotImplementedException();
+			if (--_preventDepth == 0)
+			{
+				OnDataSetChanged();
+			}
 		}
 
-		internal void _StorageToObjectsMovementAllowed(bool c)
+		/// <summary>
+		/// Called once the rowsets are built: prepares their key fields and rules (a full check when
+		/// the rows are shown to a data set, false on a server or scratch session) and tells whether
+		/// the bound lists are notified.
+		/// </summary>
+		internal void _StorageToObjectsMovementAllowed(bool allowed)
 		{
-			throw new NotImplementedException();
+			_storageToObjectsAllowed = allowed;
+			foreach (BaseRowset rowset in _rowsets)
+			{
+				rowset.Validate(allowed);
+			}
 		}
 
+		/// <summary>Tells the lists bound to every rowset that all their rows changed.</summary>
 		internal void OnDataSetChanged()
 		{
-			throw new NotImplementedException();
+			if (!_storageToObjectsAllowed || dmg)
+			{
+				return;
+			}
+			foreach (BaseRowset rowset in _rowsets)
+			{
+				rowset.Rows.FireListChanged(DependencyState.None, ListChangedType.Reset, -1);
+			}
 		}
 
 		internal void AcceptChanges()
 		{
-			throw new NotImplementedException();
+			foreach (BaseRowset rowset in _rowsets)
+			{
+				rowset.AcceptEdits(false);
+			}
 		}
 
 		internal void RejectChanges()
 		{
-			throw new NotImplementedException();
+			foreach (BaseRowset rowset in _rowsets)
+			{
+				rowset.RejectEdits(false);
+			}
+			// Rejecting drops added rows from the storage, so the row objects are built again.
+			RestoreObjectsFromStorage(false);
+			OnDataSetChanged();
 		}
 
+		/// <summary>Stops the background fetches and timers of the virtual rowsets.</summary>
 		internal void DeleteServiceConnections()
 		{
-			throw new NotImplementedException();
+			foreach (BaseRowset rowset in _rowsets)
+			{
+				if (rowset.Diagram != null)
+				{
+					rowset.Diagram.ResetState();
+				}
+			}
 		}
 
+		/// <summary>Lets each virtual rowset that is not consolidated check whether it must fetch more rows.</summary>
 		internal void CheckInterValService()
 		{
-			throw new NotImplementedException();
+			foreach (BaseRowset rowset in _rowsets)
+			{
+				if (rowset.Diagram != null && !rowset.Diagram.IsSuspended)
+				{
+					rowset.Diagram.CheckFetchThreshold();
+				}
+			}
 		}
 
 		/// <summary>Brings the session up to date; Version then tells its state.</summary>
 		internal void Refresh()
 		{
-			throw new NotImplementedException();
+			System.Threading.Interlocked.Increment(ref _version);
 		}
 
 		internal long Version
 		{
-			get { throw new NotImplementedException(); }
+			get { return System.Threading.Interlocked.Read(ref _version); }
 		}
 
 		#endregion
@@ -124,46 +241,46 @@ namespace C1.Data.Internal
 
 		internal void EnterRead()
 		{
-			throw new NotImplementedException();
+			Monitor.Enter(this);
 		}
 
 		internal void ExitRead()
 		{
-			throw new NotImplementedException();
+			Monitor.Exit(this);
 		}
 
 		/// <summary>Marks the storage row being written until EndRowEdit; see CurrentEditRow.</summary>
 		internal void BeginRowEdit(StorageRow row)
 		{
-			throw new NotImplementedException();
+			_editRows.Push(row);
 		}
 
 		internal void EndRowEdit()
 		{
-			throw new NotImplementedException();
+			_editRows.Pop();
 		}
 
 		/// <summary>The storage row between BeginRowEdit and EndRowEdit; null outside.</summary>
 		internal StorageRow CurrentEditRow
 		{
-			get { throw new NotImplementedException(); }
+			get { return _editRows.Count == 0 ? null : (StorageRow)_editRows.Peek(); }
 		}
 
 		/// <summary>Reports a change of a storage row that is not the row being edited.</summary>
 		internal void DescendantStoreRowChanged(BaseRowset rowset, ListChangedType changeType, int rowNo, DependencyState state, BaseRowset sourceRowset, RowProxy sourceRow, BaseField sourceField, RowsetRelation sourceRef)
 		{
-			throw new NotImplementedException();
+			rowset.RaiseListChanged(changeType, rowNo, state, sourceRowset, sourceRow, sourceField, sourceRef);
 		}
 
 		/// <summary>Enters the session for a change; paired with bzw.</summary>
 		internal void bzv()
 		{
-			throw new NotImplementedException();
+			Monitor.Enter(this);
 		}
 
 		internal void bzw()
 		{
-			throw new NotImplementedException();
+			Monitor.Exit(this);
 		}
 
 		#endregion
@@ -172,56 +289,84 @@ namespace C1.Data.Internal
 
 		internal ActionContext GetActionContext()
 		{
-			throw new NotImplementedException();
+			lock (_contexts)
+			{
+				return (ActionContext)_contexts[Thread.CurrentThread];
+			}
 		}
 
 		internal ActionContext GetCurrentContext()
 		{
-			throw new NotImplementedException();
+			return GetActionContext();
 		}
 
 		/// <summary>The action context of the running action; null when none runs.</summary>
 		internal ActionContext cae()
 		{
-			throw new NotImplementedException();
+			return GetActionContext();
 		}
 
 		/// <summary>Registers a new action context (see cad).</summary>
 		internal void cac(ActionContext context)
 		{
-			throw new NotImplementedException();
+			lock (_contexts)
+			{
+				_contexts[Thread.CurrentThread] = context;
+			}
 		}
 
 		/// <summary>Removes an action context when its top-level run ends.</summary>
 		internal void cad(ActionContext context)
 		{
-			throw new NotImplementedException();
+			lock (_contexts)
+			{
+				if (_contexts[context.OwnerThread] == context)
+				{
+					_contexts.Remove(context.OwnerThread);
+				}
+			}
 		}
 
 		/// <summary>When set, field sets collected by a finished run go to cai.</summary>
 		internal bool dmf
 		{
-			get { throw new NotImplementedException(); }
+			get { return _changeInProgress; }
 		}
 
 		internal void cai(RowFieldSetCollection fieldSets)
 		{
-			throw new NotImplementedException();
+			if (_pendingFieldSets == null)
+			{
+				_pendingFieldSets = new RowFieldSetCollection();
+			}
+			_pendingFieldSets.AddAll(fieldSets);
 		}
 
+		/// <summary>Sets how actions started by a running action are queued: Immediate runs them nested, Deferred after the running one.</summary>
 		internal void PushExecutionMode(EditMode mode)
 		{
-			throw new NotImplementedException();
+			_executionModes.Push(mode);
+			ApplyExecutionMode();
 		}
 
 		internal void PopExecutionMode()
 		{
-			throw new NotImplementedException();
+			_executionModes.Pop();
+			ApplyExecutionMode();
 		}
 
 		internal EditMode CurrentExecutionMode
 		{
-			get { throw new NotImplementedException(); }
+			get { return _executionModes.Count == 0 ? EditMode.Immediate : (EditMode)_executionModes.Peek(); }
+		}
+
+		private void ApplyExecutionMode()
+		{
+			ActionContext context = GetActionContext();
+			if (context != null)
+			{
+				context.ExecutionMode = CurrentExecutionMode == EditMode.Deferred ? EditMode.Append : EditMode.Nested;
+			}
 		}
 
 		#endregion
@@ -237,24 +382,48 @@ namespace C1.Data.Internal
 		/// <summary>While set, no list change is raised.</summary>
 		internal bool dmg
 		{
-			get { throw new NotImplementedException(); }
+			get { return _suppressNotifications || _preventDepth > 0 || _WriteToNotification; }
 		}
 
+		/// <summary>Stops list change notifications; clearing it resets the bound lists.</summary>
 		internal bool SuppressNotifications
 		{
-			get { throw new NotImplementedException(); }
-			set { throw new NotImplementedException(); }
+			get { return _suppressNotifications; }
+			set
+			{
+				bool wasSuppressed = _suppressNotifications;
+				_suppressNotifications = value;
+				if (wasSuppressed && !value)
+				{
+					OnDataSetChanged();
+				}
+			}
 		}
 
+		/// <summary>Defers the row updates (AfterChanges) of finished actions; clearing it runs them.</summary>
 		internal bool ChangeInProgress
 		{
-			get { throw new NotImplementedException(); }
-			set { throw new NotImplementedException(); }
+			get { return _changeInProgress; }
+			set
+			{
+				_changeInProgress = value;
+				if (!value && _pendingFieldSets != null)
+				{
+					RowFieldSetCollection fieldSets = _pendingFieldSets;
+					_pendingFieldSets = null;
+					new RowUpdateBatch(this, fieldSets, ActionPhase.Default).Execute();
+				}
+			}
 		}
 
+		/// <summary>Ends a write of rows by code (see RowsetFiller): the rowsets are reset and the bound lists told.</summary>
 		internal void ClearNotificationObjects()
 		{
-			throw new NotImplementedException();
+			foreach (BaseRowset rowset in _rowsets)
+			{
+				rowset.ResetRows();
+			}
+			OnDataSetChanged();
 		}
 
 		#endregion

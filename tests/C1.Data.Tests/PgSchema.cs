@@ -1,0 +1,153 @@
+using System;
+using App.Data;
+using C1.Data.SchemaObjects;
+using Npgsql;
+
+namespace C1.Data.Tests
+{
+	/// <summary>The test PostgreSQL database (settings C1TEST_PG_*) and a schema over its tables built in code.</summary>
+	internal static class PgSchema
+	{
+		internal static string ConnectionString
+		{
+			get
+			{
+				return string.Format("Host={0};Port={1};Database={2};Username={3};Password={4}",
+					Setting("C1TEST_PG_HOST", "127.0.0.1"), Setting("C1TEST_PG_PORT", "5432"),
+					Setting("C1TEST_PG_DB", "c1test"), Setting("C1TEST_PG_USER", "c1test"), Setting("C1TEST_PG_PASSWORD", "c1test"));
+			}
+		}
+
+		private static string Setting(string name, string fallback)
+		{
+			string value = Environment.GetEnvironmentVariable(name);
+			return string.IsNullOrEmpty(value) ? fallback : value;
+		}
+
+		internal static void Exec(string sql)
+		{
+			using (NpgsqlConnection connection = new NpgsqlConnection(ConnectionString))
+			{
+				connection.Open();
+				using (NpgsqlCommand command = new NpgsqlCommand(sql, connection))
+					command.ExecuteNonQuery();
+			}
+		}
+
+		/// <summary>Customers (3 rows) and their orders (2, 1, 0) in tables named with the given prefix.</summary>
+		internal static void CreateTables(string prefix)
+		{
+			Exec("DROP TABLE IF EXISTS " + prefix + "_ord; DROP TABLE IF EXISTS " + prefix + "_cust;" +
+				"CREATE TABLE " + prefix + "_cust (id int PRIMARY KEY, name varchar(40));" +
+				"CREATE TABLE " + prefix + "_ord (id int PRIMARY KEY, cust_id int, amount int);" +
+				"INSERT INTO " + prefix + "_cust VALUES (1, 'Ann'), (2, 'Bob'), (3, 'Cy');" +
+				"INSERT INTO " + prefix + "_ord VALUES (10, 1, 100), (11, 1, 110), (20, 2, 200);");
+		}
+
+		/// <summary>The connection a PostgreSQL user sets up for Npgsql.</summary>
+		internal static C1CustomConnection CreateConnection(Schema schema, string name)
+		{
+			C1CustomConnection connection = new C1CustomConnection(schema);
+			connection.Name = name;
+			connection.ConnectionString = ConnectionString;
+			CustomProviderInfo info = connection.CustomProviderInfo;
+			info.AssemblyName = "Npgsql";
+			info.ConnectionTypeName = "Npgsql.NpgsqlConnection";
+			info.CommandTypeName = "Npgsql.NpgsqlCommand";
+			info.ParameterTypeName = "Npgsql.NpgsqlParameter";
+			info.DataAdapterTypeName = "Npgsql.NpgsqlDataAdapter";
+			info.NativeTypeTypeName = "NpgsqlTypes.NpgsqlDbType";
+			info.ParameterNativeTypeProperty = "NpgsqlDbType";
+			info.SqlParameterNameFormat = "@{1}";
+			info.ParameterNameFormat = "{1}";
+			connection.SqlInfo.NameQuote = SqlQuoteEnum.DoubleQuote;
+			connection.SqlInfo.IdentityColumnLastValueSelect = "SELECT lastval()";
+			return connection;
+		}
+
+		internal static DbTable AddTable(Schema schema, Connection connection, string name, string dbName, params object[] fields)
+		{
+			DbTable table = new DbTable(schema);
+			table.Name = name;
+			table.Connection = connection;
+			table.DbTableName = dbName;
+			// fields: name, db column, type, ...; the first field is the primary key
+			for (int i = 0; i < fields.Length; i += 3)
+			{
+				DbTableField field = new DbTableField(table);
+				field.Name = (string)fields[i];
+				field.DbFieldName = (string)fields[i + 1];
+				field.Type = (Type)fields[i + 2];
+				field.PrimaryKey = i == 0;
+			}
+			return table;
+		}
+
+		internal static TableView AddView(Diagram diagram, Table table, string name)
+		{
+			TableView view = new TableView(diagram, table);
+			view.Name = name;
+			view.RetrieveFields();
+			return view;
+		}
+
+		/// <summary>
+		/// Schema with tables Customers and Orders (one-to-many on Id = CustId), and the data set
+		/// definition Sales: table views Customers and Orders joined by a view relation, and the
+		/// composite table view CustOrders (each order with its customer's name).
+		/// </summary>
+		internal static Schema Build(string prefix)
+		{
+			Schema schema = new Schema();
+			Connection connection = CreateConnection(schema, "pg");
+			DbTable customers = AddTable(schema, connection, "Customers", prefix + "_cust", "Id", "id", typeof(int), "Name", "name", typeof(string));
+			DbTable orders = AddTable(schema, connection, "Orders", prefix + "_ord", "Id", "id", typeof(int), "CustId", "cust_id", typeof(int), "Amount", "amount", typeof(int));
+			SimpleRelation relation = new SimpleRelation(customers, orders);
+			relation.Name = "CustomerOrders";
+			JoinCondition join = new JoinCondition(relation.Joins);
+			join.ParentField = customers.Fields["Id"];
+			join.ChildField = orders.Fields["CustId"];
+
+			CompositeTable composite = new CompositeTable(schema);
+			composite.Name = "CustOrders";
+			TableView inCustomers = AddView(composite.CompositeTableDef, customers, "C");
+			TableView inOrders = AddView(composite.CompositeTableDef, orders, "O");
+			ViewRelation inRelation = new ViewRelation(composite.CompositeTableDef, relation);
+			inRelation.Parent = inCustomers;
+			inRelation.Child = inOrders;
+			AddCompositeField(composite, inOrders, "Id");
+			AddCompositeField(composite, inCustomers, "Id");
+			AddCompositeField(composite, inCustomers, "Name");
+			AddCompositeField(composite, inOrders, "Amount");
+
+			DataSetDef sales = new DataSetDef(schema);
+			sales.Name = "Sales";
+			TableView customersView = AddView(sales, customers, "Customers");
+			TableView ordersView = AddView(sales, orders, "Orders");
+			ViewRelation viewRelation = new ViewRelation(sales, relation);
+			viewRelation.Name = "CustomerOrders";
+			viewRelation.Parent = customersView;
+			viewRelation.Child = ordersView;
+			AddView(sales, composite, "CustOrders");
+			return schema;
+		}
+
+		private static void AddCompositeField(CompositeTable composite, TableView view, string fieldName)
+		{
+			CompositeTableField field = new CompositeTableField(composite);
+			field.TableViewField = view.Fields[fieldName];
+			field.Name = view.Name + fieldName;
+			field.Type = view.Fields[fieldName].Type;
+		}
+
+		internal static C1DataSet NewDataSet(Schema schema)
+		{
+			C1SchemaDef schemaDef = new C1SchemaDef();
+			schemaDef.SetSchema(schema);
+			C1DataSet dataSet = new C1DataSet();
+			dataSet.SchemaDef = schemaDef;
+			dataSet.DataSetDef = "Sales";
+			return dataSet;
+		}
+	}
+}
