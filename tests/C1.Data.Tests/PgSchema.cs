@@ -47,9 +47,15 @@ namespace C1.Data.Tests
 		/// <summary>The connection a PostgreSQL user sets up for Npgsql.</summary>
 		internal static C1CustomConnection CreateConnection(Schema schema, string name)
 		{
-			C1CustomConnection connection = new C1CustomConnection(schema);
+			return CreateConnection(schema, name, ConnectionString);
+		}
+
+		internal static C1CustomConnection CreateConnection(Schema schema, string name, string connectionString)
+		{
+			// A connection without a schema is one that C1DataSet.DynamicConnections takes.
+			C1CustomConnection connection = schema == null ? new C1CustomConnection() : new C1CustomConnection(schema);
 			connection.Name = name;
-			connection.ConnectionString = ConnectionString;
+			connection.ConnectionString = connectionString;
 			CustomProviderInfo info = connection.CustomProviderInfo;
 			info.AssemblyName = "Npgsql";
 			info.ConnectionTypeName = "Npgsql.NpgsqlConnection";

@@ -322,8 +322,8 @@ namespace App.Data {
                     catch (Exception exFetch) {
                         // The fetch error is kept instead of thrown, so every connection gets
                         // closed first. If the fetch itself did not fail, the first close error is
-                        // reported instead.
-                        ex = exFetch;
+                        // reported instead. A provider error reaches the caller as DbAccessException.
+                        ex = exFetch is C1DataException ? exFetch : new DbAccessException(exFetch.Message, exFetch);
                     }
                 }
                 finally {
