@@ -87,6 +87,23 @@ namespace C1.Data.Tests
 		}
 
 		[Fact]
+		public void RefillReplacesRowsAndResetsBoundLists()
+		{
+			PgSchema.CreateTables("i5h");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i5h"));
+			dataSet.Fill();
+			System.ComponentModel.IBindingList list = (System.ComponentModel.IBindingList)dataSet.TableViews["CustOrders"].GetList();
+			List<System.ComponentModel.ListChangedType> changes = new List<System.ComponentModel.ListChangedType>();
+			list.ListChanged += (s, e) => changes.Add(e.ListChangedType);
+			PgSchema.Exec("UPDATE i5h_cust SET name = 'Anna' WHERE id = 1");
+			dataSet.Fill();
+
+			Assert.Equal(new[] { System.ComponentModel.ListChangedType.Reset }, changes.ToArray());
+			Assert.Equal(new[] { "10|Anna", "11|Anna", "20|Bob" }, Rows(dataSet.TableViews["CustOrders"], "OId", "CName"));
+			Assert.Equal(3, dataSet.TableViews["Customers"].Rows.Count);
+		}
+
+		[Fact]
 		public void FilterOnUnknownFieldIsRefused()
 		{
 			PgSchema.CreateTables("i5d");
