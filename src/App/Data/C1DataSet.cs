@@ -244,6 +244,8 @@ namespace App.Data
 
 		private void FinalizeDataSet()
 		{
+			// The session goes back to the schema's pool, where the next data set takes it.
+			DetachDiagramSession();
 		}
 
 		// Fill.

@@ -6,6 +6,7 @@ using App.Data;
 namespace C1.Data.Internal
 {
 	/// <summary>Data of a data set definition kept in a data cache, with its description.</summary>
+	[Serializable]
 	public class CachedDataSet
 	{
 		private SerializableDataSet _data;
@@ -29,6 +30,7 @@ namespace C1.Data.Internal
 	}
 
 	/// <summary>Describes the data of a <see cref="CachedDataSet"/>.</summary>
+	[Serializable]
 	public class CachedDataSetInfo
 	{
 		// Labels of the master relations whose rows were fetched with the data; null when none.
