@@ -102,5 +102,16 @@ namespace C1.Data.Tests
 			DbAccessException error = Assert.Throws<DbAccessException>(() => dataSet.Fill());
 			Assert.Contains("i10_absent_", error.Message);
 		}
+
+		[Fact]
+		public void ClientFillsWithServiceRegisteredAsWellKnownClientType()
+		{
+			PgSchema.CreateTables("i10r");
+			C1DataSet dataSet = NewClient();
+			// As a remoting configuration file does; the client then makes no local service instance.
+			RemotingConfiguration.RegisterWellKnownClientType(typeof(SalesService), dataSet.DataLibraryUrl);
+			dataSet.Fill();
+			Assert.Equal(3, dataSet.TableViews["Customers"].Rows.Count);
+		}
 	}
 }

@@ -1035,7 +1035,11 @@ namespace App.Data
 				sink["domain"] = m_credentials.Domain;
 			}
 
-			m_remoteDataService.ConfigureProxy(remoteDataService);
+			// Without a local instance (a registered well-known client type) there is none to call.
+			if (m_remoteDataService != null)
+			{
+				m_remoteDataService.ConfigureProxy(remoteDataService);
+			}
 
 			return remoteDataService;
 		}
