@@ -15,9 +15,15 @@ namespace App.Data
 		void BoundControlScrolled();
 	}
 
-	/// <summary>A data view that a bound control can refresh.</summary>
+	/// <summary>
+	/// A data view that a bound control can filter, sort and refresh: the filter and sort are
+	/// stored and take effect on the next Refresh.
+	/// </summary>
 	public interface IC1DataView
 	{
+		void SetRowFilter(string value);
+		void SetSort(string value);
+		void Refresh();
 	}
 
 	/// <summary>An object that hands out its shared data source and its data view.</summary>
