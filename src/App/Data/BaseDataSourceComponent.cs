@@ -159,8 +159,8 @@ namespace App.Data
             int oldRowNo = m_currentRowNo;
             if (m_currencyManager.Position != m_currentRowNo)
             {
-                // This sets m_currentRowNo to the new position, so the checks below look at the
-                // entered row, not oldRowNo.
+                // This sets m_currentRowNo to the new position; the checks below look at the
+                // row left, oldRowNo.
                 TriggerPositionChanged(oldRowNo, m_currencyManager, "");
 
                 if (UpdatingLeavingRow && oldRowNo >= 0)
@@ -168,12 +168,12 @@ namespace App.Data
                     bool isDeleted;
                     // A row index outside the table gives false here, which means the leaving row
                     // is still updated.
-                    isDeleted = (m_currentRowNo >= 0 && m_currentRowNo < table.Rows.Count);
+                    isDeleted = (oldRowNo < table.Rows.Count);
                     if (isDeleted)
                     {
-                        DataRowStateEnum state = table.Rows[m_currentRowNo].RowState;
-                        // An Unchanged or Detached entered row skips the update for the leaving
-                        // row; any other state schedules it.
+                        DataRowStateEnum state = table.Rows[oldRowNo].RowState;
+                        // An Unchanged or Detached leaving row skips the update; any other state
+                        // schedules it.
                         isDeleted = (state == DataRowStateEnum.Unchanged || state == DataRowStateEnum.Detached);
                     }
 
