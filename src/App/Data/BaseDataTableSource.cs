@@ -1452,8 +1452,8 @@ namespace App.Data
 		}
 
 		/// <summary>
-		/// Without a virtual source, first selects row 0 and otherwise the last row; an empty table
-		/// fails. With a virtual source the edge move is delegated.
+		/// Without a virtual source, first selects row 0 and otherwise the last row of the list the
+		/// controls see; an empty list fails. With a virtual source the edge move is delegated.
 		/// </summary>
 		private bool ChangePosition(bool first, bool last)
 		{
@@ -1461,10 +1461,10 @@ namespace App.Data
 			VirtualRowsetSource view = CurrentRowIndex;
 			if (view == null)
 			{
-				C1DataTable dt = DataTable;
-				if (dt.Rows.Count == 0)
+				ICollection rows = this;
+				if (rows.Count == 0)
 					return false;
-				position = first ? 0 : dt.Rows.Count - 1;
+				position = first ? 0 : rows.Count - 1;
 			}
 			else
 			{
@@ -1492,11 +1492,11 @@ namespace App.Data
 			VirtualRowsetSource view = CurrentRowIndex;
 			if (view == null)
 			{
-				C1DataTable dt = DataTable;
-				if (dt.Rows.Count == 0)
+				ICollection rows = this;
+				if (rows.Count == 0)
 					return false;
 				position += step;
-				if (position < 0 || position >= dt.Rows.Count)
+				if (position < 0 || position >= rows.Count)
 					return false;
 			}
 			else
@@ -1611,13 +1611,13 @@ namespace App.Data
 		public C1DataRow CurrentRow
 		{
 			// Returns null only when no table is available; otherwise the row at the stored row
-			// number is returned.
+			// number is returned, read from the sorted or filtered view when there is one.
 			get
 			{
 				C1DataTable dt = DataTable;
 				if (dt == null)
 					return null;
-				return dt.Rows[m_currentRowNo];
+				return m_currentView != null ? ((RowProxy)m_currentView[m_currentRowNo]).UserRow2 : dt.Rows[m_currentRowNo];
 			}
 		}
 
