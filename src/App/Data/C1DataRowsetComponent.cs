@@ -155,7 +155,15 @@ namespace App.Data
             // The result column is added last. Evaluate reads the last column, so no column may be
             // added after it.
             this.calculationTable.Columns.Add(ResultColumnName, this.ValueType);
-            this.calculationTable.Columns[this.calculationTable.Columns.Count - 1].Expression = this.expression;
+            // The DataTable parses the text; its parse error is reported as this library's own.
+            try
+            {
+                this.calculationTable.Columns[this.calculationTable.Columns.Count - 1].Expression = this.expression;
+            }
+            catch (System.Data.InvalidExpressionException ex)
+            {
+                throw new ExpressionException(ex.Message);
+            }
             this.calculationTable.Rows.Add(this.calculationTable.NewRow());
             // The check runs after the columns are added, so an empty expression still builds the
             // table before it throws and is never marked as created.
