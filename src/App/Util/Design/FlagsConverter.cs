@@ -7,7 +7,7 @@ namespace App.Util.Design
 
     internal class FlagsConverter : EnumConverter
     {
-        internal static Hashtable enumHash = new Hashtable();
+        internal static Hashtable enumHash = Hashtable.Synchronized(new Hashtable());
         private object[,] _valueInfo = null;
         private TypeConverter.StandardValuesCollection _standardValues = null;
 
@@ -42,9 +42,9 @@ namespace App.Util.Design
             {
                 FlagsPropertyHost enumCtrl = new FlagsPropertyHost(instance, pd);
 
-                // Hashtable.Add throws if the key already exists, so registering the same instance
-                // and property twice fails.
-                enumHash.Add(CalcHashKey(instance, pd), enumCtrl);
+                // A hash code can come back for a new instance once the old one is collected, so
+                // a later registration under the same key replaces the earlier one.
+                enumHash[CalcHashKey(instance, pd)] = enumCtrl;
 
                 return enumCtrl;
             }
