@@ -149,27 +149,17 @@ namespace App.Data
 		nodeConst
 	}
 
-	/// <summary>Stage of an action item in the action queue.</summary>
+	/// <summary>Stage of an action item in the action queue: a root item (Default and its other names) spawns Before, Execute and After.</summary>
 	internal enum ActionPhase
 	{
 		Default,
 		Before,
-		Perform,
-		After,
-		Complete,
-		All,
 		Execute,
-		Immediate,
-		Suggested,
-		DuringValidation,
-		VerifyingChanges,
-		DuringUpdate,
-		LeaveRow,
-		EndPositionChange,
-		WhereCurrent,
-		WhereOldchanged,
-		WhereNewchanged,
-		eCellvalue
+		After,
+		All = Default, Complete = Default, Immediate = Default, Suggested = Default, LeaveRow = Default, EndPositionChange = Default, eCellvalue = Default,
+		WhereCurrent = Before, DuringValidation = Before,
+		Perform = Execute, WhereOldchanged = Execute, VerifyingChanges = Execute,
+		WhereNewchanged = After, DuringUpdate = After
 	}
 
 	/// <summary>Where an action item is queued, or the execution mode of a context.</summary>
@@ -180,28 +170,23 @@ namespace App.Data
 		Append,
 		RootAfterCurrent,
 		RootAppend,
-		None,
-		Cascade,
-		PositionChange,
-		BatchUpdate,
-		AutoCommit,
-		Immediate,
-		Deferred
+		None = Nested, Cascade = Nested, Immediate = Nested, Deferred = Append,
+		AutoCommit = RootAppend, PositionChange = RootAppend, BatchUpdate = RootAppend
 	}
 
 	/// <summary>Which rows a row change affects.</summary>
 	internal enum DependencyState
 	{
 		None,
-		NoOp,
+		NoOp = None,
 		Pending,
 		Changed,
+		all = Changed,
 		ModificationCanceled,
 		LocalRow,
-		OnlyLocal,
+		OnlyLocal = LocalRow,
 		Dependent,
-		Administrative,
-		all
+		Administrative
 	}
 
 	/// <summary>State of a calculated value.</summary>
