@@ -99,6 +99,7 @@ namespace App.Data {
 											foreach (C1.Data.SchemaObjects.DbTable dbTable in Tables) {
 												foreach (TableWriterBase entityWriter in Writers) {
 													if (object.ReferenceEquals(entityWriter.Table, dbTable)) { 
+														localErrorMessage_cw = "";
 														beforeEachRow_return = entityWriter.FlushRows(ref localErrorMessage_cw, ref localException_exq, false);
 														if (!(localErrorMessage_cw != "")) { 
 															break;
@@ -127,6 +128,7 @@ namespace App.Data {
 												foreach (C1.Data.SchemaObjects.DbTable dbTable in ChildTables) {
 													foreach (TableWriterBase entityWriter in Writers) {
 														if (object.ReferenceEquals(entityWriter.Table, dbTable)) { 
+															localErrorMessage_cw = "";
 															beforeEachRow_return = entityWriter.FlushRows(ref localErrorMessage_cw, ref localException_exq, true);
 															if (!(localErrorMessage_cw != "")) { 
 																break;

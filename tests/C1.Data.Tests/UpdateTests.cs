@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using App.Data;
+using C1.Data.SchemaObjects;
+using Npgsql;
+using Xunit;
+
+namespace C1.Data.Tests
+{
+	public class UpdateTests
+	{
+		/// <summary>The tables of PgSchema.CreateTables with serial keys (next values 100 and 1000).</summary>
+		private static void CreateSerialTables(string prefix)
+		{
+			PgSchema.Exec("DROP TABLE IF EXISTS " + prefix + "_ord; DROP TABLE IF EXISTS " + prefix + "_cust;" +
+				"CREATE TABLE " + prefix + "_cust (id serial PRIMARY KEY, name varchar(40));" +
+				"CREATE TABLE " + prefix + "_ord (id serial PRIMARY KEY, cust_id int, amount int);" +
+				"INSERT INTO " + prefix + "_cust VALUES (1, 'Ann'), (2, 'Bob'), (3, 'Cy');" +
+				"INSERT INTO " + prefix + "_ord VALUES (10, 1, 100), (11, 1, 110), (20, 2, 200);" +
+				"SELECT setval('" + prefix + "_cust_id_seq', 99); SELECT setval('" + prefix + "_ord_id_seq', 999);");
+		}
+
+		private static List<string> Query(string sql)
+		{
+			List<string> rows = new List<string>();
+			using (NpgsqlConnection connection = new NpgsqlConnection(PgSchema.ConnectionString))
+			{
+				connection.Open();
+				using (NpgsqlCommand command = new NpgsqlCommand(sql, connection))
+				using (NpgsqlDataReader reader = command.ExecuteReader())
+					while (reader.Read())
+					{
+						string text = "";
+						for (int i = 0; i < reader.FieldCount; i++)
+							text += (i == 0 ? "" : "|") + reader[i];
+						rows.Add(text);
+					}
+			}
+			return rows;
+		}
+
+		private static Schema SerialSchema(string prefix)
+		{
+			Schema schema = PgSchema.Build(prefix);
+			foreach (string table in new[] { "Customers", "Orders" })
+			{
+				DbTableField id = (DbTableField)schema.Tables[table].Fields["Id"];
+				id.AutoIncrement = AutoIncrementEnum.ClientAndServer;
+				id.AutoIncrementSeed = -1;
+				id.AutoIncrementStep = -1;
+			}
+			return schema;
+		}
+
+		[Fact]
+		public void AddEditDeleteThenUpdateWritesTheDatabase()
+		{
+			CreateSerialTables("i6a");
+			C1DataSet dataSet = PgSchema.NewDataSet(SerialSchema("i6a"));
+			dataSet.Fill();
+			C1DataTable customers = dataSet.TableViews["Customers"];
+			C1DataTable orders = dataSet.TableViews["Orders"];
+
+			C1DataRow dee = customers.AddNew();
+			dee["Name"] = "Dee";
+			dee.EndEdit();
+			foreach (int amount in new[] { 300, 310 })
+			{
+				C1DataRow order = orders.AddNew();
+				order["CustId"] = dee["Id"];
+				order["Amount"] = amount;
+				order.EndEdit();
+			}
+			customers.Rows[1]["Name"] = "Bobby";
+			orders.Rows[2].Delete();
+			Assert.Equal(DataRowStateEnum.Added, dee.RowState);
+			dataSet.Update();
+
+			Assert.Equal(new[] { "1|Ann", "2|Bobby", "3|Cy", "100|Dee" }, Query("SELECT id, name FROM i6a_cust ORDER BY id"));
+			Assert.Equal(new[] { "10|1|100", "11|1|110", "1000|100|300", "1001|100|310" }, Query("SELECT id, cust_id, amount FROM i6a_ord ORDER BY id"));
+			Assert.Equal(100, dee["Id"]);
+			Assert.Equal(DataRowStateEnum.Unchanged, dee.RowState);
+			Assert.Equal(new[] { 1000, 1001 }, Array.ConvertAll(dee.GetChildRows("CustomerOrders"), r => (int)r["Id"]));
+			Assert.False(dataSet.HasChanges());
+		}
+
+		[Fact]
+		public void ConcurrencyConflictGoesToUpdateErrorWhoseChoiceIsFollowed()
+		{
+			CreateSerialTables("i6b");
+			C1DataSet dataSet = PgSchema.NewDataSet(SerialSchema("i6b"));
+			dataSet.Fill();
+			C1DataRow bob = dataSet.TableViews["Customers"].Rows[1];
+			PgSchema.Exec("UPDATE i6b_cust SET name = 'Robert' WHERE id = 2");
+			bob["Name"] = "Bobby";
+			List<string> seen = new List<string>();
+			DataSetEventStatusEnum choice = DataSetEventStatusEnum.Skip;
+			dataSet.UpdateError += (s, e) => { seen.Add(e.Status + " " + (e.Error == null) + " " + bob.RowError); e.Status = choice; };
+
+			dataSet.Update();
+			Assert.Equal(new[] { "ErrorsOccured True " + MessageStrings.RowNotFoundForUpdate }, seen);
+			Assert.Equal(DataRowStateEnum.Modified, bob.RowState);
+			Assert.True(dataSet.HasErrors);
+			C1DataRow[] errors = dataSet.Tables["Customers"].GetErrors();
+			Assert.Equal(new object[] { 2, MessageStrings.RowNotFoundForUpdate }, new[] { errors[0]["Id"], errors[0].RowError });
+
+			choice = DataSetEventStatusEnum.ErrorsOccured;
+			OperationFailureException error = Assert.Throws<OperationFailureException>(() => dataSet.Update());
+			Assert.Equal(MessageStrings.RowNotFoundForUpdate, error.Message);
+			Assert.Equal(new[] { "2|Robert" }, Query("SELECT id, name FROM i6b_cust WHERE id = 2"));
+		}
+
+		[Fact]
+		public void FailedStatementRollsBackAndRetryFollowsTheHandler()
+		{
+			CreateSerialTables("i6c");
+			PgSchema.Exec("ALTER TABLE i6c_ord ADD CHECK (amount >= 0)");
+			C1DataSet dataSet = PgSchema.NewDataSet(SerialSchema("i6c"));
+			dataSet.Fill();
+			dataSet.TableViews["Customers"].Rows[0]["Name"] = "Anna";
+			C1DataRow order = dataSet.TableViews["Orders"].AddNew();
+			order["CustId"] = 1;
+			order["Amount"] = -5;
+			order.EndEdit();
+			List<string> seen = new List<string>();
+			dataSet.UpdateError += (s, e) =>
+			{
+				seen.Add(e.Error.GetType().Name + " " + string.Join(",", Query("SELECT name FROM i6c_cust WHERE id = 1")));
+				order["Amount"] = 5;
+				e.Status = DataSetEventStatusEnum.Continue;
+			};
+			dataSet.Update();
+
+			Assert.Equal(new[] { "DbAccessException Ann" }, seen);
+			Assert.Equal(new[] { "Anna" }, Query("SELECT name FROM i6c_cust WHERE id = 1"));
+			Assert.Equal(new[] { "1|5" }, Query("SELECT cust_id, amount FROM i6c_ord WHERE id > 100"));
+			Assert.False(dataSet.HasChanges());
+		}
+	}
+}
