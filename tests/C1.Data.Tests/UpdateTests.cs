@@ -136,5 +136,66 @@ namespace C1.Data.Tests
 			Assert.Equal(new[] { "1|5" }, Query("SELECT cust_id, amount FROM i6c_ord WHERE id > 100"));
 			Assert.False(dataSet.HasChanges());
 		}
+
+		[Fact]
+		public void RejectChangesErrorsAndCancelEdit()
+		{
+			CreateSerialTables("i6d");
+			C1DataSet dataSet = PgSchema.NewDataSet(SerialSchema("i6d"));
+			dataSet.Fill();
+			C1DataTable customers = dataSet.Tables["Customers"];
+			C1DataRow ann = customers.Rows[0];
+			ann["Name"] = "Anne";
+			customers.AddNew()["Name"] = "Dee";
+			customers.Rows[2].Delete();
+			Assert.True(dataSet.HasChanges(DataRowStateEnum.Modified));
+			Assert.True(dataSet.HasChanges(DataRowStateEnum.Deleted));
+			Assert.Equal("Ann", ann["Name", DataRowVersionEnum.Original]);
+			dataSet.RejectChanges();
+			Assert.False(dataSet.HasChanges());
+			Assert.Equal(new[] { "1|Ann", "2|Bob", "3|Cy" }, Rows(customers));
+
+			C1DataRow bob = customers.Rows[1];
+			bob.SetFieldError("Name", "too short");
+			bob.RowError = "check";
+			Assert.Equal("too short", bob.GetFieldError("Name"));
+			Assert.Equal(new[] { "Name" }, Array.ConvertAll(bob.GetFieldsInError(), f => f.Name));
+			Assert.Equal(new[] { bob }, customers.GetErrors());
+			bob.ClearErrors();
+			Assert.Empty(customers.GetErrors());
+			Assert.False(dataSet.HasErrors);
+
+			bob.BeginEdit();
+			bob["Name"] = "Bobby";
+			Assert.Equal("Bobby", bob["Name"]);
+			bob.CancelEdit();
+			Assert.Equal("Bob", bob["Name"]);
+			Assert.False(dataSet.HasChanges());
+		}
+
+		[Fact]
+		public void BeforeFieldChangeSetsTheValueThatAfterFieldChangeSees()
+		{
+			CreateSerialTables("i6e");
+			C1DataSet dataSet = PgSchema.NewDataSet(SerialSchema("i6e"));
+			dataSet.Fill();
+			C1DataTableSource source = new C1DataTableSource();
+			source.DataSet = dataSet;
+			source.TableView = "Customers";
+			List<string> seen = new List<string>();
+			source.BeforeFieldChange += (s, e) => e.NewValue = e.NewValue + "!";
+			source.AfterFieldChange += (s, e) => seen.Add(e.OldValue + ">" + e.NewValue + " " + e.Row["Name"]);
+			dataSet.TableViews["Customers"].Rows[0]["Name"] = "Anna";
+			Assert.Equal(new[] { "Ann>Anna! Anna!" }, seen);
+			Assert.Equal("Anna!", dataSet.Tables["Customers"].Rows[0]["Name"]);
+		}
+
+		private static string[] Rows(C1DataTable table)
+		{
+			List<string> rows = new List<string>();
+			foreach (C1DataRow row in table.Rows)
+				rows.Add(row["Id"] + "|" + row["Name"]);
+			return rows.ToArray();
+		}
 	}
 }

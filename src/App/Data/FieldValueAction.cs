@@ -78,7 +78,7 @@ namespace App.Data {
 				case ActionPhase.After:
 					// the post-execution event
 					BaseField columnToNotify = FieldSpec;
-					columnToNotify.Set(Row.RowIndex2, val, Row.Rowset2, Row, columnToNotify, true);
+					Row.WriteFieldValues(FieldNo, val, rootAction.Original);
 					
 					// The changed field is queued so a row update follows it.
 					Context.AddFieldSet(this, Row, columnToNotify);
@@ -88,7 +88,7 @@ namespace App.Data {
 					
 					Row.TrackChangedIndex(FieldNo); // make sure the initial value is in storage before we apply the change
 				
-					Row.WriteFieldValues(FieldNo, val, rootAction.Original);
+					FieldSpec.Set(Row.RowIndex2, val, Row.Rowset2, Row, FieldSpec, true);
 					break;
 			}
 		}
