@@ -154,6 +154,11 @@ namespace C1.Data.Tests
 			dataSet.RejectChanges();
 			Assert.False(dataSet.HasChanges());
 			Assert.Equal(new[] { "1|Ann", "2|Bob", "3|Cy" }, Rows(customers));
+			ann = customers.Rows[0];
+			ann["Name"] = "Anne";
+			dataSet.AcceptChanges();
+			Assert.False(dataSet.HasChanges());
+			Assert.Equal("Anne", ann["Name", DataRowVersionEnum.Original]);
 
 			C1DataRow bob = customers.Rows[1];
 			bob.SetFieldError("Name", "too short");
@@ -188,6 +193,48 @@ namespace C1.Data.Tests
 			dataSet.TableViews["Customers"].Rows[0]["Name"] = "Anna";
 			Assert.Equal(new[] { "Ann>Anna! Anna!" }, seen);
 			Assert.Equal("Anna!", dataSet.Tables["Customers"].Rows[0]["Name"]);
+		}
+
+		[Fact]
+		public void UpdateOfNamedTableWritesOnlyThatTable()
+		{
+			CreateSerialTables("i6f");
+			PgSchema.Exec("DROP TABLE IF EXISTS i6f_note; CREATE TABLE i6f_note (id int PRIMARY KEY, note varchar(40)); INSERT INTO i6f_note VALUES (1, 'one')");
+			Schema schema = SerialSchema("i6f");
+			DbTable notes = PgSchema.AddTable(schema, schema.Connections["pg"], "Notes", "i6f_note", "Id", "id", typeof(int), "Note", "note", typeof(string));
+			PgSchema.AddView((DataSetDef)schema.DataSetDefs["Sales"], notes, "Notes");
+			C1DataSet dataSet = PgSchema.NewDataSet(schema);
+			dataSet.Fill();
+			dataSet.TableViews["Notes"].Rows[0]["Note"] = "first";
+			dataSet.TableViews["Customers"].Rows[2]["Name"] = "Cyd";
+			dataSet.Update(new[] { "Notes" });
+
+			Assert.Equal(new[] { "first" }, Query("SELECT note FROM i6f_note"));
+			Assert.Equal(new[] { "Cy" }, Query("SELECT name FROM i6f_cust WHERE id = 3"));
+			Assert.Equal(DataRowStateEnum.Unchanged, dataSet.Tables["Notes"].Rows[0].RowState);
+			Assert.Equal(DataRowStateEnum.Modified, dataSet.Tables["Customers"].Rows[2].RowState);
+			// Customers is joined one-to-many in the composite table CustOrders.
+			OperationFailureException error = Assert.Throws<OperationFailureException>(() => dataSet.Update(new[] { "Customers" }));
+			Assert.IsType<InvalidDataOperationException>(error.InnerException);
+		}
+
+		[Fact]
+		public void DataSetLogicSeesTheUpdate()
+		{
+			CreateSerialTables("i6g");
+			C1DataSet dataSet = PgSchema.NewDataSet(SerialSchema("i6g"));
+			C1DataSetLogic logic = new C1DataSetLogic();
+			logic.DataSetDef = "Sales";
+			C1.Data.Design.DesignTimeHelper.SetSchema(logic, dataSet.SchemaDef);
+			List<string> seen = new List<string>();
+			logic.BeforeUpdate += (s, e) => seen.Add("before " + string.Join(",", Query("SELECT amount FROM i6g_ord WHERE id = 20")));
+			logic.AfterUpdate += (s, e) => seen.Add("after " + e.Status + " " + (e.Error == null) + " " + string.Join(",", Query("SELECT amount FROM i6g_ord WHERE id = 20")));
+			dataSet.Fill();
+			dataSet.TableViews["Orders"].Rows[2]["Amount"] = 250;
+			dataSet.Update();
+
+			Assert.Equal(new[] { "before 200", "after Continue True 250" }, seen);
+			Assert.Equal(new[] { "250" }, Query("SELECT amount FROM i6g_ord WHERE id = 20"));
 		}
 
 		private static string[] Rows(C1DataTable table)

@@ -51,82 +51,66 @@ namespace App.Data
 
 		internal virtual void OnBeforeFieldChange(C1DataRow row, int index, ref object val)
 		{
-			throw new NotImplementedException();
 		}
 
 		internal virtual void OnAfterFieldChange(C1DataRow row, int index, object val, object rawValue)
 		{
-			throw new NotImplementedException();
 		}
 
 		internal virtual void OnAfterChanges(C1DataRow row)
 		{
-			throw new NotImplementedException();
 		}
 
 		internal virtual void OnBeforeBeginEdit(C1DataRow row)
 		{
-			throw new NotImplementedException();
 		}
 
 		internal virtual void OnAfterBeginEdit(C1DataRow row)
 		{
-			throw new NotImplementedException();
 		}
 
 		internal virtual void OnBeforeEndEdit(C1DataRow row, bool needViewOrEdited)
 		{
-			throw new NotImplementedException();
 		}
 
 		internal virtual void OnAfterEndEdit(C1DataRow row, bool yesnoValue)
 		{
-			throw new NotImplementedException();
 		}
 
 		internal virtual void OnBeforeCancelEdit(C1DataRow row)
 		{
-			throw new NotImplementedException();
 		}
 
 		internal virtual void OnAfterCancelEdit(C1DataRow row)
 		{
-			throw new NotImplementedException();
 		}
 
 		internal virtual void OnBeforeEndAddNew(C1DataRow row)
 		{
-			throw new NotImplementedException();
 		}
 
 		internal virtual void OnAfterEndAddNew(C1DataRow row)
 		{
-			throw new NotImplementedException();
 		}
 
 		internal virtual void OnBeforeFirstChange(C1DataRow row)
 		{
-			throw new NotImplementedException();
 		}
 
 		internal virtual void OnAfterFirstChange(C1DataRow row)
 		{
-			throw new NotImplementedException();
 		}
 
 		internal virtual void OnAfterAddNewRow(C1DataRow row, C1DataRow parentRow)
 		{
-			throw new NotImplementedException();
 		}
 
 		internal virtual void OnBeforeDelete(C1DataRow row)
 		{
-			throw new NotImplementedException();
 		}
 
 		internal virtual void OnAfterDelete(C1DataRow row, object[] values)
 		{
-			throw new NotImplementedException();
 		}
 
 		#endregion
@@ -141,14 +125,14 @@ namespace App.Data
 		internal virtual RowEventStatusEnum OnBeforeUpdateRow(DiagramSession diagramSession, C1DataRow row,
 			ref object insertCommand, ref object deleteCommand, ref object updateCommand, ref object selectCommand)
 		{
-			throw new NotImplementedException();
+			return RowEventStatusEnum.Continue;
 		}
 
 		internal virtual RowEventStatusEnum OnAfterUpdateRow(DiagramSession diagramSession, C1DataRow row,
 			RowEventStatusEnum status, ref Exception errors, ref SqlResultStatusEnum sqlStatus,
 			object insertCommand, object deleteCommand, object updateCommand, object selectCommand)
 		{
-			throw new NotImplementedException();
+			return status;
 		}
 
 		internal virtual void OnDataTableAttached(DiagramSession diagramSession, C1DataTable table)
@@ -163,12 +147,10 @@ namespace App.Data
 
 		internal virtual void OnTableChangesAccepted(DiagramSession diagramSession, C1DataTable table)
 		{
-			throw new NotImplementedException();
 		}
 
 		internal virtual void OnTableChangesRejected(DiagramSession diagramSession, C1DataTable table)
 		{
-			throw new NotImplementedException();
 		}
 
 		#endregion
