@@ -42,9 +42,9 @@ namespace App.Util.Design
             {
                 FlagsPropertyHost enumCtrl = new FlagsPropertyHost(instance, pd);
 
-                // Hashtable.Add throws if the key already exists, so registering the same instance
-                // and property twice fails.
-                enumHash.Add(CalcHashKey(instance, pd), enumCtrl);
+                // A key already there belongs to a dead instance that had the same hash code (its
+                // host was never reset), so the new host replaces it.
+                enumHash[CalcHashKey(instance, pd)] = enumCtrl;
 
                 return enumCtrl;
             }
