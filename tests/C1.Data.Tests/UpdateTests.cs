@@ -88,7 +88,8 @@ namespace C1.Data.Tests
 		public void ConcurrencyConflictGoesToUpdateErrorWhoseChoiceIsFollowed()
 		{
 			CreateSerialTables("i6b");
-			C1DataSet dataSet = PgSchema.NewDataSet(SerialSchema("i6b"));
+			Schema schema = SerialSchema("i6b");
+			C1DataSet dataSet = PgSchema.NewDataSet(schema);
 			dataSet.Fill();
 			C1DataRow bob = dataSet.TableViews["Customers"].Rows[1];
 			PgSchema.Exec("UPDATE i6b_cust SET name = 'Robert' WHERE id = 2");
@@ -108,6 +109,11 @@ namespace C1.Data.Tests
 			OperationFailureException error = Assert.Throws<OperationFailureException>(() => dataSet.Update());
 			Assert.Equal(MessageStrings.RowNotFoundForUpdate, error.Message);
 			Assert.Equal(new[] { "2|Robert" }, Query("SELECT id, name FROM i6b_cust WHERE id = 2"));
+
+			// Located by its key only, the row is found and overwritten.
+			((DbTable)schema.Tables["Customers"]).UpdateLocateMode = TableUpdateLocateModeEnum.PrimaryKey;
+			dataSet.Update();
+			Assert.Equal(new[] { "2|Bobby" }, Query("SELECT id, name FROM i6b_cust WHERE id = 2"));
 		}
 
 		[Fact]
@@ -235,6 +241,34 @@ namespace C1.Data.Tests
 
 			Assert.Equal(new[] { "before 200", "after Continue True 250" }, seen);
 			Assert.Equal(new[] { "250" }, Query("SELECT amount FROM i6g_ord WHERE id = 20"));
+		}
+
+		[Fact]
+		public void DeferredModeRunsWhatAHandlerDoesAfterTheRunningAction()
+		{
+			PgSchema.CreateTables("i6h");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i6h"));
+			dataSet.Fill();
+			C1DataTableSource source = new C1DataTableSource();
+			source.DataSet = dataSet;
+			source.TableView = "Orders";
+			List<string> seen = new List<string>();
+			source.AfterFieldChange += (s, e) =>
+			{
+				if (e.Field.Name == "Amount")
+				{
+					e.Row["CustId"] = 3;
+					seen.Add(dataSet.ExecutionMode + " " + e.Row["CustId"]);
+				}
+			};
+			C1DataTable orders = dataSet.TableViews["Orders"];
+			orders.Rows[0]["Amount"] = 1;
+			dataSet.PushExecutionMode(ExecutionModeEnum.Deferred);
+			orders.Rows[2]["Amount"] = 2;
+			dataSet.PopExecutionMode();
+
+			Assert.Equal(new[] { "Immediate 3", "Deferred 2" }, seen);
+			Assert.Equal(3, orders.Rows[2]["CustId"]);
 		}
 
 		private static string[] Rows(C1DataTable table)

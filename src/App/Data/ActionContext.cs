@@ -31,6 +31,7 @@ namespace App.Data {
 			session = actionItem.ActiveSession;
 			session.cac(this);
 			baseQueue = new ActionQueue(this, null, null);
+			baseQueue.QueuePhase = session.CurrentExecutionMode;
 			baseQueue.Enqueue(actionItem);
 			baseQueue.Current = actionItem;
 			ownerThread = System.Threading.Thread.CurrentThread;
