@@ -222,6 +222,15 @@ namespace C1.Data.Tests
 			// Customers is joined one-to-many in the composite table CustOrders.
 			OperationFailureException error = Assert.Throws<OperationFailureException>(() => dataSet.Update(new[] { "Customers" }));
 			Assert.IsType<InvalidDataOperationException>(error.InnerException);
+
+			C1DataTable notesTable = dataSet.Tables["Notes"];
+			notesTable.Rows[0]["Note"] = "uno";
+			notesTable.RejectChanges();
+			Assert.Equal("first", notesTable.Rows[0]["Note"]);
+			notesTable.Rows[0]["Note"] = "uno";
+			notesTable.AcceptChanges();
+			Assert.Equal(DataRowStateEnum.Unchanged, notesTable.Rows[0].RowState);
+			Assert.Throws<InvalidDataOperationException>(() => dataSet.Tables["Customers"].AcceptChanges());
 		}
 
 		[Fact]
