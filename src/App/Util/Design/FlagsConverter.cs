@@ -42,8 +42,8 @@ namespace App.Util.Design
             {
                 FlagsPropertyHost enumCtrl = new FlagsPropertyHost(instance, pd);
 
-                // A hash code can come back for a new instance once the old one is collected, so
-                // a later registration under the same key replaces the earlier one.
+                // A key already there belongs to a dead instance that had the same hash code (its
+                // host was never reset), so the new host replaces it.
                 enumHash[CalcHashKey(instance, pd)] = enumCtrl;
 
                 return enumCtrl;
