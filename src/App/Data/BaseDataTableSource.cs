@@ -751,8 +751,17 @@ namespace App.Data
 			if (m_startPosition == -1)
 				return true;
 
-			sw.Rows.FireListChanged(DependencyState.None,
-				ListChangedType.Reset, -1);
+			// The currency manager may report its old position on the reset; that is not a move.
+			m_internalChange++;
+			try
+			{
+				sw.Rows.FireListChanged(DependencyState.None,
+					ListChangedType.Reset, -1);
+			}
+			finally
+			{
+				m_internalChange--;
+			}
 
 			if (m_startPosition < 0)
 				return true;
@@ -788,7 +797,7 @@ namespace App.Data
 			m_internalChange++;
 			try
 			{
-				m_currencyManager.Position = m_startPosition;
+				Position = m_startPosition;
 			}
 			finally
 			{

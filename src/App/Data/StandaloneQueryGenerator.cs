@@ -391,9 +391,9 @@ namespace App.Data
                         //--- last condition
                         isDescending = fi.Descending;
                         bool includeB = true;
-                        // When fetching forward with the full key, the bookmark row has already
-                        // been read, so the comparison is strict. In every other case the bookmark
-                        // row is included.
+                        // When fetching forward with the full key, the bookmark row itself is
+                        // read (>= or <=), so the part after the bookmark starts at it. In every
+                        // other case the comparison is strict.
                         if (this.FetchLimit > 0)
                         {
                             // forward
@@ -494,9 +494,10 @@ namespace App.Data
 
             foreach (FilterCondition filterItem in this.TableFilters)
             {
-                // Only non-custom filters of this table view that have text are translated.
-                // Resolved is marked even when the filter turns out to be unusable.
-                if (filterItem.IsCustom || filterItem.TableView != this.RowsetReader.TableView || filterItem.ConditionText.Length == 0) continue;
+                // Only non-custom filters of this table view are translated; one without text
+                // (only a fill sort) is bound and adds nothing to WHERE. Resolved is marked even
+                // when the filter turns out to be unusable.
+                if (filterItem.IsCustom || filterItem.TableView != this.RowsetReader.TableView) continue;
                 filterItem.isResolved = true;
                 //--- check filter usage validity
                 bool isInFilter = true;

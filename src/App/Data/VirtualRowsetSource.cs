@@ -844,7 +844,17 @@ namespace App.Data
 				LazyConsolidate();
 			if(!m_consolidatedMode)
 			{
-				m_dataSet.Rows.FireListChanged(DependencyState.None, ListChangedType.Reset, -1);
+				// A bound currency manager may report its old position on the reset; the guard
+				// keeps MoveToRow from taking that for a move within the new segment.
+				m_inUpdateTableViewState++;
+				try
+				{
+					m_dataSet.Rows.FireListChanged(DependencyState.None, ListChangedType.Reset, -1);
+				}
+				finally
+				{
+					m_inUpdateTableViewState--;
+				}
 				if(m_boundControl != null)
 				{
 					int visibleRowCount = m_boundControl.GetVisibleRowCount();

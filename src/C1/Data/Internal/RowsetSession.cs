@@ -108,7 +108,10 @@ namespace C1.Data.Internal
 			_internalDataSet.EnforceConstraints = enforceConstraints && _enforceConstraints;
 		}
 
-		/// <summary>Points every rowset at the tables of the same names in the new data sets.</summary>
+		/// <summary>
+		/// Points every rowset at the tables of the same names in the new data sets and builds its
+		/// row objects again from their rows.
+		/// </summary>
 		internal void MovingDataInDataSets(DataSet exposedDataSet, DataSet internalDataSet)
 		{
 			foreach (BaseRowset rowset in _rowsets)
@@ -125,6 +128,7 @@ namespace C1.Data.Internal
 			}
 			_exposedDataSet = exposedDataSet;
 			_internalDataSet = internalDataSet;
+			RestoreObjectsFromStorage(false);
 		}
 
 		/// <summary>Drops the rows of every rowset and releases the data sets; the session is not used after this.</summary>
