@@ -7,7 +7,7 @@ namespace App.Util.Design
 
     internal class FlagsConverter : EnumConverter
     {
-        internal static Hashtable enumHash = new Hashtable();
+        internal static Hashtable enumHash = Hashtable.Synchronized(new Hashtable());
         private object[,] _valueInfo = null;
         private TypeConverter.StandardValuesCollection _standardValues = null;
 
@@ -42,9 +42,9 @@ namespace App.Util.Design
             {
                 FlagsPropertyHost enumCtrl = new FlagsPropertyHost(instance, pd);
 
-                // Hashtable.Add throws if the key already exists, so registering the same instance
-                // and property twice fails.
-                enumHash.Add(CalcHashKey(instance, pd), enumCtrl);
+                // A key already there belongs to a dead instance that had the same hash code (its
+                // host was never reset), so the new host replaces it.
+                enumHash[CalcHashKey(instance, pd)] = enumCtrl;
 
                 return enumCtrl;
             }
