@@ -79,19 +79,25 @@ namespace C1.Data.Tests
 			Assert.Equal(3, dataSet.TableViews["Customers"].Rows.Count);
 			Assert.Equal("Bob", dataSet.TableViews["CustOrders"].Rows[2]["CName"]);
 
-			dataSet.TableViews["Customers"].Rows[1]["Name"] = "Bobby";
+			C1DataTable customers = dataSet.TableViews["Customers"];
+			customers.Rows[1]["Name"] = "Bobby";
+			C1DataRow dee = customers.AddNew();
+			dee["Id"] = 4;
+			dee["Name"] = "Dee";
+			dee.EndEdit();
+			dataSet.TableViews["Orders"].Rows[0].Delete();
 			dataSet.Update();
 			using (NpgsqlConnection connection = new NpgsqlConnection(PgSchema.ConnectionString))
 			{
 				connection.Open();
-				Assert.Equal("Bobby", new NpgsqlCommand("SELECT name FROM i10r_cust WHERE id = 2", connection).ExecuteScalar());
+				Assert.Equal("Ann Bobby Cy Dee 2", new NpgsqlCommand("SELECT string_agg(name, ' ' ORDER BY id) || ' ' || (SELECT count(*) FROM i10r_ord) FROM i10r_cust", connection).ExecuteScalar());
 			}
 			Assert.False(dataSet.HasChanges());
 
 			// The filter travels to the server, whose pooled session fetches again.
 			dataSet.Fill(new FilterCondition(dataSet, "Orders", "[Amount] > 150"), false);
 			Assert.Single(dataSet.TableViews["Orders"].Rows);
-			Assert.Equal("Bobby", dataSet.TableViews["CustOrders"].Rows[2]["CName"]);
+			Assert.Equal("Bobby", dataSet.TableViews["CustOrders"].Rows[1]["CName"]);
 		}
 
 		[Fact]
