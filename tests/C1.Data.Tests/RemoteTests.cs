@@ -101,6 +101,20 @@ namespace C1.Data.Tests
 		}
 
 		[Fact]
+		public void ServerUpdateConflictComesBackToClientRow()
+		{
+			PgSchema.CreateTables("i10r");
+			C1DataSet dataSet = NewClient();
+			dataSet.Fill();
+			PgSchema.Exec("UPDATE i10r_cust SET name = 'Robert' WHERE id = 2");
+			C1DataRow bob = dataSet.TableViews["Customers"].Rows[1];
+			bob["Name"] = "Bobby";
+			OperationFailureException error = Assert.Throws<OperationFailureException>(() => dataSet.Update());
+			Assert.Equal(error.Message, bob.RowError);
+			Assert.Equal(DataRowStateEnum.Modified, bob.RowState);
+		}
+
+		[Fact]
 		public void ClientDynamicConnectionReplacesServerConnection()
 		{
 			C1DataSet dataSet = NewClient();
