@@ -68,7 +68,9 @@ namespace C1.Util.Xml.Serialization
 			if (new UTF8Encoding(false).GetString(data, 0, length).Trim().Trim('\uFEFF').Length == 0)
 				return null;
 
+			// Whitespace is kept, so a value made only of spaces or line breaks reads back as written.
 			XmlDocument doc = new XmlDocument();
+			doc.PreserveWhitespace = true;
 			doc.Load(new MemoryStream(data, 0, length));
 			object o = CreateInstance(type);
 			ReadObject(doc.DocumentElement, o);
