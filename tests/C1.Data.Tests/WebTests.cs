@@ -16,6 +16,7 @@ using Xunit;
 
 namespace C1.Data.Tests
 {
+	[Collection("Application domains")]
 	public class WebTests
 	{
 		/// <summary>The page's resources: the schema the designer stored there as XML.</summary>
@@ -88,6 +89,9 @@ namespace C1.Data.Tests
 		/// <summary>A web application under Mono's System.Web: web.config maps sales.aspx to SalesPage, bin holds the tests' assemblies.</summary>
 		private static WebHost s_host;
 
+		[System.Runtime.InteropServices.DllImport("libc")]
+		private static extern int symlink(string target, string path);
+
 		private static string Get()
 		{
 			if (s_host == null)
@@ -96,7 +100,7 @@ namespace C1.Data.Tests
 				Directory.CreateDirectory(root);
 				File.WriteAllText(Path.Combine(root, "web.config"), "<configuration><system.web><httpHandlers><add verb=\"*\" path=\"sales.aspx\" type=\""
 					+ typeof(SalesPage).AssemblyQualifiedName + "\"/></httpHandlers></system.web></configuration>");
-				System.Diagnostics.Process.Start("ln", "-s " + AppDomain.CurrentDomain.BaseDirectory + " " + Path.Combine(root, "bin")).WaitForExit();
+				symlink(AppDomain.CurrentDomain.BaseDirectory, Path.Combine(root, "bin"));
 				s_host = (WebHost)ApplicationHost.CreateApplicationHost(typeof(WebHost), "/", root);
 			}
 			return s_host.Get("sales.aspx");
