@@ -1,0 +1,202 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using App.Data;
+using C1.Data.Design;
+using C1.Data.SchemaObjects;
+using Xunit;
+
+namespace C1.Data.Tests
+{
+	/// <summary>
+	/// The SQL Server connection through the replacement in stubs/TdsServer, which .ci/run starts on
+	/// 127.0.0.1:C1TEST_TDS_PORT over the PostgreSQL database C1TEST_TDS_DB (only these tests use it).
+	/// </summary>
+	public class SqlServerTests
+	{
+		private static string Setting(string name, string fallback)
+		{
+			string value = Environment.GetEnvironmentVariable(name);
+			return string.IsNullOrEmpty(value) ? fallback : value;
+		}
+
+		private static readonly string ConnectionString = string.Format("Data Source=127.0.0.1,{0};Initial Catalog={1};User ID={2};Password={3}",
+			Setting("C1TEST_TDS_PORT", "11433"), Setting("C1TEST_TDS_DB", "c1test_tds"), Setting("C1TEST_PG_USER", "c1test"), Setting("C1TEST_PG_PASSWORD", "c1test"));
+
+		private static object Scalar(SqlConnection connection, string sql, params object[] nameValues)
+		{
+			using (SqlCommand command = connection.CreateCommand())
+			{
+				command.CommandText = sql;
+				for (int i = 0; i < nameValues.Length; i += 2)
+					command.Parameters.AddWithValue((string)nameValues[i], nameValues[i + 1]);
+				return command.ExecuteScalar();
+			}
+		}
+
+		private static SqlConnection Open()
+		{
+			SqlConnection connection = new SqlConnection(ConnectionString);
+			connection.Open();
+			return connection;
+		}
+
+		[Fact]
+		public void BatchParametersIdentityAndTopGoThroughToPostgreSql()
+		{
+			using (SqlConnection connection = Open())
+			{
+				Scalar(connection, "DROP TABLE IF EXISTS i13_item; CREATE TABLE i13_item (id serial PRIMARY KEY, name varchar(30) NOT NULL, price numeric(8,2), since date)");
+				using (SqlCommand insert = new SqlCommand("INSERT INTO [i13_item] ([name], [price], [since]) VALUES (@name, @price, @since)", connection))
+				{
+					insert.Parameters.AddWithValue("@name", "bolt");
+					insert.Parameters.AddWithValue("@price", 1.25m);
+					insert.Parameters.AddWithValue("@since", DBNull.Value);
+					Assert.Equal(1, insert.ExecuteNonQuery());
+					insert.Parameters["@name"].Value = "nut";
+					insert.Parameters["@since"].Value = new DateTime(2024, 2, 29);
+					Assert.Equal(1, insert.ExecuteNonQuery());
+				}
+				Assert.Equal(2L, Scalar(connection, "SELECT @@IDENTITY"));
+				using (SqlCommand select = new SqlCommand("SELECT TOP 1 [name], [price], [since] FROM [i13_item] WHERE [price] > @min ORDER BY [id] DESC", connection))
+				{
+					select.Parameters.AddWithValue("@min", 1);
+					using (SqlDataReader reader = select.ExecuteReader())
+					{
+						Assert.True(reader.Read());
+						Assert.Equal("nut", reader.GetString(0));
+						Assert.Equal(1.25m, reader.GetDecimal(1));
+						Assert.Equal(new DateTime(2024, 2, 29), reader.GetDateTime(2));
+						Assert.False(reader.Read());
+					}
+				}
+			}
+		}
+
+		[Fact]
+		public void RejectedStatementRaisesSqlExceptionWithTheServerMessage()
+		{
+			using (SqlConnection connection = Open())
+			{
+				SqlException e = Assert.Throws<SqlException>(() => Scalar(connection, "SELECT * FROM [i13_missing]"));
+				Assert.Contains("relation \"i13_missing\" does not exist", e.Message);
+				Assert.Equal(208, e.Number);
+				// the connection stays usable
+				Assert.Equal("public", Scalar(connection, "SELECT USER_NAME()"));
+			}
+		}
+
+		[Fact]
+		public void TransactionsRollBackCommitAndOutliveAFailedStatement()
+		{
+			using (SqlConnection connection = Open())
+			{
+				Scalar(connection, "DROP TABLE IF EXISTS i13_tx; CREATE TABLE i13_tx (id int PRIMARY KEY)");
+				SqlTransaction tx = connection.BeginTransaction();
+				new SqlCommand("INSERT INTO i13_tx VALUES (1)", connection, tx).ExecuteNonQuery();
+				tx.Rollback();
+				tx = connection.BeginTransaction();
+				new SqlCommand("INSERT INTO i13_tx VALUES (2)", connection, tx).ExecuteNonQuery();
+				Assert.Throws<SqlException>(() => new SqlCommand("INSERT INTO i13_tx VALUES (2)", connection, tx).ExecuteNonQuery());
+				new SqlCommand("INSERT INTO i13_tx VALUES (3)", connection, tx).ExecuteNonQuery();
+				tx.Commit();
+				Scalar(connection, "BEGIN TRANSACTION; INSERT INTO i13_tx VALUES (4); ROLLBACK TRANSACTION");
+				Assert.Equal(2L, Scalar(connection, "SELECT COUNT(*) FROM i13_tx"));
+				Assert.Equal(5L, Scalar(connection, "SELECT SUM(id) FROM i13_tx"));
+			}
+		}
+
+		[Fact]
+		public void SchemaImporterReadsTablesViewsKeysRelationsAndProcedures()
+		{
+			using (SqlConnection connection = Open())
+				Scalar(connection, "DROP VIEW IF EXISTS i13_big; DROP TABLE IF EXISTS i13_line; DROP TABLE IF EXISTS i13_head;" +
+					"CREATE TABLE i13_head (id serial PRIMARY KEY, title varchar(40) NOT NULL);" +
+					"CREATE TABLE i13_line (head_id int REFERENCES i13_head, no int, qty numeric(6,1), PRIMARY KEY (head_id, no));" +
+					"CREATE VIEW i13_big AS SELECT * FROM i13_line WHERE qty > 10;" +
+					"CREATE OR REPLACE FUNCTION i13_total(h int) RETURNS numeric AS 'SELECT SUM(qty) FROM i13_line WHERE head_id = h' LANGUAGE sql");
+			Schema schema = new Schema();
+			SchemaImporter importer = new SchemaImporter(schema, ConnectionTypeEnum.SqlServer);
+			importer.IncludeTables = true;
+			importer.IncludeViews = true;
+			importer.Open(ConnectionString);
+
+			Assert.Superset(new HashSet<string>(new[] { "i13_head", "i13_line", "i13_big" }), new HashSet<string>(ToArray(importer.Tables)));
+			DataTable line = importer.InternalDataSet.Tables["i13_line"];
+			Assert.Equal(new[] { "head_id", "no" }, Array.ConvertAll(line.PrimaryKey, c => c.ColumnName));
+			Assert.Equal(typeof(decimal), line.Columns["qty"].DataType);
+			Assert.Equal((byte)1, line.Columns["qty"].ExtendedProperties["Scale"]);
+			DataTable head = importer.InternalDataSet.Tables["i13_head"];
+			Assert.Equal(40, head.Columns["title"].ExtendedProperties["MaxLength"]);
+			Assert.Equal(false, head.Columns["title"].ExtendedProperties["Nullable"]);
+			Assert.Equal(true, head.Columns["id"].ExtendedProperties["RowIdentity"]);
+			SchemaImporter.RelationCandidate candidate = null;
+			foreach (SchemaImporter.RelationCandidate c in importer.RelationCandidates.Values)
+				candidate = c;
+			Assert.Equal("i13_head", candidate.ParentTableName);
+			Assert.Equal("i13_line", candidate.ChildTableName);
+			Assert.Equal(new[] { "id" }, ToArray(candidate.ParentFieldNames));
+			Assert.Equal(new[] { "head_id" }, ToArray(candidate.ChildFieldNames));
+
+			C1SqlServerConnection schemaConnection = new C1SqlServerConnection(schema);
+			schemaConnection.ConnectionString = ConnectionString;
+			importer.Connection = schemaConnection;
+			importer.SelectedTables.Add("i13_head");
+			importer.SelectedTables.Add("i13_line");
+			importer.Import(true);
+			Assert.Equal(2, schema.Tables.Count);
+			Assert.Equal(new[] { "head_id", "no", "qty" }, FieldNames((DbTable)schema.Tables["i13_line"]));
+			Assert.Single(schema.Relations);
+			Assert.Same(schema.Tables["i13_head"], schema.Relations[0].Parent);
+			Assert.Same(schema.Tables["i13_line"], schema.Relations[0].Child);
+
+			Assert.Contains("i13_total", ToArray(SchemaImporter.GetStoredProcedures(ConnectionTypeEnum.SqlServer, ConnectionString)));
+		}
+
+		private static string[] ToArray(System.Collections.Specialized.StringCollection strings)
+		{
+			string[] array = new string[strings.Count];
+			strings.CopyTo(array, 0);
+			return array;
+		}
+
+		private static string[] FieldNames(DbTable table)
+		{
+			List<string> names = new List<string>();
+			foreach (DbTableField field in table.Fields)
+				names.Add(field.DbFieldName);
+			return names.ToArray();
+		}
+
+		[Fact]
+		public void DataSetFillsAndUpdateGetsTheIdentityBack()
+		{
+			using (SqlConnection connection = Open())
+				Scalar(connection, "DROP TABLE IF EXISTS i13_cust; CREATE TABLE i13_cust (id serial PRIMARY KEY, name varchar(40));" +
+					"INSERT INTO i13_cust (name) VALUES ('Ann'), ('Bob')");
+			Schema schema = new Schema();
+			C1SqlServerConnection sqlConnection = new C1SqlServerConnection(schema);
+			sqlConnection.Name = "sql";
+			sqlConnection.ConnectionString = ConnectionString;
+			DbTable customers = PgSchema.AddTable(schema, sqlConnection, "Customers", "i13_cust", "Id", "id", typeof(int), "Name", "name", typeof(string));
+			((DbTableField)customers.Fields["Id"]).AutoIncrement = AutoIncrementEnum.ClientAndServer;
+			DataSetDef sales = new DataSetDef(schema);
+			sales.Name = "Sales";
+			PgSchema.AddView(sales, customers, "Customers");
+			C1DataSet dataSet = PgSchema.NewDataSet(schema);
+			dataSet.Fill();
+			C1DataTable table = dataSet.TableViews["Customers"];
+			Assert.Equal(new object[] { "Ann", "Bob" }, new[] { table.Rows[0]["Name"], table.Rows[1]["Name"] });
+
+			C1DataRow cy = table.AddNew();
+			cy["Name"] = "Cy";
+			cy.EndEdit();
+			dataSet.Update();
+			Assert.Equal(3, cy["Id"]);
+			using (SqlConnection connection = Open())
+				Assert.Equal("Cy", Scalar(connection, "SELECT [name] FROM [i13_cust] WHERE [id] = @id", "@id", 3));
+		}
+	}
+}
