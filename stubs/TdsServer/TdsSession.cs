@@ -324,7 +324,7 @@ namespace TdsServer
 				List<string> args = new List<string>();
 				foreach (TdsParam p in ps)
 					if (!p.Output)
-						args.Add("\"" + p.Name.TrimStart('@') + "\" => " + p.Name);
+						args.Add("\"" + p.Name.TrimStart('@') + "\" => @" + p.Name.TrimStart('@'));
 				sql = "SELECT * FROM " + TSql.Translate(proc) + "(" + string.Join(", ", args.ToArray()) + ")";
 			}
 			else
