@@ -158,7 +158,10 @@ namespace App.Data {
 						// ItemChanged with its sources cleared.
 						if (dupRowsetAction.ChangeType == rowsetAction.ChangeType && (rowsetAction.ChangeType == System.ComponentModel.ListChangedType.ItemChanged)) { 
 
-							if (rowsetAction.Dependents == DependencyState.Pending) { 
+							// An entry for the whole list that has been spread already covers the new
+							// one: spreading it again would pass changes back and forth for ever between
+							// two rowsets whose calculations read each other.
+							if (rowsetAction.Dependents == DependencyState.Pending && dupRowsetAction.Row != null) { 
 								if (dupRowsetAction.Dependents != DependencyState.Pending) {
 									notNeeded = true;
 								}

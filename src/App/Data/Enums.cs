@@ -137,16 +137,7 @@ namespace App.Data
 		Var,
 		Current,
 		BeforeChange,
-		Original,
-		// Node kinds of a calculation expression (Operand.GetResultType), after Original so the
-		// aggregate scan does not reach them.
-		nodeDeclaration,
-		nodeVariableReference,
-		nodeVectorReference,
-		nodeCompare,
-		nodeArithmetic,
-		nodeFunction,
-		nodeConst
+		Original
 	}
 
 	/// <summary>Stage of an action item in the action queue: a root item (Default and its other names) spawns Before, Execute and After.</summary>
@@ -189,12 +180,15 @@ namespace App.Data
 		Administrative
 	}
 
-	/// <summary>State of a calculated value.</summary>
+	/// <summary>
+	/// State of a calculated value. Stored in the same long column as the rowset timestamps
+	/// (0 and up), so the states are negative; an empty cell reads as Invalid (-2).
+	/// </summary>
 	internal enum ValidationState
 	{
-		ValidValue,
-		Invalid,
-		Initializing,
-		WaitingUpdate
+		ValidValue = -1,
+		Invalid = -2,
+		Initializing = -3,
+		WaitingUpdate = -4
 	}
 }

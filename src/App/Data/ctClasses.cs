@@ -134,19 +134,19 @@ namespace App.Data{
       Operand ret;
       switch(c)
       {
-        case DataTypeCode.nodeDeclaration:
-        case DataTypeCode.nodeVariableReference:
-        case DataTypeCode.nodeVectorReference:
+        case DataTypeCode.Sum:
+        case DataTypeCode.StDev:
+        case DataTypeCode.Var:
           //声明类型
           ret = new Operand(null,d);
           return ret.valueType;
 
-        case DataTypeCode.nodeCompare:
-        case DataTypeCode.nodeArithmetic:
-        case DataTypeCode.nodeFunction:
+        case DataTypeCode.Avg:
+        case DataTypeCode.Min:
+        case DataTypeCode.Max:
           //依所操作的值来定
           return d;
-        case DataTypeCode.nodeConst:
+        case DataTypeCode.Count:
           //这是一个常数，它的值可能是null
           return typeof(int);
         default:
@@ -197,6 +197,8 @@ namespace App.Data{
     }
     internal  void AccumulateSquare(Operand c) 
     {
+      if( value==Convert.DBNull)
+        SetValueWithType(0,valueType);
       if( isInteger)
       { 
         value = Convert.ToInt64( value)+Convert.ToInt64( c.Value)*
@@ -329,7 +331,7 @@ namespace App.Data{
       Subtract(v_d);
       
       Operand v_c=new Operand(c.Value);
-      c.Decrement();
+      v_c.Decrement();
       Divide(v_c);
     }
     
