@@ -41,7 +41,7 @@ namespace C1.Data.Internal
             _session = new RowsetSession(_dataSet, _exposedDataSet, _internalDataSet);
             if (_dataSet != null)
             {
-                _session._enforceConstraints = _dataSet.EnforceConstraints;
+                _session.EnforceConstraints = _dataSet.EnforceConstraints;
             }
         }
 

@@ -436,7 +436,13 @@ namespace C1.Data.Internal
 		internal bool EnforceConstraints
 		{
 			get { return _enforceConstraints; }
-			set { _enforceConstraints = value; }
+			set
+			{
+				// The relation constraints live in the session's data sets, which follow the flag.
+				_enforceConstraints = value;
+				_exposedDataSet.EnforceConstraints = value;
+				_internalDataSet.EnforceConstraints = value;
+			}
 		}
 	}
 }
