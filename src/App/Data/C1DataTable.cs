@@ -977,6 +977,9 @@ namespace App.Data
 					value = System.Convert.DBNull;
 				}
 			}
+			// The referenced row in edit records the change as well, so that ending its edit keeps
+			// the change rather than accepting the row as unchanged.
+			((RowProxy)this._foreignField.Rowset.Rows[referencedRowNo]).TrackChangedIndex(this._foreignField.Ordinal);
 			// Delegates the write to the referenced field, which may itself be a RelatedField, so
 			// chains of lookups resolve down to a storage field.
 			this._foreignField.Set(referencedRowNo, value, editingRowset, editingSourceRow, editingSourceField, isNewValue);
