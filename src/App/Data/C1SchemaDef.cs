@@ -263,12 +263,12 @@ namespace App.Data
 
 		internal void ClearStaleTableBindings()
 		{
-			// The cached schema may carry logic bindings from other components. Every binding
-			// except a plain C1DataRow is dropped before rebinding to this definition's
-			// components. _schemaObject must already be loaded here.
+			// The cached schema may carry logic bindings from other components. Every logic row
+			// is dropped before rebinding to this definition's components; a row prototype given
+			// to the table's constructor stays. _schemaObject must already be loaded here.
 			foreach (C1.Data.SchemaObjects.Table table in _schemaObject.Tables)
 			{
-				if (table.UserDataRow != null && (table.UserDataRow.GetType() != typeof(C1DataRow)))
+				if (table.UserDataRow is LogicRow)
 				{
 					table.UserDataRow = null;
 				}
@@ -278,7 +278,7 @@ namespace App.Data
 			{
 				foreach (C1.Data.SchemaObjects.TableView view in diagram.TableViews)
 				{
-					if (view.UserDataRow != null && (view.UserDataRow.GetType() != typeof(C1DataRow)))
+					if (view.UserDataRow is LogicRow)
 					{
 						view.UserDataRow = null;
 					}

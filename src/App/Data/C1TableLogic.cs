@@ -10,6 +10,11 @@ namespace App.Data
 		private string _table = "";
 		private IDbDataAdapter _dataAdapter = null;
 
+		internal override string GetDataSetName()
+		{
+			return MessageStrings.TablePrefix + _table;
+		}
+
 		/// <summary>Name of the schema table this component serves.</summary>
 		public string Table
 		{

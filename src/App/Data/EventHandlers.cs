@@ -6,6 +6,8 @@ namespace App.Data
 	public delegate void FieldChangeEventHandler(object sender, FieldChangeEventArgs e);
 	/// <summary>Handles the data set events of a data set and its logic components.</summary>
 	public delegate void DataSetEventHandler(object sender, DataSetEventArgs e);
+	/// <summary>Handles the BeforeUpdateRow and AfterUpdateRow events of the logic components.</summary>
+	public delegate void RowUpdateEventHandler(object sender, RowUpdateEventArgs e);
 	/// <summary>Handles the BeforeFill and AfterFill events.</summary>
 	public delegate void FillEventHandler(object sender, FillEventArgs e);
 	/// <summary>Handles the BeforeFetch and AfterFetch events.</summary>
