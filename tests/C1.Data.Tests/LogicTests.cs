@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using App.Data;
+using C1.Data.SchemaObjects;
+using Npgsql;
+using Xunit;
+
+namespace C1.Data.Tests
+{
+	public class LogicTests
+	{
+		private static ConstraintInfo Constraint(string expression, string condition, string error)
+		{
+			ConstraintInfo info = new ConstraintInfo();
+			info.Expression = expression;
+			info.Condition = condition;
+			info.ErrorDescription = error;
+			return info;
+		}
+
+		private static string Amounts(string prefix)
+		{
+			List<string> rows = new List<string>();
+			using (NpgsqlConnection connection = new NpgsqlConnection(PgSchema.ConnectionString))
+			{
+				connection.Open();
+				using (NpgsqlCommand command = new NpgsqlCommand("SELECT id, amount FROM " + prefix + "_ord ORDER BY id", connection))
+				using (NpgsqlDataReader reader = command.ExecuteReader())
+					while (reader.Read())
+						rows.Add(reader[0] + ":" + reader[1]);
+			}
+			return string.Join(" ", rows);
+		}
+
+		[Fact]
+		public void ConstraintsRejectBadValuesWithTheirDescription()
+		{
+			PgSchema.CreateTables("i8c");
+			Schema schema = PgSchema.Build("i8c");
+			TableView orders = schema.DataSetDefs["Sales"].TableViews["Orders"];
+			schema.Tables["Orders"].Fields["Amount"].Constraints.Add(Constraint("Amount > 0", "", "positive amount"));
+			orders.ConstraintsFieldLevel.Add(Constraint("Amount <> 13", "", "unlucky"));
+			// Record level, checked when the edit ends; the condition limits it to customers other than 1.
+			orders.ConstraintsRecordLevel.Add(Constraint("Amount < 500", "CustId <> 1", "big orders for Ann only"));
+			C1DataSet dataSet = PgSchema.NewDataSet(schema);
+			dataSet.Fill();
+			C1DataRow bobs = dataSet.TableViews["Orders"].Rows[2];
+
+			Assert.Equal("positive amount", Assert.Throws<ConstraintException>(() => bobs["Amount"] = -5).Message);
+			Assert.Equal("unlucky", Assert.Throws<ConstraintException>(() => bobs["Amount"] = 13).Message);
+			Assert.Equal(200, bobs["Amount"]);
+			bobs.BeginEdit();
+			bobs["Amount"] = 600;
+			Assert.Equal("big orders for Ann only", Assert.Throws<ConstraintException>(() => bobs.EndEdit()).Message);
+			bobs.CancelEdit();
+			C1DataRow anns = dataSet.TableViews["Orders"].Rows[0];
+			anns.BeginEdit();
+			anns["Amount"] = 600;
+			anns.EndEdit();
+			Assert.Equal(new object[] { 200, 600, DataRowStateEnum.Modified }, new object[] { bobs["Amount"], anns["Amount"], anns.RowState });
+		}
+
+		[Fact]
+		public void RelationRulesFollowEnforceConstraints()
+		{
+			PgSchema.CreateTables("i8d");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i8d"));
+			dataSet.Fill();
+			C1DataTable orders = dataSet.TableViews["Orders"];
+			C1DataRow orphan = orders.AddNew();
+			orphan["Id"] = 50;
+			Assert.Throws<System.Data.InvalidConstraintException>(() => orphan["CustId"] = 99);
+			orphan.CancelEdit();
+			dataSet.TableViews["Customers"].Rows[1]["Id"] = 7;
+			Assert.Equal(7, orders.Rows[2]["CustId"]);
+
+			dataSet.EnforceConstraints = false;
+			orphan = orders.AddNew();
+			orphan["Id"] = 51;
+			orphan["CustId"] = 98;
+			orphan.EndEdit();
+			Assert.Equal(new object[] { 98, DataRowStateEnum.Added }, new object[] { orphan["CustId"], orphan.RowState });
+		}
+
+		[Fact]
+		public void TableLogicSeesItsRowsAndTheirUpdate()
+		{
+			PgSchema.CreateTables("i8e");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i8e"));
+			C1TableLogic logic = new C1TableLogic();
+			logic.Table = "Orders";
+			logic.SchemaComponent = dataSet.SchemaDef;
+			List<string> seen = new List<string>();
+			logic.BeforeFieldChange += (s, e) =>
+			{
+				seen.Add("BeforeFieldChange " + e.Field.Name + " " + e.NewValue);
+				if (e.Field.Name == "Amount" && (int)e.NewValue < 0)
+					e.NewValue = 0;
+			};
+			logic.AfterFieldChange += (s, e) => seen.Add("AfterFieldChange " + e.OldValue + ">" + e.NewValue);
+			foreach (string name in new[] { "BeforeAddNew", "AfterAddNew", "BeforeBeginEdit", "AfterBeginEdit", "BeforeEndEdit", "AfterEndEdit", "BeforeDelete", "AfterDelete" })
+			{
+				string n = name;
+				typeof(BaseLogic).GetEvent(n).AddEventHandler(logic, new RowChangeEventHandler((s, e) => seen.Add(n + " " + ((C1DataTable)s).Name)));
+			}
+			logic.BeforeUpdateRow += (s, e) => seen.Add("BeforeUpdateRow " + e.Row.RowState);
+			logic.AfterUpdateRow += (s, e) => seen.Add("AfterUpdateRow " + e.Status + " " + e.SqlStatus);
+			dataSet.Fill();
+			C1DataTable orders = dataSet.TableViews["Orders"];
+
+			orders.Rows[0].BeginEdit();
+			orders.Rows[0]["Amount"] = -3;
+			orders.Rows[0].EndEdit();
+			Assert.Equal(new[] { "BeforeBeginEdit Orders", "AfterBeginEdit Orders", "BeforeFieldChange Amount -3", "AfterFieldChange 100>0", "BeforeEndEdit Orders", "AfterEndEdit Orders" }, seen);
+			seen.Clear();
+			C1DataRow added = orders.AddNew();
+			Assert.Equal(new[] { "BeforeAddNew Orders", "AfterAddNew Orders" }, seen);
+			added["Id"] = 30;
+			added["CustId"] = 3;
+			added["Amount"] = 5;
+			seen.Clear();
+			orders.Rows[1].Delete();
+			Assert.Equal(new[] { "BeforeDelete Orders", "AfterDelete Orders" }, seen);
+			seen.Clear();
+			dataSet.Update();
+
+			Assert.Equal(new[] { "BeforeUpdateRow Deleted", "AfterUpdateRow Continue Succeeded", "BeforeUpdateRow Modified", "AfterUpdateRow Continue Succeeded",
+				"BeforeUpdateRow Added", "AfterUpdateRow Continue Succeeded" }, seen);
+			Assert.Equal("10:0 20:200 30:5", Amounts("i8e"));
+		}
+
+		/// <summary>A custom row class: the rows of a table view made with its prototype are of this class.</summary>
+		public class OrderRow : C1DataRow
+		{
+			public int Amount { get { return (int)this["Amount"]; } }
+		}
+
+		[Fact]
+		public void RowsAreMadeFromTheRowPrototype()
+		{
+			PgSchema.CreateTables("i8g");
+			Schema schema = PgSchema.Build("i8g");
+			TableView view = new TableView(schema.DataSetDefs["Sales"], schema.Tables["Orders"], new OrderRow());
+			view.Name = "TypedOrders";
+			view.RetrieveFields();
+			C1DataSet dataSet = PgSchema.NewDataSet(schema);
+			dataSet.Fill();
+			Assert.Equal(110, ((OrderRow)dataSet.TableViews["TypedOrders"].Rows[1]).Amount);
+		}
+
+		[Fact]
+		public void DataSetLogicInASchemaRefShapesTheFetch()
+		{
+			PgSchema.CreateTables("i8f");
+			Schema schema = PgSchema.Build("i8f");
+			C1DataSet dataSet = PgSchema.NewDataSet(schema);
+			C1SchemaRef schemaRef = new C1SchemaRef();
+			C1DataSetLogic logic = new C1DataSetLogic();
+			logic.DataSetDef = "Sales";
+			logic.SchemaComponent = schemaRef;
+			dataSet.SchemaDef.Add(schemaRef);
+			List<string> seen = new List<string>();
+			logic.BeforeGenerateSql += (s, e) =>
+			{
+				if (e.TableView.Name == "Orders")
+				{
+					e.Sql = "SELECT id, cust_id, amount FROM i8f_ord WHERE amount > 105";
+					e.Status = DataSetEventStatusEnum.Skip;
+				}
+			};
+			logic.BeforeFetch += (s, e) => { if (e.TableView != null && e.TableView.Name == "Orders") seen.Add("BeforeFetch " + e.Sql); };
+			logic.AfterFetch += (s, e) => { if (e.TableView != null && e.TableView.Name == "Orders") seen.Add("AfterFetch"); };
+			dataSet.Fill();
+
+			Assert.Equal(new[] { "BeforeFetch SELECT id, cust_id, amount FROM i8f_ord WHERE amount > 105", "AfterFetch" }, seen);
+			C1DataTable orders = dataSet.TableViews["Orders"];
+			Assert.Equal(new object[] { 2, 110, 200 }, new[] { orders.Rows.Count, orders.Rows[0]["Amount"], orders.Rows[1]["Amount"] });
+		}
+	}
+}
