@@ -331,7 +331,7 @@ namespace App.Data{
       Subtract(v_d);
       
       Operand v_c=new Operand(c.Value);
-      v_c.Decrement();
+      c.Decrement();
       Divide(v_c);
     }
     
