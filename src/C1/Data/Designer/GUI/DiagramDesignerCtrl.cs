@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using App.Data;
 using C1.Data.SchemaObjects;
 
 namespace C1.Data.Designer.GUI
@@ -66,7 +67,14 @@ namespace C1.Data.Designer.GUI
 		/// <summary>Shows the designer for its schema object in the main window.</summary>
 		internal void BL()
 		{
-			throw new NotImplementedException();
+			MainForm form = MainForm.Instance;
+			czs = new TabPage(Consts.GetObjectName(SchemaObject));
+			czs.ImageIndex = SchemaObject is Schema ? Consts.imgDbTables : SchemaObject is CompositeTableDef ? Consts.imgCompositeTable : Consts.imgDataSetDef;
+			czs.Tag = this;
+			form.designerTabs.TabPages.Add(czs);
+			form.designerTabs.Visible = true;
+			form.closePageButton.Enabled = true;
+			form.designerTabs.SelectedTab = czs;
 		}
 
 		/// <summary>Cuts the selection.</summary>

@@ -186,7 +186,7 @@ namespace C1.Data.Designer.GUI
 				else
 					otherDock.Height = (this.ClientSize.Height / 2) - 2;
 
-				if(dockStyle != DockStyle.Bottom)
+				if(dockStyle == DockStyle.Bottom)
 				{
 					// Controls are re-added only for the Top alignment. ctrlToDock is then placed
 					// by hand at the top with Dock None, and the splitter handler and the resize

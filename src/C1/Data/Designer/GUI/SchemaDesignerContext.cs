@@ -3,6 +3,7 @@ using System.Collections;
 using System.Windows.Forms;
 using App.Data;
 using C1.Data.SchemaObjects;
+using C1.Data.Designer.Common;
 
 namespace C1.Data.Designer.GUI
 {
@@ -37,49 +38,175 @@ namespace C1.Data.Designer.GUI
 		internal SchemaClipboard DiagramEntityFieldClipboard;
 		internal SchemaClipboard DragDropBuffer;
 
+		internal SchemaDesignerContext()
+		{
+			CopyPasteBuffer = new SchemaClipboard();
+			Clipboard = new SchemaClipboard();
+			m_ClipManager = new SchemaClipboard();
+			ClipboardManager = new SchemaClipboard();
+			DiagramClipboard = new SchemaClipboard();
+			DiagramEntityFieldClipboard = new SchemaClipboard();
+			DragDropBuffer = new SchemaClipboard();
+		}
+
 		// KJ, KY, KV and KZ fill the four views of the schema objects.
+		/// <summary>
+		/// The tables: two groups, simple tables (Nodes[0]) and composite tables (Nodes[1]), each
+		/// table with its fields. Only table nodes carry their object in Tag.
+		/// </summary>
 		internal void KJ()
 		{
-			throw new NotImplementedException();
+			EntitiesTree.BeginUpdate();
+			EntitiesTree.Nodes.Clear();
+			AddNode(EntitiesTree.Nodes, Consts.strDbTables, Consts.imgDbTables, null);
+			AddNode(EntitiesTree.Nodes, Consts.strCompositeTables, Consts.imgCompositeTables, null);
+			foreach (Table table in dbc.Tables)
+			{
+				ShowTable(table);
+			}
+			EntitiesTree.Nodes[0].Expand();
+			EntitiesTree.Nodes[1].Expand();
+			EntitiesTree.EndUpdate();
 		}
 
+		/// <summary>The data set definitions.</summary>
 		internal void KY()
 		{
-			throw new NotImplementedException();
+			FillList(DiagramListInstance, dbc.DataSetDefs, Consts.imgDataSetDef);
 		}
 
+		/// <summary>The relations.</summary>
 		internal void KV()
 		{
-			throw new NotImplementedException();
+			FillList(m_SolutionTree, dbc.Relations, Consts.imgRelation);
 		}
 
+		/// <summary>The connections.</summary>
 		internal void KZ()
 		{
-			throw new NotImplementedException();
+			FillList(SchemaConnectionsTreeView, dbc.Connections, Consts.imgSchemaConnection);
+		}
+
+		private static TreeNode AddNode(TreeNodeCollection nodes, string text, int image, object tag)
+		{
+			TreeNode node = nodes.Add(text);
+			node.ImageIndex = node.SelectedImageIndex = image;
+			node.Tag = tag;
+			return node;
+		}
+
+		private static void FillList(TreeView tree, CollectionBase objects, int image)
+		{
+			tree.BeginUpdate();
+			tree.Nodes.Clear();
+			foreach (object o in objects)
+			{
+				AddNode(tree.Nodes, Consts.GetObjectName(o), image, o);
+			}
+			tree.EndUpdate();
+		}
+
+		/// <summary>Adds the node of a table of the schema, or refills the one it has, with its fields.</summary>
+		private void ShowTable(Table table)
+		{
+			TreeNode node = ComCtrlServices.FindTreeNodeByTag(EntitiesTree, table);
+			if (node == null)
+			{
+				node = table is CompositeTable
+					? AddNode(EntitiesTree.Nodes[1].Nodes, "", Consts.imgCompositeTable, table)
+					: AddNode(EntitiesTree.Nodes[0].Nodes, "", Consts.imgDbTable, table);
+			}
+			node.Text = Consts.GetObjectName(table);
+			node.Nodes.Clear();
+			foreach (TableField field in table.Fields)
+			{
+				AddNode(node.Nodes, Consts.GetObjectName(field), field.Bound ? Consts.imgTableField : Consts.imgCalcField, null);
+			}
+		}
+
+		/// <summary>Adds the node of a new object of the schema to a list, if it has none yet.</summary>
+		private void ShowInList(TreeView tree, object o, int image)
+		{
+			if (ComCtrlServices.FindTreeNodeByTag(tree, o) == null)
+			{
+				AddNode(tree.Nodes, Consts.GetObjectName(o), image, o);
+			}
+			SetDirty();
+		}
+
+		/// <summary>Drops the node of a removed object and closes its designer.</summary>
+		private void RemoveFromList(TreeView tree, object o)
+		{
+			TreeNode node = ComCtrlServices.FindTreeNodeByTag(tree, o);
+			if (node != null)
+			{
+				node.Remove();
+			}
+			MainForm.Instance.CloseSchemaItemTab(o);
+			SetDirty();
+		}
+
+		/// <summary>Shows a new name in the node and in the caption of the object's designer.</summary>
+		private void ShowName(TreeView tree, object o)
+		{
+			TreeNode node = ComCtrlServices.FindTreeNodeByTag(tree, o);
+			if (node != null)
+			{
+				node.Text = Consts.GetObjectName(o);
+			}
+			propertyGridEx1_PropertyValueChanged(o, true);
+			SetDirty();
+		}
+
+		/// <summary>The object whose designer shows a diagram: the data set definition, or the composite table.</summary>
+		private static object DiagramOwner(Diagram diagram)
+		{
+			CompositeTableDef def = diagram as CompositeTableDef;
+			return def != null ? def.CompositeTable : (object) diagram;
 		}
 
 		/// <summary>Closes the designer tabs.</summary>
 		internal void L0()
 		{
-			throw new NotImplementedException();
+			MainForm.Instance.CloseAllSchemaItemTabs();
 		}
 
 		/// <summary>Sets whether the schema has unsaved changes.</summary>
 		internal void LS(bool changed)
 		{
-			throw new NotImplementedException();
+			dbe = changed;
+			MainForm.Instance.schemaStatusPanel.Text = changed ? Consts.strModified : "";
 		}
 
 		/// <summary>True when the graph of the schema is shown.</summary>
 		internal bool KO(Schema schema)
 		{
-			throw new NotImplementedException();
+			return MainForm.Instance.FindSchemaItemDesigner(schema) != null;
 		}
 
-		/// <summary>Applies a name pasted into the property grid.</summary>
+		/// <summary>
+		/// Applies a name pasted into the property grid: a name another object of the collection
+		/// has already (in any case) is refused and the old one is put back.
+		/// </summary>
 		internal void LZ(object obj, CollectionBase collection, object oldValue)
 		{
-			throw new NotImplementedException();
+			TakeName(obj, collection, oldValue);
+		}
+
+		private bool TakeName(object obj, CollectionBase collection, object oldValue)
+		{
+			string name = Consts.GetObjectName(obj);
+			foreach (object o in collection)
+			{
+				if (o != obj && string.Compare(Consts.GetObjectName(o), name, true) == 0)
+				{
+					MessageBox.Show(string.Format(Consts.strCouldNotRenameSchemaObject, Consts.GetObjectTypeName(obj), name), Consts.strProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+					obj.GetType().GetProperty("Name").SetValue(obj, oldValue, null);
+					return false;
+				}
+			}
+			MainForm.Instance.UpdateTitle();
+			return true;
 		}
 
 		internal void EditTable(object table)
@@ -104,27 +231,33 @@ namespace C1.Data.Designer.GUI
 
 		internal void RefreshTables()
 		{
-			throw new NotImplementedException();
+			KJ();
 		}
 
 		internal void RefreshSolutionTree()
 		{
-			throw new NotImplementedException();
+			KV();
 		}
 
-		internal void RefreshSolutionTree(bool b)
+		/// <summary>Refills the relations; with keepSelection the selected relation stays selected.</summary>
+		internal void RefreshSolutionTree(bool keepSelection)
 		{
-			throw new NotImplementedException();
+			object selected = m_SolutionTree.SelectedNode != null ? m_SolutionTree.SelectedNode.Tag : null;
+			KV();
+			if (keepSelection && selected != null)
+			{
+				m_SolutionTree.SelectedNode = ComCtrlServices.FindTreeNodeByTag(m_SolutionTree, selected);
+			}
 		}
 
 		internal void ReBindControlBase()
 		{
-			throw new NotImplementedException();
+			KZ();
 		}
 
 		internal void DiagramsListUpdate()
 		{
-			throw new NotImplementedException();
+			KY();
 		}
 
 		internal void RefreshTableFields(DbTable dbTable, bool b)
@@ -165,17 +298,18 @@ namespace C1.Data.Designer.GUI
 
 		internal void RegisterTableName(Table table, TableCollection tables, object oldName)
 		{
-			throw new NotImplementedException();
+			TakeName(table, tables, oldName);
 		}
 
 		internal void RelationChangeName(Relation relation, RelationCollection relations, object oldName)
 		{
-			throw new NotImplementedException();
+			TakeName(relation, relations, oldName);
 		}
 
+		/// <summary>Takes a data set definition's new name; false when it is refused.</summary>
 		internal bool PropChanged(DataSetDef dataSetDef, DataSetDefCollection dataSetDefs, object oldValue)
 		{
-			throw new NotImplementedException();
+			return TakeName(dataSetDef, dataSetDefs, oldValue);
 		}
 
 		internal void Act(bool b)
@@ -190,7 +324,7 @@ namespace C1.Data.Designer.GUI
 
 		internal void SetChanged(bool changed)
 		{
-			throw new NotImplementedException();
+			LS(changed);
 		}
 
 		internal void EnableUndo()
@@ -203,219 +337,293 @@ namespace C1.Data.Designer.GUI
 			throw new NotImplementedException();
 		}
 
-		internal void propertyGridEx1_PropertyValueChanged(object obj, bool b)
+		/// <summary>
+		/// A property of the object changed (its name, with captionOnly, as when a label of a tool
+		/// window is edited): its open designer and the title show it.
+		/// </summary>
+		internal void propertyGridEx1_PropertyValueChanged(object obj, bool captionOnly)
 		{
-			throw new NotImplementedException();
+			SchemaItemDesignerBaseCtrl designer = MainForm.Instance.FindSchemaItemDesigner(obj);
+			if (designer != null)
+			{
+				designer.RefreshObjectInfo(captionOnly);
+			}
+			MainForm.Instance.UpdateTitle();
 		}
 
 		internal override void SetDirty()
 		{
-			throw new NotImplementedException();
+			LS(true);
 		}
 
+		/// <summary>The views follow the inserts of a paste one by one, so nothing is prepared.</summary>
 		internal override void OnBeginPaste(object destObject)
 		{
-			throw new NotImplementedException();
 		}
 
+		// The notifications below come from the schema objects (through C1DataSchemaManager) after
+		// each change: the views follow them and the schema is marked as changed. Objects of
+		// another schema (one replaced in the designer) are left alone.
+
+		/// <summary>The place of a table or table view in a diagram changed.</summary>
 		internal override void DesignTimeInfoChangeComplete(object schemaObject)
 		{
-			throw new NotImplementedException();
+			SetDirty();
 		}
 
 		internal override void DiagramEntity_EntityDefChangeComplete(TableView de)
 		{
-			throw new NotImplementedException();
+			SetDirty();
 		}
 
+		/// <summary>The free key fields of a composite table changed with its definition.</summary>
 		internal override void ComplexEntityField_CheckFreePrimaries(TableView tv)
 		{
-			throw new NotImplementedException();
+			ComplexEntityDesignerCtrl designer = MainForm.Instance.FindSchemaItemDesigner(DiagramOwner(tv.Diagram)) as ComplexEntityDesignerCtrl;
+			if (designer != null)
+			{
+				designer.RefreshFieldsList();
+			}
+			ShowTableChange(((CompositeTableDef) tv.Diagram).CompositeTable);
 		}
 
+		/// <summary>The fields of a table view were taken again from its table.</summary>
 		internal override void RetrieveFields(TableView tv)
 		{
-			throw new NotImplementedException();
+			ComplexEntityDesignerCtrl designer = MainForm.Instance.FindSchemaItemDesigner(DiagramOwner(tv.Diagram)) as ComplexEntityDesignerCtrl;
+			if (designer != null)
+			{
+				designer.RefreshDiagramEntity(tv);
+			}
+			SetDirty();
 		}
 
 		internal override void OnSchemaReset()
 		{
-			throw new NotImplementedException();
+			L0();
+			KJ();
+			KY();
+			KV();
+			KZ();
 		}
 
 		internal override void OnObjectChanged(object obj)
 		{
-			throw new NotImplementedException();
+			propertyGridEx1_PropertyValueChanged(obj, false);
+			SetDirty();
 		}
 
 		internal override void Entities_InsertComplete(Table e)
 		{
-			throw new NotImplementedException();
+			if (e.Schema != dbc) return;
+			ShowTable(e);
+			SetDirty();
 		}
 
 		internal override void Entities_RemoveComplete(Table e)
 		{
-			throw new NotImplementedException();
+			if (e.Schema != dbc) return;
+			RemoveFromList(EntitiesTree, e);
 		}
 
 		internal override void Entity_NameChangeComplete(Table e)
 		{
-			throw new NotImplementedException();
+			if (e.Schema != dbc) return;
+			ShowName(EntitiesTree, e);
 		}
 
 		internal override void OnEntityChanged(Table table)
 		{
-			throw new NotImplementedException();
+			ShowTableChange(table);
+		}
+
+		/// <summary>Shows the fields of a table of the schema again, after a change of them.</summary>
+		private void ShowTableChange(Table table)
+		{
+			if (table == null || table.Schema != dbc) return;
+			if (ComCtrlServices.FindTreeNodeByTag(EntitiesTree, table) != null)
+			{
+				ShowTable(table);
+			}
+			SetDirty();
 		}
 
 		internal override void EntityFields_InsertComplete(TableField f)
 		{
-			throw new NotImplementedException();
+			ShowTableChange(f.Table);
 		}
 
 		internal override void EntityFields_RemoveComplete(TableField f)
 		{
-			throw new NotImplementedException();
+			ShowTableChange(f.Table);
 		}
 
 		internal override void EntityFields_ClearComplete(Table t)
 		{
-			throw new NotImplementedException();
+			ShowTableChange(t);
 		}
 
 		internal override void Field_NameChangeComplete(Field f)
 		{
-			throw new NotImplementedException();
+			if (f is TableField)
+			{
+				ShowTableChange(((TableField) f).Table);
+			}
+			else
+			{
+				SetDirty();
+			}
 		}
 
+		/// <summary>A field of a composite table was given another table view field.</summary>
 		internal override void ComplexEntityField_DiagramEntityFieldChangeComplete(TableField f)
 		{
-			throw new NotImplementedException();
+			ComplexEntityDesignerCtrl designer = MainForm.Instance.FindSchemaItemDesigner(f.Table) as ComplexEntityDesignerCtrl;
+			if (designer != null && f is CompositeTableField)
+			{
+				designer.RefreshFieldsList((CompositeTableField) f);
+			}
+			ShowTableChange(f.Table);
 		}
 
 		internal override void TableField_PrimaryKeyChangeComplete(TableField f)
 		{
-			throw new NotImplementedException();
+			ShowTableChange(f.Table);
 		}
 
 		internal override void Diagrams_InsertComplete(Diagram d)
 		{
-			throw new NotImplementedException();
+			if (d.Schema != dbc) return;
+			ShowInList(DiagramListInstance, d, Consts.imgDataSetDef);
 		}
 
 		internal override void Diagrams_RemoveComplete(Diagram d)
 		{
-			throw new NotImplementedException();
+			if (d.Schema != dbc) return;
+			RemoveFromList(DiagramListInstance, d);
 		}
 
 		internal override void Diagram_NameChangeComplete(Diagram d)
 		{
-			throw new NotImplementedException();
+			ShowName(DiagramListInstance, d);
 		}
+
+		// The table views, view relations and their fields show in the designers of their
+		// diagrams, which follow their own changes.
 
 		internal override void DiagramRelationships_InsertComplete(ViewRelation dr)
 		{
-			throw new NotImplementedException();
+			SetDirty();
 		}
 
 		internal override void DiagramRelationships_RemoveComplete(ViewRelation dr)
 		{
-			throw new NotImplementedException();
+			SetDirty();
 		}
 
 		internal override void DiagramEntities_InsertComplete(TableView de)
 		{
-			throw new NotImplementedException();
+			SetDirty();
 		}
 
 		internal override void DiagramEntities_RemoveComplete(TableView de)
 		{
-			throw new NotImplementedException();
+			SetDirty();
 		}
 
 		internal override void DiagramEntity_NameChangeComplete(TableView de)
 		{
-			throw new NotImplementedException();
+			SetDirty();
 		}
 
+		// Adding and Removing come before a table view is added to or removed from a diagram;
+		// there is nothing to prepare.
 		internal override void OnDiagramEntityAdding(TableView view)
 		{
-			throw new NotImplementedException();
 		}
 
 		internal override void OnDiagramEntityRemoving(TableView view)
 		{
-			throw new NotImplementedException();
 		}
 
 		internal override void OnDiagramEntityAdded(TableView view)
 		{
-			throw new NotImplementedException();
+			SetDirty();
 		}
 
 		internal override void OnDiagramEntityRemoved(TableView view)
 		{
-			throw new NotImplementedException();
+			SetDirty();
 		}
 
 		internal override void DiagramEntityFields_InsertComplete(TableViewField f)
 		{
-			throw new NotImplementedException();
+			SetDirty();
 		}
 
 		internal override void DiagramEntityFields_RemoveComplete(TableViewField f)
 		{
-			throw new NotImplementedException();
+			SetDirty();
 		}
 
 		internal override void ViewRelation_RelationChangeComplete(ViewRelation rel)
 		{
-			throw new NotImplementedException();
+			SetDirty();
 		}
 
 		internal override void Relationships_RemoveComplete(Relation r)
 		{
-			throw new NotImplementedException();
+			if (r.Schema != dbc) return;
+			RemoveFromList(m_SolutionTree, r);
 		}
 
 		internal override void Relationships_InsertComplete(Relation r)
 		{
-			throw new NotImplementedException();
+			if (r.Schema != dbc) return;
+			ShowInList(m_SolutionTree, r, Consts.imgRelation);
 		}
 
 		internal override void Relationship_NameChangeComplete(Relation r)
 		{
-			throw new NotImplementedException();
+			ShowName(m_SolutionTree, r);
 		}
 
 		internal override void Relationship_ParentChangeComplete(Relation r)
 		{
-			throw new NotImplementedException();
+			SetDirty();
 		}
 
 		internal override void Relationship_ChildChangeComplete(Relation r)
 		{
-			throw new NotImplementedException();
+			SetDirty();
 		}
 
+		/// <summary>The designer of the join's relation shows its joins again.</summary>
 		internal override void Relationship_JoinsRemoveComplete(JoinCondition join)
 		{
-			throw new NotImplementedException();
+			RelationshipDesignerCtrl designer = MainForm.Instance.FindSchemaItemDesigner(join.Owner.Relation) as RelationshipDesignerCtrl;
+			if (designer != null)
+			{
+				designer.RemoveJoinComplete(join);
+			}
+			SetDirty();
 		}
 
 		internal override void Connections_RemoveComplete(Connection c)
 		{
-			throw new NotImplementedException();
+			if (c.Schema != dbc) return;
+			RemoveFromList(SchemaConnectionsTreeView, c);
 		}
 
 		internal override void Connections_InsertComplete(Connection c)
 		{
-			throw new NotImplementedException();
+			if (c.Schema != dbc) return;
+			ShowInList(SchemaConnectionsTreeView, c, Consts.imgSchemaConnection);
 		}
 
 		internal override void Connection_NameChangeComplete(Connection c)
 		{
-			throw new NotImplementedException();
+			ShowName(SchemaConnectionsTreeView, c);
 		}
 	}
 }

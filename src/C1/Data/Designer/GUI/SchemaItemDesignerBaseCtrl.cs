@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using App.Data;
 
 namespace C1.Data.Designer.GUI
 {
@@ -24,9 +25,20 @@ namespace C1.Data.Designer.GUI
 			set { _initDone = value; }
 		}
 
+		/// <summary>
+		/// Shows the object's name on the tab and in the title; the designers refresh their contents
+		/// too unless captionOnly.
+		/// </summary>
 		public virtual void RefreshObjectInfo(bool captionOnly)
 		{
-			throw new NotImplementedException();
+			if (czs != null)
+			{
+				czs.Text = Consts.GetObjectName(SchemaObject);
+			}
+			if (MainForm.Instance != null)
+			{
+				MainForm.Instance.UpdateTitle();
+			}
 		}
 
 		/// <summary>Refreshes the caption and the contents.</summary>

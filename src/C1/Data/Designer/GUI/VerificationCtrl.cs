@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using App.Data;
 
 namespace C1.Data.Designer.GUI
 {
@@ -12,6 +13,8 @@ namespace C1.Data.Designer.GUI
 			OutputCtrl output = new OutputCtrl();
 			Controls.Add(output);
 			ItemsControl = output;
+			MainForm.Designer.dbb = output.verificationTree;
+			Text = Consts.strOutput;
 		}
 	}
 }
