@@ -126,6 +126,7 @@ namespace C1.Data.Designer.GUI
 		private static extern bool BringWindowToTop(IntPtr hWnd);
 
 		private string schemaXml = null;
+		private bool exiting = false;
 		private string controlName = "";
 		private System.Windows.Forms.MenuItem schemaDiffSeparatorMenuItem;
 		private System.Windows.Forms.MenuItem addAbsentObjectsMenuItem;
@@ -965,12 +966,13 @@ namespace C1.Data.Designer.GUI
 		}
 
 		/// <summary>
-		/// WM_CLOSE goes through OnFileExit, so the save prompt and settings persistence in
-		/// OnClosing run before Application.Exit. Cancelling the prompt leaves the window open.
+		/// WM_CLOSE goes through OnFileExit until it has decided to exit, so the save prompt and
+		/// settings persistence in OnClosing run once before Application.Exit. Cancelling the prompt
+		/// leaves the window open.
 		/// </summary>
 		protected override void WndProc(ref Message m)
 		{
-			if (m.Msg == WM_CLOSE)
+			if (m.Msg == WM_CLOSE && !exiting)
 			{
 				EventArgs e = new EventArgs();
 				OnFileExit(this, e);
@@ -1648,6 +1650,9 @@ namespace C1.Data.Designer.GUI
 			OnClosing (null, c);
 			if (!c.Cancel)
             {
+				// OnClosing has run: the WM_CLOSE and Closing that Application.Exit brings about
+				// close the form without running it again.
+				exiting = true;
 				Application.Exit();
 			}
 		}
@@ -1655,6 +1660,7 @@ namespace C1.Data.Designer.GUI
 		private void OnClosing(object a, System.ComponentModel.CancelEventArgs e)
 		{
             e.Cancel = false;
+			if (exiting) return;
 			// A non-empty schema status panel means the schema has unsaved changes.
 			if (schemaStatusPanel.Text != "")
 			{
@@ -2019,6 +2025,8 @@ namespace C1.Data.Designer.GUI
 			// application exits.
 			if (!DesignerSharedMemory.ComponentNameExists())
 			{
+				// Once: the timer would go on inside the loop of the save question OnClosing asks.
+				designerTimer.Enabled = false;
 				Application.Exit();
 			}
         }

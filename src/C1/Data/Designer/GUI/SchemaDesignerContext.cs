@@ -276,14 +276,15 @@ namespace C1.Data.Designer.GUI
 			throw new NotImplementedException();
 		}
 
+		/// <summary>A table added in the Tables window: the graph of the schema, when shown, shows it.</summary>
 		internal void OnDbTableAdded(DbTable table)
 		{
-			throw new NotImplementedException();
+			propertyGridEx1_PropertyValueChanged(dbc, false);
 		}
 
 		internal void OnCompositeTableAdded(CompositeTable table)
 		{
-			throw new NotImplementedException();
+			propertyGridEx1_PropertyValueChanged(dbc, false);
 		}
 
 		internal void DbTableChanged(DbTable table)

@@ -1,0 +1,255 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using App.Data;
+using App.Data.Design;
+using C1.Data.Design;
+using C1.Data.Designer.Common;
+using C1.Data.Designer.GUI;
+using C1.Data.SchemaObjects;
+using Xunit;
+
+namespace C1.Data.Tests
+{
+	// The designer program's shell, through MainForm's own menus and handlers. MainForm keeps
+	// static state, so the tests of this class run one after the other.
+	public class DesignerTests
+	{
+		private const string ComponentName = "c1SchemaDef1";
+
+		private static T Get<T>(object o, string field)
+		{
+			return (T) o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		}
+
+		private static void Click(MainForm form, string menuItem)
+		{
+			Get<MenuItem>(form, menuItem).PerformClick();
+		}
+
+		private static void Closing(MainForm form)
+		{
+			typeof(MainForm).GetMethod("OnClosing", BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] {typeof(object), typeof(CancelEventArgs)}, null).Invoke(form, new object[] {null, new CancelEventArgs()});
+		}
+
+		private static TreeView Tree(MainForm form, string window, string tree)
+		{
+			return Get<TreeView>(Get<Control>(form, window), tree);
+		}
+
+		private static string Texts(TreeNodeCollection nodes)
+		{
+			List<string> texts = new List<string>();
+			foreach (TreeNode node in nodes)
+				texts.Add(node.Nodes.Count > 0 ? node.Text + "(" + Texts(node.Nodes) + ")" : node.Text);
+			return string.Join(",", texts.ToArray());
+		}
+
+		/// <summary>
+		/// Runs action, giving each message box it shows the answer (Cancel from the third on, so a
+		/// question asked again and again ends); returns their texts.
+		/// </summary>
+		private static List<string> Answering(DialogResult answer, Action action)
+		{
+			List<string> texts = new List<string>();
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			timer.Interval = 100;
+			timer.Tick += delegate
+			{
+				foreach (Form box in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
+				{
+					FieldInfo text = box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+					if (text != null && box.Visible)
+					{
+						texts.Add((string) text.GetValue(box));
+						box.DialogResult = texts.Count < 3 ? answer : DialogResult.Cancel;
+					}
+				}
+			};
+			timer.Start();
+			try
+			{
+				action();
+			}
+			finally
+			{
+				timer.Dispose();
+			}
+			return texts;
+		}
+
+		/// <summary>Starts the program as its host does (hosted, so without the licence check) and runs test on it.</summary>
+		private static void Hosted(string schemaXml, Action<MainForm> test)
+		{
+			DesignerSharedMemory host = new DesignerSharedMemory();
+			Assert.True(host.CreateMappings(ComponentName, schemaXml));
+			try
+			{
+				using (MainForm form = new MainForm())
+				{
+					form.IsRemoting = true;
+					form.Show();
+					test(form);
+				}
+			}
+			finally
+			{
+				host.CloseMappings();
+			}
+		}
+
+		/// <summary>A table that the checker finds nothing wrong with.</summary>
+		private static DbTable Table(Schema schema, string name, Connection connection)
+		{
+			DbTable table = new DbTable(schema);
+			table.Name = name;
+			table.Connection = connection;
+			table.DbTableName = name;
+			DbTableField id = new DbTableField(table);
+			id.Name = "Id";
+			id.PrimaryKey = true;
+			return table;
+		}
+
+		private static Connection Connection(Schema schema)
+		{
+			Connection connection = new C1OleDbConnection(schema);
+			connection.Name = "Northwind";
+			connection.ConnectionString = "Provider=SQLOLEDB;Data Source=localhost";
+			return connection;
+		}
+
+		[Fact]
+		public void ToolWindowsFollowTheSchemaAndClearEmptiesThem()
+		{
+			using (MainForm form = new MainForm())
+			{
+				Schema schema = MainForm.CurrentSchema;
+				Connection connection = Connection(schema);
+				DbTable orders = Table(schema, "Orders", connection);
+				CompositeTable all = new CompositeTable(schema);
+				all.Name = "All";
+				Relation relation = new SimpleRelation(schema);
+				relation.Name = "Orders_Orders";
+				new DataSetDef(schema).Name = "Sales";
+				Assert.Equal("Simple Tables(Orders(Id)),Composite Tables(All)", Texts(Tree(form, "entitiesListCtrl", "treeEntities").Nodes));
+				Assert.Equal("Orders_Orders", Texts(Tree(form, "relationshipsListCtrl", "listRelationships").Nodes));
+				Assert.Equal("Sales", Texts(Tree(form, "diagramsListCtrl", "listDiagrams").Nodes));
+				Assert.Equal("Northwind", Texts(Tree(form, "connectionsListCtrl", "listConnections").Nodes));
+				Assert.True(MainForm.Designer.dbe);
+				Assert.Equal(Consts.strModified, form.schemaStatusPanel.Text);
+
+				orders.Name = "Order";
+				schema.Relations.RemoveAt(schema.Relations.IndexOf(relation.Name));
+				new DbTableField(orders).Name = "Total";
+				Assert.Equal("Simple Tables(Order(Id,Total)),Composite Tables(All)", Texts(Tree(form, "entitiesListCtrl", "treeEntities").Nodes));
+				Assert.Equal("", Texts(Tree(form, "relationshipsListCtrl", "listRelationships").Nodes));
+
+				Click(form, "clearSchemaMenuItem");
+				Assert.Equal("Simple Tables,Composite Tables", Texts(Tree(form, "entitiesListCtrl", "treeEntities").Nodes));
+				Assert.Equal("", Texts(Tree(form, "diagramsListCtrl", "listDiagrams").Nodes) + Texts(Tree(form, "connectionsListCtrl", "listConnections").Nodes));
+			}
+		}
+
+		[Fact]
+		public void VerifyListsTheCheckersMessages()
+		{
+			using (MainForm form = new MainForm())
+			{
+				Schema schema = MainForm.CurrentSchema;
+				Connection connection = Connection(schema);
+				DbTable orders = Table(schema, "Orders", connection);
+				Click(form, "verifyMenuItem");
+				Assert.Equal(Consts.strOutput, Get<Control>(form, "verificationCtrl").Text);
+				foreach (TreeNode node in MainForm.Designer.dbb.Nodes)
+					Assert.True(node.ImageIndex == Consts.imgVerifying || node.ImageIndex == Consts.imgDone, node.Text);
+
+				SimpleRelation relation = new SimpleRelation(schema);
+				relation.Name = "OrderDetails";
+				relation.Parent = orders;
+				relation.Child = Table(schema, "Details", connection);
+				Click(form, "verifyMenuItem");
+				Assert.Contains("Relation: OrderDetails(No join conditions specified)", Texts(MainForm.Designer.dbb.Nodes));
+			}
+		}
+
+		[Fact]
+		public void UnreadableFileIsReportedAndLeftOutOfTheRecentFiles()
+		{
+			string file = Path.GetTempFileName();
+			File.WriteAllText(file, "not a schema");
+			using (MainForm form = new MainForm())
+			{
+				ApplicationServices.MRUCount = 4;
+				ApplicationServices.AddToRecentFilesList(file);
+				bool opened = true;
+				List<string> messages = Answering(DialogResult.OK, delegate { opened = form.OpenSchemaFile(file); });
+				Assert.False(opened);
+				Assert.Contains(messages, m => m.StartsWith(Consts.strErrorLoadingSchema.Substring(0, 20)));
+				Assert.DoesNotContain(file, System.Linq.Enumerable.Cast<string>(ApplicationServices.MRUList));
+			}
+			File.Delete(file);
+		}
+
+		[Fact]
+		public void OptionsAndToolWindowsLastAcrossARestart()
+		{
+			foreach (bool value in new bool[] {false, true})
+			{
+				Hosted("", delegate(MainForm form)
+				{
+					form.Options.ConfirmDelete = value;
+					Get<MenuItem>(form, "viewMenuItem").PerformSelect();
+					if (Get<Control>(form, "relationshipsListCtrl").Visible != value)
+						Click(form, "viewRelationsMenuItem");
+					Closing(form);
+				});
+				Hosted("", delegate(MainForm form)
+				{
+					foreach (string window in new string[] {"entitiesListCtrl", "diagramsListCtrl", "connectionsListCtrl", "tablesListCtrl", "verificationCtrl"})
+						Assert.Same(form, Get<Control>(form, window).FindForm());
+					Assert.Equal(value, form.Options.ConfirmDelete);
+					Assert.Equal(value, Get<Control>(form, "relationshipsListCtrl").Visible);
+					Assert.StartsWith(ComponentName + " - ", form.Text);
+				});
+			}
+		}
+
+		[Fact]
+		public void ExitWithUnsavedChangesAsksOnce()
+		{
+			Hosted("", delegate(MainForm form)
+			{
+				Table(MainForm.CurrentSchema, "Orders", null);
+				List<string> messages = Answering(DialogResult.Cancel, delegate { Click(form, "exitMenuItem"); });
+				Assert.Equal(new string[] {string.Format(Consts.strSchemaModified, ComponentName)}, messages.ToArray());
+				Assert.True(form.Visible);
+				messages = Answering(DialogResult.No, delegate { Click(form, "exitMenuItem"); });
+				Assert.Single(messages);
+				Assert.Equal(DesignerSharedMemory.SharedState.ExitingWithoutAsk, DesignerSharedMemory.GetState());
+			});
+		}
+
+		[Fact]
+		public void HostedDesignerRunsUntilItsHostGoesAway()
+		{
+			C1SchemaDef schemaDef = new C1SchemaDef();
+			new Container().Add(schemaDef, ComponentName);
+			SchemaDefDesigner designer = (SchemaDefDesigner) TypeDescriptor.CreateDesigner(schemaDef, typeof(IDesigner));
+			designer.Initialize(schemaDef);
+			designer.EditSchema();
+			Assert.True(designer.IsEditing);
+			Process program = Get<Process>(designer, "designerProcess");
+			Thread.Sleep(3000);
+			designer.Dispose();
+			Assert.True(program.WaitForExit(60000));
+			Assert.Equal(DesignerSharedMemory.SharedState.ExitingWithoutAsk, DesignerSharedMemory.GetState());
+		}
+	}
+}
