@@ -51,13 +51,16 @@ namespace C1.Data.Tests
 			return string.Join(",", texts.ToArray());
 		}
 
-		/// <summary>
-		/// Runs action, giving each message box it shows the answer (Cancel from the third on, so a
-		/// question asked again and again ends); returns their texts.
-		/// </summary>
-		private static List<string> Answering(DialogResult answer, Action action)
+		// The message boxes the program shows while a test runs: their texts, and the answer they
+		// get (Cancel unless the test says otherwise, and from the third on, so a question asked
+		// again and again, or one no test expects, ends instead of hanging the run).
+		private static List<string> messages;
+		private static DialogResult answer;
+
+		private static void Watching(Action test)
 		{
-			List<string> texts = new List<string>();
+			messages = new List<string>();
+			answer = DialogResult.Cancel;
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 			timer.Interval = 100;
 			timer.Tick += delegate
@@ -67,36 +70,48 @@ namespace C1.Data.Tests
 					FieldInfo text = box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
 					if (text != null && box.Visible)
 					{
-						texts.Add((string) text.GetValue(box));
-						box.DialogResult = texts.Count < 3 ? answer : DialogResult.Cancel;
+						messages.Add((string) text.GetValue(box));
+						box.DialogResult = messages.Count < 3 ? answer : DialogResult.Cancel;
 					}
 				}
 			};
 			timer.Start();
 			try
 			{
-				action();
+				test();
 			}
 			finally
 			{
 				timer.Dispose();
 			}
-			return texts;
 		}
 
-		/// <summary>Starts the program as its host does (hosted, so without the licence check) and runs test on it.</summary>
+		private static void Standalone(Action<MainForm> test)
+		{
+			Watching(delegate
+			{
+				using (MainForm form = new MainForm())
+					test(form);
+			});
+		}
+
+		/// <summary>Starts the program as its host does (hosted, so without the licence check, and minimized) and runs test on it.</summary>
 		private static void Hosted(string schemaXml, Action<MainForm> test)
 		{
 			DesignerSharedMemory host = new DesignerSharedMemory();
 			Assert.True(host.CreateMappings(ComponentName, schemaXml));
 			try
 			{
-				using (MainForm form = new MainForm())
+				Watching(delegate
 				{
-					form.IsRemoting = true;
-					form.Show();
-					test(form);
-				}
+					using (MainForm form = new MainForm())
+					{
+						form.IsRemoting = true;
+						form.WindowState = FormWindowState.Minimized;
+						form.Show();
+						test(form);
+					}
+				});
 			}
 			finally
 			{
@@ -125,10 +140,96 @@ namespace C1.Data.Tests
 			return connection;
 		}
 
+		/// <summary>A schema of its own: a connection, two tables, a relation and a data set.</summary>
+		private static Schema Sample()
+		{
+			Schema schema = new Schema();
+			Connection connection = Connection(schema);
+			SimpleRelation relation = new SimpleRelation(schema);
+			relation.Name = "OrderDetails";
+			relation.Parent = Table(schema, "Orders", connection);
+			relation.Child = Table(schema, "Details", connection);
+			new DataSetDef(schema).Name = "Sales";
+			return schema;
+		}
+
+		private static string SampleXml()
+		{
+			MemoryStream stream = new MemoryStream();
+			Sample().Save(stream);
+			return new StreamReader(new MemoryStream(stream.ToArray())).ReadToEnd();
+		}
+
+		/// <summary>
+		/// File > Save of the hosted program, while the forms designer's side (C1SchemaDef's
+		/// designer) takes the schema back; returns the component.
+		/// </summary>
+		private static C1SchemaDef SaveToHost(MainForm form)
+		{
+			C1SchemaDef schemaDef = new C1SchemaDef();
+			new Container().Add(schemaDef, ComponentName);
+			SchemaDefDesigner ide = (SchemaDefDesigner) TypeDescriptor.CreateDesigner(schemaDef, typeof(IDesigner));
+			ide.Initialize(schemaDef);
+			Thread host = new Thread(delegate()
+			{
+				while (schemaDef.SerializedSchemaXML == "")
+				{
+					ide.Poll();
+					Thread.Sleep(20);
+				}
+			});
+			host.Start();
+			Click(form, "saveMenuItem");
+			Assert.True(host.Join(30000));
+			Assert.Equal("", form.schemaStatusPanel.Text);
+			return schemaDef;
+		}
+
+		[Fact]
+		public void HostedProgramShowsTheGivenSchemaAndHandsTheSavedOneBack()
+		{
+			Hosted(SampleXml(), delegate(MainForm form)
+			{
+				Assert.Equal("Simple Tables(Orders(Id),Details(Id)),Composite Tables", Texts(Tree(form, "entitiesListCtrl", "treeEntities").Nodes));
+				Assert.Equal("OrderDetails", Texts(Tree(form, "relationshipsListCtrl", "listRelationships").Nodes));
+				Assert.Equal("Sales", Texts(Tree(form, "diagramsListCtrl", "listDiagrams").Nodes));
+				Assert.Equal("Northwind", Texts(Tree(form, "connectionsListCtrl", "listConnections").Nodes));
+				Table(MainForm.CurrentSchema, "Customers", MainForm.CurrentSchema.Connections[0]);
+				Assert.NotNull(SaveToHost(form).Schema.Tables["Customers"]);
+			});
+		}
+
+		[Fact]
+		public void OpenSaveAndReopenFromTheRecentFiles()
+		{
+			string file = Path.GetTempFileName();
+			Sample().Save(file);
+			Hosted("", delegate(MainForm form)
+			{
+				Assert.True(form.OpenSchemaFile(file));
+				Assert.Equal(file, ApplicationServices.MRUList[0]);
+				Table(MainForm.CurrentSchema, "Customers", MainForm.CurrentSchema.Connections[0]);
+				SaveToHost(form);
+				Assert.NotNull(Schema.Load(file).Tables["Customers"]);
+				Closing(form);
+			});
+			Hosted("", delegate(MainForm form)
+			{
+				MenuItem reopen = Get<MenuItem>(form, "reopenMenuItem");
+				typeof(MenuItem).GetMethod("OnPopup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(reopen, new object[] {EventArgs.Empty});
+				Assert.Equal("&0 " + file, reopen.MenuItems[0].Text);
+				reopen.MenuItems[0].PerformClick();
+				Assert.Equal("Simple Tables(Orders(Id),Details(Id),Customers(Id)),Composite Tables", Texts(Tree(form, "entitiesListCtrl", "treeEntities").Nodes));
+				ApplicationServices.RemoveFromRecentFilesList(file);
+				ApplicationServices.SaveMruList("Recent");
+			});
+			File.Delete(file);
+		}
+
 		[Fact]
 		public void ToolWindowsFollowTheSchemaAndClearEmptiesThem()
 		{
-			using (MainForm form = new MainForm())
+			Standalone(delegate(MainForm form)
 			{
 				Schema schema = MainForm.CurrentSchema;
 				Connection connection = Connection(schema);
@@ -154,13 +255,13 @@ namespace C1.Data.Tests
 				Click(form, "clearSchemaMenuItem");
 				Assert.Equal("Simple Tables,Composite Tables", Texts(Tree(form, "entitiesListCtrl", "treeEntities").Nodes));
 				Assert.Equal("", Texts(Tree(form, "diagramsListCtrl", "listDiagrams").Nodes) + Texts(Tree(form, "connectionsListCtrl", "listConnections").Nodes));
-			}
+			});
 		}
 
 		[Fact]
 		public void VerifyListsTheCheckersMessages()
 		{
-			using (MainForm form = new MainForm())
+			Standalone(delegate(MainForm form)
 			{
 				Schema schema = MainForm.CurrentSchema;
 				Connection connection = Connection(schema);
@@ -176,7 +277,7 @@ namespace C1.Data.Tests
 				relation.Child = Table(schema, "Details", connection);
 				Click(form, "verifyMenuItem");
 				Assert.Contains("Relation: OrderDetails(No join conditions specified)", Texts(MainForm.Designer.dbb.Nodes));
-			}
+			});
 		}
 
 		[Fact]
@@ -184,16 +285,15 @@ namespace C1.Data.Tests
 		{
 			string file = Path.GetTempFileName();
 			File.WriteAllText(file, "not a schema");
-			using (MainForm form = new MainForm())
+			Standalone(delegate(MainForm form)
 			{
 				ApplicationServices.MRUCount = 4;
 				ApplicationServices.AddToRecentFilesList(file);
-				bool opened = true;
-				List<string> messages = Answering(DialogResult.OK, delegate { opened = form.OpenSchemaFile(file); });
-				Assert.False(opened);
+				answer = DialogResult.OK;
+				Assert.False(form.OpenSchemaFile(file));
 				Assert.Contains(messages, m => m.StartsWith(Consts.strErrorLoadingSchema.Substring(0, 20)));
 				Assert.DoesNotContain(file, System.Linq.Enumerable.Cast<string>(ApplicationServices.MRUList));
-			}
+			});
 			File.Delete(file);
 		}
 
@@ -216,6 +316,8 @@ namespace C1.Data.Tests
 						Assert.Same(form, Get<Control>(form, window).FindForm());
 					Assert.Equal(value, form.Options.ConfirmDelete);
 					Assert.Equal(value, Get<Control>(form, "relationshipsListCtrl").Visible);
+					Assert.Equal(value, Get<ToolBarButton>(form, "relationsButton").Pushed);
+					Assert.True(Get<ToolBarButton>(form, "connectionsButton").Pushed);
 					Assert.StartsWith(ComponentName + " - ", form.Text);
 				});
 			}
@@ -227,10 +329,12 @@ namespace C1.Data.Tests
 			Hosted("", delegate(MainForm form)
 			{
 				Table(MainForm.CurrentSchema, "Orders", null);
-				List<string> messages = Answering(DialogResult.Cancel, delegate { Click(form, "exitMenuItem"); });
+				Click(form, "exitMenuItem");
 				Assert.Equal(new string[] {string.Format(Consts.strSchemaModified, ComponentName)}, messages.ToArray());
 				Assert.True(form.Visible);
-				messages = Answering(DialogResult.No, delegate { Click(form, "exitMenuItem"); });
+				messages.Clear();
+				answer = DialogResult.No;
+				Click(form, "exitMenuItem");
 				Assert.Single(messages);
 				Assert.Equal(DesignerSharedMemory.SharedState.ExitingWithoutAsk, DesignerSharedMemory.GetState());
 			});

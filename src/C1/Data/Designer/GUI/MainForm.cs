@@ -2069,18 +2069,24 @@ namespace C1.Data.Designer.GUI
 				Application.Exit();
 			}
 			// The output window always starts hidden. Other tool windows start visible and are
-			// hidden only when the stored flag is false.
+			// hidden only when the stored flag is false. Their toolbar buttons are set here too,
+			// since a form started minimized (hosted) may get no VisibleChanged from them.
 			DockPanel.ShowToolWindow(verificationCtrl, false);
             bool show = bool.Parse(Common.ApplicationServices.GetRegValue("ShowTables", true).ToString());
             if (!show) DockPanel.ShowToolWindow(entitiesListCtrl, show);
+            tablesButton.Pushed = show;
             show = bool.Parse(Common.ApplicationServices.GetRegValue("ShowDataSets", true).ToString());
             if (!show) DockPanel.ShowToolWindow(diagramsListCtrl, show);
+            dataSetsButton.Pushed = show;
             show = bool.Parse(Common.ApplicationServices.GetRegValue("ShowRelations", true).ToString());
             if (!show) DockPanel.ShowToolWindow(relationshipsListCtrl, show);
+            relationsButton.Pushed = show;
             show = bool.Parse(Common.ApplicationServices.GetRegValue("ShowConnections", true).ToString());
             if (!show) DockPanel.ShowToolWindow(connectionsListCtrl, show);
+            connectionsButton.Pushed = show;
             show = bool.Parse(Common.ApplicationServices.GetRegValue("ShowDBTables", true).ToString());
             if (!show) DockPanel.ShowToolWindow(tablesListCtrl, show);
+            databaseTablesButton.Pushed = show;
             show = bool.Parse(Common.ApplicationServices.GetRegValue("ShowGraph", true).ToString());
             ShowSchemaGraph(show);
 			schemaGraphButton.Pushed = show;
