@@ -186,6 +186,21 @@ namespace C1.Data.Tests
 		}
 
 		[Fact]
+		public void StartedAloneTheProgramSaysItIsNotLicensedAndEnds()
+		{
+			DesignerSharedMemory.SetState(DesignerSharedMemory.SharedState.Idle);
+			Standalone(delegate(MainForm form)
+			{
+				answer = DialogResult.OK;
+				form.Show();
+				Application.DoEvents();
+				Assert.Equal(new string[] {Consts.strExceptionNotLicensed}, messages.ToArray());
+				Assert.True(form.IsDisposed);
+				Assert.Equal(DesignerSharedMemory.SharedState.Idle, DesignerSharedMemory.GetState());
+			});
+		}
+
+		[Fact]
 		public void HostedProgramShowsTheGivenSchemaAndHandsTheSavedOneBack()
 		{
 			Hosted(SampleXml(), delegate(MainForm form)

@@ -2066,7 +2066,11 @@ namespace C1.Data.Designer.GUI
 			catch
 			{
 				MessageBox.Show(null, Consts.strExceptionNotLicensed, Consts.strC1DataProductName, MessageBoxButtons.OK, MessageBoxIcon.Stop);
-				Application.Exit();
+				// The form closes as it is, once loaded: nothing was edited, and settings of a
+				// window never shown are not stored.
+				exiting = true;
+				BeginInvoke(new MethodInvoker(Application.Exit));
+				return;
 			}
 			// The output window always starts hidden. Other tool windows start visible and are
 			// hidden only when the stored flag is false. Their toolbar buttons are set here too,
