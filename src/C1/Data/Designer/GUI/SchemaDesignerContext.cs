@@ -363,8 +363,8 @@ namespace C1.Data.Designer.GUI
 		}
 
 		// The notifications below come from the schema objects (through C1DataSchemaManager) after
-		// each change: the views follow them and the schema is marked as changed. Objects of
-		// another schema (one replaced in the designer) are left alone.
+		// each change: the views follow them and the schema is marked as changed. The views show
+		// the designer's schema (dbc) only.
 
 		/// <summary>The place of a table or table view in a diagram changed.</summary>
 		internal override void DesignTimeInfoChangeComplete(object schemaObject)
@@ -506,6 +506,7 @@ namespace C1.Data.Designer.GUI
 
 		internal override void Diagram_NameChangeComplete(Diagram d)
 		{
+			if (d.Schema != dbc) return;
 			ShowName(DiagramListInstance, d);
 		}
 
@@ -586,6 +587,7 @@ namespace C1.Data.Designer.GUI
 
 		internal override void Relationship_NameChangeComplete(Relation r)
 		{
+			if (r.Schema != dbc) return;
 			ShowName(m_SolutionTree, r);
 		}
 
@@ -624,6 +626,7 @@ namespace C1.Data.Designer.GUI
 
 		internal override void Connection_NameChangeComplete(Connection c)
 		{
+			if (c.Schema != dbc) return;
 			ShowName(SchemaConnectionsTreeView, c);
 		}
 	}
