@@ -260,15 +260,48 @@ namespace C1.Data.Designer.GUI
 			KY();
 		}
 
-		internal void RefreshTableFields(DbTable dbTable, bool b)
+		/// <summary>
+		/// The table's DbTableName or SelectCommandText changed: with the "Create fields
+		/// automatically" option its fields are retrieved again, after asking (with ask) whether
+		/// the existing ones may go.
+		/// </summary>
+		internal void RefreshTableFields(DbTable dbTable, bool ask)
 		{
-			throw new NotImplementedException();
+			if (!MainForm.Instance.Options.AutoCreateFields)
+				return;
+			if (ask && dbTable.Fields.Count > 0 && MessageBox.Show(Consts.strConfirmRetrieveDbFields, Consts.strProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+				return;
+			UpdateDbTableFields2(dbTable, true);
 		}
 
-		/// <summary>Retrieves all the fields of the table from the database, or only the new ones.</summary>
+		/// <summary>
+		/// Retrieves all the fields of the table from the database, or only the new ones; before
+		/// all the fields are replaced, the user is asked when some are used by other objects.
+		/// A failure is reported, not thrown.
+		/// </summary>
 		internal void UpdateDbTableFields2(DbTable dbTable, bool all)
 		{
-			throw new NotImplementedException();
+			if (all)
+			{
+				foreach (TableField field in dbTable.Fields)
+				{
+					if (C1DataSchemaManager.IsSchemaObjectUsed(field))
+					{
+						if (MessageBox.Show(Consts.strTableFieldsInUse, Consts.strProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+							return;
+						break;
+					}
+				}
+			}
+			try
+			{
+				C1.Data.Design.SchemaImporter.RetrieveFields(dbTable, all);
+			}
+			catch (Exception e)
+			{
+				MessageBox.Show(Consts.strCouldNotRetrieveFields + Environment.NewLine + e.Message, Consts.strProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+			}
+			propertyGridEx1_PropertyValueChanged(dbTable, false);
 		}
 
 		internal void UpdateFieldList(Diagram diagram, TableView tableView)
@@ -318,9 +351,11 @@ namespace C1.Data.Designer.GUI
 			throw new NotImplementedException();
 		}
 
+		/// <summary>A relation made outside the Relations window (by an import): the list and the graph of the schema show it.</summary>
 		internal void RegisterRelation(Relation relation)
 		{
-			throw new NotImplementedException();
+			ShowInList(m_SolutionTree, relation, Consts.imgRelation);
+			propertyGridEx1_PropertyValueChanged(dbc, false);
 		}
 
 		internal void SetChanged(bool changed)

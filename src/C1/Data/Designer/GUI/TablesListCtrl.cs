@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Data;
 using System.Windows.Forms;
 using App.Data;
 
@@ -15,6 +17,7 @@ namespace C1.Data.Designer.GUI
 			treeTables = new TreeView();
 			treeTables.Name = "treeTables";
 			treeTables.TabIndex = 1;
+			treeTables.ItemDrag += new ItemDragEventHandler(OnTreeTables_ItemDrag);
 			Controls.Add(treeTables);
 			Name = "TablesListCtrl";
 			VisibleChanged += new EventHandler(OnVisibleChanged);
@@ -23,6 +26,37 @@ namespace C1.Data.Designer.GUI
 				treeTables.ImageList = MainForm.Instance.imageListMain;
 			MainForm.Designer.mDatabaseTables = treeTables;
 			Text = Consts.strDatabaseTables;
+		}
+
+		/// <summary>The database table of the node (a table or one of its fields); null without a node.</summary>
+		private static ArrayList TableOf(TreeNode node)
+		{
+			if (node == null)
+				return null;
+			if (node.Parent != null)
+				node = node.Parent;
+			ArrayList tables = new ArrayList();
+			tables.Add((DataTable) node.Tag);
+			return tables;
+		}
+
+		/// <summary>A table dropped on the schema becomes a new table with its fields.</summary>
+		private void OnTreeTables_ItemDrag(object sender, ItemDragEventArgs e)
+		{
+			ArrayList tables = TableOf((TreeNode) e.Item);
+			if (tables == null)
+				return;
+			// The drop reads the buffer, not the drag data.
+			MainForm.Designer.DragDropBuffer.CopyDataTables(tables);
+			treeTables.DoDragDrop(tables[0], DragDropEffects.Copy);
+		}
+
+		/// <summary>Pasted into the tables, the copied table becomes a new table with its fields.</summary>
+		protected override void OnCopyClick()
+		{
+			ArrayList tables = TableOf(treeTables.SelectedNode);
+			if (tables != null)
+				MainForm.Designer.CopyPasteBuffer.CopyDataTables(tables);
 		}
 
 		private void OnVisibleChanged(object sender, EventArgs e)
