@@ -74,7 +74,6 @@ namespace C1.Data.Designer.GUI
 			// 
 			// buttonOK
 			// 
-			this.buttonOK.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.buttonOK.Location = new System.Drawing.Point(320, 320);
 			this.buttonOK.Name = "buttonOK";
 			this.buttonOK.TabIndex = 1;
@@ -122,10 +121,11 @@ namespace C1.Data.Designer.GUI
 			if(welcomeScreen.connectionComboBox.SelectedIndex < 0)
 			{
 				MessageBox.Show(Consts.strSpecifyConnecion, Consts.strProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
-				// Resetting to None keeps the dialog open. Without it, the button's DialogResult
-				// OK would close the dialog with no connection selected.
-				DialogResult = DialogResult.None;
 			}
+			// Only a chosen connection closes the dialog with OK. The button has no DialogResult
+			// of its own: on Mono a dialog ends once OK is set, even if it is set back to None.
+			else
+				DialogResult = DialogResult.OK;
 		}
 	}
 }

@@ -108,6 +108,7 @@ namespace C1.Data.Designer.GUI
 					schema.DataSetDefs.Clear();
 					schema.Relations.Clear();
 					schema.Tables.Clear();
+					MainForm.Instance.RefreshSchemaViews();
 				}
 			}
 			importer.Connection = SelectedConnection != null ? SelectedConnection : NewConnection();

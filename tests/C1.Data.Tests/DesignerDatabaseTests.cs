@@ -1,0 +1,440 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data.SqlClient;
+using System.Drawing.Design;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Windows.Forms.Design;
+using App.Data;
+using C1.Data.Design;
+using C1.Data.Designer;
+using C1.Data.Designer.Design;
+using C1.Data.Designer.GUI;
+using C1.Data.SchemaObjects;
+using Npgsql;
+using Xunit;
+
+namespace C1.Data.Tests
+{
+	// The designer's database jobs, through MainForm's menus and dialogs, against the SQL Server
+	// replacement (stubs/TdsServer) over PostgreSQL, and PostgreSQL itself through Npgsql.
+	public class DesignerDatabaseTests
+	{
+		private static string Setting(string name, string fallback)
+		{
+			string value = Environment.GetEnvironmentVariable(name);
+			return string.IsNullOrEmpty(value) ? fallback : value;
+		}
+
+		private static readonly string Server = string.Format("Data Source=127.0.0.1,{0};Initial Catalog={1}", Setting("C1TEST_TDS_PORT", "11433"), Setting("C1TEST_TDS_DB", "c1test_tds"));
+		private static readonly string Login = string.Format(";User ID={0};Password={1}", Setting("C1TEST_PG_USER", "c1test"), Setting("C1TEST_PG_PASSWORD", "c1test"));
+
+		private static void Exec(string sql)
+		{
+			using (SqlConnection connection = new SqlConnection(Server + Login))
+			{
+				connection.Open();
+				new SqlCommand(sql, connection).ExecuteNonQuery();
+			}
+		}
+
+		/// <summary>Customers and their orders; the i14_note table goes.</summary>
+		private static void CreateTables()
+		{
+			Exec("DROP TABLE IF EXISTS i14_note; DROP TABLE IF EXISTS i14_ord; DROP TABLE IF EXISTS i14_cust;" +
+				"CREATE TABLE i14_cust (id serial PRIMARY KEY, name varchar(40) NOT NULL);" +
+				"CREATE TABLE i14_ord (id serial PRIMARY KEY, cust_id int REFERENCES i14_cust, amount numeric(8,2))");
+		}
+
+		/// <summary>The two tables and their relation imported into the designer's schema, with the connection "Sales".</summary>
+		private static Connection ImportTables()
+		{
+			Schema schema = MainForm.CurrentSchema;
+			Connection connection = new C1SqlServerConnection(schema);
+			connection.Name = "Sales";
+			connection.ConnectionString = Server + Login;
+			SchemaImporter importer = new SchemaImporter(schema, ConnectionTypeEnum.SqlServer);
+			importer.IncludeTables = true;
+			importer.Open(connection.ConnectionString);
+			importer.Connection = connection;
+			importer.SelectedTables.Add("i14_cust");
+			importer.SelectedTables.Add("i14_ord");
+			importer.Import(true);
+			return connection;
+		}
+
+		private static T Get<T>(object o, string field)
+		{
+			for (Type type = o.GetType(); ; type = type.BaseType)
+			{
+				FieldInfo info = type.GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+				if (info != null)
+					return (T) info.GetValue(o);
+			}
+		}
+
+		private static void Click(object o, string field)
+		{
+			object item = Get<object>(o, field);
+			if (item is MenuItem)
+				((MenuItem) item).PerformClick();
+			else
+				((Button) item).PerformClick();
+		}
+
+		private static string Texts(TreeNodeCollection nodes)
+		{
+			return string.Join(",", nodes.Cast<TreeNode>().Where(n => !n.Text.StartsWith("i13")).Select(n => n.Nodes.Count > 0 ? n.Text + "(" + Texts(n.Nodes) + ")" : n.Text));
+		}
+
+		private static TreeNode Node(TreeView tree, string text)
+		{
+			return tree.Nodes.Cast<TreeNode>().First(n => n.Text == text);
+		}
+
+		private static string[] Fields(Table table)
+		{
+			return table.Fields.Cast<TableField>().Select(f => f.Name).ToArray();
+		}
+
+		// While a test runs, a timer answers the message boxes (recording their texts), and
+		// another (Mono fires no timer inside its own tick, and a dialog's action may open a box)
+		// runs the action given for the next dialog of a type; a dialog the action leaves open
+		// (giving no next action) is cancelled, and what the action throws is thrown by the test.
+		private static List<string> messages;
+		private static DialogResult answer;
+		private static Type dialogType;
+		private static Action<Form> dialogAction;
+		private static Exception failure;
+
+		private static void When<T>(Action<T> action) where T : Form
+		{
+			dialogType = typeof(T);
+			dialogAction = f => action((T) f);
+		}
+
+		private static IEnumerable<Form> OpenForms()
+		{
+			return Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToList();
+		}
+
+		private static void Designer(Action<MainForm> test)
+		{
+			messages = new List<string>();
+			answer = DialogResult.OK;
+			dialogAction = null;
+			failure = null;
+			System.Windows.Forms.Timer boxes = new System.Windows.Forms.Timer(), dialogs = new System.Windows.Forms.Timer();
+			boxes.Interval = dialogs.Interval = 100;
+			boxes.Tick += delegate
+			{
+				foreach (Form open in OpenForms())
+				{
+					FieldInfo text = open.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+					if (text != null)
+					{
+						messages.Add((string) text.GetValue(open));
+						open.DialogResult = messages.Count < 5 ? answer : DialogResult.Cancel;
+					}
+				}
+			};
+			dialogs.Tick += delegate
+			{
+				Form open = OpenForms().FirstOrDefault(f => f.GetType() == dialogType);
+				if (dialogAction == null || open == null)
+					return;
+				Action<Form> action = dialogAction;
+				dialogAction = null;
+				try
+				{
+					action(open);
+				}
+				catch (Exception e)
+				{
+					failure = e;
+				}
+				if (dialogAction == null && open.Visible && open.Modal && open.DialogResult == DialogResult.None)
+					open.DialogResult = DialogResult.Cancel;
+			};
+			boxes.Start();
+			dialogs.Start();
+			try
+			{
+				using (MainForm form = new MainForm())
+					test(form);
+			}
+			finally
+			{
+				boxes.Dispose();
+				dialogs.Dispose();
+			}
+			if (failure != null)
+				throw new Exception("in a dialog", failure);
+		}
+
+		private static void NewConnection(DbConnectForm f, string connectionString)
+		{
+			f.connectionComboBox.SelectedIndex = f.connectionComboBox.Items.Count - 1;
+			f.typeComboBox.SelectedItem = ConnectionTypeEnum.SqlServer;
+			f.connStringTextBox.Text = connectionString;
+		}
+
+		[Fact]
+		public void ConnectListsTheDatabaseTablesAndACopiedOneBecomesATableWithItsFields()
+		{
+			CreateTables();
+			Designer(delegate(MainForm form)
+			{
+				When<DbConnectForm>(f =>
+				{
+					NewConnection(f, Server + ";User ID=c1test;Password=wrong");
+					f.buttonOK.PerformClick();
+					NewConnection(f, Server);
+					f.userIdTextBox.Text = Setting("C1TEST_PG_USER", "c1test");
+					f.passwordTextBox.Text = Setting("C1TEST_PG_PASSWORD", "c1test");
+					f.buttonOK.PerformClick();
+				});
+				Click(form, "connectMenuItem");
+				Assert.Single(messages);
+				Assert.StartsWith(Consts.strDbConnectionError, messages[0]);
+				TreeView tables = MainForm.Designer.mDatabaseTables;
+				Assert.Contains("i14_cust(id,name),i14_ord(id,cust_id,amount)", Texts(tables.Nodes));
+				EntityItemEditorCtrl picker = new EntityItemEditorCtrl();
+				picker.ItemType = Consts.imgDatabaseTable;
+				Assert.Contains("i14_ord", Get<ListView>(picker, "listEntities").Items.Cast<ListViewItem>().Select(i => i.Text));
+
+				tables.SelectedNode = Node(tables, "i14_cust").Nodes[1];
+				Get<ToolWindowBaseCtrl>(form, "tablesListCtrl").HandleCopyClick(null, null);
+				Get<ToolWindowBaseCtrl>(form, "entitiesListCtrl").HandlePasteClick(null, null);
+				DbTable customers = (DbTable) MainForm.CurrentSchema.Tables["i14_cust"];
+				Assert.Equal("i14_cust", customers.DbTableName);
+				Assert.Equal(new[] { "id", "name" }, Fields(customers));
+				Assert.True(customers.Fields["id"].PrimaryKey);
+				Assert.Equal(typeof(string), customers.Fields["name"].Type);
+				Assert.Equal("Simple Tables(i14_cust(id,name)),Composite Tables", Texts(MainForm.Designer.EntitiesTree.Nodes));
+			});
+		}
+
+		[Fact]
+		public void ImportClearsTheSchemaWhenAskedAndAddsTheCheckedTablesWithKeysAndRelation()
+		{
+			CreateTables();
+			Designer(delegate(MainForm form)
+			{
+				new DbTable(MainForm.CurrentSchema).Name = "Old";
+				When<DbImportForm>(f =>
+				{
+					NewConnection(f, Server);
+					f.userIdTextBox.Text = Setting("C1TEST_PG_USER", "c1test");
+					f.passwordTextBox.Text = Setting("C1TEST_PG_PASSWORD", "c1test");
+					f.buttonOK.PerformClick();
+					Click(f, "buttonConnect");
+					f.tablesList.SetItemChecked(f.tablesList.Items.IndexOf("i14_cust"), true);
+					f.tablesList.SetItemChecked(f.tablesList.Items.IndexOf("i14_ord"), true);
+					f.buttonOK.PerformClick();
+				});
+				answer = DialogResult.Yes;
+				Click(form, "importMenuItem");
+				Assert.Equal(new[] { Consts.strNoSelectedTables, Consts.strConfirmClearBeforeImporting }, messages);
+				Schema schema = MainForm.CurrentSchema;
+				Assert.Equal(new[] { "i14_cust", "i14_ord" }, schema.Tables.Cast<Table>().Select(t => t.Name));
+				Assert.Equal("Simple Tables(i14_cust(id,name),i14_ord(id,cust_id,amount)),Composite Tables", Texts(MainForm.Designer.EntitiesTree.Nodes));
+				DbTable orders = (DbTable) schema.Tables["i14_ord"];
+				Assert.True(orders.Fields["id"].PrimaryKey);
+				Assert.Equal((byte) 2, ((DbTableField) orders.Fields["amount"]).Scale);
+				Assert.Equal(Server + Login, orders.Connection.ConnectionString);
+				SimpleRelation relation = (SimpleRelation) schema.Relations[0];
+				Assert.Same(schema.Tables["i14_cust"], relation.Parent);
+				Assert.Same(orders.Fields["cust_id"], relation.Joins[0].ChildField);
+				Assert.Equal(relation.Parent.DesignInfo.Top, orders.DesignInfo.Top);
+				Assert.True(orders.DesignInfo.Left > relation.Parent.DesignInfo.Left);
+			});
+		}
+
+		[Fact]
+		public void AddAbsentObjectsOffersANewColumnAndTableAndAddsThemWithTheirRelation()
+		{
+			CreateTables();
+			Designer(delegate(MainForm form)
+			{
+				ImportTables();
+				Exec("ALTER TABLE i14_cust ADD COLUMN email varchar(60);" +
+					"CREATE TABLE i14_note (id serial PRIMARY KEY, ord_id int REFERENCES i14_ord, txt varchar(200))");
+				string offered = null, relations = null;
+				When<ImportNewFieldsForm>(f =>
+				{
+					Click(f, "buttonOK");
+					ImportNewObjectsCtrl fields = Get<ImportNewObjectsCtrl>(f, "importFieldsControl");
+					offered = Texts(fields.AvailableObjectsTree.Nodes);
+					Control buttons = Get<Control>(fields, "doubleTreeViewCtrl1");
+					fields.AvailableObjectsTree.SelectedNode = Node(fields.AvailableObjectsTree, "i14_cust").Nodes[0];
+					Click(buttons, "buttonAdd");
+					fields.AvailableObjectsTree.SelectedNode = Node(fields.AvailableObjectsTree, "i14_note");
+					Click(buttons, "buttonAdd");
+					Click(f, "buttonOK");
+					ImportNewObjectsCtrl relationsPage = Get<ImportNewObjectsCtrl>(f, "importRelationsControl");
+					relations = Texts(relationsPage.AvailableObjectsTree.Nodes);
+					Click(Get<Control>(relationsPage, "doubleTreeViewCtrl1"), "buttonAddAll");
+					Click(f, "buttonOK");
+				});
+				Click(form, "addAbsentObjectsMenuItem");
+				Assert.Equal("i14_cust(email),i14_note(id,ord_id,txt)", offered);
+				Assert.Equal("i14_ord - i14_note", relations);
+				Schema schema = MainForm.CurrentSchema;
+				Assert.Equal(new[] { "id", "name", "email" }, Fields(schema.Tables["i14_cust"]));
+				Assert.Equal(new[] { "id", "ord_id", "txt" }, Fields(schema.Tables["i14_note"]));
+				Relation relation = schema.Relations["i14_ord - i14_note"];
+				Assert.Same(schema.Tables["i14_note"].Fields["ord_id"], ((SimpleRelation) relation).Joins[0].ChildField);
+				Assert.Contains("i14_ord - i14_note", Texts(MainForm.Designer.m_SolutionTree.Nodes));
+			});
+		}
+
+		[Fact]
+		public void CompareListsTheTableFieldAndRelationThatDifferAndCancelStopsIt()
+		{
+			CreateTables();
+			Designer(delegate(MainForm form)
+			{
+				bool stayed = false;
+				When<DiffToolForm>(f =>
+				{
+					Click(f, "buttonOK");
+					When<DiffToolForm>(g => stayed = true);
+				});
+				Click(form, "compareDbMenuItem");
+				Assert.True(stayed);
+				Assert.Equal(new[] { Consts.strSpecifyConnecion }, messages);
+				ImportTables();
+				new DbTableField(MainForm.CurrentSchema.Tables["i14_cust"]) { Name = "gone", DbFieldName = "gone" };
+				Exec("ALTER TABLE i14_ord DROP CONSTRAINT i14_ord_cust_id_fkey; CREATE TABLE i14_note (id int)");
+				TreeView diff = ((OutputCtrl) Get<ToolWindowBaseCtrl>(form, "verificationCtrl").ItemsControl).diffTree;
+				Assert.NotEqual(IntPtr.Zero, diff.Handle);
+				When<DiffToolForm>(f => Click(f, "buttonOK"));
+				Click(form, "compareDbMenuItem");
+				string result = Texts(diff.Nodes);
+				Assert.Contains(string.Format(ComparisonMessages.TableNotInSchemaWarning, "i14_note"), result);
+				Assert.Contains(string.Format(ComparisonMessages.BoundFieldDbNameError, "i14_cust.gone"), result);
+				Assert.Contains(string.Format(ComparisonMessages.SchemaRelationNoDatabaseWarning, "i14_cust - i14_ord"), result);
+
+				string status = null;
+				using (NpgsqlConnection locker = new NpgsqlConnection(PgSchema.ConnectionString.Replace("Database=" + Setting("C1TEST_PG_DB", "c1test"), "Database=" + Setting("C1TEST_TDS_DB", "c1test_tds"))))
+				{
+					locker.Open();
+					NpgsqlTransaction transaction = locker.BeginTransaction();
+					new NpgsqlCommand("LOCK TABLE i14_ord IN ACCESS EXCLUSIVE MODE", locker, transaction).ExecuteNonQuery();
+					When<DiffToolForm>(f =>
+					{
+						When<DiffProcessForm>(p =>
+						{
+							for (int i = 0; i < 50 && p.statusLabel.Text == ""; i++)
+							{
+								Application.DoEvents();
+								System.Threading.Thread.Sleep(20);
+							}
+							status = p.statusLabel.Text;
+							Click(p, "button1");
+						});
+						Click(f, "buttonOK");
+					});
+					Click(form, "compareDbMenuItem");
+					transaction.Rollback();
+				}
+				Assert.Equal(ComparisonMessages.ConnectingMessage, status);
+				Assert.Equal(string.Format(ComparisonMessages.ComparingObjectsMessage, "Sales") + "," + Consts.strOperationAborted, Texts(diff.Nodes));
+			});
+		}
+
+		/// <summary>The property grid's side of a type editor: its context, and a drop-down that picks an item.</summary>
+		private class EditorHost : ITypeDescriptorContext, IWindowsFormsEditorService
+		{
+			internal object Table;
+			internal string Pick;
+			internal List<string> Listed;
+			public IContainer Container { get { return null; } }
+			public object Instance { get { return Table; } }
+			public PropertyDescriptor PropertyDescriptor { get { return null; } }
+			public bool OnComponentChanging() { return true; }
+			public void OnComponentChanged() { }
+			public object GetService(Type type) { return this; }
+			public void CloseDropDown() { }
+			public DialogResult ShowDialog(Form form) { return form.ShowDialog(); }
+			public void DropDownControl(Control control)
+			{
+				ListBox list = (ListBox) control;
+				Listed = list.Items.Cast<string>().ToList();
+				list.SelectedItem = Pick;
+			}
+		}
+
+		[Fact]
+		public void SelectCommandTextEditorListsProceduresOrEditsTheText()
+		{
+			CreateTables();
+			Exec("DROP FUNCTION IF EXISTS i14_total(int); CREATE FUNCTION i14_total(c int) RETURNS bigint AS 'SELECT COUNT(*) FROM i14_ord WHERE cust_id = c' LANGUAGE sql");
+			Designer(delegate(MainForm form)
+			{
+				Schema schema = new Schema();
+				C1SqlServerConnection connection = new C1SqlServerConnection(schema);
+				connection.ConnectionString = Server + Login;
+				DbTable table = new DbTable(schema);
+				table.Connection = connection;
+				table.DataMode = DataModeEnum.SqlBased;
+				table.SelectCommandType = CommandTypeEnum.StoredProcedure;
+				EditorHost host = new EditorHost { Table = table, Pick = "i14_total" };
+				SelectSqlEditor editor = new SelectSqlEditor();
+				Assert.Equal(UITypeEditorEditStyle.DropDown, editor.GetEditStyle(host));
+				Assert.Equal("i14_total", editor.EditValue(host, host, ""));
+				Assert.Contains("i14_total", host.Listed);
+
+				table.SelectCommandType = CommandTypeEnum.Text;
+				Assert.Equal(UITypeEditorEditStyle.Modal, editor.GetEditStyle(host));
+				string shown = null;
+				When<SelectSqlEditorForm>(f =>
+				{
+					shown = f.aby.Text;
+					f.aby.Text = "SELECT name FROM i14_cust";
+					Click(f, "okButton");
+				});
+				Assert.Equal("SELECT name FROM i14_cust", editor.EditValue(host, host, "SELECT 1"));
+				Assert.Equal("SELECT 1", shown);
+			});
+		}
+
+		[Fact]
+		public void RetrieveFieldsReadsATableAlsoThroughAPostgreSqlConnectionAndReportsAFailure()
+		{
+			CreateTables();
+			PgSchema.Exec("DROP TABLE IF EXISTS i14_pg; CREATE TABLE i14_pg (id int PRIMARY KEY, name varchar(20), price numeric(8,2))");
+			Designer(delegate(MainForm form)
+			{
+				Schema schema = MainForm.CurrentSchema;
+				DbTable pg = new DbTable(schema);
+				pg.Connection = PgSchema.CreateConnection(schema, "pg");
+				pg.DbTableName = "i14_pg";
+				MainForm.Designer.UpdateDbTableFields2(pg, true);
+				Assert.Equal(new[] { "id", "name", "price" }, Fields(pg));
+				Assert.Equal(typeof(decimal), pg.Fields["price"].Type);
+				Assert.Equal(20, ((DbTableField) pg.Fields["name"]).MaxLength);
+
+				DbTable sql = new DbTable(schema);
+				sql.Connection = new C1SqlServerConnection(schema);
+				sql.Connection.ConnectionString = Server + Login;
+				sql.DbTableName = "i14_cust";
+				new DbTableField(sql) { Name = "name", DbFieldName = "name" };
+				MainForm.Designer.UpdateDbTableFields2(sql, false);
+				Assert.Equal(new[] { "name", "id" }, Fields(sql));
+				Assert.True(sql.Fields["id"].PrimaryKey);
+
+				answer = DialogResult.No;
+				MainForm.Designer.RefreshTableFields(sql, true);
+				Assert.Equal(new[] { Consts.strConfirmRetrieveDbFields }, messages);
+				sql.Connection.ConnectionString = Server + ";User ID=c1test;Password=wrong";
+				answer = DialogResult.OK;
+				MainForm.Designer.UpdateDbTableFields2(sql, true);
+				Assert.StartsWith(Consts.strCouldNotRetrieveFields, messages[1]);
+			});
+		}
+	}
+}
