@@ -168,7 +168,7 @@ namespace C1.Data.Tests
 		{
 			C1SchemaDef schemaDef = new C1SchemaDef();
 			new Container().Add(schemaDef, ComponentName);
-			SchemaDefDesigner ide = (SchemaDefDesigner) TypeDescriptor.CreateDesigner(schemaDef, typeof(IDesigner));
+			SchemaDefDesigner ide = new SchemaDefDesigner();
 			ide.Initialize(schemaDef);
 			Thread host = new Thread(delegate()
 			{
@@ -360,7 +360,7 @@ namespace C1.Data.Tests
 		{
 			C1SchemaDef schemaDef = new C1SchemaDef();
 			new Container().Add(schemaDef, ComponentName);
-			SchemaDefDesigner designer = (SchemaDefDesigner) TypeDescriptor.CreateDesigner(schemaDef, typeof(IDesigner));
+			SchemaDefDesigner designer = new SchemaDefDesigner();
 			designer.Initialize(schemaDef);
 			designer.EditSchema();
 			Assert.True(designer.IsEditing);

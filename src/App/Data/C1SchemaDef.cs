@@ -37,7 +37,7 @@ namespace App.Data
 	/// When the component is used on an ASP.NET page, the schema and the session pools are cached in the application state.
 	/// </summary>
 	[DesignerSerializer("App.Data.Design.SchemaDefCodeDomSerializer, C1.Data.Design", typeof(CodeDomSerializer))]
-	[DesignerAttribute("App.Data.Design.SchemaDefDesigner, C1.Data.Designer")]
+	[DesignerAttribute("App.Data.Design.SchemaDefDesigner, C1.Data.Design")]
 	[LicenseProvider(typeof(C1.Win.ProviderInfo))]
 	[ToolboxBitmap(typeof(C1SchemaDef))]
 	public class C1SchemaDef : SchemaBase, ISupportInitialize, C1.Win.ICallingAssemblyProvider, C1.Win.IRuntimeInfoProvider

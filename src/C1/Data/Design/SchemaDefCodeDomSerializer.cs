@@ -3,7 +3,7 @@ using System.ComponentModel.Design;
 using System.ComponentModel;
 using App.Data;
 
-namespace C1.Data.Design
+namespace App.Data.Design
 {
 	using System;
 	using System.CodeDom;
@@ -11,7 +11,7 @@ namespace C1.Data.Design
 	using System.ComponentModel;
 
 	/// <include file='Doc/SchemaDefCodeDomSerializer.uex' path='docs/doc[@for="SchemaDefCodeDomSerializer"]'/>
-	public class SchemaDefCodeDomSerializer : CodeDomSerializer
+	public partial class SchemaDefCodeDomSerializer : CodeDomSerializer
 	{
 
 		/// <include file='Doc/SchemaDefCodeDomSerializer.uex' path='docs/doc[@for="SchemaDefCodeDomSerializer.Deserialize"]'/>
@@ -43,7 +43,7 @@ namespace C1.Data.Design
 
 			// assignment
 			CodeThisReferenceExpression componentValue = new CodeThisReferenceExpression();
-			CodePropertyReferenceExpression indexedProperty = new CodePropertyReferenceExpression(componentValue, component.Site.Name);
+			CodeFieldReferenceExpression indexedProperty = new CodeFieldReferenceExpression(componentValue, component.Site.Name);
 			CodePropertyReferenceExpression assignTarget = new CodePropertyReferenceExpression(indexedProperty, "SerializedSchemaXML");
 			CodeAssignStatement assignStatement = new CodeAssignStatement(assignTarget, assignValue);
 
