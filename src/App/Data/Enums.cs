@@ -104,7 +104,7 @@ namespace App.Data
 	}
 
 	/// <summary>How list change notifications are sent to bound controls.</summary>
-	[Flags]
+	[Flags, System.ComponentModel.TypeConverter(typeof(Design.ListChangedFlagsTypeConverter))]
 	public enum ListChangedFlags
 	{
 		None = 0,
@@ -115,7 +115,7 @@ namespace App.Data
 	}
 
 	/// <summary>Flags affecting the classes generated in the data objects assembly.</summary>
-	[Flags]
+	[Flags, System.ComponentModel.TypeConverter(typeof(Design.DataObjectsAssemblyFlagsTypeConverter))]
 	public enum DataObjectsAssemblyFlags
 	{
 		None = 0,
