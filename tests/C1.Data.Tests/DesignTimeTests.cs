@@ -338,6 +338,7 @@ namespace C1.Data.Tests
 			IDesigner designer = design.Host.GetDesigner(schemaDef);
 			Assert.Equal("Schema Designer...", designer.Verbs[0].Text);
 			designer.Verbs[0].Invoke();
+			Process program = (Process) designer.GetType().GetField("designerProcess", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(designer);
 			try
 			{
 				// The program shows the component's schema under the component's name; File > Save
@@ -361,8 +362,9 @@ namespace C1.Data.Tests
 			}
 			finally
 			{
-				// Closing the document ends the program.
+				// Closing the document ends the program; the next test finds the shared state as it leaves it.
 				design.Close();
+				Assert.True(program.WaitForExit(60000));
 			}
 		}
 
