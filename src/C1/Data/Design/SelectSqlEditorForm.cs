@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace C1.Data.Design
 {
-	/// <summary>Edits the select command text of a table.</summary>
+	/// <summary>Edits the select command text of a table; SelectSqlEditor reads the text back on OK.</summary>
 	public class SelectSqlEditorForm : Form
 	{
 		/// <summary>The edited select command text.</summary>
@@ -14,46 +14,38 @@ namespace C1.Data.Design
 
 		public SelectSqlEditorForm()
 		{
-			InitializeComponent();
-		}
-
-		private void InitializeComponent()
-		{
-			this.aby = new TextBox();
-			this.okButton = new Button();
-			this.cancelButton = new Button();
-			this.aby.AcceptsReturn = true;
-			this.aby.AcceptsTab = true;
-			this.aby.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-			this.aby.Font = new Font(FontFamily.GenericMonospace, 9F);
-			this.aby.Location = new Point(8, 8);
-			this.aby.Multiline = true;
-			this.aby.Name = "textSql";
-			this.aby.ScrollBars = ScrollBars.Both;
-			this.aby.Size = new Size(464, 216);
-			this.aby.TabIndex = 0;
-			this.aby.WordWrap = false;
-			this.okButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-			this.okButton.DialogResult = DialogResult.OK;
-			this.okButton.Location = new Point(316, 232);
-			this.okButton.Size = new Size(75, 25);
-			this.okButton.TabIndex = 1;
-			this.okButton.Text = "OK";
-			this.cancelButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-			this.cancelButton.DialogResult = DialogResult.Cancel;
-			this.cancelButton.Location = new Point(397, 232);
-			this.cancelButton.Size = new Size(75, 25);
-			this.cancelButton.TabIndex = 2;
-			this.cancelButton.Text = "Cancel";
-			// No AcceptButton: Enter starts a new line of the statement.
-			this.CancelButton = this.cancelButton;
-			this.ClientSize = new Size(480, 265);
-			this.Controls.AddRange(new Control[] {this.aby, this.okButton, this.cancelButton});
-			this.MinimizeBox = false;
-			this.Name = "SelectSqlEditorForm";
-			this.ShowInTaskbar = false;
-			this.StartPosition = FormStartPosition.CenterParent;
-			this.Text = "SelectCommandText";
+			aby = new TextBox();
+			okButton = new Button();
+			cancelButton = new Button();
+			aby.AcceptsReturn = true;
+			aby.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+			aby.Location = new Point(12, 12);
+			aby.Multiline = true;
+			aby.ScrollBars = ScrollBars.Both;
+			aby.Size = new Size(456, 226);
+			aby.TabIndex = 0;
+			aby.WordWrap = false;
+			okButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+			okButton.DialogResult = DialogResult.OK;
+			okButton.Location = new Point(312, 248);
+			okButton.Size = new Size(75, 25);
+			okButton.TabIndex = 1;
+			okButton.Text = "OK";
+			cancelButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+			cancelButton.DialogResult = DialogResult.Cancel;
+			cancelButton.Location = new Point(393, 248);
+			cancelButton.Size = new Size(75, 25);
+			cancelButton.TabIndex = 2;
+			cancelButton.Text = "Cancel";
+			// Enter starts a new line of the statement, so only Escape has a button of its own.
+			CancelButton = cancelButton;
+			ClientSize = new Size(480, 285);
+			Controls.AddRange(new Control[] {aby, okButton, cancelButton});
+			MinimizeBox = false;
+			Name = "SelectSqlEditorForm";
+			ShowInTaskbar = false;
+			StartPosition = FormStartPosition.CenterParent;
+			Text = "SelectCommandText";
 		}
 	}
 }
