@@ -187,8 +187,10 @@ namespace C1.Data.Tests
 			CreateTables();
 			Designer(delegate(MainForm form)
 			{
+				PgSchema.CreateConnection(MainForm.CurrentSchema, "pg");
 				When<DbConnectForm>(f =>
 				{
+					f.buttonOK.PerformClick();
 					NewConnection(f, Server + ";User ID=c1test;Password=wrong");
 					f.buttonOK.PerformClick();
 					NewConnection(f, Server);
@@ -197,8 +199,9 @@ namespace C1.Data.Tests
 					f.buttonOK.PerformClick();
 				});
 				Click(form, "connectMenuItem");
-				Assert.Single(messages);
-				Assert.StartsWith(Consts.strDbConnectionError, messages[0]);
+				Assert.Equal(Consts.strCantConnectForCustomProvider, messages[0]);
+				Assert.StartsWith(Consts.strDbConnectionError, messages[1]);
+				Assert.Equal(2, messages.Count);
 				TreeView tables = MainForm.Designer.mDatabaseTables;
 				Assert.Contains("i14_cust(id,name),i14_ord(id,cust_id,amount)", Texts(tables.Nodes));
 				EntityItemEditorCtrl picker = new EntityItemEditorCtrl();
