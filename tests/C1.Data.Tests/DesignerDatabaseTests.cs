@@ -40,7 +40,7 @@ namespace C1.Data.Tests
 			}
 		}
 
-		/// <summary>Customers and their orders; the i14_note table goes.</summary>
+		/// <summary>Customers and their orders; the i14_note table goes (and all three at the end of each test).</summary>
 		private static void CreateTables()
 		{
 			Exec("DROP TABLE IF EXISTS i14_note; DROP TABLE IF EXISTS i14_ord; DROP TABLE IF EXISTS i14_cust;" +
@@ -169,6 +169,8 @@ namespace C1.Data.Tests
 			{
 				boxes.Dispose();
 				dialogs.Dispose();
+				// Other tests read every relation of this database.
+				Exec("DROP TABLE IF EXISTS i14_note; DROP TABLE IF EXISTS i14_ord; DROP TABLE IF EXISTS i14_cust");
 			}
 			if (failure != null)
 				throw new Exception("in a dialog", failure);
