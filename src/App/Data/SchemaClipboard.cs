@@ -140,6 +140,8 @@ namespace App.Data
 						// renamed table.
 						ct.CompositeTableDef.CompositeTableName = ct.Name;
 					}
+					// The copy has its schema before it is added, so the designer is told of it.
+					((Table)objObj).SetSchema(schema);
 					schema.Tables.Add((Table)objObj);
 					((Table)objObj).AttachToSchema(schema);
 				}

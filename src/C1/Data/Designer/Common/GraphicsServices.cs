@@ -67,9 +67,9 @@ namespace C1.Data.Designer.Common
 			// x1 and y1 form the base of the head, arrow_length back from the tip along the line.
 			// With Position 1 the tip is at to; with Position 0 it is at from.
 			double x1 = toX > fromX ? toX - (toX - fromX) * (1-arrowPos.Position) - dy1 :
-									 toX + (fromX - toX) * arrowPos.Position + dy1;
+									 toX + (fromX - toX) * (1-arrowPos.Position) + dy1;
 			double y1 = toY < fromY ? toY + (fromY - toY) * (1-arrowPos.Position) + dx1 :
-									  toY - (toY - fromY) * arrowPos.Position - dx1;
+									  toY - (toY - fromY) * (1-arrowPos.Position) - dx1;
 
 			// sin and cos are each at most 1, and they swap roles to give the perpendicular
 			// direction for the base corners, each arrow_width from x1/y1.

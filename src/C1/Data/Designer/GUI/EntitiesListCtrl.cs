@@ -466,6 +466,8 @@ namespace C1.Data.Designer.GUI
 
 		private void OnTreeEntities_ItemDrag(object sender, System.Windows.Forms.ItemDragEventArgs e)
 		{
+			// The node dragged, which a press that starts a drag has not selected yet.
+			this.treeEntities.SelectedNode = (TreeNode) e.Item;
 			if(this.treeEntities.SelectedNode != null)
 			{
 				if(this.treeEntities.SelectedNode.Tag == null)

@@ -2398,7 +2398,7 @@ namespace C1.Data.Designer.GUI
 							}
 							else if (f.SelectedObject is ViewRelation)
 							{
-								collection = ((TableView) f.SelectedObject).Diagram.ViewRelations;
+								collection = ((ViewRelation) f.SelectedObject).Diagram.ViewRelations;
 							}
 							// A Name paste on any other object type is ignored.
 							if (collection != null)

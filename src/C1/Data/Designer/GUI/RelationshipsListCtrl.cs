@@ -148,8 +148,8 @@ namespace C1.Data.Designer.GUI
 		}
 
 		/// <summary>
-		/// The new relation is not added to the schema here, only to the tree. Its name comes from
-		/// Schema.GetUniqueName against the current relations.
+		/// The new relation joins the schema in its constructor; a node is added when the tree has
+		/// none for it yet. Its name comes from Schema.GetUniqueName against the current relations.
 		/// </summary>
 		private void menuAdd_Click(object sender, System.EventArgs e)
 		{
@@ -187,7 +187,7 @@ namespace C1.Data.Designer.GUI
 			if (used)
 				delete = MessageBox.Show(string.Format(Consts.strRelationInUse, rel.Name), Consts.strProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
 			else 
-				delete = MainForm.ConfirmDeleteMessage(string.Format(Consts.strConfirmDeleteOperation, Consts.strTable, rel));
+				delete = MainForm.ConfirmDeleteMessage(string.Format(Consts.strConfirmDeleteOperation, Consts.strRelation, rel));
 
 			if (delete)
 			{

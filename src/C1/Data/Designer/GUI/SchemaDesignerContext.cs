@@ -158,6 +158,20 @@ namespace C1.Data.Designer.GUI
 			SetDirty();
 		}
 
+		/// <summary>The open designer of the diagram (a data set definition's, a composite table's) shows it again.</summary>
+		private void RefreshDiagramView(Diagram diagram)
+		{
+			if (diagram != null)
+				propertyGridEx1_PropertyValueChanged(DiagramOwner(diagram), false);
+		}
+
+		/// <summary>The graph of the schema, when shown, shows its tables and relations again.</summary>
+		private void RefreshGraph()
+		{
+			if (MainForm.Instance.DiagramDesigner != null)
+				MainForm.Instance.DiagramDesigner.RefreshObjectInfo(false);
+		}
+
 		/// <summary>The object whose designer shows a diagram: the data set definition, or the composite table.</summary>
 		private static object DiagramOwner(Diagram diagram)
 		{
@@ -209,24 +223,47 @@ namespace C1.Data.Designer.GUI
 			return true;
 		}
 
+		/// <summary>Opens the designer of a table in a tab (a composite table's shows its definition too), or shows the one open.</summary>
 		internal void EditTable(object table)
 		{
-			throw new NotImplementedException();
+			if (!MainForm.Instance.ShowSchemaObjectTab(table))
+				Open(table is CompositeTable ? (SchemaItemDesignerBaseCtrl) new ComplexEntityDesignerCtrl() : new EntityDesignerCtrl(), table);
 		}
 
 		internal void EditConnection(object connection)
 		{
-			throw new NotImplementedException();
+			if (!MainForm.Instance.ShowSchemaObjectTab(connection))
+				Open(new ConnectionDesignerCtrl(), connection);
 		}
 
+		/// <summary>Opens the diagram of a data set definition, or the designer of the composite table whose definition it is.</summary>
 		internal void EditDiagram(Diagram diagram)
 		{
-			throw new NotImplementedException();
+			object owner = DiagramOwner(diagram);
+			if (owner != diagram)
+				EditTable(owner);
+			else if (!MainForm.Instance.ShowSchemaObjectTab(diagram))
+				Open(new DataSetDefDesignerCtrl(), diagram);
 		}
 
+		/// <summary>Opens the designer of any object of the schema: a table, a relation, a connection, a data set definition.</summary>
 		internal void ShowPropertyPage(object obj)
 		{
-			throw new NotImplementedException();
+			if (obj is Table)
+				EditTable(obj);
+			else if (obj is Connection)
+				EditConnection(obj);
+			else if (obj is Diagram)
+				EditDiagram((Diagram) obj);
+			else if (obj is Relation && !MainForm.Instance.ShowSchemaObjectTab(obj))
+				Open(new RelationshipDesignerCtrl(), obj);
+		}
+
+		private static void Open(SchemaItemDesignerBaseCtrl designer, object obj)
+		{
+			designer.SchemaObject = obj;
+			designer.InitDone = true;
+			designer.BL();
 		}
 
 		internal void RefreshTables()
@@ -271,9 +308,11 @@ namespace C1.Data.Designer.GUI
 			throw new NotImplementedException();
 		}
 
+		/// <summary>The fields of a table view were edited: its diagram shows them.</summary>
 		internal void UpdateFieldList(Diagram diagram, TableView tableView)
 		{
-			throw new NotImplementedException();
+			RefreshDiagramView(diagram);
+			SetDirty();
 		}
 
 		/// <summary>A table added in the Tables window: the graph of the schema, when shown, shows it.</summary>
@@ -287,14 +326,15 @@ namespace C1.Data.Designer.GUI
 			propertyGridEx1_PropertyValueChanged(dbc, false);
 		}
 
+		/// <summary>The fields of a table were edited in the collection editor.</summary>
 		internal void DbTableChanged(DbTable table)
 		{
-			throw new NotImplementedException();
+			ShowTableChange(table);
 		}
 
 		internal void CompositeTableChanged(CompositeTable table, bool b, object obj)
 		{
-			throw new NotImplementedException();
+			ShowTableChange(table);
 		}
 
 		internal void RegisterTableName(Table table, TableCollection tables, object oldName)
@@ -313,14 +353,18 @@ namespace C1.Data.Designer.GUI
 			return TakeName(dataSetDef, dataSetDefs, oldValue);
 		}
 
+		/// <summary>A property of a data set definition was changed (b): the schema has a change to save.</summary>
 		internal void Act(bool b)
 		{
-			throw new NotImplementedException();
+			if (b)
+				SetDirty();
 		}
 
+		/// <summary>A relation made by the designer (an import) shows in the Relations window and the schema graph.</summary>
 		internal void RegisterRelation(Relation relation)
 		{
-			throw new NotImplementedException();
+			ShowInList(m_SolutionTree, relation, Consts.imgRelation);
+			RefreshGraph();
 		}
 
 		internal void SetChanged(bool changed)
@@ -328,14 +372,19 @@ namespace C1.Data.Designer.GUI
 			LS(changed);
 		}
 
+		/// <summary>
+		/// An item of a constraint or calculation collection was removed; the collections do not
+		/// tell the schema, and the designer keeps no undo history: the schema has a change to save.
+		/// </summary>
 		internal void EnableUndo()
 		{
-			throw new NotImplementedException();
+			SetDirty();
 		}
 
+		/// <summary>The object of the designer tab shown (the property type editors choose by it).</summary>
 		internal object GetEditorSelectedObject()
 		{
-			throw new NotImplementedException();
+			return MainForm.Instance.SelectedSchemaObject;
 		}
 
 		/// <summary>
@@ -372,8 +421,10 @@ namespace C1.Data.Designer.GUI
 			SetDirty();
 		}
 
+		/// <summary>A table view was given another table (and took its fields).</summary>
 		internal override void DiagramEntity_EntityDefChangeComplete(TableView de)
 		{
+			RefreshDiagramView(de.Diagram);
 			SetDirty();
 		}
 
@@ -418,6 +469,7 @@ namespace C1.Data.Designer.GUI
 		{
 			if (e.Schema != dbc) return;
 			ShowTable(e);
+			RefreshGraph();
 			SetDirty();
 		}
 
@@ -425,12 +477,14 @@ namespace C1.Data.Designer.GUI
 		{
 			if (e.Schema != dbc) return;
 			RemoveFromList(EntitiesTree, e);
+			RefreshGraph();
 		}
 
 		internal override void Entity_NameChangeComplete(Table e)
 		{
 			if (e.Schema != dbc) return;
 			ShowName(EntitiesTree, e);
+			RefreshGraph();
 		}
 
 		internal override void OnEntityChanged(Table table)
@@ -446,6 +500,7 @@ namespace C1.Data.Designer.GUI
 			{
 				ShowTable(table);
 			}
+			RefreshGraph();
 			SetDirty();
 		}
 
@@ -510,31 +565,37 @@ namespace C1.Data.Designer.GUI
 			ShowName(DiagramListInstance, d);
 		}
 
-		// The table views, view relations and their fields show in the designers of their
-		// diagrams, which follow their own changes.
+		// The table views and view relations show in the designers of their diagrams: the open
+		// designer of the diagram shows them again. Their fields show again when a table view
+		// takes them from its table, or after they are edited (UpdateFieldList).
 
 		internal override void DiagramRelationships_InsertComplete(ViewRelation dr)
 		{
+			RefreshDiagramView(dr.Diagram);
 			SetDirty();
 		}
 
 		internal override void DiagramRelationships_RemoveComplete(ViewRelation dr)
 		{
+			RefreshDiagramView(dr.Diagram);
 			SetDirty();
 		}
 
 		internal override void DiagramEntities_InsertComplete(TableView de)
 		{
+			RefreshDiagramView(de.Diagram);
 			SetDirty();
 		}
 
 		internal override void DiagramEntities_RemoveComplete(TableView de)
 		{
+			RefreshDiagramView(de.Diagram);
 			SetDirty();
 		}
 
 		internal override void DiagramEntity_NameChangeComplete(TableView de)
 		{
+			RefreshDiagramView(de.Diagram);
 			SetDirty();
 		}
 
@@ -570,6 +631,7 @@ namespace C1.Data.Designer.GUI
 
 		internal override void ViewRelation_RelationChangeComplete(ViewRelation rel)
 		{
+			RefreshDiagramView(rel.Diagram);
 			SetDirty();
 		}
 
@@ -577,27 +639,34 @@ namespace C1.Data.Designer.GUI
 		{
 			if (r.Schema != dbc) return;
 			RemoveFromList(m_SolutionTree, r);
+			RefreshGraph();
 		}
 
 		internal override void Relationships_InsertComplete(Relation r)
 		{
 			if (r.Schema != dbc) return;
 			ShowInList(m_SolutionTree, r, Consts.imgRelation);
+			RefreshGraph();
 		}
 
 		internal override void Relationship_NameChangeComplete(Relation r)
 		{
 			if (r.Schema != dbc) return;
 			ShowName(m_SolutionTree, r);
+			RefreshGraph();
 		}
 
 		internal override void Relationship_ParentChangeComplete(Relation r)
 		{
+			if (r.Schema == dbc)
+				RefreshGraph();
 			SetDirty();
 		}
 
 		internal override void Relationship_ChildChangeComplete(Relation r)
 		{
+			if (r.Schema == dbc)
+				RefreshGraph();
 			SetDirty();
 		}
 

@@ -1,11 +1,12 @@
 using System;
 using System.Windows.Forms;
 using App.Data;
+using C1.Data.SchemaObjects;
 
 namespace C1.Data.Designer.GUI
 {
 	/// <summary>Base of the designers of schema objects shown in the tabs of the main window.</summary>
-	public class SchemaItemDesignerBaseCtrl : UserControl
+	public class SchemaItemDesignerBaseCtrl : Panel
 	{
 		/// <summary>The tab page of the main window that shows this designer.</summary>
 		internal TabPage czs;
@@ -45,6 +46,21 @@ namespace C1.Data.Designer.GUI
 		public void RefreshObjectInfo()
 		{
 			RefreshObjectInfo(false);
+		}
+
+		/// <summary>Shows the designer for its schema object in a new tab of the main window.</summary>
+		internal void BL()
+		{
+			MainForm form = MainForm.Instance;
+			object o = SchemaObject;
+			czs = new TabPage(Consts.GetObjectName(o));
+			czs.ImageIndex = o is Schema ? Consts.imgDbTables : o is CompositeTableDef || o is CompositeTable ? Consts.imgCompositeTable : o is Table ? Consts.imgDbTable
+				: o is Relation ? Consts.imgRelation : o is Connection ? Consts.imgSchemaConnection : Consts.imgDataSetDef;
+			czs.Tag = this;
+			form.designerTabs.TabPages.Add(czs);
+			form.designerTabs.Visible = true;
+			form.closePageButton.Enabled = true;
+			form.designerTabs.SelectedTab = czs;
 		}
 	}
 }

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 namespace C1.Data.Designer.GUI
 {
 	/// <summary>The frame, with a caption, around a docked tool window.</summary>
-	public class ToolWindowContainerCtrl : UserControl
+	public class ToolWindowContainerCtrl : Panel
 	{
 		/// <summary>The caption; a hosted ToolWindowBaseCtrl mirrors its Text here.</summary>
 		internal Label label1;
