@@ -444,12 +444,16 @@ namespace C1.Data.Tests
 				MainForm.Designer.EditDiagram(sales);
 				DiagramDesignerCtrl diagram = ((DataSetDefDesignerCtrl) form.FindSchemaItemDesigner(sales)).DiagramDesigner;
 				TableView customers = diagram.AddTableView(relation.Parent, new Point(10, 10));
+				customers.Fields.RemoveAt(1);
 				Assert.True(diagram.czy && !diagram.czz);
 
+				// A copy has the fields of the view copied, on the table's fields.
 				diagram.EH();
 				diagram.EL();
 				Assert.Equal("Customers,Customers_1", Names(sales.TableViews));
 				Assert.Same(sales.TableViews[1], diagram.Selection[0]);
+				Assert.Equal("CustomerID", Names(sales.TableViews[1].Fields));
+				Assert.Same(relation.Parent.Fields[0], sales.TableViews[1].Fields[0].TableField);
 				answer = DialogResult.Yes;
 				diagram.Delete();
 				Assert.Equal(new string[] {string.Format(Consts.strConfirmDeleteOperation, Consts.strTableView, "Customers_1")}, messages.ToArray());

@@ -588,8 +588,10 @@ namespace App.Data
 			{
 				object diagramClone = CreateObjectCopy(list1[i], dataSetDef);
 				TableView diagram = (TableView)diagramClone;
-				diagram.RebindDiagram(dataSetDef);
-				diagram.Table = ((TableView)list1[i]).Table;
+				// Bound in the original's diagram, the copy finds its table and its fields' table
+				// fields by name (setting Table would take all the table's fields instead of the
+				// view's); adding it to the clipboard's diagram then moves it there.
+				diagram.RebindDiagram(((TableView)list1[i]).Diagram);
 				dataSetDef.TableViews.Add(diagram);
 			}
 			for (int i = 0; i < list2.Count; i++)

@@ -62,7 +62,7 @@ namespace C1.Data.Designer.GUI
 		private Point dragStart, linkEnd;
 		private bool dragging, moved;
 		// The arrow under the last click, and the two views a link is to join when several relations could.
-		private Line clickedLine;
+		private Line clickedLine, hoverLine;
 		private TableView linkParent, linkChild;
 
 		public DiagramDesignerCtrl()
@@ -564,9 +564,9 @@ namespace C1.Data.Designer.GUI
 					GraphicsServices.DrawArrowTo(g, pen, a.X, a.Y, b.X, b.Y, 10, 4, ArrowPosition.End);
 					if (TwoWays(line))
 						GraphicsServices.DrawArrowFrom(g, pen, a.X, a.Y, b.X, b.Y, 10, 4, ArrowPosition.End);
-					// The name by the start of the line (of its first part for a loop).
-					Point c = p[1];
-					GraphicsServices.DrawTextOnLine(g, pen, p[0].X, p[0].Y, c.X, c.Y, LineText(line), (int) Math.Sqrt((c.X - p[0].X) * (c.X - p[0].X) + (c.Y - p[0].Y) * (c.Y - p[0].Y)) - 4);
+					// The name by the left end of the line (of its first part for a loop), so that it runs along the line.
+					Point l = p[0].X <= p[1].X ? p[0] : p[1], r = p[0].X <= p[1].X ? p[1] : p[0];
+					GraphicsServices.DrawTextOnLine(g, pen, l.X, l.Y, r.X, r.Y, LineText(line), (int) Math.Sqrt((r.X - l.X) * (r.X - l.X) + (r.Y - l.Y) * (r.Y - l.Y)) - 4);
 					if (selected)
 						GraphicsServices.DrawMarkersOnLine(g, a.X, a.Y, b.X, b.Y, Brushes.White, Pens.Black, 6);
 				}
@@ -652,7 +652,7 @@ namespace C1.Data.Designer.GUI
 		{
 			foreach (DiagramEntityCtrl box in boxes)
 				box.Selected = selection.Contains(box.Entity);
-			inspector.SelectedObjects = selection.Count > 0 ? selection.ToArray() : SchemaObject is Diagram ? new object[] {SchemaObject} : new object[0];
+			inspector.SelectedObjects = selection.ToArray();
 			panelDesigner.Invalidate();
 		}
 
@@ -888,6 +888,12 @@ namespace C1.Data.Designer.GUI
 		internal void EntityMouseMove(Control sender)
 		{
 			if (!dragging) return;
+			// The button was released elsewhere (over a dialog the press opened).
+			if (Control.MouseButtons == MouseButtons.None)
+			{
+				EntityMouseUp(sender);
+				return;
+			}
 			Point p = MousePoint();
 			if (tool == Tool.Link)
 			{
@@ -978,12 +984,16 @@ namespace C1.Data.Designer.GUI
 				Select(clickedLine.Objects[0], add);
 		}
 
+		/// <summary>An arrow pointed at shows its tooltip.</summary>
 		private void OnPanelMouseMove(object sender, MouseEventArgs e)
 		{
 			Line line = LineAt(new Point(e.X, e.Y));
-			string text = line != null ? LineToolTip(line) : "";
-			if (toolTip.GetToolTip(panelDesigner) != text)
-				toolTip.SetToolTip(panelDesigner, text);
+			if (line == hoverLine) return;
+			hoverLine = line;
+			if (line == null)
+				toolTip.Hide(panelDesigner);
+			else
+				toolTip.Show(LineToolTip(line), panelDesigner, e.X + 12, e.Y + 12);
 		}
 
 		/// <summary>The edit commands follow what is possible; under an arrow that stands for several relations, these are listed to choose from.</summary>
