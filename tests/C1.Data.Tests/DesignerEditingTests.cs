@@ -202,6 +202,7 @@ namespace C1.Data.Tests
 				Assert.Same(orders, MainForm.Designer.GetEditorSelectedObject());
 				Call(designer.fieldsEditor, "OnAdd");
 				Assert.Equal("OrderID,TableField", Names(orders.Fields));
+				Assert.Equal("OrderID,TableField", Texts(designer.fieldsEditor.itemTree.Nodes));
 				Assert.Equal("Simple Tables(Orders(OrderID,TableField)),Composite Tables(All)", Texts(Tree(form, "entitiesListCtrl").Nodes));
 				orders.Name = "Order";
 				Assert.Equal("Order,All", Tabs(form));
@@ -419,8 +420,10 @@ namespace C1.Data.Tests
 				fields.itemTree.SelectedNode = fields.itemTree.Nodes[2];
 				fields.CopySelectedItems();
 				MainForm.Designer.EditTable(relation.Parent);
-				((EntityDesignerCtrl) form.FindSchemaItemDesigner(relation.Parent)).fieldsEditor.PasteItems();
+				fields = ((EntityDesignerCtrl) form.FindSchemaItemDesigner(relation.Parent)).fieldsEditor;
+				fields.PasteItems();
 				Assert.Equal("CustomerID,Name,Date", Names(relation.Parent.Fields));
+				Assert.Equal("CustomerID,Name,Date", Texts(fields.itemTree.Nodes));
 
 				// A table into another schema.
 				Command(form, "entitiesListCtrl", relation.Parent, "OnCopyClick");

@@ -28,8 +28,9 @@ namespace C1.Data.Designer.GUI
 		/// <summary>True while a relation designer applies a change itself.</summary>
 		internal bool HandlingDataChange;
 
-		// The clipboards of the tables, connections, relations, table fields, data set
-		// definitions, table view fields, and of drag and drop.
+		// The clipboards of the tables (and of the table views copied in the diagrams),
+		// connections, relations, table fields, data set definitions, table view fields, and of
+		// drag and drop.
 		internal SchemaClipboard CopyPasteBuffer;
 		internal SchemaClipboard Clipboard;
 		internal SchemaClipboard m_ClipManager;
@@ -506,12 +507,24 @@ namespace C1.Data.Designer.GUI
 
 		internal override void EntityFields_InsertComplete(TableField f)
 		{
+			ShowFieldChange(f);
 			ShowTableChange(f.Table);
 		}
 
 		internal override void EntityFields_RemoveComplete(TableField f)
 		{
+			ShowFieldChange(f);
 			ShowTableChange(f.Table);
+		}
+
+		/// <summary>The open designer of the field's table lists the field added (a paste), or no longer lists it.</summary>
+		private void ShowFieldChange(TableField f)
+		{
+			SchemaItemDesignerBaseCtrl designer = f.Table != null ? MainForm.Instance.FindSchemaItemDesigner(f.Table) : null;
+			if (designer is EntityDesignerCtrl)
+				((EntityDesignerCtrl) designer).RefreshEntityField(f);
+			else if (designer is ComplexEntityDesignerCtrl && f is CompositeTableField)
+				((ComplexEntityDesignerCtrl) designer).RefreshFieldsList((CompositeTableField) f);
 		}
 
 		internal override void EntityFields_ClearComplete(Table t)
