@@ -5,7 +5,11 @@ using C1.Data.SchemaObjects;
 
 namespace C1.Data.Designer.GUI
 {
-	/// <summary>Base of the designers of schema objects shown in the tabs of the main window.</summary>
+	/// <summary>
+	/// Base of the designers of schema objects shown in the tabs of the main window. A panel, not a
+	/// container control, so that the main window's active control is the part in use (a property
+	/// grid, a collection editor, the diagram), which its Edit menu acts on.
+	/// </summary>
 	public class SchemaItemDesignerBaseCtrl : Panel
 	{
 		/// <summary>The tab page of the main window that shows this designer.</summary>

@@ -3,7 +3,10 @@ using System.Windows.Forms;
 
 namespace C1.Data.Designer.GUI
 {
-	/// <summary>The frame, with a caption, around a docked tool window.</summary>
+	/// <summary>
+	/// The frame, with a caption, around a docked tool window. A panel, so that the main window's
+	/// active control is the tool window itself, which its Edit menu acts on.
+	/// </summary>
 	public class ToolWindowContainerCtrl : Panel
 	{
 		/// <summary>The caption; a hosted ToolWindowBaseCtrl mirrors its Text here.</summary>
