@@ -3,6 +3,7 @@ using System.Collections;
 using System.Windows.Forms;
 using App.Data;
 using C1.Data.SchemaObjects;
+using C1.Data.Designer.Common;
 
 namespace C1.Data.Designer.GUI
 {
@@ -27,8 +28,9 @@ namespace C1.Data.Designer.GUI
 		/// <summary>True while a relation designer applies a change itself.</summary>
 		internal bool HandlingDataChange;
 
-		// The clipboards of the tables, connections, relations, table fields, data set
-		// definitions, table view fields, and of drag and drop.
+		// The clipboards of the tables (and of the table views copied in the diagrams),
+		// connections, relations, table fields, data set definitions, table view fields, and of
+		// drag and drop.
 		internal SchemaClipboard CopyPasteBuffer;
 		internal SchemaClipboard Clipboard;
 		internal SchemaClipboard m_ClipManager;
@@ -37,385 +39,710 @@ namespace C1.Data.Designer.GUI
 		internal SchemaClipboard DiagramEntityFieldClipboard;
 		internal SchemaClipboard DragDropBuffer;
 
+		internal SchemaDesignerContext()
+		{
+			CopyPasteBuffer = new SchemaClipboard();
+			Clipboard = new SchemaClipboard();
+			m_ClipManager = new SchemaClipboard();
+			ClipboardManager = new SchemaClipboard();
+			DiagramClipboard = new SchemaClipboard();
+			DiagramEntityFieldClipboard = new SchemaClipboard();
+			DragDropBuffer = new SchemaClipboard();
+		}
+
 		// KJ, KY, KV and KZ fill the four views of the schema objects.
+		/// <summary>
+		/// The tables: two groups, simple tables (Nodes[0]) and composite tables (Nodes[1]), each
+		/// table with its fields. Only table nodes carry their object in Tag.
+		/// </summary>
 		internal void KJ()
 		{
-			throw new NotImplementedException();
+			EntitiesTree.BeginUpdate();
+			EntitiesTree.Nodes.Clear();
+			AddNode(EntitiesTree.Nodes, Consts.strDbTables, Consts.imgDbTables, null);
+			AddNode(EntitiesTree.Nodes, Consts.strCompositeTables, Consts.imgCompositeTables, null);
+			foreach (Table table in dbc.Tables)
+			{
+				ShowTable(table);
+			}
+			EntitiesTree.Nodes[0].Expand();
+			EntitiesTree.Nodes[1].Expand();
+			EntitiesTree.EndUpdate();
 		}
 
+		/// <summary>The data set definitions.</summary>
 		internal void KY()
 		{
-			throw new NotImplementedException();
+			FillList(DiagramListInstance, dbc.DataSetDefs, Consts.imgDataSetDef);
 		}
 
+		/// <summary>The relations.</summary>
 		internal void KV()
 		{
-			throw new NotImplementedException();
+			FillList(m_SolutionTree, dbc.Relations, Consts.imgRelation);
 		}
 
+		/// <summary>The connections.</summary>
 		internal void KZ()
 		{
-			throw new NotImplementedException();
+			FillList(SchemaConnectionsTreeView, dbc.Connections, Consts.imgSchemaConnection);
+		}
+
+		private static TreeNode AddNode(TreeNodeCollection nodes, string text, int image, object tag)
+		{
+			TreeNode node = nodes.Add(text);
+			node.ImageIndex = node.SelectedImageIndex = image;
+			node.Tag = tag;
+			return node;
+		}
+
+		private static void FillList(TreeView tree, CollectionBase objects, int image)
+		{
+			tree.BeginUpdate();
+			tree.Nodes.Clear();
+			foreach (object o in objects)
+			{
+				AddNode(tree.Nodes, Consts.GetObjectName(o), image, o);
+			}
+			tree.EndUpdate();
+		}
+
+		/// <summary>Adds the node of a table of the schema, or refills the one it has, with its fields.</summary>
+		private void ShowTable(Table table)
+		{
+			TreeNode node = ComCtrlServices.FindTreeNodeByTag(EntitiesTree, table);
+			if (node == null)
+			{
+				node = table is CompositeTable
+					? AddNode(EntitiesTree.Nodes[1].Nodes, "", Consts.imgCompositeTable, table)
+					: AddNode(EntitiesTree.Nodes[0].Nodes, "", Consts.imgDbTable, table);
+			}
+			node.Text = Consts.GetObjectName(table);
+			node.Nodes.Clear();
+			foreach (TableField field in table.Fields)
+			{
+				AddNode(node.Nodes, Consts.GetObjectName(field), field.Bound ? Consts.imgTableField : Consts.imgCalcField, null);
+			}
+		}
+
+		/// <summary>Adds the node of a new object of the schema to a list, if it has none yet.</summary>
+		private void ShowInList(TreeView tree, object o, int image)
+		{
+			if (ComCtrlServices.FindTreeNodeByTag(tree, o) == null)
+			{
+				AddNode(tree.Nodes, Consts.GetObjectName(o), image, o);
+			}
+			SetDirty();
+		}
+
+		/// <summary>Drops the node of a removed object and closes its designer.</summary>
+		private void RemoveFromList(TreeView tree, object o)
+		{
+			TreeNode node = ComCtrlServices.FindTreeNodeByTag(tree, o);
+			if (node != null)
+			{
+				node.Remove();
+			}
+			MainForm.Instance.CloseSchemaItemTab(o);
+			SetDirty();
+		}
+
+		/// <summary>Shows a new name in the node and in the caption of the object's designer.</summary>
+		private void ShowName(TreeView tree, object o)
+		{
+			TreeNode node = ComCtrlServices.FindTreeNodeByTag(tree, o);
+			if (node != null)
+			{
+				node.Text = Consts.GetObjectName(o);
+			}
+			propertyGridEx1_PropertyValueChanged(o, true);
+			SetDirty();
+		}
+
+		/// <summary>The open designer of the diagram (a data set definition's, a composite table's) shows it again.</summary>
+		private void RefreshDiagramView(Diagram diagram)
+		{
+			if (diagram != null)
+				propertyGridEx1_PropertyValueChanged(DiagramOwner(diagram), false);
+		}
+
+		/// <summary>The graph of the schema, when shown, shows its tables and relations again.</summary>
+		private void RefreshGraph()
+		{
+			if (MainForm.Instance.DiagramDesigner != null)
+				MainForm.Instance.DiagramDesigner.RefreshObjectInfo(false);
+		}
+
+		/// <summary>The object whose designer shows a diagram: the data set definition, or the composite table.</summary>
+		private static object DiagramOwner(Diagram diagram)
+		{
+			CompositeTableDef def = diagram as CompositeTableDef;
+			return def != null ? def.CompositeTable : (object) diagram;
 		}
 
 		/// <summary>Closes the designer tabs.</summary>
 		internal void L0()
 		{
-			throw new NotImplementedException();
+			MainForm.Instance.CloseAllSchemaItemTabs();
 		}
 
 		/// <summary>Sets whether the schema has unsaved changes.</summary>
 		internal void LS(bool changed)
 		{
-			throw new NotImplementedException();
+			dbe = changed;
+			MainForm.Instance.schemaStatusPanel.Text = changed ? Consts.strModified : "";
 		}
 
 		/// <summary>True when the graph of the schema is shown.</summary>
 		internal bool KO(Schema schema)
 		{
-			throw new NotImplementedException();
+			return MainForm.Instance.FindSchemaItemDesigner(schema) != null;
 		}
 
-		/// <summary>Applies a name pasted into the property grid.</summary>
+		/// <summary>
+		/// Applies a name pasted into the property grid: a name another object of the collection
+		/// has already (in any case) is refused and the old one is put back.
+		/// </summary>
 		internal void LZ(object obj, CollectionBase collection, object oldValue)
 		{
-			throw new NotImplementedException();
+			TakeName(obj, collection, oldValue);
 		}
 
+		private bool TakeName(object obj, CollectionBase collection, object oldValue)
+		{
+			string name = Consts.GetObjectName(obj);
+			foreach (object o in collection)
+			{
+				if (o != obj && string.Compare(Consts.GetObjectName(o), name, true) == 0)
+				{
+					MessageBox.Show(string.Format(Consts.strCouldNotRenameSchemaObject, Consts.GetObjectTypeName(obj), name), Consts.strProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+					obj.GetType().GetProperty("Name").SetValue(obj, oldValue, null);
+					return false;
+				}
+			}
+			MainForm.Instance.UpdateTitle();
+			return true;
+		}
+
+		/// <summary>Opens the designer of a table in a tab (a composite table's shows its definition too), or shows the one open.</summary>
 		internal void EditTable(object table)
 		{
-			throw new NotImplementedException();
+			if (!MainForm.Instance.ShowSchemaObjectTab(table))
+				Open(table is CompositeTable ? (SchemaItemDesignerBaseCtrl) new ComplexEntityDesignerCtrl() : new EntityDesignerCtrl(), table);
 		}
 
 		internal void EditConnection(object connection)
 		{
-			throw new NotImplementedException();
+			if (!MainForm.Instance.ShowSchemaObjectTab(connection))
+				Open(new ConnectionDesignerCtrl(), connection);
 		}
 
+		/// <summary>Opens the diagram of a data set definition, or the designer of the composite table whose definition it is.</summary>
 		internal void EditDiagram(Diagram diagram)
 		{
-			throw new NotImplementedException();
+			object owner = DiagramOwner(diagram);
+			if (owner != diagram)
+				EditTable(owner);
+			else if (!MainForm.Instance.ShowSchemaObjectTab(diagram))
+				Open(new DataSetDefDesignerCtrl(), diagram);
 		}
 
+		/// <summary>Opens the designer of any object of the schema: a table, a relation, a connection, a data set definition.</summary>
 		internal void ShowPropertyPage(object obj)
 		{
-			throw new NotImplementedException();
+			if (obj is Table)
+				EditTable(obj);
+			else if (obj is Connection)
+				EditConnection(obj);
+			else if (obj is Diagram)
+				EditDiagram((Diagram) obj);
+			else if (obj is Relation && !MainForm.Instance.ShowSchemaObjectTab(obj))
+				Open(new RelationshipDesignerCtrl(), obj);
+		}
+
+		private static void Open(SchemaItemDesignerBaseCtrl designer, object obj)
+		{
+			designer.SchemaObject = obj;
+			designer.InitDone = true;
+			designer.BL();
 		}
 
 		internal void RefreshTables()
 		{
-			throw new NotImplementedException();
+			KJ();
 		}
 
 		internal void RefreshSolutionTree()
 		{
-			throw new NotImplementedException();
+			KV();
 		}
 
-		internal void RefreshSolutionTree(bool b)
+		/// <summary>Refills the relations; with keepSelection the selected relation stays selected.</summary>
+		internal void RefreshSolutionTree(bool keepSelection)
 		{
-			throw new NotImplementedException();
+			object selected = m_SolutionTree.SelectedNode != null ? m_SolutionTree.SelectedNode.Tag : null;
+			KV();
+			if (keepSelection && selected != null)
+			{
+				m_SolutionTree.SelectedNode = ComCtrlServices.FindTreeNodeByTag(m_SolutionTree, selected);
+			}
 		}
 
 		internal void ReBindControlBase()
 		{
-			throw new NotImplementedException();
+			KZ();
 		}
 
 		internal void DiagramsListUpdate()
 		{
-			throw new NotImplementedException();
+			KY();
 		}
 
-		internal void RefreshTableFields(DbTable dbTable, bool b)
+		/// <summary>
+		/// The table's DbTableName or SelectCommandText changed: with the "Create fields
+		/// automatically" option its fields are retrieved again, after asking (with ask) whether
+		/// the existing ones may go.
+		/// </summary>
+		internal void RefreshTableFields(DbTable dbTable, bool ask)
 		{
-			throw new NotImplementedException();
+			if (!MainForm.Instance.Options.AutoCreateFields)
+				return;
+			if (ask && dbTable.Fields.Count > 0 && MessageBox.Show(Consts.strConfirmRetrieveDbFields, Consts.strProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+				return;
+			UpdateDbTableFields2(dbTable, true);
 		}
 
-		/// <summary>Retrieves all the fields of the table from the database, or only the new ones.</summary>
+		/// <summary>
+		/// Retrieves all the fields of the table from the database, or only the new ones; before
+		/// all the fields are replaced, the user is asked when some are used by other objects.
+		/// A failure is reported, not thrown.
+		/// </summary>
 		internal void UpdateDbTableFields2(DbTable dbTable, bool all)
 		{
-			throw new NotImplementedException();
+			if (all)
+			{
+				foreach (TableField field in dbTable.Fields)
+				{
+					if (C1DataSchemaManager.IsSchemaObjectUsed(field))
+					{
+						if (MessageBox.Show(Consts.strTableFieldsInUse, Consts.strProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+							return;
+						break;
+					}
+				}
+			}
+			try
+			{
+				C1.Data.Design.SchemaImporter.RetrieveFields(dbTable, all);
+			}
+			catch (Exception e)
+			{
+				MessageBox.Show(Consts.strCouldNotRetrieveFields + Environment.NewLine + e.Message, Consts.strProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+			}
+			propertyGridEx1_PropertyValueChanged(dbTable, false);
 		}
 
+		/// <summary>The fields of a table view were edited: its diagram shows them.</summary>
 		internal void UpdateFieldList(Diagram diagram, TableView tableView)
 		{
-			throw new NotImplementedException();
+			RefreshDiagramView(diagram);
+			SetDirty();
 		}
 
+		/// <summary>A table added in the Tables window: the graph of the schema, when shown, shows it.</summary>
 		internal void OnDbTableAdded(DbTable table)
 		{
-			throw new NotImplementedException();
+			propertyGridEx1_PropertyValueChanged(dbc, false);
 		}
 
 		internal void OnCompositeTableAdded(CompositeTable table)
 		{
-			throw new NotImplementedException();
+			propertyGridEx1_PropertyValueChanged(dbc, false);
 		}
 
+		/// <summary>The fields of a table were edited in the collection editor.</summary>
 		internal void DbTableChanged(DbTable table)
 		{
-			throw new NotImplementedException();
+			ShowTableChange(table);
 		}
 
 		internal void CompositeTableChanged(CompositeTable table, bool b, object obj)
 		{
-			throw new NotImplementedException();
+			ShowTableChange(table);
 		}
 
 		internal void RegisterTableName(Table table, TableCollection tables, object oldName)
 		{
-			throw new NotImplementedException();
+			TakeName(table, tables, oldName);
 		}
 
 		internal void RelationChangeName(Relation relation, RelationCollection relations, object oldName)
 		{
-			throw new NotImplementedException();
+			TakeName(relation, relations, oldName);
 		}
 
+		/// <summary>Takes a data set definition's new name; false when it is refused.</summary>
 		internal bool PropChanged(DataSetDef dataSetDef, DataSetDefCollection dataSetDefs, object oldValue)
 		{
-			throw new NotImplementedException();
+			return TakeName(dataSetDef, dataSetDefs, oldValue);
 		}
 
+		/// <summary>A property of a data set definition was changed (b): the schema has a change to save.</summary>
 		internal void Act(bool b)
 		{
-			throw new NotImplementedException();
+			if (b)
+				SetDirty();
 		}
 
+		/// <summary>A relation made by the designer (an import) shows in the Relations window and the schema graph.</summary>
 		internal void RegisterRelation(Relation relation)
 		{
-			throw new NotImplementedException();
+			ShowInList(m_SolutionTree, relation, Consts.imgRelation);
+			RefreshGraph();
 		}
 
 		internal void SetChanged(bool changed)
 		{
-			throw new NotImplementedException();
+			LS(changed);
 		}
 
+		/// <summary>
+		/// An item of a constraint or calculation collection was removed; the collections do not
+		/// tell the schema, and the designer keeps no undo history: the schema has a change to save.
+		/// </summary>
 		internal void EnableUndo()
 		{
-			throw new NotImplementedException();
+			SetDirty();
 		}
 
+		/// <summary>The object of the designer tab shown (the property type editors choose by it).</summary>
 		internal object GetEditorSelectedObject()
 		{
-			throw new NotImplementedException();
+			return MainForm.Instance.SelectedSchemaObject;
 		}
 
-		internal void propertyGridEx1_PropertyValueChanged(object obj, bool b)
+		/// <summary>
+		/// A property of the object changed (its name, with captionOnly, as when a label of a tool
+		/// window is edited): its open designer and the title show it.
+		/// </summary>
+		internal void propertyGridEx1_PropertyValueChanged(object obj, bool captionOnly)
 		{
-			throw new NotImplementedException();
+			SchemaItemDesignerBaseCtrl designer = MainForm.Instance.FindSchemaItemDesigner(obj);
+			if (designer != null)
+			{
+				designer.RefreshObjectInfo(captionOnly);
+			}
+			MainForm.Instance.UpdateTitle();
 		}
 
 		internal override void SetDirty()
 		{
-			throw new NotImplementedException();
+			LS(true);
 		}
 
+		/// <summary>The views follow the inserts of a paste one by one, so nothing is prepared.</summary>
 		internal override void OnBeginPaste(object destObject)
 		{
-			throw new NotImplementedException();
 		}
 
+		// The notifications below come from the schema objects (through C1DataSchemaManager) after
+		// each change: the views follow them and the schema is marked as changed. The views show
+		// the designer's schema (dbc) only.
+
+		/// <summary>The place of a table or table view in a diagram changed.</summary>
 		internal override void DesignTimeInfoChangeComplete(object schemaObject)
 		{
-			throw new NotImplementedException();
+			SetDirty();
 		}
 
+		/// <summary>A table view was given another table (and took its fields).</summary>
 		internal override void DiagramEntity_EntityDefChangeComplete(TableView de)
 		{
-			throw new NotImplementedException();
+			RefreshDiagramView(de.Diagram);
+			SetDirty();
 		}
 
+		/// <summary>The free key fields of a composite table changed with its definition.</summary>
 		internal override void ComplexEntityField_CheckFreePrimaries(TableView tv)
 		{
-			throw new NotImplementedException();
+			ComplexEntityDesignerCtrl designer = MainForm.Instance.FindSchemaItemDesigner(DiagramOwner(tv.Diagram)) as ComplexEntityDesignerCtrl;
+			if (designer != null)
+			{
+				designer.RefreshFieldsList();
+			}
+			ShowTableChange(((CompositeTableDef) tv.Diagram).CompositeTable);
 		}
 
+		/// <summary>The fields of a table view were taken again from its table.</summary>
 		internal override void RetrieveFields(TableView tv)
 		{
-			throw new NotImplementedException();
+			ComplexEntityDesignerCtrl designer = MainForm.Instance.FindSchemaItemDesigner(DiagramOwner(tv.Diagram)) as ComplexEntityDesignerCtrl;
+			if (designer != null)
+			{
+				designer.RefreshDiagramEntity(tv);
+			}
+			SetDirty();
 		}
 
 		internal override void OnSchemaReset()
 		{
-			throw new NotImplementedException();
+			L0();
+			KJ();
+			KY();
+			KV();
+			KZ();
 		}
 
 		internal override void OnObjectChanged(object obj)
 		{
-			throw new NotImplementedException();
+			propertyGridEx1_PropertyValueChanged(obj, false);
+			SetDirty();
 		}
 
 		internal override void Entities_InsertComplete(Table e)
 		{
-			throw new NotImplementedException();
+			if (e.Schema != dbc) return;
+			ShowTable(e);
+			RefreshGraph();
+			SetDirty();
 		}
 
 		internal override void Entities_RemoveComplete(Table e)
 		{
-			throw new NotImplementedException();
+			if (e.Schema != dbc) return;
+			RemoveFromList(EntitiesTree, e);
+			RefreshGraph();
 		}
 
 		internal override void Entity_NameChangeComplete(Table e)
 		{
-			throw new NotImplementedException();
+			if (e.Schema != dbc) return;
+			ShowName(EntitiesTree, e);
+			RefreshGraph();
 		}
 
 		internal override void OnEntityChanged(Table table)
 		{
-			throw new NotImplementedException();
+			ShowTableChange(table);
+		}
+
+		/// <summary>Shows the fields of a table of the schema again, after a change of them.</summary>
+		private void ShowTableChange(Table table)
+		{
+			if (table == null || table.Schema != dbc) return;
+			if (ComCtrlServices.FindTreeNodeByTag(EntitiesTree, table) != null)
+			{
+				ShowTable(table);
+			}
+			RefreshGraph();
+			SetDirty();
 		}
 
 		internal override void EntityFields_InsertComplete(TableField f)
 		{
-			throw new NotImplementedException();
+			ShowFieldChange(f);
+			ShowTableChange(f.Table);
 		}
 
 		internal override void EntityFields_RemoveComplete(TableField f)
 		{
-			throw new NotImplementedException();
+			ShowFieldChange(f);
+			ShowTableChange(f.Table);
+		}
+
+		/// <summary>The open designer of the field's table lists the field added (a paste), or no longer lists it.</summary>
+		private void ShowFieldChange(TableField f)
+		{
+			SchemaItemDesignerBaseCtrl designer = f.Table != null ? MainForm.Instance.FindSchemaItemDesigner(f.Table) : null;
+			if (designer is EntityDesignerCtrl)
+				((EntityDesignerCtrl) designer).RefreshEntityField(f);
+			else if (designer is ComplexEntityDesignerCtrl && f is CompositeTableField)
+				((ComplexEntityDesignerCtrl) designer).RefreshFieldsList((CompositeTableField) f);
 		}
 
 		internal override void EntityFields_ClearComplete(Table t)
 		{
-			throw new NotImplementedException();
+			ShowTableChange(t);
 		}
 
 		internal override void Field_NameChangeComplete(Field f)
 		{
-			throw new NotImplementedException();
+			if (f is TableField)
+			{
+				ShowTableChange(((TableField) f).Table);
+			}
+			else
+			{
+				SetDirty();
+			}
 		}
 
+		/// <summary>A field of a composite table was given another table view field.</summary>
 		internal override void ComplexEntityField_DiagramEntityFieldChangeComplete(TableField f)
 		{
-			throw new NotImplementedException();
+			ComplexEntityDesignerCtrl designer = MainForm.Instance.FindSchemaItemDesigner(f.Table) as ComplexEntityDesignerCtrl;
+			if (designer != null && f is CompositeTableField)
+			{
+				designer.RefreshFieldsList((CompositeTableField) f);
+			}
+			ShowTableChange(f.Table);
 		}
 
 		internal override void TableField_PrimaryKeyChangeComplete(TableField f)
 		{
-			throw new NotImplementedException();
+			ShowTableChange(f.Table);
 		}
 
 		internal override void Diagrams_InsertComplete(Diagram d)
 		{
-			throw new NotImplementedException();
+			if (d.Schema != dbc) return;
+			ShowInList(DiagramListInstance, d, Consts.imgDataSetDef);
 		}
 
 		internal override void Diagrams_RemoveComplete(Diagram d)
 		{
-			throw new NotImplementedException();
+			if (d.Schema != dbc) return;
+			RemoveFromList(DiagramListInstance, d);
 		}
 
 		internal override void Diagram_NameChangeComplete(Diagram d)
 		{
-			throw new NotImplementedException();
+			if (d.Schema != dbc) return;
+			ShowName(DiagramListInstance, d);
 		}
+
+		// The table views and view relations show in the designers of their diagrams: the open
+		// designer of the diagram shows them again. Their fields show again when a table view
+		// takes them from its table, or after they are edited (UpdateFieldList).
 
 		internal override void DiagramRelationships_InsertComplete(ViewRelation dr)
 		{
-			throw new NotImplementedException();
+			RefreshDiagramView(dr.Diagram);
+			SetDirty();
 		}
 
 		internal override void DiagramRelationships_RemoveComplete(ViewRelation dr)
 		{
-			throw new NotImplementedException();
+			RefreshDiagramView(dr.Diagram);
+			SetDirty();
 		}
 
 		internal override void DiagramEntities_InsertComplete(TableView de)
 		{
-			throw new NotImplementedException();
+			RefreshDiagramView(de.Diagram);
+			SetDirty();
 		}
 
 		internal override void DiagramEntities_RemoveComplete(TableView de)
 		{
-			throw new NotImplementedException();
+			RefreshDiagramView(de.Diagram);
+			SetDirty();
 		}
 
 		internal override void DiagramEntity_NameChangeComplete(TableView de)
 		{
-			throw new NotImplementedException();
+			RefreshDiagramView(de.Diagram);
+			SetDirty();
 		}
 
+		// Adding and Removing come before a table view is added to or removed from a diagram;
+		// there is nothing to prepare.
 		internal override void OnDiagramEntityAdding(TableView view)
 		{
-			throw new NotImplementedException();
 		}
 
 		internal override void OnDiagramEntityRemoving(TableView view)
 		{
-			throw new NotImplementedException();
 		}
 
 		internal override void OnDiagramEntityAdded(TableView view)
 		{
-			throw new NotImplementedException();
+			SetDirty();
 		}
 
 		internal override void OnDiagramEntityRemoved(TableView view)
 		{
-			throw new NotImplementedException();
+			SetDirty();
 		}
 
 		internal override void DiagramEntityFields_InsertComplete(TableViewField f)
 		{
-			throw new NotImplementedException();
+			SetDirty();
 		}
 
 		internal override void DiagramEntityFields_RemoveComplete(TableViewField f)
 		{
-			throw new NotImplementedException();
+			SetDirty();
 		}
 
 		internal override void ViewRelation_RelationChangeComplete(ViewRelation rel)
 		{
-			throw new NotImplementedException();
+			RefreshDiagramView(rel.Diagram);
+			SetDirty();
 		}
 
 		internal override void Relationships_RemoveComplete(Relation r)
 		{
-			throw new NotImplementedException();
+			if (r.Schema != dbc) return;
+			RemoveFromList(m_SolutionTree, r);
+			RefreshGraph();
 		}
 
 		internal override void Relationships_InsertComplete(Relation r)
 		{
-			throw new NotImplementedException();
+			if (r.Schema != dbc) return;
+			ShowInList(m_SolutionTree, r, Consts.imgRelation);
+			RefreshGraph();
 		}
 
 		internal override void Relationship_NameChangeComplete(Relation r)
 		{
-			throw new NotImplementedException();
+			if (r.Schema != dbc) return;
+			ShowName(m_SolutionTree, r);
+			RefreshGraph();
 		}
 
 		internal override void Relationship_ParentChangeComplete(Relation r)
 		{
-			throw new NotImplementedException();
+			if (r.Schema == dbc)
+				RefreshGraph();
+			SetDirty();
 		}
 
 		internal override void Relationship_ChildChangeComplete(Relation r)
 		{
-			throw new NotImplementedException();
+			if (r.Schema == dbc)
+				RefreshGraph();
+			SetDirty();
 		}
 
+		/// <summary>The designer of the join's relation shows its joins again.</summary>
 		internal override void Relationship_JoinsRemoveComplete(JoinCondition join)
 		{
-			throw new NotImplementedException();
+			RelationshipDesignerCtrl designer = MainForm.Instance.FindSchemaItemDesigner(join.Owner.Relation) as RelationshipDesignerCtrl;
+			if (designer != null)
+			{
+				designer.RemoveJoinComplete(join);
+			}
+			SetDirty();
 		}
 
 		internal override void Connections_RemoveComplete(Connection c)
 		{
-			throw new NotImplementedException();
+			if (c.Schema != dbc) return;
+			RemoveFromList(SchemaConnectionsTreeView, c);
 		}
 
 		internal override void Connections_InsertComplete(Connection c)
 		{
-			throw new NotImplementedException();
+			if (c.Schema != dbc) return;
+			ShowInList(SchemaConnectionsTreeView, c, Consts.imgSchemaConnection);
 		}
 
 		internal override void Connection_NameChangeComplete(Connection c)
 		{
-			throw new NotImplementedException();
+			if (c.Schema != dbc) return;
+			ShowName(SchemaConnectionsTreeView, c);
 		}
 	}
 }
