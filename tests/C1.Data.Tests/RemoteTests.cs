@@ -59,15 +59,12 @@ namespace C1.Data.Tests
 		{
 			if (s_url == null)
 			{
-				// Not the tests' own setup: two domains shadow-copying into one cache crash Mono now and then.
+				// The server's domain loads the assemblies in place, without the tests' shadow copies.
 				AppDomainSetup setup = new AppDomainSetup();
 				setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
 				setup.ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
 				AppDomain domain = AppDomain.CreateDomain("server", null, setup);
 				ServerHost host = (ServerHost)domain.CreateInstanceAndUnwrap(typeof(ServerHost).Assembly.FullName, typeof(ServerHost).FullName);
-				// A client channel of our own, so the client registers none with a server part: that one
-				// would go into the test runner's own cross-domain references and crash Mono now and then.
-				ChannelServices.RegisterChannel(new HttpClientChannel(), false);
 				string port = Environment.GetEnvironmentVariable("C1TEST_REMOTE_PORT");
 				s_url = host.Start(string.IsNullOrEmpty(port) ? 0 : int.Parse(port));
 			}
