@@ -165,6 +165,10 @@ namespace C1.Data.Tests
 				using (MainForm form = new MainForm())
 					test(form);
 			}
+			catch (Exception) when (failure != null)
+			{
+				throw new Exception("in a dialog", failure);
+			}
 			finally
 			{
 				boxes.Dispose();

@@ -83,6 +83,9 @@ namespace C1.Data.Tests
 			finally
 			{
 				timer.Dispose();
+				// Under Mono, the quit that Application.Exit posts outside a message loop would end
+				// the next test's first dialog; it is taken here.
+				Application.DoEvents();
 			}
 		}
 
