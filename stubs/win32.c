@@ -1,13 +1,11 @@
 /* Stands in for the Windows functions the designer program calls: Kernel32's named file mappings
-   (DesignerSharedMemory, the hosted mode) on POSIX shared memory, and USER32's BringWindowToTop on
-   X11. Mono maps the DLL names to this library with the dllmap entries of src/App.config; the
+   (DesignerSharedMemory, the hosted mode) on POSIX shared memory, and USER32's BringWindowToTop.
+   Mono maps the DLL names to this library with the dllmap entries of src/App.config; the
    project builds it with gcc next to the program.
    A mapping is the shared memory object "/<name>"; a handle is its open descriptor plus one, and
    holds a shared lock on it. As on Windows, a mapping no handle holds any more (all closed, or
    their processes gone) no longer exists: the next open finds it absent, the next create starts
    it anew. */
-#include <dlfcn.h>
-#include <errno.h>
 #include <fcntl.h>
 #include <pthread.h>
 #include <stdint.h>
@@ -113,24 +111,9 @@ uint16_t *lstrcpynW(uint16_t *to, const uint16_t *from, int32_t max)
 	return to;
 }
 
-uint32_t GetLastError(void)
-{
-	return errno;
-}
-
-/* Raises the X11 window; libX11 is loaded when first needed. */
+/* Mono's Process.MainWindowHandle, the one window handed in, is always zero: there is no window to
+   raise, and Windows answers a null handle with 0 as well. */
 int32_t BringWindowToTop(void *window)
 {
-	static void *x11;
-	if (!window || (!x11 && !(x11 = dlopen("libX11.so.6", RTLD_LAZY))))
-		return 0;
-	void *(*open_display)(const char *) = dlsym(x11, "XOpenDisplay");
-	int (*raise_window)(void *, unsigned long) = dlsym(x11, "XRaiseWindow");
-	int (*close_display)(void *) = dlsym(x11, "XCloseDisplay");
-	void *display = open_display ? open_display(0) : 0;
-	if (!display || !raise_window || !close_display)
-		return 0;
-	raise_window(display, (unsigned long) window);
-	close_display(display);
-	return 1;
+	return 0;
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.Design;
-using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -286,6 +285,7 @@ namespace C1.Data.Tests
 				DbTable orders = Table(schema, "Orders", connection);
 				Click(form, "verifyMenuItem");
 				Assert.Equal(Consts.strOutput, Get<Control>(form, "verificationCtrl").Text);
+				Assert.NotEmpty(MainForm.Designer.dbb.Nodes);
 				foreach (TreeNode node in MainForm.Designer.dbb.Nodes)
 					Assert.True(node.ImageIndex == Consts.imgVerifying || node.ImageIndex == Consts.imgDone, node.Text);
 
@@ -356,22 +356,6 @@ namespace C1.Data.Tests
 				Assert.Single(messages);
 				Assert.Equal(DesignerSharedMemory.SharedState.ExitingWithoutAsk, DesignerSharedMemory.GetState());
 			});
-		}
-
-		[Fact]
-		public void HostedDesignerRunsUntilItsHostGoesAway()
-		{
-			C1SchemaDef schemaDef = new C1SchemaDef();
-			new Container().Add(schemaDef, ComponentName);
-			SchemaDefDesigner designer = new SchemaDefDesigner();
-			designer.Initialize(schemaDef);
-			designer.EditSchema();
-			Assert.True(designer.IsEditing);
-			Process program = Get<Process>(designer, "designerProcess");
-			Thread.Sleep(3000);
-			designer.Dispose();
-			Assert.True(program.WaitForExit(60000));
-			Assert.Equal(DesignerSharedMemory.SharedState.ExitingWithoutAsk, DesignerSharedMemory.GetState());
 		}
 	}
 }

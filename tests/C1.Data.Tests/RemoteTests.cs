@@ -15,9 +15,9 @@ namespace C1.Data.Tests
 	[Collection("Application domains")]
 	public class RemoteTests
 	{
+		private static string s_url;
 		// Set in the server's application domain only.
 		private static bool s_isServer;
-		private static string s_url;
 
 		/// <summary>The data library: the server loads it by class name, the client for the structure.</summary>
 		public class RemoteSalesLibrary
@@ -59,7 +59,7 @@ namespace C1.Data.Tests
 		{
 			if (s_url == null)
 			{
-				// The server's domain loads the assemblies in place, without the tests' shadow copies.
+				// The server's domain has the tests' directory and configuration file.
 				AppDomainSetup setup = new AppDomainSetup();
 				setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
 				setup.ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;

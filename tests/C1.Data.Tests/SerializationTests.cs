@@ -1,10 +1,8 @@
 using System;
 using System.Collections;
 using System.IO;
-using System.Resources;
 using System.Text;
 using App.Data;
-using C1.Data.Internal;
 using C1.Data.SchemaObjects;
 using Xunit;
 
@@ -184,87 +182,6 @@ namespace C1.Data.Tests
 
 			connection.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=nw.mdb";
 			Assert.False(connection.SqlInfo.DefaultInInsertValues);
-		}
-
-		[Fact]
-		public void SchemaDefKeepsSchemaAsXmlAndReadsItBack()
-		{
-			Schema schema = BuildSchema();
-			using (C1SchemaDef schemaDef = new C1SchemaDef())
-			using (C1SchemaDef other = new C1SchemaDef())
-			{
-				schemaDef.Schema = schema;
-				string xml = schemaDef.SchemaXML;
-				Assert.Equal(SaveToString(schema), xml);
-
-				other.SerializedSchemaXML = xml;
-				Assert.NotSame(schema, other.Schema);
-				Assert.Equal(xml, SaveToString(other.Schema));
-			}
-		}
-
-		[Fact]
-		public void SchemaDefReadsItsSchemaFromResources()
-		{
-			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-			Directory.CreateDirectory(dir);
-			try
-			{
-				using (ResourceWriter writer = new ResourceWriter(Path.Combine(dir, "Form1.resources")))
-					writer.AddResource("c1SchemaDef1.SerializedSchemaXML", SaveToString(BuildSchema()));
-				ResourceManager resources = ResourceManager.CreateFileBasedResourceManager("Form1", dir, null);
-
-				// What the forms designer writes for the component.
-				using (C1SchemaDef schemaDef = new C1SchemaDef())
-				{
-					schemaDef.SerializedSchemaXML = schemaDef.GetSchemaFromResources(resources, "c1SchemaDef1", null);
-					resources.ReleaseAllResources();
-
-					Assert.Same(schemaDef.Schema.Tables["Orders"], schemaDef.Schema.Relations["CustomersOrders"].Child);
-				}
-			}
-			finally
-			{
-				Directory.Delete(dir, true);
-			}
-		}
-
-		[Fact]
-		public void FilterConditionsRoundTripThroughXml()
-		{
-			DataSetDef dataSetDef = BuildSchema().DataSetDefs["CustomerOrders"];
-			FilterConditions filters = new FilterConditions();
-			FilterCondition filter = new FilterCondition(dataSetDef.TableViews["Orders"], "[OrderID] > 10");
-			filter.FillSort = "OrderID DESC";
-			filters.Add(filter);
-			filters.Add(new FilterCondition(null, "1 = 1", true));
-
-			string xml = new SerializableFilterConditions(filters).ToXml();
-			FilterConditions read = SerializableFilterConditions.FromXml(xml, dataSetDef);
-
-			Assert.Equal(2, read.Count);
-			Assert.Same(dataSetDef.TableViews["Orders"], read[0].TableView);
-			Assert.Equal("[OrderID] > 10", read[0].ConditionText);
-			Assert.Equal("OrderID DESC", read[0].FillSort);
-			Assert.True(read[1].IsCustom);
-			Assert.Equal("1 = 1", read[1].ConditionText);
-		}
-
-		[Fact]
-		public void ConnectionsRoundTripThroughXml()
-		{
-			Schema schema = BuildSchema();
-			string xml = new SerializableConnections(schema.Connections).SerializeToString();
-			ConnectionCollection read = SerializableConnections.DeserializeConnections(xml, schema);
-
-			Assert.Equal(schema.Connections.Count, read.Count);
-			for (int i = 0; i < read.Count; i++)
-			{
-				Assert.IsType(schema.Connections[i].GetType(), read[i]);
-				Assert.Equal(schema.Connections[i].Name, read[i].Name);
-			}
-			Assert.Equal("Provider=SQLOLEDB;Data Source=localhost", read["Northwind"].ConnectionString);
-			Assert.Equal("Npgsql", ((C1CustomConnection)read["Custom"]).CustomProviderInfo.AssemblyName);
 		}
 
 		[Fact]

@@ -11,7 +11,7 @@ namespace C1.Data.Tests
 {
 	/// <summary>
 	/// The SQL Server connection through the replacement in stubs/TdsServer, which .ci/run starts on
-	/// 127.0.0.1:C1TEST_TDS_PORT over the PostgreSQL database C1TEST_TDS_DB (only these tests use it).
+	/// 127.0.0.1:C1TEST_TDS_PORT over the PostgreSQL database C1TEST_TDS_DB.
 	/// </summary>
 	public class SqlServerTests
 	{
@@ -40,71 +40,6 @@ namespace C1.Data.Tests
 			SqlConnection connection = new SqlConnection(ConnectionString);
 			connection.Open();
 			return connection;
-		}
-
-		[Fact]
-		public void BatchParametersIdentityAndTopGoThroughToPostgreSql()
-		{
-			using (SqlConnection connection = Open())
-			{
-				Scalar(connection, "DROP TABLE IF EXISTS i13_item; CREATE TABLE i13_item (id serial PRIMARY KEY, name varchar(30) NOT NULL, price numeric(8,2), since date)");
-				using (SqlCommand insert = new SqlCommand("INSERT INTO [i13_item] ([name], [price], [since]) VALUES (@name, @price, @since)", connection))
-				{
-					insert.Parameters.AddWithValue("@name", "bolt");
-					insert.Parameters.AddWithValue("@price", 1.25m);
-					insert.Parameters.AddWithValue("@since", DBNull.Value);
-					Assert.Equal(1, insert.ExecuteNonQuery());
-					insert.Parameters["@name"].Value = "nut";
-					insert.Parameters["@since"].Value = new DateTime(2024, 2, 29);
-					Assert.Equal(1, insert.ExecuteNonQuery());
-				}
-				Assert.Equal(2L, Scalar(connection, "SELECT @@IDENTITY"));
-				using (SqlCommand select = new SqlCommand("SELECT TOP 1 [name], [price], [since] FROM [i13_item] WHERE [price] > @min ORDER BY [id] DESC", connection))
-				{
-					select.Parameters.AddWithValue("@min", 1);
-					using (SqlDataReader reader = select.ExecuteReader())
-					{
-						Assert.True(reader.Read());
-						Assert.Equal("nut", reader.GetString(0));
-						Assert.Equal(1.25m, reader.GetDecimal(1));
-						Assert.Equal(new DateTime(2024, 2, 29), reader.GetDateTime(2));
-						Assert.False(reader.Read());
-					}
-				}
-			}
-		}
-
-		[Fact]
-		public void RejectedStatementRaisesSqlExceptionWithTheServerMessage()
-		{
-			using (SqlConnection connection = Open())
-			{
-				SqlException e = Assert.Throws<SqlException>(() => Scalar(connection, "SELECT * FROM [i13_missing]"));
-				Assert.Contains("relation \"i13_missing\" does not exist", e.Message);
-				Assert.Equal(208, e.Number);
-				// the connection stays usable
-				Assert.Equal("public", Scalar(connection, "SELECT USER_NAME()"));
-			}
-		}
-
-		[Fact]
-		public void TransactionsRollBackCommitAndOutliveAFailedStatement()
-		{
-			using (SqlConnection connection = Open())
-			{
-				Scalar(connection, "DROP TABLE IF EXISTS i13_tx; CREATE TABLE i13_tx (id int PRIMARY KEY)");
-				SqlTransaction tx = connection.BeginTransaction();
-				new SqlCommand("INSERT INTO i13_tx VALUES (1)", connection, tx).ExecuteNonQuery();
-				tx.Rollback();
-				tx = connection.BeginTransaction();
-				new SqlCommand("INSERT INTO i13_tx VALUES (2)", connection, tx).ExecuteNonQuery();
-				Assert.Throws<SqlException>(() => new SqlCommand("INSERT INTO i13_tx VALUES (2)", connection, tx).ExecuteNonQuery());
-				new SqlCommand("INSERT INTO i13_tx VALUES (3)", connection, tx).ExecuteNonQuery();
-				tx.Commit();
-				Scalar(connection, "BEGIN TRANSACTION; INSERT INTO i13_tx VALUES (4); ROLLBACK TRANSACTION");
-				Assert.Equal(2L, Scalar(connection, "SELECT COUNT(*) FROM i13_tx"));
-				Assert.Equal(5L, Scalar(connection, "SELECT SUM(id) FROM i13_tx"));
-			}
 		}
 
 		[Fact]

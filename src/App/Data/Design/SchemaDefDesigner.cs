@@ -34,12 +34,6 @@ namespace App.Data.Design
 			EditSchema();
 		}
 
-		/// <summary>True from the start of the designer program until its exit is seen.</summary>
-		internal bool IsEditing
-		{
-			get { return sharedMemory != null; }
-		}
-
 		/// <summary>
 		/// Writes the component's name and schema to shared memory and starts the designer program,
 		/// then watches the shared state. One designer runs at a time.

@@ -7,7 +7,7 @@ namespace App.Util.Design
 
     internal class FlagsConverter : EnumConverter
     {
-        internal static Hashtable enumHash = Hashtable.Synchronized(new Hashtable());
+        internal static Hashtable enumHash = new Hashtable();
         private object[,] _valueInfo = null;
         private TypeConverter.StandardValuesCollection _standardValues = null;
 
