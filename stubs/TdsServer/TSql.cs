@@ -12,8 +12,8 @@ namespace TdsServer
 	{
 		/// <summary>
 		/// Splits a batch into statements at the ';' outside quotes, brackets and comments. SqlClient
-		/// appends " SET FMTONLY OFF;" (or NO_BROWSETABLE) to a statement without a ';' between, so
-		/// such a tail becomes a statement of its own.
+		/// appends " SET FMTONLY OFF;" to a statement without a ';' between, so such a tail becomes
+		/// a statement of its own.
 		/// </summary>
 		internal static List<string> Split(string sql)
 		{
@@ -27,7 +27,7 @@ namespace TdsServer
 					continue;
 				}
 				string s = sql.Substring(start, i - start).Trim();
-				Match m = Regex.Match(s, @"^(.*\S)\s+(SET\s+(FMTONLY|NO_BROWSETABLE)\s+OFF)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+				Match m = Regex.Match(s, @"^(.*\S)\s+(SET\s+FMTONLY\s+OFF)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 				if (m.Success)
 				{
 					list.Add(m.Groups[1].Value);
@@ -100,15 +100,19 @@ namespace TdsServer
 		/// Translates one statement: [a]]b] becomes "a]b", @@IDENTITY becomes lastval() (the last value
 		/// any sequence gave in this session, as @@IDENTITY is the last identity), USER_NAME() becomes
 		/// current_schema() (the schema that the user's unqualified names go to, as a SQL Server user's
-		/// default schema), and the TOP n of the statement's own SELECT becomes a LIMIT n at its end.
+		/// default schema), and the TOP n of a statement that starts SELECT TOP n becomes a LIMIT n at
+		/// its end.
 		/// </summary>
 		internal static string Translate(string sql)
 		{
 			StringBuilder sb = new StringBuilder();
-			string limit = null;
-			string lastWord = "";
-			int depth = 0;
+			Match top = Regex.Match(sql, @"^SELECT\s+TOP\s+(\d+)\s", RegexOptions.IgnoreCase);
 			int i = 0;
+			if (top.Success)
+			{
+				sb.Append("SELECT ");
+				i = top.Length;
+			}
 			while (i < sql.Length)
 			{
 				char c = sql[i];
@@ -118,13 +122,11 @@ namespace TdsServer
 					string name = sql.Substring(i + 1, Math.Max(0, e - i - 2)).Replace("]]", "]");
 					sb.Append('"').Append(name.Replace("\"", "\"\"")).Append('"');
 					i = e;
-					lastWord = "";
 				}
 				else if (c == '@' && i + 1 < sql.Length && sql[i + 1] == '@' && string.Compare(Word(sql, i + 2), "IDENTITY", true) == 0)
 				{
 					sb.Append("lastval()");
 					i += 2 + "IDENTITY".Length;
-					lastWord = "";
 				}
 				else if (c == '@')
 				{
@@ -141,34 +143,21 @@ namespace TdsServer
 						sb.Append("current_schema()");
 						i += w.Length + m.Length;
 					}
-					else if (depth == 0 && limit == null && string.Compare(w, "TOP", true) == 0 && (lastWord == "SELECT" || lastWord == "DISTINCT" || lastWord == "ALL")
-						&& (m = Regex.Match(sql.Substring(i + w.Length), @"^\s*(\(\s*(\d+)\s*\)|(\d+))")).Success)
-					{
-						limit = m.Groups[2].Success ? m.Groups[2].Value : m.Groups[3].Value;
-						i += w.Length + m.Length;
-					}
 					else
 					{
 						sb.Append(w);
 						i += w.Length;
 					}
-					lastWord = w.ToUpperInvariant();
 				}
 				else
 				{
-					if (c == '(')
-						depth++;
-					else if (c == ')')
-						depth--;
 					int e = Skip(sql, i);
 					sb.Append(sql, i, e - i);
 					i = e;
-					if (!char.IsWhiteSpace(c))
-						lastWord = "";
 				}
 			}
-			if (limit != null)
-				sb.Append(" LIMIT ").Append(limit);
+			if (top.Success)
+				sb.Append(" LIMIT ").Append(top.Groups[1].Value);
 			return sb.ToString();
 		}
 

@@ -51,7 +51,6 @@ namespace TdsServer
 			else if (t == typeof(short)) col.Set(IntN, 2);
 			else if (t == typeof(int)) col.Set(IntN, 4);
 			else if (t == typeof(long)) col.Set(IntN, 8);
-			else if (t == typeof(byte)) col.Set(IntN, 1);
 			else if (t == typeof(float)) col.Set(FltN, 4);
 			else if (t == typeof(double)) col.Set(FltN, 8);
 			else if (t == typeof(decimal) && pgType == "money") col.Set(MoneyN, 8);
@@ -146,8 +145,7 @@ namespace TdsServer
 			{
 				case BitN: w.Write((byte)((bool)v ? 1 : 0)); break;
 				case IntN:
-					if (MaxLen == 1) w.Write((byte)v);
-					else if (MaxLen == 2) w.Write((short)v);
+					if (MaxLen == 2) w.Write((short)v);
 					else if (MaxLen == 4) w.Write((int)v);
 					else w.Write((long)v);
 					break;
@@ -187,7 +185,11 @@ namespace TdsServer
 			w.Write((byte)days); w.Write((byte)(days >> 8)); w.Write((byte)(days >> 16));
 		}
 
-		/// <summary>Reads one RPC parameter: name, status, TYPE_INFO and value.</summary>
+		/// <summary>
+		/// Reads one RPC parameter: name, status, TYPE_INFO and value. Its type is one that SqlClient
+		/// sends for integer, decimal, DateTime and string values: IntN, numeric, datetime, varchar or
+		/// nvarchar.
+		/// </summary>
 		internal static TdsParam ReadParam(BinaryReader r)
 		{
 			TdsParam p = new TdsParam();
@@ -198,40 +200,15 @@ namespace TdsServer
 			byte scale = 0;
 			switch (type)
 			{
-				case 0x30: case 0x32: maxLen = 1; break;                        // tinyint, bit
-				case 0x34: maxLen = 2; break;                                   // smallint
-				case 0x38: case 0x3B: case 0x7A: case 0x3A: maxLen = 4; break;  // int, real, smallmoney, smalldatetime
-				case 0x7F: case 0x3E: case 0x3C: case 0x3D: maxLen = 8; break;  // bigint, float, money, datetime
-				case 0x1F: break;                                               // null
-				case IntN: case BitN: case FltN: case MoneyN: case 0x6F: case Guid: maxLen = r.ReadByte(); break;
-				case DecimalN: case 0x6C: case 0x37: case 0x3F: maxLen = r.ReadByte(); r.ReadByte(); scale = r.ReadByte(); break;
-				case DateN: break;
-				case TimeN: case DateTime2N: case 0x2B: scale = r.ReadByte(); break;
-				case VarBinary: case 0xAD: maxLen = r.ReadUInt16(); break;
-				case 0xA7: case 0xAF: case NVarChar: case NChar: maxLen = r.ReadUInt16(); r.ReadBytes(5); break;
-				case 0x23: case 0x63: maxLen = r.ReadInt32(); r.ReadBytes(5); break;  // text, ntext
-				case 0x22: maxLen = r.ReadInt32(); break;                               // image
-				case 0xF1:                                                              // xml
-					maxLen = 0xFFFF;
-					if (r.ReadByte() != 0)
-					{
-						TdsWriter.ReadBVarChar(r); TdsWriter.ReadBVarChar(r); r.ReadBytes(r.ReadUInt16() * 2);
-					}
-					break;
+				case IntN: case 0x6F: maxLen = r.ReadByte(); break;                          // int, datetime
+				case 0x6C: maxLen = r.ReadByte(); r.ReadByte(); scale = r.ReadByte(); break;   // numeric
+				case 0xA7: case NVarChar: maxLen = r.ReadUInt16(); r.ReadBytes(5); break;      // varchar, nvarchar
 				default: throw new NotSupportedException("The parameter " + p.Name + " has TDS type 0x" + type.ToString("X2") + ", which this server does not take.");
 			}
 			byte[] data;
-			bool fixedLen = type == 0x30 || type == 0x32 || type == 0x34 || type == 0x38 || type == 0x3B || type == 0x7A
-				|| type == 0x3A || type == 0x7F || type == 0x3E || type == 0x3C || type == 0x3D || type == 0x1F;
-			if (fixedLen)
-				data = r.ReadBytes(maxLen);
-			else if (type == 0x23 || type == 0x63 || type == 0x22)
+			if (maxLen == 0xFFFF)
 			{
-				int len = r.ReadInt32();
-				data = len < 0 ? null : r.ReadBytes(len);
-			}
-			else if (maxLen == 0xFFFF && (type == VarBinary || type == 0xA7 || type == NVarChar || type == 0xF1))
-			{
+				// PLP (varchar(max), nvarchar(max)): total length, chunks, terminator
 				ulong total = r.ReadUInt64();
 				MemoryStream ms = new MemoryStream();
 				if (total != ulong.MaxValue)
@@ -239,7 +216,7 @@ namespace TdsServer
 						ms.Write(r.ReadBytes((int)chunk), 0, (int)chunk);
 				data = total == ulong.MaxValue ? null : ms.ToArray();
 			}
-			else if (type == VarBinary || type == 0xAD || type == 0xA7 || type == 0xAF || type == NVarChar || type == NChar)
+			else if (type == 0xA7 || type == NVarChar)
 			{
 				int len = r.ReadUInt16();
 				data = len == 0xFFFF ? null : r.ReadBytes(len);
@@ -250,7 +227,7 @@ namespace TdsServer
 				data = len == 0 ? null : r.ReadBytes(len);
 			}
 			p.Type = NpgsqlTypeOf(type, maxLen);
-			p.Value = data == null || type == 0x1F ? (object)DBNull.Value : Decode(type, data, scale);
+			p.Value = data == null ? (object)DBNull.Value : Decode(type, data, scale);
 			return p;
 		}
 
@@ -258,21 +235,9 @@ namespace TdsServer
 		{
 			switch (type)
 			{
-				case 0x30: case 0x34: return NpgsqlDbType.Smallint;
-				case 0x38: return NpgsqlDbType.Integer;
-				case 0x7F: return NpgsqlDbType.Bigint;
 				case IntN: return len == 8 ? NpgsqlDbType.Bigint : len == 4 ? NpgsqlDbType.Integer : NpgsqlDbType.Smallint;
-				case 0x32: case BitN: return NpgsqlDbType.Boolean;
-				case 0x3B: return NpgsqlDbType.Real;
-				case 0x3E: return NpgsqlDbType.Double;
-				case FltN: return len == 4 ? NpgsqlDbType.Real : NpgsqlDbType.Double;
-				case 0x7A: case 0x3C: case MoneyN: case DecimalN: case 0x6C: case 0x37: case 0x3F: return NpgsqlDbType.Numeric;
-				case 0x3A: case 0x3D: case 0x6F: case DateTime2N: return NpgsqlDbType.Timestamp;
-				case DateN: return NpgsqlDbType.Date;
-				case TimeN: return NpgsqlDbType.Time;
-				case 0x2B: return NpgsqlDbType.TimestampTz;
-				case Guid: return NpgsqlDbType.Uuid;
-				case VarBinary: case 0xAD: case 0x22: return NpgsqlDbType.Bytea;
+				case 0x6C: return NpgsqlDbType.Numeric;
+				case 0x6F: return NpgsqlDbType.Timestamp;
 				// strings go as 'unknown', so that PostgreSQL converts them to the column's type
 				// as SQL Server converts a character value
 				default: return NpgsqlDbType.Unknown;
@@ -284,59 +249,19 @@ namespace TdsServer
 			int n = d.Length;
 			switch (type)
 			{
-				case 0x30: return (short)d[0];
-				case 0x34: return BitConverter.ToInt16(d, 0);
-				case 0x38: return BitConverter.ToInt32(d, 0);
-				case 0x7F: return BitConverter.ToInt64(d, 0);
 				case IntN: return n == 1 ? (short)d[0] : n == 2 ? BitConverter.ToInt16(d, 0) : n == 4 ? (object)BitConverter.ToInt32(d, 0) : BitConverter.ToInt64(d, 0);
-				case 0x32: case BitN: return d[0] != 0;
-				case 0x3B: return BitConverter.ToSingle(d, 0);
-				case 0x3E: return BitConverter.ToDouble(d, 0);
-				case FltN: return n == 4 ? (object)BitConverter.ToSingle(d, 0) : BitConverter.ToDouble(d, 0);
-				case 0x7A: case 0x3C: case MoneyN:
-					return (n == 4 ? BitConverter.ToInt32(d, 0) : ((long)BitConverter.ToInt32(d, 0) << 32) | BitConverter.ToUInt32(d, 4)) / 10000m;
-				case 0x3A: case 0x3D: case 0x6F:
-					if (n == 4)
-						return new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(d, 0)).AddMinutes(BitConverter.ToUInt16(d, 2));
+				case 0x6F:
 					return new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(d, 0)).AddTicks((long)Math.Round(BitConverter.ToUInt32(d, 4) * (TimeSpan.TicksPerSecond / 300.0)));
-				case DecimalN: case 0x6C: case 0x37: case 0x3F:
+				case 0x6C:
 				{
 					int[] parts = new int[4];
 					for (int i = 0; i < (n - 1) / 4; i++)
 						parts[i] = BitConverter.ToInt32(d, 1 + 4 * i);
 					return new SqlDecimal(38, scale, d[0] == 1, parts[0], parts[1], parts[2], parts[3]).Value;
 				}
-				case DateN: return new DateTime(Int(d, 0, 3) * TimeSpan.TicksPerDay);
-				case TimeN: return new TimeSpan(Int(d, 0, n) * Pow10(7 - scale));
-				case DateTime2N: return new DateTime(Int(d, n - 3, 3) * TimeSpan.TicksPerDay + Int(d, 0, n - 3) * Pow10(7 - scale));
-				case 0x2B:
-				{
-					DateTime utc = new DateTime(Int(d, n - 5, 3) * TimeSpan.TicksPerDay + Int(d, 0, n - 5) * Pow10(7 - scale), DateTimeKind.Utc);
-					TimeSpan offset = TimeSpan.FromMinutes(BitConverter.ToInt16(d, n - 2));
-					return new DateTimeOffset(utc.Ticks + offset.Ticks, offset);
-				}
-				case Guid: return new System.Guid(d);
-				case VarBinary: case 0xAD: case 0x22: return d;
-				case 0xA7: case 0xAF: case 0x23:
-					return Encoding.GetEncoding(1252).GetString(d);
+				case 0xA7: return Encoding.GetEncoding(1252).GetString(d);
 				default: return Encoding.Unicode.GetString(d);
 			}
-		}
-
-		static long Int(byte[] d, int start, int len)
-		{
-			long v = 0;
-			for (int i = len - 1; i >= 0; i--)
-				v = (v << 8) | d[start + i];
-			return v;
-		}
-
-		static long Pow10(int n)
-		{
-			long v = 1;
-			while (n-- > 0)
-				v *= 10;
-			return v;
 		}
 	}
 }

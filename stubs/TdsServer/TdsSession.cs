@@ -22,8 +22,7 @@ namespace TdsServer
 		Stream stream;
 		int packetSize = 4096;
 		NpgsqlConnection pg;
-		bool fmtOnly, noCount;
-		int tranCount;
+		bool fmtOnly, inTransaction;
 		byte[] transaction;
 		readonly Dictionary<int, string> prepared = new Dictionary<int, string>();
 		int lastHandle;
@@ -80,15 +79,15 @@ namespace TdsServer
 				Send(w.ToArray());
 				return true;
 			}
-			// RESETCONNECTION (0x08) or RESETCONNECTIONSKIPTRAN (0x10): a pooled connection is reused
-			if ((status & 0x18) != 0 && pg != null)
+			// RESETCONNECTION (0x08): a pooled connection is reused
+			if ((status & 0x08) != 0 && pg != null)
 			{
-				if ((status & 0x10) == 0 && tranCount > 0)
+				if (inTransaction)
 				{
 					Exec("ROLLBACK");
-					tranCount = 0;
+					inTransaction = false;
 				}
-				fmtOnly = noCount = false;
+				fmtOnly = false;
 				prepared.Clear();
 				w.EnvChange(18, null, null);
 			}
@@ -100,7 +99,7 @@ namespace TdsServer
 				case 0x01:
 					SkipHeaders(r);
 					foreach (string s in TSql.Split(Encoding.Unicode.GetString(payload, (int)r.BaseStream.Position, payload.Length - (int)r.BaseStream.Position)))
-						if (!Statement(s, null, TdsWriter.Done, w, ""))
+						if (!Statement(s, null, TdsWriter.Done, w))
 							break;
 					break;
 				case 0x03:
@@ -203,8 +202,7 @@ namespace TdsServer
 
 		/// <summary>
 		/// LOGIN7: the login's user, password and database open the PostgreSQL connection (host and
-		/// port from C1TEST_PG_HOST/C1TEST_PG_PORT); what the login leaves empty comes from
-		/// C1TEST_PG_USER, C1TEST_PG_PASSWORD and C1TEST_PG_DB.
+		/// port from C1TEST_PG_HOST/C1TEST_PG_PORT).
 		/// </summary>
 		bool Login(byte[] p, TdsWriter w)
 		{
@@ -217,13 +215,12 @@ namespace TdsServer
 				int b = pw[i] ^ 0xA5;
 				pw[i] = (byte)((b << 4) | (b >> 4));
 			}
-			string database = field(68);
 			NpgsqlConnectionStringBuilder csb = new NpgsqlConnectionStringBuilder();
 			csb.Host = Program.Setting("C1TEST_PG_HOST", "127.0.0.1");
 			csb.Port = int.Parse(Program.Setting("C1TEST_PG_PORT", "5432"));
-			csb.Username = user.Length != 0 ? user : Program.Setting("C1TEST_PG_USER", "c1test");
-			csb.Password = user.Length != 0 ? Encoding.Unicode.GetString(pw) : Program.Setting("C1TEST_PG_PASSWORD", "c1test");
-			csb.Database = database.Length != 0 ? database : Program.Setting("C1TEST_PG_DB", "c1test");
+			csb.Username = user;
+			csb.Password = Encoding.Unicode.GetString(pw);
+			csb.Database = field(68);
 			try
 			{
 				pg = new NpgsqlConnection(csb.ConnectionString);
@@ -253,8 +250,9 @@ namespace TdsServer
 		}
 
 		/// <summary>
-		/// One or more RPCs: sp_executesql, sp_prepexec/sp_prepare/sp_execute/sp_unprepare (by id or
-		/// name), or a stored procedure by name, called as a PostgreSQL function with named arguments.
+		/// One or more RPCs: a system procedure by the id that SqlClient gives it, sp_executesql (10),
+		/// sp_prepexec (13) or sp_execute (12), or a stored procedure by name (a table read through a
+		/// stored procedure), called as a PostgreSQL function with named arguments.
 		/// </summary>
 		void Rpc(BinaryReader r, TdsWriter w)
 		{
@@ -279,7 +277,7 @@ namespace TdsServer
 				}
 				catch (NotSupportedException e)
 				{
-					w.Error(8016, e.Message, proc);
+					w.Error(8016, e.Message, "");
 					w.DoneToken(TdsWriter.DoneProc, TdsWriter.DoneError, 0, 0);
 					return;
 				}
@@ -289,26 +287,23 @@ namespace TdsServer
 
 		void CallProc(int procId, string proc, List<TdsParam> ps, TdsWriter w)
 		{
-			string name = procId != 0 ? "" : proc.ToLowerInvariant();
 			string sql = null;
 			int skip = 0;
 			TdsParam handle = null;
 			bool ok = true;
-			if (procId == 10 || name == "sp_executesql")
+			if (procId == 10)                               // sp_executesql: statement, declarations, values
 			{
 				sql = (string)ps[0].Value;
 				skip = 2;
 			}
-			else if (procId == 11 || procId == 13 || name == "sp_prepare" || name == "sp_prepexec")
+			else if (procId == 13)                          // sp_prepexec: handle, declarations, statement, values
 			{
 				handle = ps[0];
 				handle.Value = ++lastHandle;
-				prepared[lastHandle] = (string)ps[2].Value;
-				if (procId == 13 || name == "sp_prepexec")
-					sql = prepared[lastHandle];
+				sql = prepared[lastHandle] = (string)ps[2].Value;
 				skip = 3;
 			}
-			else if (procId == 12 || name == "sp_execute")
+			else if (procId == 12)                          // sp_execute: handle, values
 			{
 				if (!prepared.TryGetValue(Convert.ToInt32(ps[0].Value), out sql))
 				{
@@ -317,8 +312,6 @@ namespace TdsServer
 				}
 				skip = 1;
 			}
-			else if (procId == 15 || name == "sp_unprepare")
-				prepared.Remove(Convert.ToInt32(ps[0].Value));
 			else if (procId == 0)
 			{
 				List<string> args = new List<string>();
@@ -335,9 +328,9 @@ namespace TdsServer
 			List<TdsParam> values = ps.GetRange(Math.Min(skip, ps.Count), ps.Count - Math.Min(skip, ps.Count));
 			if (sql != null)
 				foreach (string s in TSql.Split(sql))
-					if (!(ok = Statement(s, values, TdsWriter.DoneInProc, w, proc)))
+					if (!(ok = Statement(s, values, TdsWriter.DoneInProc, w)))
 						break;
-			if (procId == 0 && name != "sp_executesql" && name != "sp_execute" && name != "sp_prepexec" && name != "sp_prepare" && name != "sp_unprepare")
+			if (procId == 0)
 			{
 				w.Write((byte)0x79);                        // RETURNSTATUS
 				w.Write(ok ? 0 : -6);
@@ -360,11 +353,11 @@ namespace TdsServer
 
 		/// <summary>
 		/// Runs one statement and writes its result: COLMETADATA and ROWs for a query, then a DONE
-		/// (or DONEINPROC inside an RPC) with the row count. T-SQL's transaction statements and the
-		/// SET options that SqlClient sends are kept here. Inside a transaction a savepoint keeps a
-		/// failed statement from aborting the whole transaction, as in SQL Server.
+		/// (or DONEINPROC inside an RPC) with the row count. SET FMTONLY, which SqlClient sends
+		/// around a schema-only query, is kept here. Inside a transaction a savepoint keeps a failed
+		/// statement from aborting the whole transaction, as in SQL Server.
 		/// </summary>
-		bool Statement(string s, List<TdsParam> ps, byte doneToken, TdsWriter w, string proc)
+		bool Statement(string s, List<TdsParam> ps, byte doneToken, TdsWriter w)
 		{
 			string[] words = TSql.FirstWords(s, 3);
 			string w0 = words.Length > 0 ? words[0] : "", w1 = words.Length > 1 ? words[1] : "", w2 = words.Length > 2 ? words[2] : "";
@@ -372,22 +365,11 @@ namespace TdsServer
 			bool savepoint = false;
 			try
 			{
-				if (w0 == "SET" && (w1 == "FMTONLY" || w1 == "NO_BROWSETABLE" || w1 == "NOCOUNT"))
-				{
-					if (w1 == "FMTONLY")
-						fmtOnly = w2 == "ON";
-					else if (w1 == "NOCOUNT")
-						noCount = w2 == "ON";
-				}
-				else if (w0 == "BEGIN" && w1.StartsWith("TRAN"))
-					Begin(0, w);
-				else if (w0 == "COMMIT")
-					Commit(w);
-				else if (w0 == "ROLLBACK")
-					Rollback(w);
+				if (w0 == "SET" && w1 == "FMTONLY")
+					fmtOnly = w2 == "ON";
 				else if (!fmtOnly || curCmd == 0xC1)
 				{
-					savepoint = tranCount > 0;
+					savepoint = inTransaction;
 					if (savepoint)
 						Exec("SAVEPOINT tds_statement");
 					long count;
@@ -412,7 +394,7 @@ namespace TdsServer
 					}
 					if (savepoint)
 						Exec("RELEASE SAVEPOINT tds_statement");
-					bool counted = curCmd != 0 && count >= 0 && !noCount && !fmtOnly;
+					bool counted = curCmd != 0 && count >= 0 && !fmtOnly;
 					w.DoneToken(doneToken, (ushort)(TdsWriter.DoneMore | (counted ? TdsWriter.DoneCount : 0)), curCmd, counted ? count : 0);
 					return true;
 				}
@@ -424,24 +406,9 @@ namespace TdsServer
 				if (savepoint)
 					Exec("ROLLBACK TO SAVEPOINT tds_statement");
 				PostgresException pe = e as PostgresException;
-				w.Error(e is TdsError ? ((TdsError)e).Number : ErrorNumber(pe), pe != null ? pe.MessageText : e.Message, proc);
+				w.Error(50000, pe != null ? pe.MessageText : e.Message, "");
 				w.DoneToken(doneToken, TdsWriter.DoneError, curCmd, 0);
 				return false;
-			}
-		}
-
-		/// <summary>SQL Server's numbers for the errors that callers commonly tell apart; 50000 for the rest.</summary>
-		static int ErrorNumber(PostgresException e)
-		{
-			switch (e == null ? "" : e.SqlState)
-			{
-				case "42P01": return 208;   // invalid object name
-				case "42703": return 207;   // invalid column name
-				case "42601": return 102;   // incorrect syntax
-				case "23505": return 2627;  // unique key violation
-				case "23503": return 547;   // foreign key conflict
-				case "23502": return 515;   // null into a not-null column
-				default: return 50000;
 			}
 		}
 
@@ -473,33 +440,22 @@ namespace TdsServer
 			return rows.Count;
 		}
 
-		/// <summary>Transaction manager request: begin (5), commit (7) or rollback (8), either maybe followed by a new begin.</summary>
+		/// <summary>
+		/// Transaction manager request: begin (5), commit (7) or rollback (8). The isolation level of
+		/// a begin is not read: BeginTransaction() without one sends READ COMMITTED, which is
+		/// PostgreSQL's default too.
+		/// </summary>
 		void TransactionRequest(BinaryReader r, TdsWriter w)
 		{
 			ushort type = r.ReadUInt16();
 			try
 			{
 				if (type == 5)
-				{
-					byte iso = r.ReadByte();
-					TdsWriter.ReadBVarChar(r);
-					Begin(iso, w);
-				}
-				else if (type == 7 || type == 8)
-				{
-					TdsWriter.ReadBVarChar(r);
-					byte flags = r.ReadByte();
-					if (type == 7)
-						Commit(w);
-					else
-						Rollback(w);
-					if ((flags & 0x01) != 0)
-					{
-						byte iso = r.ReadByte();
-						TdsWriter.ReadBVarChar(r);
-						Begin(iso, w);
-					}
-				}
+					Begin(w);
+				else if (type == 7)
+					Commit(w);
+				else if (type == 8)
+					Rollback(w);
 				else
 					throw new TdsError(50000, "Transaction manager request " + type + " is not supported.");
 				w.DoneToken(TdsWriter.Done, 0, 0, 0);
@@ -507,37 +463,33 @@ namespace TdsServer
 			catch (Exception e) when (!(e is IOException))
 			{
 				PostgresException pe = e as PostgresException;
-				w.Error(e is TdsError ? ((TdsError)e).Number : ErrorNumber(pe), pe != null ? pe.MessageText : e.Message, "");
+				w.Error(e is TdsError ? ((TdsError)e).Number : 50000, pe != null ? pe.MessageText : e.Message, "");
 				w.DoneToken(TdsWriter.Done, TdsWriter.DoneError, 0, 0);
 			}
 		}
 
-		/// <summary>BEGIN TRANSACTION: nested ones only count, as @@TRANCOUNT does.</summary>
-		void Begin(byte isolation, TdsWriter w)
+		void Begin(TdsWriter w)
 		{
-			if (tranCount++ > 0)
-				return;
-			string[] levels = { "", " ISOLATION LEVEL READ UNCOMMITTED", " ISOLATION LEVEL READ COMMITTED", " ISOLATION LEVEL REPEATABLE READ", " ISOLATION LEVEL SERIALIZABLE", " ISOLATION LEVEL REPEATABLE READ" };
-			Exec("BEGIN" + (isolation < levels.Length ? levels[isolation] : ""));
+			Exec("BEGIN");
+			inTransaction = true;
 			transaction = BitConverter.GetBytes(Interlocked.Increment(ref lastTransaction));
 			w.EnvChange(8, transaction, null);
 		}
 
 		void Commit(TdsWriter w)
 		{
-			if (tranCount == 0)
+			if (!inTransaction)
 				throw new TdsError(3902, "The COMMIT TRANSACTION request has no corresponding BEGIN TRANSACTION.");
-			if (--tranCount > 0)
-				return;
+			inTransaction = false;
 			Exec("COMMIT");
 			w.EnvChange(9, null, transaction);
 		}
 
 		void Rollback(TdsWriter w)
 		{
-			if (tranCount == 0)
+			if (!inTransaction)
 				throw new TdsError(3903, "The ROLLBACK TRANSACTION request has no corresponding BEGIN TRANSACTION.");
-			tranCount = 0;
+			inTransaction = false;
 			Exec("ROLLBACK");
 			w.EnvChange(10, null, transaction);
 		}
