@@ -340,7 +340,7 @@ namespace C1.Data.Tests
 
 				late.Fields.RemoveAt(2);
 				MainForm.Designer.UpdateFieldList(sales, late);
-				Assert.Equal(new object[] {"OrderID", "CustomerID"}, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Cast<object>(diagram.FindByEntity(late).FieldsList.Items)));
+				Assert.Equal(new object[] {"OrderID", "CustomerID"}, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Cast<object>(Get<ListBox>(diagram.FindByEntity(late), "fieldsList").Items)));
 
 				Click(form, "viewSchemaGraphMenuItem");
 				DiagramDesignerCtrl graph = form.DiagramDesigner;
@@ -378,7 +378,7 @@ namespace C1.Data.Tests
 				Assert.IsType<CompositeDefRelation>(all.CompositeTableDef.ViewRelations[0]);
 				Assert.Equal("CustomerID,OrderID", Names(all.Fields));
 
-				CheckedListBox list = (CheckedListBox) diagram.FindByEntity(orders).FieldsList;
+				CheckedListBox list = Get<CheckedListBox>(diagram.FindByEntity(orders), "fieldsList");
 				list.SetItemChecked(2, true);
 				Assert.Equal("CustomerID,OrderID,Date", Names(all.Fields));
 				Assert.Equal("Simple Tables(Customers(CustomerID,Name),Orders(OrderID,CustomerID,Date)),Composite Tables(All(CustomerID,OrderID,Date))", Texts(Tree(form, "entitiesListCtrl").Nodes));
@@ -454,7 +454,7 @@ namespace C1.Data.Tests
 				diagram.EH();
 				diagram.EL();
 				Assert.Equal("Customers,Customers_1", Names(sales.TableViews));
-				Assert.Same(sales.TableViews[1], diagram.Selection[0]);
+				Assert.Same(sales.TableViews[1], Get<ArrayList>(diagram, "selection")[0]);
 				Assert.Equal("CustomerID", Names(sales.TableViews[1].Fields));
 				Assert.Same(relation.Parent.Fields[0], sales.TableViews[1].Fields[0].TableField);
 				answer = DialogResult.Yes;

@@ -254,20 +254,12 @@ namespace App.Data
 			return e.Status;
 		}
 
-		// The logic components have no events for these; a derived class may watch them.
+		// The logic components have no events for these: nothing is done.
 		internal virtual void OnDataTableAttached(DiagramSession diagramSession, C1DataTable table)
 		{
 		}
 
 		internal virtual void OnDataTableDetached(DiagramSession diagramSession, C1DataTable table)
-		{
-		}
-
-		internal virtual void OnTableChangesAccepted(DiagramSession diagramSession, C1DataTable table)
-		{
-		}
-
-		internal virtual void OnTableChangesRejected(DiagramSession diagramSession, C1DataTable table)
 		{
 		}
 

@@ -570,42 +570,16 @@ namespace App.Data
 			}
 		}
 
+		// The logic components have no events for accepted or rejected changes (a null table stands
+		// for all the tables of the data set): nothing is done.
 		internal void OnTableChangesAccepted(Internal.DiagramSession diagramSession, string diagramName,
 			C1DataTable table)
 		{
-			// A null table stands for all the tables of the data set; then only the dataset logic is
-			// notified.
-			if (table != null && table.Rowset is SimpleRowset)
-			{
-				C1TableLogic tableLogic = FindTableLogic(table.SchemaTable.Name);
-				if (tableLogic != null)
-				{
-					tableLogic.OnTableChangesAccepted(diagramSession, table);
-				}
-			}
-			C1DataSetLogic logic = FindDataSetLogic(diagramName);
-			if (logic != null)
-			{
-				logic.OnTableChangesAccepted(diagramSession, table);
-			}
 		}
 
 		internal void OnTableChangesRejected(Internal.DiagramSession diagramSession, string diagramName,
 			C1DataTable table)
 		{
-			if (table != null && table.Rowset is SimpleRowset)
-			{
-				C1TableLogic tableLogic = FindTableLogic(table.SchemaTable.Name);
-				if (tableLogic != null)
-				{
-					tableLogic.OnTableChangesRejected(diagramSession, table);
-				}
-			}
-			C1DataSetLogic logic = FindDataSetLogic(diagramName);
-			if (logic != null)
-			{
-				logic.OnTableChangesRejected(diagramSession, table);
-			}
 		}
 
 		#region events

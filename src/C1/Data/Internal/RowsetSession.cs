@@ -369,7 +369,7 @@ namespace C1.Data.Internal
 			ActionContext context = GetActionContext();
 			if (context != null)
 			{
-				context.ExecutionMode = CurrentExecutionMode == EditMode.Deferred ? EditMode.Append : EditMode.Nested;
+				context.ExecutionMode = CurrentExecutionMode;
 			}
 		}
 

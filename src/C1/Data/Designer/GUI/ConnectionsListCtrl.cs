@@ -223,8 +223,8 @@ namespace C1.Data.Designer.GUI
 					break;
 			}
 			
-			// The name is made unique among the schema's connections before the node is added, so
-			// the first label edit starts from a name that will not clash.
+			// The name is made unique among the schema's connections, so the first label edit
+			// starts from a name that will not clash.
 			string uniqueName = Schema.GetUniqueName(MainForm.CurrentSchema.Connections, Consts.strConnection + "_", Consts.strConnection);
 			connection.Name = uniqueName;
 			// A node is added only when none already carries this connection; the new node is

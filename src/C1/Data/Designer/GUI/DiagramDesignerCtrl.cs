@@ -236,12 +236,6 @@ namespace C1.Data.Designer.GUI
 			get { return selection.Count > 0; }
 		}
 
-		/// <summary>The objects selected in the diagram.</summary>
-		internal ArrayList Selection
-		{
-			get { return selection; }
-		}
-
 		/// <summary>Cuts the selection.</summary>
 		internal void EG()
 		{
@@ -406,7 +400,7 @@ namespace C1.Data.Designer.GUI
 			for (int i = boxes.Count - 1; i >= 0; i--)
 			{
 				DiagramEntityCtrl box = (DiagramEntityCtrl) boxes[i];
-				if (entities == null || !Contains(entities, box.Entity))
+				if (entities == null || !entities.Contains(box.Entity))
 				{
 					boxes.RemoveAt(i);
 					box.Dispose();
@@ -448,14 +442,6 @@ namespace C1.Data.Designer.GUI
 			btnAddView.Visible = SchemaObject is Diagram;
 			btnLink.ToolTipText = SchemaObject is Schema ? "Add a relation" : "Link table views";
 			ShowSelection();
-		}
-
-		private static bool Contains(IList list, object o)
-		{
-			foreach (object item in list)
-				if (item == o)
-					return true;
-			return false;
 		}
 
 		/// <summary>True when o is drawn: the object of a box, or of an arrow.</summary>

@@ -76,7 +76,6 @@ namespace C1.Data.Designer.GUI
 		internal DiagramDesignerCtrl Designer
 		{
 			get { return _designer; }
-			set { _designer = value; }
 		}
 
 		/// <summary>The table view, or table, the box shows.</summary>
@@ -96,11 +95,6 @@ namespace C1.Data.Designer.GUI
 			}
 		}
 
-		/// <summary>The names listed (with the check marks of a composite table's definition).</summary>
-		internal ListBox FieldsList
-		{
-			get { return fieldsList; }
-		}
 
 		/// <summary>The pointer of the designer's tool; in the select tool the margin shows that it resizes.</summary>
 		internal void SetCursor(Cursor cursor)

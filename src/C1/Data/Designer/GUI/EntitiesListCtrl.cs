@@ -340,8 +340,8 @@ namespace C1.Data.Designer.GUI
 			DbTable new_table = new DbTable(MainForm.CurrentSchema, null);
 			new_table.Name = name;
 			
-			// Nodes[0] is the group for database tables. A newly created table normally has no
-			// node yet, so one is added here.
+			// Nodes[0] is the group for database tables. The table has its node from joining the
+			// schema; one is added here only if it is missing.
 			TreeNode tn = 
 				global::C1.Data.Designer.Common.ComCtrlServices.FindTreeNodeByTag(treeEntities, new_table);
 			if(tn == null)

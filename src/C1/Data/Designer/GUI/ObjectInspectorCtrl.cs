@@ -28,7 +28,6 @@ namespace C1.Data.Designer.GUI
 		/// <summary>The objects shown; the same objects again only refresh the values shown.</summary>
 		internal object[] SelectedObjects
 		{
-			get { return grid.SelectedObjects; }
 			set
 			{
 				object[] shown = grid.SelectedObjects;

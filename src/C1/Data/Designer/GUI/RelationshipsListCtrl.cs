@@ -367,8 +367,8 @@ namespace C1.Data.Designer.GUI
 		}
 
 		/// <summary>
-		/// A selection sort on the schema list by ordinal name comparison (CompareTo). Move swaps
-		/// or shifts items in place, then the tree is rebuilt once.
+		/// A selection sort on the schema list by ordinal name comparison (CompareTo). SwapRelations
+		/// swaps two items in place, then the tree is rebuilt once.
 		/// </summary>
 		protected override void OnSortClick()
 		{

@@ -484,19 +484,14 @@ namespace C1.Data.Designer.GUI
 			SetDirty();
 		}
 
+		// The schema never calls OnSchemaReset, OnObjectChanged, OnEntityChanged,
+		// OnDiagramEntityAdded or OnDiagramEntityRemoved: there is nothing to do.
 		internal override void OnSchemaReset()
 		{
-			L0();
-			KJ();
-			KY();
-			KV();
-			KZ();
 		}
 
 		internal override void OnObjectChanged(object obj)
 		{
-			propertyGridEx1_PropertyValueChanged(obj, false);
-			SetDirty();
 		}
 
 		internal override void Entities_InsertComplete(Table e)
@@ -523,7 +518,6 @@ namespace C1.Data.Designer.GUI
 
 		internal override void OnEntityChanged(Table table)
 		{
-			ShowTableChange(table);
 		}
 
 		/// <summary>Shows the fields of a table of the schema again, after a change of them.</summary>
@@ -657,12 +651,10 @@ namespace C1.Data.Designer.GUI
 
 		internal override void OnDiagramEntityAdded(TableView view)
 		{
-			SetDirty();
 		}
 
 		internal override void OnDiagramEntityRemoved(TableView view)
 		{
-			SetDirty();
 		}
 
 		internal override void DiagramEntityFields_InsertComplete(TableViewField f)

@@ -28,7 +28,7 @@ namespace C1.Util.Xml.Serialization
 	{
 		private const string TypeAttributeName = "type";
 
-		/// <summary>Writes the object to the stream as XML.</summary>
+		/// <summary>Writes the object to the stream as XML (no caller gives namespaces).</summary>
 		public void Serialize(Stream stream, object o, XmlSerializerNamespaces namespaces)
 		{
 			XmlTextWriter writer;
@@ -44,7 +44,7 @@ namespace C1.Util.Xml.Serialization
 			writer = new XmlTextWriter(stream, new UTF8Encoding(false));
 			writer.Formatting = Formatting.Indented;
 			writer.WriteStartDocument();
-			WriteObject(writer, o.GetType().Name, o, null, namespaces);
+			WriteObject(writer, o.GetType().Name, o, null);
 			writer.WriteEndDocument();
 			writer.Flush();
 		}
@@ -186,17 +186,8 @@ namespace C1.Util.Xml.Serialization
 				{
 					if (!IsSerialized(m))
 						continue;
-					XmlAttributeAttribute xa = (XmlAttributeAttribute)m.GetAttribute(typeof(XmlAttributeAttribute));
-					XmlElementAttribute xe = (XmlElementAttribute)m.GetAttribute(typeof(XmlElementAttribute));
-					XmlArrayAttribute xr = (XmlArrayAttribute)m.GetAttribute(typeof(XmlArrayAttribute));
-					m.IsAttribute = xa != null && IsSimple(m.Type);
+					m.IsAttribute = m.GetAttribute(typeof(XmlAttributeAttribute)) != null && IsSimple(m.Type);
 					m.XmlName = m.Name;
-					if (m.IsAttribute && xa.AttributeName != null && xa.AttributeName.Length > 0)
-						m.XmlName = xa.AttributeName;
-					else if (!m.IsAttribute && xe != null && xe.ElementName != null && xe.ElementName.Length > 0)
-						m.XmlName = xe.ElementName;
-					else if (xr != null && xr.ElementName != null && xr.ElementName.Length > 0)
-						m.XmlName = xr.ElementName;
 					serialized.Add(m);
 				}
 				result = (Member[])serialized.ToArray(typeof(Member));
@@ -209,8 +200,6 @@ namespace C1.Util.Xml.Serialization
 		{
 			if (!m.CanRead || m.Type == typeof(object) || m.Type.IsInterface || m.Type.IsPointer
 				|| typeof(Delegate).IsAssignableFrom(m.Type) || typeof(Type).IsAssignableFrom(m.Type))
-				return false;
-			if (m.GetAttribute(typeof(XmlIgnoreAttribute)) != null)
 				return false;
 			DesignerSerializationVisibilityAttribute dsv = (DesignerSerializationVisibilityAttribute)
 				m.GetAttribute(typeof(DesignerSerializationVisibilityAttribute));
@@ -300,19 +289,9 @@ namespace C1.Util.Xml.Serialization
 		#endregion
 
 		#region writing
-		private void WriteObject(XmlWriter writer, string name, object o, string typeName, XmlSerializerNamespaces namespaces)
+		private void WriteObject(XmlWriter writer, string name, object o, string typeName)
 		{
 			writer.WriteStartElement(name);
-			if (namespaces != null)
-			{
-				foreach (XmlQualifiedName ns in namespaces.ToArray())
-				{
-					if (ns.Name == null || ns.Name.Length == 0)
-						writer.WriteAttributeString("xmlns", ns.Namespace);
-					else
-						writer.WriteAttributeString("xmlns", ns.Name, null, ns.Namespace);
-				}
-			}
 			if (typeName != null)
 				writer.WriteAttributeString(TypeAttributeName, typeName);
 
@@ -340,7 +319,7 @@ namespace C1.Util.Xml.Serialization
 				else if (IsList(m.Type))
 					WriteList(writer, m, (IList)value);
 				else
-					WriteObject(writer, m.XmlName, value, EncodeType(m, o, value), null);
+					WriteObject(writer, m.XmlName, value, EncodeType(m, o, value));
 			}
 			writer.WriteEndElement();
 		}
@@ -362,7 +341,7 @@ namespace C1.Util.Xml.Serialization
 				if (IsSimple(item.GetType()))
 					writer.WriteElementString(name, ToText(item));
 				else
-					WriteObject(writer, name, item, null, null);
+					WriteObject(writer, name, item, null);
 			}
 			writer.WriteEndElement();
 		}
