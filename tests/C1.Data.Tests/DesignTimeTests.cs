@@ -116,29 +116,7 @@ namespace C1.Data.Tests
 		private static List<string> MessageBoxes(Action test)
 		{
 			List<string> texts = new List<string>();
-			Timer timer = new Timer();
-			timer.Interval = 100;
-			timer.Tick += delegate
-			{
-				foreach (Form box in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
-				{
-					FieldInfo text = box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-					if (text != null && box.Visible)
-					{
-						texts.Add((string) text.GetValue(box));
-						box.DialogResult = DialogResult.OK;
-					}
-				}
-			};
-			timer.Start();
-			try
-			{
-				test();
-			}
-			finally
-			{
-				timer.Dispose();
-			}
+			WinForms.Answering(texts, () => DialogResult.OK, int.MaxValue, null, test);
 			return texts;
 		}
 

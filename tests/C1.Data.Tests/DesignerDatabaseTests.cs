@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Data.SqlClient;
 using System.Drawing.Design;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using App.Data;
@@ -15,6 +14,7 @@ using C1.Data.Designer.GUI;
 using C1.Data.SchemaObjects;
 using Npgsql;
 using Xunit;
+using static C1.Data.Tests.WinForms;
 
 namespace C1.Data.Tests
 {
@@ -22,18 +22,9 @@ namespace C1.Data.Tests
 	// replacement (stubs/TdsServer) over PostgreSQL, and PostgreSQL itself through Npgsql.
 	public class DesignerDatabaseTests
 	{
-		private static string Setting(string name, string fallback)
-		{
-			string value = Environment.GetEnvironmentVariable(name);
-			return string.IsNullOrEmpty(value) ? fallback : value;
-		}
-
-		private static readonly string Server = string.Format("Data Source=127.0.0.1,{0};Initial Catalog={1}", Setting("C1TEST_TDS_PORT", "11433"), Setting("C1TEST_TDS_DB", "c1test_tds"));
-		private static readonly string Login = string.Format(";User ID={0};Password={1}", Setting("C1TEST_PG_USER", "c1test"), Setting("C1TEST_PG_PASSWORD", "c1test"));
-
 		private static void Exec(string sql)
 		{
-			using (SqlConnection connection = new SqlConnection(Server + Login))
+			using (SqlConnection connection = new SqlConnection(PgSchema.TdsConnectionString))
 			{
 				connection.Open();
 				new SqlCommand(sql, connection).ExecuteNonQuery();
@@ -54,7 +45,7 @@ namespace C1.Data.Tests
 			Schema schema = MainForm.CurrentSchema;
 			Connection connection = new C1SqlServerConnection(schema);
 			connection.Name = "Sales";
-			connection.ConnectionString = Server + Login;
+			connection.ConnectionString = PgSchema.TdsConnectionString;
 			SchemaImporter importer = new SchemaImporter(schema, ConnectionTypeEnum.SqlServer);
 			importer.IncludeTables = true;
 			importer.Open(connection.ConnectionString);
@@ -63,16 +54,6 @@ namespace C1.Data.Tests
 			importer.SelectedTables.Add("i14_ord");
 			importer.Import(true);
 			return connection;
-		}
-
-		private static T Get<T>(object o, string field)
-		{
-			for (Type type = o.GetType(); ; type = type.BaseType)
-			{
-				FieldInfo info = type.GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-				if (info != null)
-					return (T) info.GetValue(o);
-			}
 		}
 
 		private static void Click(object o, string field)
@@ -126,20 +107,8 @@ namespace C1.Data.Tests
 			answer = DialogResult.OK;
 			dialogAction = null;
 			failure = null;
-			System.Windows.Forms.Timer boxes = new System.Windows.Forms.Timer(), dialogs = new System.Windows.Forms.Timer();
-			boxes.Interval = dialogs.Interval = 100;
-			boxes.Tick += delegate
-			{
-				foreach (Form open in OpenForms())
-				{
-					FieldInfo text = open.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-					if (text != null)
-					{
-						messages.Add((string) text.GetValue(open));
-						open.DialogResult = messages.Count < 5 ? answer : DialogResult.Cancel;
-					}
-				}
-			};
+			System.Windows.Forms.Timer dialogs = new System.Windows.Forms.Timer();
+			dialogs.Interval = 100;
 			dialogs.Tick += delegate
 			{
 				Form open = OpenForms().FirstOrDefault(f => f.GetType() == dialogType);
@@ -158,12 +127,22 @@ namespace C1.Data.Tests
 				if (dialogAction == null && open.Visible && open.Modal && open.DialogResult == DialogResult.None)
 					open.DialogResult = DialogResult.Cancel;
 			};
-			boxes.Start();
-			dialogs.Start();
 			try
 			{
-				using (MainForm form = new MainForm())
-					test(form);
+				WinForms.Answering(messages, () => answer, 5, null, delegate
+				{
+					// Started after the message boxes' timer, and stopped before it.
+					dialogs.Start();
+					try
+					{
+						using (MainForm form = new MainForm())
+							test(form);
+					}
+					finally
+					{
+						dialogs.Dispose();
+					}
+				});
 			}
 			catch (Exception) when (failure != null)
 			{
@@ -171,8 +150,6 @@ namespace C1.Data.Tests
 			}
 			finally
 			{
-				boxes.Dispose();
-				dialogs.Dispose();
 				// Other tests read every relation of this database.
 				Exec("DROP TABLE IF EXISTS i14_note; DROP TABLE IF EXISTS i14_ord; DROP TABLE IF EXISTS i14_cust");
 			}
@@ -197,11 +174,11 @@ namespace C1.Data.Tests
 				When<DbConnectForm>(f =>
 				{
 					f.buttonOK.PerformClick();
-					NewConnection(f, Server + ";User ID=c1test;Password=wrong");
+					NewConnection(f, PgSchema.TdsServer + ";User ID=c1test;Password=wrong");
 					f.buttonOK.PerformClick();
-					NewConnection(f, Server);
-					f.userIdTextBox.Text = Setting("C1TEST_PG_USER", "c1test");
-					f.passwordTextBox.Text = Setting("C1TEST_PG_PASSWORD", "c1test");
+					NewConnection(f, PgSchema.TdsServer);
+					f.userIdTextBox.Text = PgSchema.Setting("C1TEST_PG_USER", "c1test");
+					f.passwordTextBox.Text = PgSchema.Setting("C1TEST_PG_PASSWORD", "c1test");
 					f.buttonOK.PerformClick();
 				});
 				Click(form, "connectMenuItem");
@@ -235,9 +212,9 @@ namespace C1.Data.Tests
 				new DbTable(MainForm.CurrentSchema).Name = "Old";
 				When<DbImportForm>(f =>
 				{
-					NewConnection(f, Server);
-					f.userIdTextBox.Text = Setting("C1TEST_PG_USER", "c1test");
-					f.passwordTextBox.Text = Setting("C1TEST_PG_PASSWORD", "c1test");
+					NewConnection(f, PgSchema.TdsServer);
+					f.userIdTextBox.Text = PgSchema.Setting("C1TEST_PG_USER", "c1test");
+					f.passwordTextBox.Text = PgSchema.Setting("C1TEST_PG_PASSWORD", "c1test");
 					f.buttonOK.PerformClick();
 					Click(f, "buttonConnect");
 					f.tablesList.SetItemChecked(f.tablesList.Items.IndexOf("i14_cust"), true);
@@ -253,7 +230,7 @@ namespace C1.Data.Tests
 				DbTable orders = (DbTable) schema.Tables["i14_ord"];
 				Assert.True(orders.Fields["id"].PrimaryKey);
 				Assert.Equal((byte) 2, ((DbTableField) orders.Fields["amount"]).Scale);
-				Assert.Equal(Server + Login, orders.Connection.ConnectionString);
+				Assert.Equal(PgSchema.TdsConnectionString, orders.Connection.ConnectionString);
 				SimpleRelation relation = (SimpleRelation) schema.Relations[0];
 				Assert.Same(schema.Tables["i14_cust"], relation.Parent);
 				Assert.Same(orders.Fields["cust_id"], relation.Joins[0].ChildField);
@@ -328,7 +305,7 @@ namespace C1.Data.Tests
 				Assert.Contains(string.Format(ComparisonMessages.SchemaRelationNoDatabaseWarning, "i14_cust - i14_ord"), result);
 
 				string status = null;
-				using (NpgsqlConnection locker = new NpgsqlConnection(PgSchema.ConnectionString.Replace("Database=" + Setting("C1TEST_PG_DB", "c1test"), "Database=" + Setting("C1TEST_TDS_DB", "c1test_tds"))))
+				using (NpgsqlConnection locker = new NpgsqlConnection(PgSchema.ConnectionString.Replace("Database=" + PgSchema.Setting("C1TEST_PG_DB", "c1test"), "Database=" + PgSchema.Setting("C1TEST_TDS_DB", "c1test_tds"))))
 				{
 					locker.Open();
 					NpgsqlTransaction transaction = locker.BeginTransaction();
@@ -386,7 +363,7 @@ namespace C1.Data.Tests
 			{
 				Schema schema = new Schema();
 				C1SqlServerConnection connection = new C1SqlServerConnection(schema);
-				connection.ConnectionString = Server + Login;
+				connection.ConnectionString = PgSchema.TdsConnectionString;
 				DbTable table = new DbTable(schema);
 				table.Connection = connection;
 				table.DataMode = DataModeEnum.SqlBased;
@@ -429,7 +406,7 @@ namespace C1.Data.Tests
 
 				DbTable sql = new DbTable(schema);
 				sql.Connection = new C1SqlServerConnection(schema);
-				sql.Connection.ConnectionString = Server + Login;
+				sql.Connection.ConnectionString = PgSchema.TdsConnectionString;
 				sql.DbTableName = "i14_cust";
 				new DbTableField(sql) { Name = "name", DbFieldName = "name" };
 				MainForm.Designer.UpdateDbTableFields2(sql, false);
@@ -439,7 +416,7 @@ namespace C1.Data.Tests
 				answer = DialogResult.No;
 				MainForm.Designer.RefreshTableFields(sql, true);
 				Assert.Equal(new[] { Consts.strConfirmRetrieveDbFields }, messages);
-				sql.Connection.ConnectionString = Server + ";User ID=c1test;Password=wrong";
+				sql.Connection.ConnectionString = PgSchema.TdsServer + ";User ID=c1test;Password=wrong";
 				answer = DialogResult.OK;
 				MainForm.Designer.UpdateDbTableFields2(sql, true);
 				Assert.StartsWith(Consts.strCouldNotRetrieveFields, messages[1]);

@@ -12,6 +12,7 @@ using C1.Data.Designer.Common;
 using C1.Data.Designer.GUI;
 using C1.Data.SchemaObjects;
 using Xunit;
+using static C1.Data.Tests.WinForms;
 
 namespace C1.Data.Tests
 {
@@ -19,21 +20,6 @@ namespace C1.Data.Tests
 	// the clipboards. Through MainForm built without being shown (so without the licence check).
 	public class DesignerEditingTests
 	{
-		private static FieldInfo Field(Type type, string name)
-		{
-			for (; type != null; type = type.BaseType)
-			{
-				FieldInfo f = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-				if (f != null) return f;
-			}
-			return null;
-		}
-
-		private static T Get<T>(object o, string field)
-		{
-			return (T) Field(o.GetType(), field).GetValue(o);
-		}
-
 		/// <summary>Runs a handler of the program, as its button, menu item or list would.</summary>
 		private static void Call(object o, string method, params object[] args)
 		{
@@ -68,14 +54,6 @@ namespace C1.Data.Tests
 			Call(Get<Control>(form, window), method, args);
 		}
 
-		private static string Texts(TreeNodeCollection nodes)
-		{
-			List<string> texts = new List<string>();
-			foreach (TreeNode node in nodes)
-				texts.Add(node.Nodes.Count > 0 ? node.Text + "(" + Texts(node.Nodes) + ")" : node.Text);
-			return string.Join(",", texts.ToArray());
-		}
-
 		private static string Names(IEnumerable objects)
 		{
 			List<string> names = new List<string>();
@@ -103,32 +81,11 @@ namespace C1.Data.Tests
 			messages = new List<string>();
 			answer = DialogResult.Cancel;
 			dialog = null;
-			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
-			timer.Interval = 100;
-			timer.Tick += delegate
-			{
-				foreach (Form box in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
-				{
-					FieldInfo text = box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-					if (text != null && box.Visible)
-					{
-						messages.Add((string) text.GetValue(box));
-						box.DialogResult = messages.Count < 3 ? answer : DialogResult.Cancel;
-					}
-					else if (box.Modal && box.Visible && dialog != null)
-						dialog(box);
-				}
-			};
-			timer.Start();
-			try
+			WinForms.Answering(messages, () => answer, 3, box => { if (dialog != null) dialog(box); }, delegate
 			{
 				using (MainForm form = new MainForm())
 					test(form);
-			}
-			finally
-			{
-				timer.Dispose();
-			}
+			});
 		}
 
 		private static DbTable Table(Schema schema, string name, params string[] fields)

@@ -13,6 +13,7 @@ using C1.Data.Designer.Common;
 using C1.Data.Designer.GUI;
 using C1.Data.SchemaObjects;
 using Xunit;
+using static C1.Data.Tests.WinForms;
 
 namespace C1.Data.Tests
 {
@@ -21,11 +22,6 @@ namespace C1.Data.Tests
 	public class DesignerTests
 	{
 		private const string ComponentName = "c1SchemaDef1";
-
-		private static T Get<T>(object o, string field)
-		{
-			return (T) o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-		}
 
 		private static void Click(MainForm form, string menuItem)
 		{
@@ -42,14 +38,6 @@ namespace C1.Data.Tests
 			return Get<TreeView>(Get<Control>(form, window), tree);
 		}
 
-		private static string Texts(TreeNodeCollection nodes)
-		{
-			List<string> texts = new List<string>();
-			foreach (TreeNode node in nodes)
-				texts.Add(node.Nodes.Count > 0 ? node.Text + "(" + Texts(node.Nodes) + ")" : node.Text);
-			return string.Join(",", texts.ToArray());
-		}
-
 		// The message boxes the program shows while a test runs: their texts, and the answer they
 		// get (Cancel unless the test says otherwise, and from the third on, so a question asked
 		// again and again, or one no test expects, ends instead of hanging the run).
@@ -60,32 +48,7 @@ namespace C1.Data.Tests
 		{
 			messages = new List<string>();
 			answer = DialogResult.Cancel;
-			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
-			timer.Interval = 100;
-			timer.Tick += delegate
-			{
-				foreach (Form box in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
-				{
-					FieldInfo text = box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-					if (text != null && box.Visible)
-					{
-						messages.Add((string) text.GetValue(box));
-						box.DialogResult = messages.Count < 3 ? answer : DialogResult.Cancel;
-					}
-				}
-			};
-			timer.Start();
-			try
-			{
-				test();
-			}
-			finally
-			{
-				timer.Dispose();
-				// Under Mono, the quit that Application.Exit posts outside a message loop would end
-				// the next test's first dialog; it is taken here.
-				Application.DoEvents();
-			}
+			WinForms.Answering(messages, () => answer, 3, null, test);
 		}
 
 		private static void Standalone(Action<MainForm> test)

@@ -10,19 +10,6 @@ namespace C1.Data.Tests
 {
 	public class FillTests
 	{
-		private static List<string> Rows(C1DataTable table, params string[] fields)
-		{
-			List<string> rows = new List<string>();
-			foreach (C1DataRow row in table.Rows)
-			{
-				string text = "";
-				foreach (string field in fields)
-					text += (text.Length == 0 ? "" : "|") + row[field];
-				rows.Add(text);
-			}
-			return rows;
-		}
-
 		[Fact]
 		public void FillsTableViewsRelationAndComposite()
 		{
@@ -30,12 +17,12 @@ namespace C1.Data.Tests
 			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i5a"));
 			dataSet.Fill();
 
-			Assert.Equal(new[] { "1|Ann", "2|Bob", "3|Cy" }, Rows(dataSet.TableViews["Customers"], "Id", "Name"));
-			Assert.Equal(new[] { "10|1|100", "11|1|110", "20|2|200" }, Rows(dataSet.TableViews["Orders"], "Id", "CustId", "Amount"));
+			Assert.Equal(new[] { "1|Ann", "2|Bob", "3|Cy" }, PgSchema.Rows(dataSet.TableViews["Customers"], "Id", "Name"));
+			Assert.Equal(new[] { "10|1|100", "11|1|110", "20|2|200" }, PgSchema.Rows(dataSet.TableViews["Orders"], "Id", "CustId", "Amount"));
 			C1DataRow ann = dataSet.TableViews["Customers"].Rows[0];
 			Assert.Equal(new[] { 10, 11 }, System.Array.ConvertAll(ann.GetChildRows("CustomerOrders"), r => (int)r["Id"]));
 			Assert.Empty(dataSet.TableViews["Customers"].Rows[2].GetChildRows("CustomerOrders"));
-			Assert.Equal(new[] { "10|Ann|100", "11|Ann|110", "20|Bob|200" }, Rows(dataSet.TableViews["CustOrders"], "OId", "CName", "OAmount"));
+			Assert.Equal(new[] { "10|Ann|100", "11|Ann|110", "20|Bob|200" }, PgSchema.Rows(dataSet.TableViews["CustOrders"], "OId", "CName", "OAmount"));
 		}
 	
 		/// <summary>A data library class: its public C1SchemaDef field holds the schema.</summary>
@@ -59,7 +46,7 @@ namespace C1.Data.Tests
 			dataSet.DataSetDef = "Sales";
 			dataSet.Fill();
 
-			Assert.Equal(new[] { "1|Ann", "2|Bob", "3|Cy" }, Rows(dataSet.TableViews["Customers"], "Id", "Name"));
+			Assert.Equal(new[] { "1|Ann", "2|Bob", "3|Cy" }, PgSchema.Rows(dataSet.TableViews["Customers"], "Id", "Name"));
 			Assert.Equal(3, dataSet.TableViews["CustOrders"].Rows.Count);
 		}
 
@@ -77,8 +64,8 @@ namespace C1.Data.Tests
 			dataSet.Fill(filters, false);
 
 			Assert.Equal(new[] { "before 2", "after" }, events);
-			Assert.Equal(new[] { "1|Ann", "3|Cy" }, Rows(dataSet.TableViews["Customers"], "Id", "Name"));
-			Assert.Equal(new[] { "11|110", "20|200" }, Rows(dataSet.TableViews["Orders"], "Id", "Amount"));
+			Assert.Equal(new[] { "1|Ann", "3|Cy" }, PgSchema.Rows(dataSet.TableViews["Customers"], "Id", "Name"));
+			Assert.Equal(new[] { "11|110", "20|200" }, PgSchema.Rows(dataSet.TableViews["Orders"], "Id", "Amount"));
 
 			C1DataSet subset = PgSchema.NewDataSet(PgSchema.Build("i5c"));
 			subset.Fill(new[] { "Customers" });
@@ -99,7 +86,7 @@ namespace C1.Data.Tests
 			dataSet.Fill();
 
 			Assert.Equal(new[] { System.ComponentModel.ListChangedType.Reset }, changes.ToArray());
-			Assert.Equal(new[] { "10|Anna", "11|Anna", "20|Bob" }, Rows(dataSet.TableViews["CustOrders"], "OId", "CName"));
+			Assert.Equal(new[] { "10|Anna", "11|Anna", "20|Bob" }, PgSchema.Rows(dataSet.TableViews["CustOrders"], "OId", "CName"));
 			Assert.Equal(3, dataSet.TableViews["Customers"].Rows.Count);
 		}
 
@@ -146,8 +133,8 @@ namespace C1.Data.Tests
 			};
 			dataSet.Fill();
 
-			Assert.Equal(new[] { "11|110", "20|200" }, Rows(dataSet.TableViews["BigOrders"], "Id", "Amount"));
-			Assert.Equal(new[] { "7|seven" }, Rows(dataSet.TableViews["Extra"], "Id", "Note"));
+			Assert.Equal(new[] { "11|110", "20|200" }, PgSchema.Rows(dataSet.TableViews["BigOrders"], "Id", "Amount"));
+			Assert.Equal(new[] { "7|seven" }, PgSchema.Rows(dataSet.TableViews["Extra"], "Id", "Note"));
 			Assert.Equal(3, dataSet.TableViews["Customers"].Rows.Count);
 		}
 
@@ -163,8 +150,8 @@ namespace C1.Data.Tests
 			C1DataSet copy = PgSchema.NewDataSet(PgSchema.Build("i5f"));
 			copy.FillInternal(new FilterConditions(), false, false, null);
 			copy.ReadXml(new MemoryStream(xml.ToArray()));
-			Assert.Equal(Rows(dataSet.TableViews["Orders"], "Id", "CustId", "Amount"), Rows(copy.TableViews["Orders"], "Id", "CustId", "Amount"));
-			Assert.Equal(Rows(dataSet.TableViews["CustOrders"], "OId", "CName"), Rows(copy.TableViews["CustOrders"], "OId", "CName"));
+			Assert.Equal(PgSchema.Rows(dataSet.TableViews["Orders"], "Id", "CustId", "Amount"), PgSchema.Rows(copy.TableViews["Orders"], "Id", "CustId", "Amount"));
+			Assert.Equal(PgSchema.Rows(dataSet.TableViews["CustOrders"], "OId", "CName"), PgSchema.Rows(copy.TableViews["CustOrders"], "OId", "CName"));
 			Assert.Equal(2, copy.TableViews["Customers"].Rows[0].GetChildRows("CustomerOrders").Length);
 
 			copy.Tables["Customers"].StorageDataTable.Rows.Add(4, "Dee");
@@ -175,7 +162,7 @@ namespace C1.Data.Tests
 			customers.RemoveRange(0, 2);
 			copy.SetTableViewRows("Customers", customers, "");
 			copy.StorageChangeEnd();
-			Assert.Equal(new[] { "3|Cy", "4|Dee" }, Rows(copy.TableViews["Customers"], "Id", "Name"));
+			Assert.Equal(new[] { "3|Cy", "4|Dee" }, PgSchema.Rows(copy.TableViews["Customers"], "Id", "Name"));
 			Assert.Equal(3, copy.TableViews["Orders"].Rows.Count);
 		}
 

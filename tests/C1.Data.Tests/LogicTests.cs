@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using App.Data;
 using C1.Data.SchemaObjects;
-using Npgsql;
 using Xunit;
 
 namespace C1.Data.Tests
@@ -16,20 +15,6 @@ namespace C1.Data.Tests
 			info.Condition = condition;
 			info.ErrorDescription = error;
 			return info;
-		}
-
-		private static string Amounts(string prefix)
-		{
-			List<string> rows = new List<string>();
-			using (NpgsqlConnection connection = new NpgsqlConnection(PgSchema.ConnectionString))
-			{
-				connection.Open();
-				using (NpgsqlCommand command = new NpgsqlCommand("SELECT id, amount FROM " + prefix + "_ord ORDER BY id", connection))
-				using (NpgsqlDataReader reader = command.ExecuteReader())
-					while (reader.Read())
-						rows.Add(reader[0] + ":" + reader[1]);
-			}
-			return string.Join(" ", rows);
 		}
 
 		[Fact]
@@ -126,7 +111,7 @@ namespace C1.Data.Tests
 
 			Assert.Equal(new[] { "BeforeUpdateRow Deleted", "AfterUpdateRow Continue Succeeded", "BeforeUpdateRow Modified", "AfterUpdateRow Continue Succeeded",
 				"BeforeUpdateRow Added", "AfterUpdateRow Continue Succeeded" }, seen);
-			Assert.Equal("10:0 20:200 30:5", Amounts("i8e"));
+			Assert.Equal(new[] { "10|0", "20|200", "30|5" }, PgSchema.Query("SELECT id, amount FROM i8e_ord ORDER BY id"));
 		}
 
 		/// <summary>A custom row class: the rows of a table view made with its prototype are of this class.</summary>

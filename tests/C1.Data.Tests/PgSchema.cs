@@ -1,11 +1,12 @@
 using System;
+using System.Collections.Generic;
 using App.Data;
 using C1.Data.SchemaObjects;
 using Npgsql;
 
 namespace C1.Data.Tests
 {
-	/// <summary>The test PostgreSQL database (settings C1TEST_PG_*) and a schema over its tables built in code.</summary>
+	/// <summary>The test PostgreSQL database (settings C1TEST_PG_*), the SQL Server replacement over it (C1TEST_TDS_*) and a schema over its tables built in code.</summary>
 	internal static class PgSchema
 	{
 		internal static string ConnectionString
@@ -18,7 +19,25 @@ namespace C1.Data.Tests
 			}
 		}
 
-		private static string Setting(string name, string fallback)
+		/// <summary>The SQL Server replacement in stubs/TdsServer, on 127.0.0.1:C1TEST_TDS_PORT over the PostgreSQL database C1TEST_TDS_DB, without a login.</summary>
+		internal static string TdsServer
+		{
+			get
+			{
+				return string.Format("Data Source=127.0.0.1,{0};Initial Catalog={1}", Setting("C1TEST_TDS_PORT", "11433"), Setting("C1TEST_TDS_DB", "c1test_tds"));
+			}
+		}
+
+		/// <summary>TdsServer with the PostgreSQL login.</summary>
+		internal static string TdsConnectionString
+		{
+			get
+			{
+				return TdsServer + string.Format(";User ID={0};Password={1}", Setting("C1TEST_PG_USER", "c1test"), Setting("C1TEST_PG_PASSWORD", "c1test"));
+			}
+		}
+
+		internal static string Setting(string name, string fallback)
 		{
 			string value = Environment.GetEnvironmentVariable(name);
 			return string.IsNullOrEmpty(value) ? fallback : value;
@@ -32,6 +51,26 @@ namespace C1.Data.Tests
 				using (NpgsqlCommand command = new NpgsqlCommand(sql, connection))
 					command.ExecuteNonQuery();
 			}
+		}
+
+		/// <summary>The rows sql reads, each with its values separated by "|".</summary>
+		internal static List<string> Query(string sql)
+		{
+			List<string> rows = new List<string>();
+			using (NpgsqlConnection connection = new NpgsqlConnection(ConnectionString))
+			{
+				connection.Open();
+				using (NpgsqlCommand command = new NpgsqlCommand(sql, connection))
+				using (NpgsqlDataReader reader = command.ExecuteReader())
+					while (reader.Read())
+					{
+						string text = "";
+						for (int i = 0; i < reader.FieldCount; i++)
+							text += (i == 0 ? "" : "|") + reader[i];
+						rows.Add(text);
+					}
+			}
+			return rows;
 		}
 
 		/// <summary>Customers (3 rows) and their orders (2, 1, 0) in tables named with the given prefix.</summary>
@@ -144,6 +183,20 @@ namespace C1.Data.Tests
 			field.TableViewField = view.Fields[fieldName];
 			field.Name = view.Name + fieldName;
 			field.Type = view.Fields[fieldName].Type;
+		}
+
+		/// <summary>The rows of table, each with the values of fields separated by "|".</summary>
+		internal static List<string> Rows(C1DataTable table, params string[] fields)
+		{
+			List<string> rows = new List<string>();
+			foreach (C1DataRow row in table.Rows)
+			{
+				string text = "";
+				foreach (string field in fields)
+					text += (text.Length == 0 ? "" : "|") + row[field];
+				rows.Add(text);
+			}
+			return rows;
 		}
 
 		internal static C1DataSet NewDataSet(Schema schema)

@@ -4,7 +4,6 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Http;
 using App.Data;
-using Npgsql;
 using Xunit;
 
 [assembly: RemoteServiceClass(typeof(C1.Data.Tests.RemoteTests.SalesService))]
@@ -93,11 +92,7 @@ namespace C1.Data.Tests
 			dee.EndEdit();
 			dataSet.TableViews["Orders"].Rows[0].Delete();
 			dataSet.Update();
-			using (NpgsqlConnection connection = new NpgsqlConnection(PgSchema.ConnectionString))
-			{
-				connection.Open();
-				Assert.Equal("Ann Bobby Cy Dee 2", new NpgsqlCommand("SELECT string_agg(name, ' ' ORDER BY id) || ' ' || (SELECT count(*) FROM i10r_ord) FROM i10r_cust", connection).ExecuteScalar());
-			}
+			Assert.Equal(new[] { "Ann Bobby Cy Dee 2" }, PgSchema.Query("SELECT string_agg(name, ' ' ORDER BY id) || ' ' || (SELECT count(*) FROM i10r_ord) FROM i10r_cust"));
 			Assert.False(dataSet.HasChanges());
 
 			// The filter travels to the server, whose pooled session fetches again.

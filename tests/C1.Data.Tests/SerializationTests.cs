@@ -28,14 +28,6 @@ namespace C1.Data.Tests
 			return table;
 		}
 
-		private static TableView AddView(DataSetDef dataSetDef, Table table)
-		{
-			TableView view = new TableView(dataSetDef, table);
-			view.Name = table.Name;
-			view.RetrieveFields();
-			return view;
-		}
-
 		/// <summary>Two tables, a relation with a join, a connection of each kind and a data set definition.</summary>
 		private static Schema BuildSchema()
 		{
@@ -70,8 +62,8 @@ namespace C1.Data.Tests
 			dataSetDef.Name = "CustomerOrders";
 			ViewRelation viewRelation = new ViewRelation(dataSetDef, relation);
 			viewRelation.Name = "CustomersOrders";
-			viewRelation.Parent = AddView(dataSetDef, customers);
-			viewRelation.Child = AddView(dataSetDef, orders);
+			viewRelation.Parent = PgSchema.AddView(dataSetDef, customers, customers.Name);
+			viewRelation.Child = PgSchema.AddView(dataSetDef, orders, orders.Name);
 			return schema;
 		}
 

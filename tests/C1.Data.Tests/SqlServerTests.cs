@@ -15,15 +15,6 @@ namespace C1.Data.Tests
 	/// </summary>
 	public class SqlServerTests
 	{
-		private static string Setting(string name, string fallback)
-		{
-			string value = Environment.GetEnvironmentVariable(name);
-			return string.IsNullOrEmpty(value) ? fallback : value;
-		}
-
-		private static readonly string ConnectionString = string.Format("Data Source=127.0.0.1,{0};Initial Catalog={1};User ID={2};Password={3}",
-			Setting("C1TEST_TDS_PORT", "11433"), Setting("C1TEST_TDS_DB", "c1test_tds"), Setting("C1TEST_PG_USER", "c1test"), Setting("C1TEST_PG_PASSWORD", "c1test"));
-
 		private static object Scalar(SqlConnection connection, string sql, params object[] nameValues)
 		{
 			using (SqlCommand command = connection.CreateCommand())
@@ -37,7 +28,7 @@ namespace C1.Data.Tests
 
 		private static SqlConnection Open()
 		{
-			SqlConnection connection = new SqlConnection(ConnectionString);
+			SqlConnection connection = new SqlConnection(PgSchema.TdsConnectionString);
 			connection.Open();
 			return connection;
 		}
@@ -55,7 +46,7 @@ namespace C1.Data.Tests
 			SchemaImporter importer = new SchemaImporter(schema, ConnectionTypeEnum.SqlServer);
 			importer.IncludeTables = true;
 			importer.IncludeViews = true;
-			importer.Open(ConnectionString);
+			importer.Open(PgSchema.TdsConnectionString);
 
 			Assert.Superset(new HashSet<string>(new[] { "i13_head", "i13_line", "i13_big" }), new HashSet<string>(ToArray(importer.Tables)));
 			DataTable line = importer.InternalDataSet.Tables["i13_line"];
@@ -75,7 +66,7 @@ namespace C1.Data.Tests
 			Assert.Equal(new[] { "head_id" }, ToArray(candidate.ChildFieldNames));
 
 			C1SqlServerConnection schemaConnection = new C1SqlServerConnection(schema);
-			schemaConnection.ConnectionString = ConnectionString;
+			schemaConnection.ConnectionString = PgSchema.TdsConnectionString;
 			importer.Connection = schemaConnection;
 			importer.SelectedTables.Add("i13_head");
 			importer.SelectedTables.Add("i13_line");
@@ -86,7 +77,7 @@ namespace C1.Data.Tests
 			Assert.Same(schema.Tables["i13_head"], schema.Relations[0].Parent);
 			Assert.Same(schema.Tables["i13_line"], schema.Relations[0].Child);
 
-			Assert.Contains("i13_total", ToArray(SchemaImporter.GetStoredProcedures(ConnectionTypeEnum.SqlServer, ConnectionString)));
+			Assert.Contains("i13_total", ToArray(SchemaImporter.GetStoredProcedures(ConnectionTypeEnum.SqlServer, PgSchema.TdsConnectionString)));
 		}
 
 		private static string[] ToArray(System.Collections.Specialized.StringCollection strings)
@@ -113,7 +104,7 @@ namespace C1.Data.Tests
 			Schema schema = new Schema();
 			C1SqlServerConnection sqlConnection = new C1SqlServerConnection(schema);
 			sqlConnection.Name = "sql";
-			sqlConnection.ConnectionString = ConnectionString;
+			sqlConnection.ConnectionString = PgSchema.TdsConnectionString;
 			DbTable customers = PgSchema.AddTable(schema, sqlConnection, "Customers", "i13_cust", "Id", "id", typeof(int), "Name", "name", typeof(string));
 			((DbTableField)customers.Fields["Id"]).AutoIncrement = AutoIncrementEnum.ClientAndServer;
 			DataSetDef sales = new DataSetDef(schema);

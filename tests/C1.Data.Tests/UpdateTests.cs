@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using App.Data;
 using C1.Data.SchemaObjects;
-using Npgsql;
 using Xunit;
 
 namespace C1.Data.Tests
@@ -18,25 +17,6 @@ namespace C1.Data.Tests
 				"INSERT INTO " + prefix + "_cust VALUES (1, 'Ann'), (2, 'Bob'), (3, 'Cy');" +
 				"INSERT INTO " + prefix + "_ord VALUES (10, 1, 100), (11, 1, 110), (20, 2, 200);" +
 				"SELECT setval('" + prefix + "_cust_id_seq', 99); SELECT setval('" + prefix + "_ord_id_seq', 999);");
-		}
-
-		private static List<string> Query(string sql)
-		{
-			List<string> rows = new List<string>();
-			using (NpgsqlConnection connection = new NpgsqlConnection(PgSchema.ConnectionString))
-			{
-				connection.Open();
-				using (NpgsqlCommand command = new NpgsqlCommand(sql, connection))
-				using (NpgsqlDataReader reader = command.ExecuteReader())
-					while (reader.Read())
-					{
-						string text = "";
-						for (int i = 0; i < reader.FieldCount; i++)
-							text += (i == 0 ? "" : "|") + reader[i];
-						rows.Add(text);
-					}
-			}
-			return rows;
 		}
 
 		private static Schema SerialSchema(string prefix)
@@ -76,8 +56,8 @@ namespace C1.Data.Tests
 			Assert.Equal(DataRowStateEnum.Added, dee.RowState);
 			dataSet.Update();
 
-			Assert.Equal(new[] { "1|Ann", "2|Bobby", "3|Cy", "100|Dee" }, Query("SELECT id, name FROM i6a_cust ORDER BY id"));
-			Assert.Equal(new[] { "10|1|100", "11|1|110", "1000|100|300", "1001|100|310" }, Query("SELECT id, cust_id, amount FROM i6a_ord ORDER BY id"));
+			Assert.Equal(new[] { "1|Ann", "2|Bobby", "3|Cy", "100|Dee" }, PgSchema.Query("SELECT id, name FROM i6a_cust ORDER BY id"));
+			Assert.Equal(new[] { "10|1|100", "11|1|110", "1000|100|300", "1001|100|310" }, PgSchema.Query("SELECT id, cust_id, amount FROM i6a_ord ORDER BY id"));
 			Assert.Equal(100, dee["Id"]);
 			Assert.Equal(DataRowStateEnum.Unchanged, dee.RowState);
 			Assert.Equal(new[] { 1000, 1001 }, Array.ConvertAll(dee.GetChildRows("CustomerOrders"), r => (int)r["Id"]));
@@ -108,12 +88,12 @@ namespace C1.Data.Tests
 			choice = DataSetEventStatusEnum.ErrorsOccured;
 			OperationFailureException error = Assert.Throws<OperationFailureException>(() => dataSet.Update());
 			Assert.Equal(MessageStrings.RowNotFoundForUpdate, error.Message);
-			Assert.Equal(new[] { "2|Robert" }, Query("SELECT id, name FROM i6b_cust WHERE id = 2"));
+			Assert.Equal(new[] { "2|Robert" }, PgSchema.Query("SELECT id, name FROM i6b_cust WHERE id = 2"));
 
 			// Located by its key only, the row is found and overwritten.
 			((DbTable)schema.Tables["Customers"]).UpdateLocateMode = TableUpdateLocateModeEnum.PrimaryKey;
 			dataSet.Update();
-			Assert.Equal(new[] { "2|Bobby" }, Query("SELECT id, name FROM i6b_cust WHERE id = 2"));
+			Assert.Equal(new[] { "2|Bobby" }, PgSchema.Query("SELECT id, name FROM i6b_cust WHERE id = 2"));
 		}
 
 		[Fact]
@@ -131,15 +111,15 @@ namespace C1.Data.Tests
 			List<string> seen = new List<string>();
 			dataSet.UpdateError += (s, e) =>
 			{
-				seen.Add(e.Error.GetType().Name + " " + string.Join(",", Query("SELECT name FROM i6c_cust WHERE id = 1")));
+				seen.Add(e.Error.GetType().Name + " " + string.Join(",", PgSchema.Query("SELECT name FROM i6c_cust WHERE id = 1")));
 				order["Amount"] = 5;
 				e.Status = DataSetEventStatusEnum.Continue;
 			};
 			dataSet.Update();
 
 			Assert.Equal(new[] { "DbAccessException Ann" }, seen);
-			Assert.Equal(new[] { "Anna" }, Query("SELECT name FROM i6c_cust WHERE id = 1"));
-			Assert.Equal(new[] { "1|5" }, Query("SELECT cust_id, amount FROM i6c_ord WHERE id > 100"));
+			Assert.Equal(new[] { "Anna" }, PgSchema.Query("SELECT name FROM i6c_cust WHERE id = 1"));
+			Assert.Equal(new[] { "1|5" }, PgSchema.Query("SELECT cust_id, amount FROM i6c_ord WHERE id > 100"));
 			Assert.False(dataSet.HasChanges());
 		}
 
@@ -159,7 +139,7 @@ namespace C1.Data.Tests
 			Assert.Equal("Ann", ann["Name", DataRowVersionEnum.Original]);
 			dataSet.RejectChanges();
 			Assert.False(dataSet.HasChanges());
-			Assert.Equal(new[] { "1|Ann", "2|Bob", "3|Cy" }, Rows(customers));
+			Assert.Equal(new[] { "1|Ann", "2|Bob", "3|Cy" }, PgSchema.Rows(customers, "Id", "Name"));
 			ann = customers.Rows[0];
 			ann["Name"] = "Anne";
 			dataSet.AcceptChanges();
@@ -215,8 +195,8 @@ namespace C1.Data.Tests
 			dataSet.TableViews["Customers"].Rows[2]["Name"] = "Cyd";
 			dataSet.Update(new[] { "Notes" });
 
-			Assert.Equal(new[] { "first" }, Query("SELECT note FROM i6f_note"));
-			Assert.Equal(new[] { "Cy" }, Query("SELECT name FROM i6f_cust WHERE id = 3"));
+			Assert.Equal(new[] { "first" }, PgSchema.Query("SELECT note FROM i6f_note"));
+			Assert.Equal(new[] { "Cy" }, PgSchema.Query("SELECT name FROM i6f_cust WHERE id = 3"));
 			Assert.Equal(DataRowStateEnum.Unchanged, dataSet.Tables["Notes"].Rows[0].RowState);
 			Assert.Equal(DataRowStateEnum.Modified, dataSet.Tables["Customers"].Rows[2].RowState);
 			// Customers is joined one-to-many in the composite table CustOrders.
@@ -242,14 +222,14 @@ namespace C1.Data.Tests
 			logic.DataSetDef = "Sales";
 			C1.Data.Design.DesignTimeHelper.SetSchema(logic, dataSet.SchemaDef);
 			List<string> seen = new List<string>();
-			logic.BeforeUpdate += (s, e) => seen.Add("before " + string.Join(",", Query("SELECT amount FROM i6g_ord WHERE id = 20")));
-			logic.AfterUpdate += (s, e) => seen.Add("after " + e.Status + " " + (e.Error == null) + " " + string.Join(",", Query("SELECT amount FROM i6g_ord WHERE id = 20")));
+			logic.BeforeUpdate += (s, e) => seen.Add("before " + string.Join(",", PgSchema.Query("SELECT amount FROM i6g_ord WHERE id = 20")));
+			logic.AfterUpdate += (s, e) => seen.Add("after " + e.Status + " " + (e.Error == null) + " " + string.Join(",", PgSchema.Query("SELECT amount FROM i6g_ord WHERE id = 20")));
 			dataSet.Fill();
 			dataSet.TableViews["Orders"].Rows[2]["Amount"] = 250;
 			dataSet.Update();
 
 			Assert.Equal(new[] { "before 200", "after Continue True 250" }, seen);
-			Assert.Equal(new[] { "250" }, Query("SELECT amount FROM i6g_ord WHERE id = 20"));
+			Assert.Equal(new[] { "250" }, PgSchema.Query("SELECT amount FROM i6g_ord WHERE id = 20"));
 		}
 
 		[Fact]
@@ -278,14 +258,6 @@ namespace C1.Data.Tests
 
 			Assert.Equal(new[] { "Immediate 3", "Deferred 2" }, seen);
 			Assert.Equal(3, orders.Rows[2]["CustId"]);
-		}
-
-		private static string[] Rows(C1DataTable table)
-		{
-			List<string> rows = new List<string>();
-			foreach (C1DataRow row in table.Rows)
-				rows.Add(row["Id"] + "|" + row["Name"]);
-			return rows.ToArray();
 		}
 	}
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using App.Data;
 using C1.Data.SchemaObjects;
-using Npgsql;
 using Xunit;
 
 namespace C1.Data.Tests
@@ -46,16 +45,7 @@ namespace C1.Data.Tests
 
 		private static List<int> DbIds(string sql)
 		{
-			List<int> ids = new List<int>();
-			using (NpgsqlConnection connection = new NpgsqlConnection(PgSchema.ConnectionString))
-			{
-				connection.Open();
-				using (NpgsqlCommand command = new NpgsqlCommand(sql, connection))
-				using (NpgsqlDataReader reader = command.ExecuteReader())
-					while (reader.Read())
-						ids.Add(reader.GetInt32(0));
-			}
-			return ids;
+			return PgSchema.Query(sql).ConvertAll(int.Parse);
 		}
 
 		private static int[] Held(C1DataTable table)
