@@ -187,8 +187,8 @@ namespace TdsServer
 
 		/// <summary>
 		/// Reads one RPC parameter: name, status, TYPE_INFO and value. Its type is one that SqlClient
-		/// sends for integer, decimal, DateTime and string values: IntN, numeric, datetime, varchar or
-		/// nvarchar.
+		/// sends for integer, bool, floating-point, decimal, DateTime, Guid, string and byte[] values:
+		/// IntN, bitN, floatN, numeric, datetime, uniqueidentifier, varchar, nvarchar or varbinary.
 		/// </summary>
 		internal static TdsParam ReadParam(BinaryReader r)
 		{
@@ -200,7 +200,8 @@ namespace TdsServer
 			byte scale = 0;
 			switch (type)
 			{
-				case IntN: case 0x6F: maxLen = r.ReadByte(); break;                          // int, datetime
+				case IntN: case 0x6F: case BitN: case FltN: case Guid: maxLen = r.ReadByte(); break; // int, datetime, bit, float, uniqueidentifier
+				case VarBinary: maxLen = r.ReadUInt16(); break;
 				case 0x6C: maxLen = r.ReadByte(); r.ReadByte(); scale = r.ReadByte(); break;   // numeric
 				case 0xA7: case NVarChar: maxLen = r.ReadUInt16(); r.ReadBytes(5); break;      // varchar, nvarchar
 				default: throw new NotSupportedException("The parameter " + p.Name + " has TDS type 0x" + type.ToString("X2") + ", which this server does not take.");
@@ -216,7 +217,7 @@ namespace TdsServer
 						ms.Write(r.ReadBytes((int)chunk), 0, (int)chunk);
 				data = total == ulong.MaxValue ? null : ms.ToArray();
 			}
-			else if (type == 0xA7 || type == NVarChar)
+			else if (type == 0xA7 || type == NVarChar || type == VarBinary)
 			{
 				int len = r.ReadUInt16();
 				data = len == 0xFFFF ? null : r.ReadBytes(len);
@@ -238,6 +239,10 @@ namespace TdsServer
 				case IntN: return len == 8 ? NpgsqlDbType.Bigint : len == 4 ? NpgsqlDbType.Integer : NpgsqlDbType.Smallint;
 				case 0x6C: return NpgsqlDbType.Numeric;
 				case 0x6F: return NpgsqlDbType.Timestamp;
+				case BitN: return NpgsqlDbType.Boolean;
+				case FltN: return len == 4 ? NpgsqlDbType.Real : NpgsqlDbType.Double;
+				case Guid: return NpgsqlDbType.Uuid;
+				case VarBinary: return NpgsqlDbType.Bytea;
 				// strings go as 'unknown', so that PostgreSQL converts them to the column's type
 				// as SQL Server converts a character value
 				default: return NpgsqlDbType.Unknown;
@@ -259,6 +264,10 @@ namespace TdsServer
 						parts[i] = BitConverter.ToInt32(d, 1 + 4 * i);
 					return new SqlDecimal(38, scale, d[0] == 1, parts[0], parts[1], parts[2], parts[3]).Value;
 				}
+				case BitN: return d[0] != 0;
+				case FltN: return n == 4 ? (object)BitConverter.ToSingle(d, 0) : BitConverter.ToDouble(d, 0);
+				case Guid: return new System.Guid(d);
+				case VarBinary: return d;
 				case 0xA7: return Encoding.GetEncoding(1252).GetString(d);
 				default: return Encoding.Unicode.GetString(d);
 			}

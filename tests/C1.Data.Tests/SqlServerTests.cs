@@ -99,13 +99,14 @@ namespace C1.Data.Tests
 		public void DataSetFillsAndUpdateGetsTheIdentityBack()
 		{
 			using (SqlConnection connection = Open())
-				Scalar(connection, "DROP TABLE IF EXISTS i13_cust; CREATE TABLE i13_cust (id serial PRIMARY KEY, name varchar(40));" +
+				Scalar(connection, "DROP TABLE IF EXISTS i13_cust; CREATE TABLE i13_cust (id serial PRIMARY KEY, name varchar(40), active boolean, rate double precision);" +
 					"INSERT INTO i13_cust (name) VALUES ('Ann'), ('Bob')");
 			Schema schema = new Schema();
 			C1SqlServerConnection sqlConnection = new C1SqlServerConnection(schema);
 			sqlConnection.Name = "sql";
 			sqlConnection.ConnectionString = PgSchema.TdsConnectionString;
-			DbTable customers = PgSchema.AddTable(schema, sqlConnection, "Customers", "i13_cust", "Id", "id", typeof(int), "Name", "name", typeof(string));
+			DbTable customers = PgSchema.AddTable(schema, sqlConnection, "Customers", "i13_cust", "Id", "id", typeof(int), "Name", "name", typeof(string),
+				"Active", "active", typeof(bool), "Rate", "rate", typeof(double));
 			((DbTableField)customers.Fields["Id"]).AutoIncrement = AutoIncrementEnum.ClientAndServer;
 			DataSetDef sales = new DataSetDef(schema);
 			sales.Name = "Sales";
@@ -117,11 +118,15 @@ namespace C1.Data.Tests
 
 			C1DataRow cy = table.AddNew();
 			cy["Name"] = "Cy";
+			cy["Active"] = true;
+			cy["Rate"] = 2.5;
 			cy.EndEdit();
+			table.Rows[0]["Active"] = false;
+			table.Rows[0]["Rate"] = 0.25;
 			dataSet.Update();
 			Assert.Equal(3, cy["Id"]);
 			using (SqlConnection connection = Open())
-				Assert.Equal("Cy", Scalar(connection, "SELECT [name] FROM [i13_cust] WHERE [id] = @id", "@id", 3));
+				Assert.Equal("1|Ann|f|0.25 3|Cy|t|2.5", Scalar(connection, "SELECT string_agg(concat_ws('|', [id], [name], [active], [rate]), ' ' ORDER BY [id]) FROM [i13_cust] WHERE [active] IS NOT NULL"));
 		}
 	}
 }
