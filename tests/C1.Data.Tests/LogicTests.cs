@@ -83,7 +83,7 @@ namespace C1.Data.Tests
 					e.NewValue = 0;
 			};
 			logic.AfterFieldChange += (s, e) => seen.Add("AfterFieldChange " + e.OldValue + ">" + e.NewValue);
-			foreach (string name in new[] { "BeforeAddNew", "AfterAddNew", "BeforeBeginEdit", "AfterBeginEdit", "BeforeEndEdit", "AfterEndEdit", "BeforeDelete", "AfterDelete" })
+			foreach (string name in new[] { "AfterChanges", "BeforeAddNew", "AfterAddNew", "BeforeBeginEdit", "AfterBeginEdit", "BeforeEndEdit", "AfterEndEdit", "BeforeDelete", "AfterDelete" })
 			{
 				string n = name;
 				typeof(BaseLogic).GetEvent(n).AddEventHandler(logic, new RowChangeEventHandler((s, e) => seen.Add(n + " " + ((C1DataTable)s).Name)));
@@ -96,7 +96,7 @@ namespace C1.Data.Tests
 			orders.Rows[0].BeginEdit();
 			orders.Rows[0]["Amount"] = -3;
 			orders.Rows[0].EndEdit();
-			Assert.Equal(new[] { "BeforeBeginEdit Orders", "AfterBeginEdit Orders", "BeforeFieldChange Amount -3", "AfterFieldChange 100>0", "BeforeEndEdit Orders", "AfterEndEdit Orders" }, seen);
+			Assert.Equal(new[] { "BeforeBeginEdit Orders", "AfterBeginEdit Orders", "BeforeFieldChange Amount -3", "AfterFieldChange 100>0", "AfterChanges Orders", "BeforeEndEdit Orders", "AfterEndEdit Orders" }, seen);
 			seen.Clear();
 			C1DataRow added = orders.AddNew();
 			Assert.Equal(new[] { "BeforeAddNew Orders", "AfterAddNew Orders" }, seen);

@@ -38,13 +38,14 @@ namespace App.Data
             }
 
             // Spawns dependent actions for each unlocked row through its rowset, with index -1 and
-            // the After phase.
+            // the After phase. They are registered: the field change's own visit queued every row
+            // it reached, so a second visit from each row would reset a linked row twice.
             for (i = 0; i < this.BatchRows.SetCount; i++)
             {
                 RowProxy addedRow = this.BatchRows[i].Row;
                 if (!addedRow.IsLocked)
                 {
-                    this.Spawn(addedRow.Rowset2, addedRow, -1, ActionPhase.After, false, false);
+                    this.Spawn(addedRow.Rowset2, addedRow, -1, ActionPhase.After, true, false);
                 }
             }
 
