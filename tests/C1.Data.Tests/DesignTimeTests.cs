@@ -216,6 +216,7 @@ namespace C1.Data.Tests
 			Assert.Contains("System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Form1));", code);
 			Assert.Contains("this.c1SchemaDef1.SerializedSchemaXML = this.c1SchemaDef1.GetSchemaFromResources(resources, \"c1SchemaDef1\", this);", code);
 			Assert.Single(System.Text.RegularExpressions.Regex.Matches(code, "SerializedSchemaXML ="));
+			Assert.Single(System.Text.RegularExpressions.Regex.Matches(design.Resources, "name=\"c1SchemaDef1.SerializedSchemaXML\""));
 			ResXResourceReader resources = new ResXResourceReader(new System.IO.StringReader(design.Resources));
 			Hashtable written = new Hashtable();
 			foreach (DictionaryEntry entry in resources)
