@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data.SqlClient;
+using System.Drawing;
 using System.Drawing.Design;
 using System.Linq;
 using System.Windows.Forms;
@@ -235,7 +236,10 @@ namespace C1.Data.Tests
 				Assert.Same(schema.Tables["i14_cust"], relation.Parent);
 				Assert.Same(orders.Fields["cust_id"], relation.Joins[0].ChildField);
 				Assert.Equal(relation.Parent.DesignInfo.Top, orders.DesignInfo.Top);
-				Assert.True(orders.DesignInfo.Left > relation.Parent.DesignInfo.Left);
+				// the tables have the designer's box size, and their boxes do not overlap
+				Rectangle[] boxes = schema.Tables.Cast<Table>().Select(t => new Rectangle(t.DesignInfo.Left, t.DesignInfo.Top, t.DesignInfo.Width, t.DesignInfo.Height)).ToArray();
+				Assert.All(boxes, box => Assert.Equal(new Size(DiagramDesignerCtrl.DefaultWidth, DiagramDesignerCtrl.DefaultHeight), box.Size));
+				Assert.False(boxes[0].IntersectsWith(boxes[1]));
 			});
 		}
 

@@ -114,7 +114,14 @@ namespace C1.Data.Designer.GUI
 			importer.Connection = SelectedConnection != null ? SelectedConnection : NewConnection();
 			foreach (string table in tablesList.CheckedItems)
 				importer.SelectedTables.Add(table);
+			int imported = schema.Tables.Count;
 			importer.Import(relationsCheckBox.Checked);
+			// The new tables take the size of the designer's boxes, by which the layout steps.
+			for (int i = imported; i < schema.Tables.Count; i++)
+			{
+				schema.Tables[i].DesignInfo.Width = DiagramDesignerCtrl.DefaultWidth;
+				schema.Tables[i].DesignInfo.Height = DiagramDesignerCtrl.DefaultHeight;
+			}
 			importer.FormatTablePositions(10, 10);
 			return true;
 		}

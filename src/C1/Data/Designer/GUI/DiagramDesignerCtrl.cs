@@ -41,7 +41,7 @@ namespace C1.Data.Designer.GUI
 		private enum Tool { Pointer, AddView, Link }
 
 		// The size of a box whose size was never stored.
-		private const int DefaultWidth = 150, DefaultHeight = 160;
+		internal const int DefaultWidth = 150, DefaultHeight = 160;
 
 		private ToolBar toolBar;
 		private ToolBarButton btnPointer, btnAddView, btnLink;
