@@ -211,6 +211,7 @@ namespace C1.Data.Tests
 			Designer(delegate(MainForm form)
 			{
 				new DbTable(MainForm.CurrentSchema).Name = "Old";
+				Click(form, "viewSchemaGraphMenuItem");
 				When<DbImportForm>(f =>
 				{
 					NewConnection(f, PgSchema.TdsServer);
@@ -236,9 +237,9 @@ namespace C1.Data.Tests
 				Assert.Same(schema.Tables["i14_cust"], relation.Parent);
 				Assert.Same(orders.Fields["cust_id"], relation.Joins[0].ChildField);
 				Assert.Equal(relation.Parent.DesignInfo.Top, orders.DesignInfo.Top);
-				// the tables have the designer's box size, and their boxes do not overlap
-				Rectangle[] boxes = schema.Tables.Cast<Table>().Select(t => new Rectangle(t.DesignInfo.Left, t.DesignInfo.Top, t.DesignInfo.Width, t.DesignInfo.Height)).ToArray();
-				Assert.All(boxes, box => Assert.Equal(new Size(DiagramDesignerCtrl.DefaultWidth, DiagramDesignerCtrl.DefaultHeight), box.Size));
+				// the open schema graph draws their boxes apart
+				Rectangle[] boxes = Get<System.Collections.ArrayList>(form.DiagramDesigner, "boxes").Cast<Control>().Select(box => box.Bounds).ToArray();
+				Assert.Equal(2, boxes.Length);
 				Assert.False(boxes[0].IntersectsWith(boxes[1]));
 			});
 		}

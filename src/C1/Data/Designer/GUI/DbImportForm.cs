@@ -123,6 +123,7 @@ namespace C1.Data.Designer.GUI
 				schema.Tables[i].DesignInfo.Height = DiagramDesignerCtrl.DefaultHeight;
 			}
 			importer.FormatTablePositions(10, 10);
+			MainForm.Instance.RefreshSchemaViews();   // an open graph shows them where they now stand
 			return true;
 		}
 
