@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.ComponentModel.Design;
 using System.Windows.Forms;
 using App.Data;
 using C1.Data.SchemaObjects;
@@ -7,8 +8,9 @@ using C1.Data.SchemaObjects;
 namespace DesignSurfaceExample
 {
 	/// <summary>
-	/// Designs a form with a schema and the data components on it, shows the designed form and a
-	/// PropertyGrid of the selected component, and prints the form's code when the window closes.
+	/// Designs a form with a schema and the data components on it, shows the designed form, a
+	/// PropertyGrid of the selected component and its designer verbs, and prints the form's code
+	/// when the window closes.
 	/// </summary>
 	public static class Program
 	{
@@ -44,6 +46,15 @@ namespace DesignSurfaceExample
 					tray.Items.Add(component.Site.Name);
 			tray.SelectedIndexChanged += delegate { grid.SelectedObject = design.Host.Container.Components[(string) tray.SelectedItem]; };
 			tray.SelectedItem = dataSet.Site.Name;
+			// Its context menu offers the designer verbs of the component picked there, as an IDE's
+			// tray does ("Schema Designer..." of c1SchemaDef1 starts the schema designer program).
+			tray.ContextMenu = new ContextMenu();
+			tray.ContextMenu.Popup += delegate
+			{
+				tray.ContextMenu.MenuItems.Clear();
+				foreach (DesignerVerb verb in design.Host.GetDesigner(design.Host.Container.Components[(string) tray.SelectedItem]).Verbs)
+					tray.ContextMenu.MenuItems.Add(verb.Text, delegate { verb.Invoke(); });
+			};
 			Form window = new Form();
 			window.Text = "DesignSurfaceExample";
 			window.Width = 900;
