@@ -112,6 +112,9 @@ namespace C1.Data.Tests
 				Assert.True(source.MoveFirst());
 				Assert.Equal("Bobby", dataSet.TableViews["Customers"].Rows[1]["Name"]);
 				Assert.Equal(DataRowStateEnum.Modified, dataSet.TableViews["Customers"].Rows[1].RowState);
+				// A key that no row has is not found.
+				PropertyDescriptor id = ((ITypedList)source).GetItemProperties(null)["Id"];
+				Assert.Equal(new[] { 1, -1 }, new[] { ((IBindingList)source).Find(id, 2), ((IBindingList)source).Find(id, 0) });
 			}
 		}
 

@@ -266,7 +266,7 @@ namespace App.Data
 			KeyValue keyValue = new KeyValue(
 				new object[]{key}, m_internalIList.Rowset);
 			BaseField[] columns = new BaseField[]{m_internalIList.Rowset.Columns[column.Name]};
-			if (!FindKeyPosition(keyValue, columns, false, out index, out exactMatch))
+			if (!FindKeyPosition(keyValue, columns, false, out index, out exactMatch) || !exactMatch)
 				return -1;
 			return index;
 		}
@@ -783,15 +783,14 @@ namespace App.Data
 			if (m_startTimer == null)
 				return;
 			m_startTimer.Enabled = false;
-			if (m_currencyManager == null)
-				return;
-
 			C1DataTable dt = DataTable;
-			if (dt == null)
+			if (m_currencyManager == null || dt == null
+				|| m_startPosition < 0 || m_startPosition >= dt.Rows.Count)
+			{
+				m_startTimer.Dispose();
+				m_startTimer = null;
 				return;
-
-			if (m_startPosition < 0 || m_startPosition >= dt.Rows.Count)
-				return;
+			}
 			// The counter marks the position change as internal while it runs, and it is
 			// decremented in finally so it cannot stay raised.
 			m_internalChange++;
