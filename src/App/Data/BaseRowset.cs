@@ -1813,6 +1813,10 @@ namespace App.Data
 			foreach (BaseField field in rowset.Columns)
 			{
 				StorageField storageField = field as StorageField;
+				if (storageField == null)
+				{
+					continue;
+				}
 				DataColumn dataColumn = table.Columns[storageField.StorageOrdinal];
 				foreach (DataColumn column in columns)
 				{
