@@ -159,6 +159,10 @@ namespace C1.Data.Tests
 			Assert.Equal("20,10,11", Ids(view));
 			Assert.Equal(2, view.Find(new object[] { 1, 11 }));
 			Assert.True(view.Find(new object[] { 3, 30 }) < 0);
+			// A view that forbids deleting refuses a bound control's delete.
+			view.AllowDelete = false;
+			Assert.IsType<DisabledOperationException>(Record.Exception(() => ((IList)view).RemoveAt(0)));
+			Assert.Equal("20,10,11", Ids(view));
 
 			C1DataView children = C1DataView.CreateChildView(dataSet, "CustomerOrders", dataSet.TableViews["Customers"].Rows[0]);
 			Assert.Equal("10,11", Ids(children));

@@ -517,6 +517,7 @@ namespace App.Data
 
 			// inject deleted records
 			if (_deletedRows != null) {
+				_deletedRows.Clear();
 				// Deleted rows come straight from storage and are wrapped in new proxies, after
 				// the sorted rows, and are not sorted.
 				foreach(StorageRow row in _diagTable.Storage2.Rows) {
@@ -753,7 +754,7 @@ namespace App.Data
 					return;
 				// Errors, including this one, are passed to the data set's error event and not
 				// thrown to the caller.
-				if (!_diagTable.AllowDelete || IsReadOnly) {
+				if (!AllowRemoveOverride || IsReadOnly) {
 					throw new DisabledOperationException(DataTableRef, OperationEnum.Delete);
 				}
 				RowProxy row = (RowProxy) this[index];
