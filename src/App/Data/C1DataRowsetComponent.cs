@@ -998,11 +998,11 @@ namespace App.Data
                 }
 
                 object value = this.ResolvedField.GetCurrentValue(rowIndex);
-                // Nulls are skipped for every aggregate except None and Count. Count therefore
-                // counts null rows too, while the count used for Avg sees nulls only through that
-                // same rule.
+                // Nulls are skipped for every aggregate except None and a Count term. Count
+                // therefore counts null rows too, while the count used for Avg, StDev and Var
+                // skips them.
                 if ((value == null || value == DBNull.Value) &&
-                    aggregation != DataTypeCode.None && aggregation != DataTypeCode.Count)
+                    aggregation != DataTypeCode.None && (aggregation != DataTypeCode.Count || this.Term.Aggregation != DataTypeCode.Count))
                 {
                     return;
                 }
