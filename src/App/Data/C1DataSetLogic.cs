@@ -148,7 +148,7 @@ namespace App.Data
 				AfterGenerateSqlE(diagEntity, ev);
 				command = ev.Command;
 				sql = ev.Sql;
-				return status;
+				return ev.Status;
 			}
 			return DataSetEventStatusEnum.Continue;
 		}
