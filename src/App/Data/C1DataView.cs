@@ -392,6 +392,10 @@ namespace App.Data
 			{
 				RefreshView(false, false);
 			}
+			if (m_internalView == null)
+			{
+				return new object[0].GetEnumerator();
+			}
 			return m_internalView.GetEnumerator();
 		}
 #endregion
