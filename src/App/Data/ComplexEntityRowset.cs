@@ -331,7 +331,7 @@ namespace App.Data
 				if (hasRepeatedRowset) {
 					return false;
 				}
-				return LastLink().AllowsAddNew;
+				return LastLink().AllowsDelete;
 			}
 		}
 
