@@ -752,11 +752,13 @@ namespace App.Data {
             // ----------------- preprocessing -------------------
             // try to find the first relation
             TableView firstTableView = cDiagram.TableViews[0];
-            // Walks up first parents to find a root. Reaching the starting view again stops the
+            // Walks up first parents to find a root. Reaching a view already visited stops the
             // loop, and a root that still has parents then means a loop.
+            ArrayList visitedViews = new ArrayList();
             while (firstTableView.Parents.Count > 0) {
+                visitedViews.Add(firstTableView);
                 firstTableView = firstTableView.Parents[0].Parent;
-                if (firstTableView == cDiagram.TableViews[0])
+                if (visitedViews.Contains(firstTableView))
                     break;
             }
 
