@@ -529,6 +529,7 @@ namespace App.Data
 	                // Copy the source data to the target array. 
 	                rowItems[dataField] = reader[dataField];
 	            }
+	            rawRows.Add(rowItems);
 	        }
 	
 
