@@ -239,7 +239,7 @@ namespace App.Data
 			// it.
 			JetOleDbConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;";
 			SqlOleDbConnectionString = "Provider=SQLOLEDB.1;";
-			OraOleDbConnectionString = "Provider=OraOLEDB.Oracle.1";
+			OraOleDbConnectionString = "Provider=OraOLEDB.Oracle.1;";
 		}
 		
 		
