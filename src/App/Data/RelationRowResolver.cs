@@ -109,6 +109,10 @@ namespace App.Data
                 ParentRowset.ResetChildLinks();
                 int i;
                 i = parentView.Find(rowNo);
+                if (i < 0)
+                {
+                    return -1;
+                }
                 StorageRow parentRow;
                 parentRow = (StorageRow)parentView[i].Row;
                 return parentRow.RowIndex;
@@ -182,6 +186,11 @@ namespace App.Data
                     {
                         int j;
                         j = parentView.Find(rowNo);
+                        if (j < 0)
+                        {
+                            array[i] = -1;
+                            continue;
+                        }
                         StorageRow viewRow;
                         viewRow = (StorageRow)parentView[j].Row;
                         array[i] = viewRow.RowIndex;
