@@ -36,6 +36,7 @@ namespace App.Data
 			result.InternalDataSet = session.InternalDataSet.Copy();
 			result.ExposedDataSet = session.ExposedDataSet.Copy();
 			c1Schema.ObjectPool.ReturnDiagramSessionToPool(session);
+			session = null;
 			return result;
 		}
 
@@ -76,7 +77,10 @@ namespace App.Data
 			{
 				return c1Schema.Schema;
 			}
-			c1Schema = schemaHolder [schemaClassName] as C1SchemaDef;
+			lock (schemaHolder)
+			{
+				c1Schema = schemaHolder [schemaClassName] as C1SchemaDef;
+			}
 			if (c1Schema != null)
 			{
 				return c1Schema.Schema;
@@ -92,7 +96,17 @@ namespace App.Data
 				return null;
 			}
 			c1Schema.RunsAtOverride = RunsAtEnum.ThreeTierServer;
-			schemaHolder.Add (schemaClassName, c1Schema);
+			lock (schemaHolder)
+			{
+				if (schemaHolder.Contains (schemaClassName))
+				{
+					c1Schema = schemaHolder [schemaClassName] as C1SchemaDef;
+				}
+				else
+				{
+					schemaHolder.Add (schemaClassName, c1Schema);
+				}
+			}
 			return c1Schema.Schema;
 		}
 
