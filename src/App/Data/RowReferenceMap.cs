@@ -64,8 +64,8 @@ namespace App.Data
 						if (editing) {
 							drivenRow.EndEdit();
 						}
-						// The start row's referrers get -1 and later ones i + 1.
-						drivenRow[relation.RowNoOrdinal] = i == startIndex ? -1 : i + 1;
+						// Referrers of the start row and later ones get i + 1.
+						drivenRow[relation.RowNoOrdinal] = i + 1;
 						if (editing) {
 							drivenRow.BeginEdit();
 						}
