@@ -329,6 +329,7 @@ namespace App.Data
 						{
 							if (!_traversers[i].TryMoveFirst())
 							{
+								_startDepth = i - 1;
 								allChildrenOk = false;
 								break;
 							}
