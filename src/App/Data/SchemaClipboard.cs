@@ -229,9 +229,9 @@ namespace App.Data
 				if (checkMode)
 					return true;
 				Table oldTable = tv.Table;
-				// The clipboard entity itself is assigned, not a copy. Its fields are then
-				// reloaded into the view.
-				tv.Table = (Table)arrEnitities[0];
+				// The schema's table with the clipboard entity's name is assigned. Its fields are
+				// then reloaded into the view.
+				tv.Table = schema.Tables[((Table)arrEnitities[0]).Name];
 				tv.RetrieveFields();
 				CallCustomBeginPasteMethod1(schema, checkMode);
 			}
