@@ -872,8 +872,7 @@ namespace C1.Data.SchemaObjects
             // Rollback. For example, a Begin followed by a failed nested Begin leaves the stack as
             // [T1, T1]. The first Commit pops one entry and finds T1 still on top, so it does not
             // commit. The second Commit empties the stack and commits T1. If no transaction exists
-            // yet, the exception is swallowed and nothing is pushed, so the matching Commit or
-            // Rollback returns without effect.
+            // yet, the exception is rethrown to the caller and nothing is pushed.
             try
             {
                 tran = m_dbConnection.BeginTransaction();
@@ -882,6 +881,8 @@ namespace C1.Data.SchemaObjects
             {
                 if (HasTransaction)
                     tran = DbTransaction;
+                else
+                    throw;
             }
             if (tran != null)
                 m_stackTransactions.Push(tran);
