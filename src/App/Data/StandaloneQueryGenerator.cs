@@ -662,8 +662,8 @@ namespace App.Data
                         if (string.Compare(tableGenerator.Alias, other.Alias, true) == 0)
                         {
                             // Quoted aliases have their marks stripped before the suffix is added,
-                            // so "Orders" becomes Orders_1. Only the working copy is quoted again,
-                            // not the alias assigned to the table.
+                            // so "Orders" becomes "Orders_1". Both the working copy and the alias
+                            // assigned to the table are quoted again.
                             bool quoted = alias.Length > 2 && alias[0] == SqlNameQuotationMarkLeft[0];
                             if (quoted)
                             {
@@ -672,6 +672,7 @@ namespace App.Data
                             tableGenerator.Alias = alias + "_" + suffix.ToString();
                             if (quoted)
                             {
+                                tableGenerator.Alias = SqlNameQuotationMarkLeft + tableGenerator.Alias + SqlNameQuotationMarkRight;
                                 alias = SqlNameQuotationMarkLeft + alias + SqlNameQuotationMarkRight;
                             }
                             suffix++;
@@ -1006,8 +1007,13 @@ namespace App.Data
             }
             if (command != null)
             {
-                // Disposes the command even when it is the shared adapter SelectCommand.
-                command.Dispose();
+                // The shared adapter SelectCommand is not disposed.
+                DbTable dbTable = this.RowsetReader.TableView.Table as DbTable;
+                bool shared = !ownsCommand && dbTable != null && dbTable.DataAdapter != null && command == dbTable.DataAdapter.SelectCommand;
+                if (!shared)
+                {
+                    command.Dispose();
+                }
                 command = null;
             }
             isPrepared = false;
