@@ -71,8 +71,8 @@ namespace App.Data
 			m_bof = false;
 			m_eof = false;
 			m_locale = row.Rowset2.Culture;
-			// The case-sensitivity flag is left false here, so string comparison always ignores
-			// case.
+			// The case-sensitivity flag is taken from the row's rowset.
+			m_caseSensitive = row.Rowset2.CaseSensitive;
 			m_values = new object[keyFields.Length];
 			for(int i = 0; i < keyFields.Length; i++)
 				m_values[i] = keyFields[i].GetValue(row, false, DataRowVersionEnum.Current, false, false);
