@@ -59,8 +59,8 @@ namespace C1.Data.Tests
 			// The term types: Count gives int whatever it counts, Sum the widened integer.
 			Assert.Equal(new object[] { 3, 410L }, new[] { dataSet.TableViews["Customers"].Compute("Count(Name)", typeof(object), null), orders.Compute("Sum(Amount)", typeof(object), null) });
 			Assert.Equal(new object[] { 136, 100, 200 }, new[] { orders.Compute("Avg(Amount)", typeof(int), null), orders.Compute("Min(Amount)", typeof(int), null), orders.Compute("Max(Amount)", typeof(int), null) });
-			// Variance of 100, 110, 200 (over n): 2022.22; its root 44.97 (integer values give integers).
-			Assert.Equal(new object[] { 2022, 44 }, new[] { orders.Compute("Var(Amount)", typeof(int), null), orders.Compute("StDev(Amount)", typeof(int), null) });
+			// Variance of 100, 110, 200 (over n - 1): 3033.33; its root 55.08 (integer values give integers).
+			Assert.Equal(new object[] { 3033, 55 }, new[] { orders.Compute("Var(Amount)", typeof(int), null), orders.Compute("StDev(Amount)", typeof(int), null) });
 			// Avg divides by the count of values that are not null: (110 + 200) / 2.
 			orders.Rows[0]["Amount"] = DBNull.Value;
 			Assert.Equal(155, orders.Compute("Avg(Amount)", typeof(int), null));

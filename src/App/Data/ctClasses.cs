@@ -71,8 +71,9 @@ namespace App.Data{
       value = c == null ? Convert.DBNull:c;
 
       #region 再判断c的类型，将其值赋到适当的变量中
-      if(valueType != d)
+      if(valueType != d || (value != Convert.DBNull && value.GetType() != valueType))
       {
+        isInteger = isDateTime = isDecimal = isDouble = isString = false;
         object code = d.FullName == null ? null : TypeCodes.cyi[d.FullName];
         if(code == null)
           throw new ExpressionException(MessageStrings.AggregateTypeNotSupported + d.FullName);
@@ -305,16 +306,18 @@ namespace App.Data{
         else return 0;
       }
       
+      if( c.Value == Convert.DBNull)
+        return 1;
       if( isInteger)
-        return Convert.ToInt64(value).CompareTo( c.Value);
+        return Convert.ToInt64(value).CompareTo( Convert.ToInt64(c.Value));
       else if( isDateTime)
-        return Convert.ToDateTime(value).CompareTo( c.Value);
+        return Convert.ToDateTime(value).CompareTo( Convert.ToDateTime(c.Value));
       else if(isDecimal)
-        return Convert.ToDecimal(value).CompareTo( c.Value);
+        return Convert.ToDecimal(value).CompareTo( Convert.ToDecimal(c.Value));
       else if(isDouble)
-        return Convert.ToDouble(value).CompareTo( c.Value);
+        return Convert.ToDouble(value).CompareTo( Convert.ToDouble(c.Value));
       else if(isString)
-        return Convert.ToString(value).CompareTo(c.Value);
+        return Convert.ToString(value).CompareTo(Convert.ToString(c.Value));
       else throw new ExpressionException(MessageStrings.ComparisonTypeNotSupported + value.GetType().FullName);
     }
     
@@ -331,7 +334,7 @@ namespace App.Data{
       Subtract(v_d);
       
       Operand v_c=new Operand(c.Value);
-      c.Decrement();
+      v_c.Decrement();
       Divide(v_c);
     }
     
