@@ -91,13 +91,16 @@ internal class FlagsPropertyHost : IValueComparer {
       names[y] = sorted[y].Name;
     }
     // The swaps compare only pairs a fixed gap apart, and the gap shrinks by one each pass down to
-    // 1, so the last pass puts adjacent neighbours in order.
-    for (int gap = count >> 1; gap > 0; gap--) {
+    // 1, and the adjacent pass repeats until nothing moves, so neighbours end in order.
+    bool swapped = true;
+    for (int gap = count >> 1; gap > 0; gap = (gap == 1 && swapped) ? 1 : gap - 1) {
       int left = 0;
+      swapped = false;
       for (int right = gap; right < count; right++) {
         // Special entries move before ordinary ones; within the same kind, the lower order value
         // comes first.
         if (!isSpecial[left] && isSpecial[right] || isSpecial[left] == isSpecial[right] && order[left] > order[right]) {
+          swapped = true;
           System.Boolean tmpSpecial = isSpecial[left];
           int tmpOrder = order[left];
           System.String tmpName = names[left];
