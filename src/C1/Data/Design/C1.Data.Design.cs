@@ -857,7 +857,7 @@ namespace C1.Data.Design {
 									// Some providers return nothing when restricted to the current
 									// database, so the lookup retries without restrictions.
 									if (schemaTable.Rows.Count == 0)
-										schemaTable = cnn.GetOleDbSchemaTable(OleDbSchemaGuid.Procedures, new object[0]);
+										schemaTable = cnn.GetOleDbSchemaTable(OleDbSchemaGuid.Procedure_Parameters, new object[0]);
 									foreach (DataRow row in schemaTable.Rows)
 									{
 										string procName = row["PROCEDURE_NAME"].ToString();
