@@ -127,6 +127,7 @@ namespace C1.Data.Designer
 				{
 					DiffNode node = new DiffNode(Consts.imgError, ComparisonMessages.ConnectionErrorMessage, this.cur.Name, ex.Message);
 					(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(node))))});
+					(outputControl).BeginInvoke(new System.ComponentModel.CancelEventHandler(C1.Data.Designer.GUI.MainForm.DiffThreadClosing), new System.Object[] {((System.Object)(this)), ((CancelEventArgs)(new System.ComponentModel.CancelEventArgs()))});
 					return;
 				}
 				else
@@ -586,7 +587,7 @@ namespace C1.Data.Designer
 								(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(node))))});
 								this.warningCount++;
 							}
-							else
+							else if(ch.Connection == this.cur)
 							{
 								DiffNode node = null;
 								foreach(C1.Data.Design.SchemaImporter.RelationCandidate row in importer.RelationCandidates.Values)
