@@ -262,6 +262,10 @@ namespace C1.Data.Tests
 				};
 				Call(designer, "btnEditConnString_Click", null, EventArgs.Empty);
 				Assert.Equal("Provider=SQLOLEDB;Data Source=db;User ID=sa", oleDb.ConnectionString);
+				// A string typed in the box stays when the dialog is cancelled.
+				Get<TextBox>(designer, "textConnString").Text = "Data Source=typed";
+				Call(designer, "btnEditConnString_Click", null, EventArgs.Empty);
+				Assert.Equal("Data Source=typed", oleDb.ConnectionString);
 
 				MainForm.Designer.EditConnection(schema.Connections[4]);
 				Assert.False(Get<Button>(form.FindSchemaItemDesigner(schema.Connections[4]), "btnEditConnString").Enabled);

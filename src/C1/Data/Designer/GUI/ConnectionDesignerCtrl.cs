@@ -205,16 +205,17 @@ namespace C1.Data.Designer.GUI
 			// An empty text box starts the dialog from the connection's initial OLE DB string
 			// instead of the remembered one.
 			con.ConnectionString = (textConnString.Text != "" ? oldOleDbConnString:connObj.GetInitialOleDbConnectionString);
+			bool accepted = false;
 			try
 			{
-				dataLink.PromptEdit(ref	o);
+				accepted = dataLink.PromptEdit(ref	o);
 			}
 			catch
 			{
 				con.ConnectionString = connObj.GetInitialOleDbConnectionString;
-				dataLink.PromptEdit(ref o);
+				accepted = dataLink.PromptEdit(ref o);
 			}
-			if(con.ConnectionString != null)
+			if(accepted && con.ConnectionString != null)
 			{
 				oldOleDbConnString = con.ConnectionString;
 				// Setting the text raises TextChanged, which stores the stripped string in connObj
