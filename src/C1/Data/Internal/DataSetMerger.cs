@@ -60,7 +60,7 @@ namespace C1.Data.Internal
 						// existing rows multiple times
 						if (customTableResultSetLookup[bridgedView] != data)
 						{
-							customTableResultSetLookup.Add(bridgedView, data);
+							customTableResultSetLookup[bridgedView] = data;
 
 							DataTable bridgedTable = bridgedView.Storage2;
 							DataTable dataTable = data.ExposedDataSet.Tables[bridgedTable.TableName];
@@ -144,8 +144,10 @@ namespace C1.Data.Internal
 					bool isNewRow = true;
 					for (t= 0; t < children.Count; t++)
 					{
-						newRowData[t] = DBNull.Value;
 						ColumnRelation child = (ColumnRelation) children[t];
+						newRowData[child.RowNoOrdinal] = DBNull.Value;
+						if (newDeleteRowData != null)
+							newDeleteRowData[child.RowNoOrdinal] = DBNull.Value;
 						BaseRowset childView = child.ReferencedRowset;
 						DataRowCollection newRows = childView.Storage2.Rows;
 						
@@ -495,7 +497,7 @@ namespace C1.Data.Internal
 							StorageRow childRow = childTable.Rows.Find(keys) as StorageRow;
 							if (childRow != null)
 							{
-								rowData[b] = childRow.RowIndex;
+								rowData[childLink.RowNoOrdinal] = childRow.RowIndex;
 							}
 							else
 							{
