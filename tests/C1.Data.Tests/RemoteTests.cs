@@ -83,6 +83,9 @@ namespace C1.Data.Tests
 			dataSet.Fill();
 			Assert.Equal(3, dataSet.TableViews["Customers"].Rows.Count);
 			Assert.Equal("Bob", dataSet.TableViews["CustOrders"].Rows[2]["CName"]);
+			// Views filled by name are each merged once.
+			dataSet.Fill(new string[] { "Customers", "Orders" });
+			Assert.Equal(3, dataSet.TableViews["Customers"].Rows.Count);
 
 			C1DataTable customers = dataSet.TableViews["Customers"];
 			customers.Rows[1]["Name"] = "Bobby";

@@ -366,9 +366,9 @@ namespace C1.Data.Internal
                 {
                     SerializableDataSet serializableDataSet = new SerializableDataSet(exposedDataSet, internalDataSet);
                     CachedDataSet cachedDataSet = new CachedDataSet(serializableDataSet, new CachedDataSetInfo(null));
-                    ListDictionary oneDiagEntityInfo = new ListDictionary();
                     foreach (string tableViewName in tableViewNames)
                     {
+                        ListDictionary oneDiagEntityInfo = new ListDictionary();
                         TableView tableView = _diagram.TableViews[tableViewName];
                         oneDiagEntityInfo.Add(tableView, cachedDataSet);
                         DataSetMerger merger = new DataSetMerger(this);
