@@ -78,7 +78,7 @@ namespace C1.Data.SchemaObjects
 		{
 			Init();
 			object nativeType = null;
-			if (Enum.IsDefined(_nativeTypeType, nativeDbType))
+			if (_nativeTypeType != null && Enum.IsDefined(_nativeTypeType, nativeDbType))
 				nativeType = Enum.ToObject(_nativeTypeType, nativeDbType);
 
 			// Falls back to the standard DbType mapping when the value is not in the enum or no
@@ -150,8 +150,8 @@ namespace C1.Data.SchemaObjects
 			// throw, and the required ones are checked below.
 			_connectionType = asm.GetType(info.ConnectionTypeName, false);
 			Type parameterType = asm.GetType(info.ParameterTypeName, false);
-			// The native type enum and adapter are optional; a null enum makes Enum.IsDefined
-			// throw in SetNativeDbType.
+			// The native type enum and adapter are optional; a null enum makes SetNativeDbType
+			// fall back to DbType.
 			_nativeTypeType = asm.GetType(info.NativeTypeTypeName, false);
 			_dataAdapterType = asm.GetType(info.DataAdapterTypeName, false);
 			_commandType = asm.GetType(info.CommandTypeName, false);
