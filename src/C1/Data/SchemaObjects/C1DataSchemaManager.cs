@@ -386,7 +386,7 @@ namespace C1.Data.SchemaObjects
 										break;
 									}
 								}
-								if (!add)
+								if (!add && field != null)
 									if (IsFreePrimaryKeyField(field))
 									{
 										CompositeTableField ctf = new CompositeTableField(ct, Schema.GetUniqueName(ct.Fields, field.Name+"_", field.Name));
