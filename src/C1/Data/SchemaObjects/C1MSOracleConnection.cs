@@ -128,6 +128,7 @@ namespace C1.Data.SchemaObjects
 
 			try
 			{
+				Init();
 				return (int)Enum.Parse(_oraDbTypeType, oleDbTypeName, true);
 			}
 			catch
