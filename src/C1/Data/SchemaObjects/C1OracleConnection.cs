@@ -124,6 +124,7 @@ namespace C1.Data.SchemaObjects
 			// Any parse failure, including an unknown name, yields -1 instead of an exception.
 			try
 			{
+				Init();
 				return (int)Enum.Parse(_oraDbTypeType, oleDbTypeName, true);
 			}
 			catch
