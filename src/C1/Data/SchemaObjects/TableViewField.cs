@@ -109,6 +109,7 @@ namespace C1.Data.SchemaObjects
 					throw new ArgumentException(MessageStrings.TableFieldTableMismatch);
 
 				tableField = value; 
+				tableFieldName = value != null ? value.Name : "";
 				m_refField = tableField;
 				SchemaManager.NotifySchemaDirty(m_schema);
 			}
@@ -127,7 +128,7 @@ namespace C1.Data.SchemaObjects
 			{
 				if (tableField != null)
 					return tableField.Name; 
-				return "";
+				return tableFieldName;
 			}
 			set { tableFieldName = value; }
 		}
