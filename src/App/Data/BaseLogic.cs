@@ -92,7 +92,7 @@ namespace App.Data
 		#region design time
 
 		/// <summary>Gives the component the name of the table or data set it serves.</summary>
-		internal void sx()
+		internal void SetName()
 		{
 			if (Site != null)
 			{
@@ -101,7 +101,7 @@ namespace App.Data
 		}
 
 		/// <summary>Whether the designer found the table or data set this component names.</summary>
-		internal bool cze
+		internal bool Valid
 		{
 			get { return _valid; }
 			set { _valid = value; }
@@ -110,7 +110,7 @@ namespace App.Data
 		private bool _valid = true;
 
 		/// <summary>Moves the component to the logic components of schemaDef (none when null).</summary>
-		internal void sw(C1SchemaDef schemaDef)
+		internal void SetSchema(C1SchemaDef schemaDef)
 		{
 			SchemaComponent = schemaDef;
 		}

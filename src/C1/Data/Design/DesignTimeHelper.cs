@@ -38,8 +38,7 @@ namespace C1.Data.Design
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public static void SetName(BaseLogic baseLogic) 
 		{
-			// The member names here are used as they stand; only the call is shown.
-			baseLogic.sx();
+			baseLogic.SetName();
 		}
 
 		/// <summary>
@@ -48,7 +47,7 @@ namespace C1.Data.Design
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public static bool Valid(BaseLogic baseLogic) 
 		{
-			return baseLogic.cze;
+			return baseLogic.Valid;
 		}
 
 		/// <summary>
@@ -57,7 +56,7 @@ namespace C1.Data.Design
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public static void SetValid(BaseLogic baseLogic, bool value) 
 		{
-			baseLogic.cze = value;
+			baseLogic.Valid = value;
 		}
 
 		/// <summary>
@@ -66,7 +65,7 @@ namespace C1.Data.Design
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public static void SetSchema(BaseLogic baseLogic, C1SchemaDef schemaDef) 
 		{
-			baseLogic.sw(schemaDef);
+			baseLogic.SetSchema(schemaDef);
 		}
 		
 		/// <summary>
