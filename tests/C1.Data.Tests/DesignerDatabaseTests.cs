@@ -384,8 +384,8 @@ namespace C1.Data.Tests
 				string shown = null;
 				When<SelectSqlEditorForm>(f =>
 				{
-					shown = f.aby.Text;
-					f.aby.Text = "SELECT name FROM i14_cust";
+					shown = f.sqlTextBox.Text;
+					f.sqlTextBox.Text = "SELECT name FROM i14_cust";
 					Click(f, "okButton");
 				});
 				Assert.Equal("SELECT name FROM i14_cust", editor.EditValue(host, host, "SELECT 1"));

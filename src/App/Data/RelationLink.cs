@@ -75,7 +75,7 @@ namespace App.Data
 		}
 
 		/// <summary>The table whose writer checks its rows against this link.</summary>
-		internal DbTable dbv
+		internal DbTable Table
 		{
 			get { return _table; }
 		}

@@ -62,7 +62,7 @@ namespace App.Data
 		}
 
 		/// <summary>Skips white space in a sort string; returns the position of the next other character.</summary>
-		internal static int cau(string s, int pos)
+		internal static int SkipWhiteSpace(string s, int pos)
 		{
 			while (pos < s.Length && char.IsWhiteSpace(s[pos]))
 				pos++;
@@ -73,7 +73,7 @@ namespace App.Data
 		/// Reads one field name of a sort string at pos: "[Name]" gives Name, otherwise everything up
 		/// to white space, ',' or ';'. pos moves past the name; "" means no name is there.
 		/// </summary>
-		internal static string cat(string s, ref int pos)
+		internal static string ReadName(string s, ref int pos)
 		{
 			if (pos < s.Length && s[pos] == '[')
 				return GetFieldName(s, ref pos);

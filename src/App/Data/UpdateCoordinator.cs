@@ -237,9 +237,9 @@ namespace App.Data {
 				Session.FindTableRowset(dbTable);
 				entityWriter = new SqlRowUpdater(this, dbTable, externalConns);
 				Writers.Add(entityWriter);
-				foreach (RelationLink phw in RelationLinks) { 
-					if (object.ReferenceEquals(phw.dbv, dbTable)) { 
-						entityWriter.AddValidator(phw);
+				foreach (RelationLink relationLink in RelationLinks) { 
+					if (object.ReferenceEquals(relationLink.Table, dbTable)) { 
+						entityWriter.AddValidator(relationLink);
 					}
 				}
 			}

@@ -46,7 +46,7 @@ namespace App.Data{
     internal  void SetValueWithType(object c,Type d)
     {
       //一个用来映射类型枚举值的Hash表
-      if(TypeCodes.cyi == null)
+      if(TypeCodes.ByTypeName == null)
       {
         System.Collections.Hashtable h =new System.Collections.Hashtable(34,0.5f);
         h.Add("System.DBNull",	0);
@@ -65,7 +65,7 @@ namespace App.Data{
         h.Add("System.Double",	13);
         h.Add("System.Single",	14);
         h.Add("System.String",	15);
-        TypeCodes.cyi = h;
+        TypeCodes.ByTypeName = h;
       }
       
       value = c == null ? Convert.DBNull:c;
@@ -74,7 +74,7 @@ namespace App.Data{
       if(valueType != d || (value != Convert.DBNull && value.GetType() != valueType))
       {
         isInteger = isDateTime = isDecimal = isDouble = isString = false;
-        object code = d.FullName == null ? null : TypeCodes.cyi[d.FullName];
+        object code = d.FullName == null ? null : TypeCodes.ByTypeName[d.FullName];
         if(code == null)
           throw new ExpressionException(MessageStrings.AggregateTypeNotSupported + d.FullName);
         switch((int)code)

@@ -239,36 +239,36 @@ namespace App.Data
 			Clear();
 
 			int pos = 0;
-			pos = SortParser.cau(items, pos);
+			pos = SortParser.SkipWhiteSpace(items, pos);
 			// Each pass reads one field and an optional ASC or DESC, then skips one comma or
 			// semicolon. "Name DESC, Id" gives two columns, with only Name descending. An empty
 			// field name ends parsing, so the entries before it are kept.
 			while (pos < items.Length)
 			{
 				bool descending = false;
-				string field = SortParser.cat(items, ref pos);
+				string field = SortParser.ReadName(items, ref pos);
 				if (field == "")
 					return;
-				pos = SortParser.cau(items, pos);
+				pos = SortParser.SkipWhiteSpace(items, pos);
 				// The length checks keep the case-insensitive compare inside the string. A keyword
 				// only matches when at least four or three characters remain.
 				if (pos <= (items.Length - 4) && string.Compare(items, pos, "DESC", 0, 4, true) == 0)
 				{
 					descending = true;
 					pos += 4;
-					pos = SortParser.cau(items, pos);
+					pos = SortParser.SkipWhiteSpace(items, pos);
 				}
 				else if (pos <= (items.Length - 3) && string.Compare(items, pos, "ASC", 0, 3, true) == 0)
 				{
 					pos += 3;
-					pos = SortParser.cau(items, pos);
+					pos = SortParser.SkipWhiteSpace(items, pos);
 				}
 				if (pos < items.Length)
 				{
 					if (items[pos] == ',' || items[pos] == ';')
 					{
 						pos++;
-						pos = SortParser.cau(items, pos);
+						pos = SortParser.SkipWhiteSpace(items, pos);
 					}
 				}
 				AddColumn(field, descending);

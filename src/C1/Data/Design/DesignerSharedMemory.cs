@@ -55,8 +55,8 @@ namespace C1.Data.Design
 	    [DllImport("Kernel32.dll", CharSet=CharSet.Unicode)]
 	    private static extern uint GetLastError();
 
-	    private IntPtr ov = IntPtr.Zero;
-	    private IntPtr ow = IntPtr.Zero;
+	    private IntPtr schemaMapping = IntPtr.Zero;
+	    private IntPtr nameMapping = IntPtr.Zero;
 
 	    internal DesignerSharedMemory() 
 	    {
@@ -281,10 +281,10 @@ namespace C1.Data.Design
 
 		    pBuildMsg = Marshal.StringToBSTR(SchemaFromComponentKey);
 		    // Sized to the exact UTF-16 byte count plus terminator.
-		    ov = CreateFileMappingW(unchecked((uint)-1), 0, 0x0004 /*PAGE_READWRITE*/, 0,
+		    schemaMapping = CreateFileMappingW(unchecked((uint)-1), 0, 0x0004 /*PAGE_READWRITE*/, 0,
 			    (uint)(2*(designerSchemaFromComponent.Length+1)), pBuildMsg);
 		    Marshal.FreeBSTR(pBuildMsg);
-		    pMapping = MapViewOfFile(ov, 0xf001f /*FILE_MAP_ALL_ACCESS*/, 0, 0, 0);
+		    pMapping = MapViewOfFile(schemaMapping, 0xf001f /*FILE_MAP_ALL_ACCESS*/, 0, 0, 0);
 		    pStringToSend = Marshal.StringToBSTR(designerSchemaFromComponent);
 
 		    lstrcpynW(pMapping, pStringToSend, designerSchemaFromComponent.Length + 1);
@@ -295,9 +295,9 @@ namespace C1.Data.Design
 
 		    pBuildMsg = Marshal.StringToBSTR(ComponentNameKey);
 		    // 64 extra characters leave room for the '/' separator and the length digits.
-		    ow = CreateFileMappingW(unchecked((uint)-1), 0, 0x0004 /*PAGE_READWRITE*/, 0, (uint)(2*(designerComponentName.Length + 64)), pBuildMsg);
+		    nameMapping = CreateFileMappingW(unchecked((uint)-1), 0, 0x0004 /*PAGE_READWRITE*/, 0, (uint)(2*(designerComponentName.Length + 64)), pBuildMsg);
 		    Marshal.FreeBSTR(pBuildMsg);
-		    pMapping = MapViewOfFile(ow, 0xf001f /*FILE_MAP_ALL_ACCESS*/, 0, 0, 0);
+		    pMapping = MapViewOfFile(nameMapping, 0xf001f /*FILE_MAP_ALL_ACCESS*/, 0, 0, 0);
 		    String temp0 = designerComponentName + "/" + designerSchemaFromComponent.Length.ToString();
 
 		    pStringToSend = Marshal.StringToBSTR(temp0);
@@ -315,16 +315,16 @@ namespace C1.Data.Design
 	    {
 		    // The mappings live as long as these handles stay open; closing both withdraws what
 		    // this instance published.
-		    if (ov != IntPtr.Zero)
+		    if (schemaMapping != IntPtr.Zero)
 		    {
-			    CloseHandle(ov);
+			    CloseHandle(schemaMapping);
 		    }
-		    ov = IntPtr.Zero;
-		    if (ow != IntPtr.Zero)
+		    schemaMapping = IntPtr.Zero;
+		    if (nameMapping != IntPtr.Zero)
 		    {
-			    CloseHandle(ow);
+			    CloseHandle(nameMapping);
 		    }
-		    ow = IntPtr.Zero;
+		    nameMapping = IntPtr.Zero;
 	    }
     }
 }

@@ -88,14 +88,14 @@ namespace C1.Data.Design
 			else
 			{
 				SelectSqlEditorForm frm = new SelectSqlEditorForm();
-				frm.aby.Text = value != null ? value.ToString() : "";
+				frm.sqlTextBox.Text = value != null ? value.ToString() : "";
 				if(frm.ShowDialog() == DialogResult.OK)
 				{
 					// A new string is returned only when the text changed, so an unchanged edit
 					// leaves the value as it was.
-					if(!frm.aby.Text.Equals(value))
+					if(!frm.sqlTextBox.Text.Equals(value))
 					{
-						return frm.aby.Text;
+						return frm.sqlTextBox.Text;
 					}
 				}
 				return value;

@@ -8,23 +8,23 @@ namespace C1.Data.Design
 	public class SelectSqlEditorForm : Form
 	{
 		/// <summary>The edited select command text.</summary>
-		internal TextBox aby;
+		internal TextBox sqlTextBox;
 		private Button okButton;
 		private Button cancelButton;
 
 		public SelectSqlEditorForm()
 		{
-			aby = new TextBox();
+			sqlTextBox = new TextBox();
 			okButton = new Button();
 			cancelButton = new Button();
-			aby.AcceptsReturn = true;
-			aby.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-			aby.Location = new Point(12, 12);
-			aby.Multiline = true;
-			aby.ScrollBars = ScrollBars.Both;
-			aby.Size = new Size(456, 226);
-			aby.TabIndex = 0;
-			aby.WordWrap = false;
+			sqlTextBox.AcceptsReturn = true;
+			sqlTextBox.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+			sqlTextBox.Location = new Point(12, 12);
+			sqlTextBox.Multiline = true;
+			sqlTextBox.ScrollBars = ScrollBars.Both;
+			sqlTextBox.Size = new Size(456, 226);
+			sqlTextBox.TabIndex = 0;
+			sqlTextBox.WordWrap = false;
 			okButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 			okButton.DialogResult = DialogResult.OK;
 			okButton.Location = new Point(312, 248);
@@ -40,7 +40,7 @@ namespace C1.Data.Design
 			// Enter starts a new line of the statement, so only Escape has a button of its own.
 			CancelButton = cancelButton;
 			ClientSize = new Size(480, 285);
-			Controls.AddRange(new Control[] {aby, okButton, cancelButton});
+			Controls.AddRange(new Control[] {sqlTextBox, okButton, cancelButton});
 			MinimizeBox = false;
 			Name = "SelectSqlEditorForm";
 			ShowInTaskbar = false;
