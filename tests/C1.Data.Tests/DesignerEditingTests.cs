@@ -409,11 +409,11 @@ namespace C1.Data.Tests
 				DiagramDesignerCtrl diagram = ((DataSetDefDesignerCtrl) form.FindSchemaItemDesigner(sales)).DiagramDesigner;
 				TableView customers = diagram.AddTableView(relation.Parent, new Point(10, 10));
 				customers.Fields.RemoveAt(1);
-				Assert.True(diagram.czy && !diagram.czz);
+				Assert.True(diagram.CanCopy && !diagram.CanPaste);
 
 				// A copy has the fields of the view copied, on the table's fields.
-				diagram.EH();
-				diagram.EL();
+				diagram.Copy();
+				diagram.Paste();
 				Assert.Equal("Customers,Customers_1", Names(sales.TableViews));
 				Assert.Same(sales.TableViews[1], Get<ArrayList>(diagram, "selection")[0]);
 				Assert.Equal("CustomerID", Names(sales.TableViews[1].Fields));
@@ -440,9 +440,9 @@ namespace C1.Data.Tests
 				// Cut and paste takes the views with the view relations between them.
 				diagram.Select(customers, false);
 				diagram.Select(sales.TableViews[1], true);
-				diagram.EG();
+				diagram.Cut();
 				Assert.Equal(0, sales.TableViews.Count + sales.ViewRelations.Count);
-				diagram.EL();
+				diagram.Paste();
 				Assert.Equal("Customers,Orders", Names(sales.TableViews));
 				Assert.Same(sales.TableViews[1], sales.ViewRelations[0].Child);
 			});

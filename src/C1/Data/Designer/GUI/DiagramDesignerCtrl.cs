@@ -201,13 +201,13 @@ namespace C1.Data.Designer.GUI
 		}
 
 		/// <summary>Cut is possible.</summary>
-		internal bool czx
+		internal bool CanCut
 		{
-			get { return czy && czw; }
+			get { return CanCopy && CanDelete; }
 		}
 
 		/// <summary>Copy is possible.</summary>
-		internal bool czy
+		internal bool CanCopy
 		{
 			get
 			{
@@ -219,7 +219,7 @@ namespace C1.Data.Designer.GUI
 		}
 
 		/// <summary>Paste is possible.</summary>
-		internal bool czz
+		internal bool CanPaste
 		{
 			get
 			{
@@ -231,16 +231,16 @@ namespace C1.Data.Designer.GUI
 		}
 
 		/// <summary>Delete is possible.</summary>
-		internal bool czw
+		internal bool CanDelete
 		{
 			get { return selection.Count > 0; }
 		}
 
 		/// <summary>Cuts the selection.</summary>
-		internal void EG()
+		internal void Cut()
 		{
-			if (!czx) return;
-			EH();
+			if (!CanCut) return;
+			Copy();
 			DeleteSelection(false);
 		}
 
@@ -248,7 +248,7 @@ namespace C1.Data.Designer.GUI
 		/// Copies the selection: table views with the view relations between them, or, in the
 		/// schema graph, tables (else relations).
 		/// </summary>
-		internal void EH()
+		internal void Copy()
 		{
 			ArrayList entities = new ArrayList();
 			ArrayList links = new ArrayList();
@@ -281,7 +281,7 @@ namespace C1.Data.Designer.GUI
 		/// Pastes into the diagram at the last point clicked: copied table views, or views of
 		/// copied tables; in the schema graph, copied tables (else relations).
 		/// </summary>
-		internal void EL()
+		internal void Paste()
 		{
 			Schema schema = MainForm.CurrentSchema;
 			IList entities = Entities;
@@ -309,7 +309,7 @@ namespace C1.Data.Designer.GUI
 		/// </summary>
 		private void DeleteSelection(bool confirm)
 		{
-			if (!czw) return;
+			if (!CanDelete) return;
 			ArrayList objects = new ArrayList(selection);
 			object first = objects[0];
 			if (objects.Count == 1 && C1DataSchemaManager.IsSchemaObjectUsed(first))
@@ -987,10 +987,10 @@ namespace C1.Data.Designer.GUI
 		{
 			while (editMenu.MenuItems.Count > 4)
 				editMenu.MenuItems.RemoveAt(4);
-			editMenu.MenuItems[0].Enabled = czx;
-			editMenu.MenuItems[1].Enabled = czy;
-			editMenu.MenuItems[2].Enabled = czz;
-			editMenu.MenuItems[3].Enabled = czw;
+			editMenu.MenuItems[0].Enabled = CanCut;
+			editMenu.MenuItems[1].Enabled = CanCopy;
+			editMenu.MenuItems[2].Enabled = CanPaste;
+			editMenu.MenuItems[3].Enabled = CanDelete;
 			if (editMenu.SourceControl == panelDesigner && clickedLine != null && clickedLine.Objects.Count > 1)
 			{
 				editMenu.MenuItems.Add("-");
@@ -1012,17 +1012,17 @@ namespace C1.Data.Designer.GUI
 		// The menu items act only when possible: their shortcuts work whatever the menu showed last.
 		private void OnCutClick(object sender, EventArgs e)
 		{
-			EG();
+			Cut();
 		}
 
 		private void OnCopyClick(object sender, EventArgs e)
 		{
-			if (czy) EH();
+			if (CanCopy) Copy();
 		}
 
 		private void OnPasteClick(object sender, EventArgs e)
 		{
-			if (czz) EL();
+			if (CanPaste) Paste();
 		}
 
 		private void OnDeleteClick(object sender, EventArgs e)

@@ -1864,10 +1864,10 @@ namespace C1.Data.Designer.GUI
 				else if (c is DiagramEntityCtrl)
 				{
 					DiagramEntityCtrl entity = (DiagramEntityCtrl) c;
-					cutMenuItem.Enabled = entity.Designer.czx;
-					copyMenuItem.Enabled = entity.Designer.czy;
-					pasteMenuItem.Enabled = entity.Designer.czz;
-					deleteMenuItem.Enabled = entity.Designer.czw;
+					cutMenuItem.Enabled = entity.Designer.CanCut;
+					copyMenuItem.Enabled = entity.Designer.CanCopy;
+					pasteMenuItem.Enabled = entity.Designer.CanPaste;
+					deleteMenuItem.Enabled = entity.Designer.CanDelete;
 				}
 				else if (c is UserControl && c.Parent != null)
 				{
@@ -1884,10 +1884,10 @@ namespace C1.Data.Designer.GUI
 					}
 					if (dd != null)
 					{
-						cutMenuItem.Enabled = dd.czx;
-						copyMenuItem.Enabled = dd.czy;
-						pasteMenuItem.Enabled = dd.czz;
-						deleteMenuItem.Enabled = dd.czw;
+						cutMenuItem.Enabled = dd.CanCut;
+						copyMenuItem.Enabled = dd.CanCopy;
+						pasteMenuItem.Enabled = dd.CanPaste;
+						deleteMenuItem.Enabled = dd.CanDelete;
 					}
 				}
 			}
@@ -2284,7 +2284,7 @@ namespace C1.Data.Designer.GUI
 			else if (c is DiagramEntityCtrl)
 			{
 				DiagramEntityCtrl e1 = (DiagramEntityCtrl) c;
-				e1.Designer.EG();
+				e1.Designer.Cut();
 			}
 			else if (c is UserControl && c.Parent != null)
 			{
@@ -2299,7 +2299,7 @@ namespace C1.Data.Designer.GUI
 				}
 				if (dd != null)
 				{
-					dd.EG();
+					dd.Cut();
 				}
 			}
 		}
@@ -2332,7 +2332,7 @@ namespace C1.Data.Designer.GUI
 			else if (c is DiagramEntityCtrl)
 			{
 				DiagramEntityCtrl e1 = (DiagramEntityCtrl) c;
-				e1.Designer.EH();
+				e1.Designer.Copy();
 			}
 			else if (c is UserControl && c.Parent != null)
 			{
@@ -2347,7 +2347,7 @@ namespace C1.Data.Designer.GUI
 				}
 				if (dd != null)
 				{
-					dd.EH();
+					dd.Copy();
 				}
 			}
 		}
@@ -2414,7 +2414,7 @@ namespace C1.Data.Designer.GUI
 			else if (c is DiagramEntityCtrl)
 			{
 				DiagramEntityCtrl e1 = (DiagramEntityCtrl) c;
-				e1.Designer.EL();
+				e1.Designer.Paste();
 			}
 			else if (c is UserControl && c.Parent != null)
 			{
@@ -2429,7 +2429,7 @@ namespace C1.Data.Designer.GUI
 				}
 				if (dd != null)
 				{
-					dd.EL();
+					dd.Paste();
 				}
 			}
 		}
