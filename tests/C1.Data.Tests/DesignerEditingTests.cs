@@ -155,7 +155,7 @@ namespace C1.Data.Tests
 				Assert.Same(all.CompositeTableDef, composite.diagramDesigner.SchemaObject);
 
 				EntityDesignerCtrl designer = Assert.IsType<EntityDesignerCtrl>(form.FindSchemaItemDesigner(orders));
-				form.designerTabs.SelectedTab = designer.czs;
+				form.designerTabs.SelectedTab = designer.DesignerTab;
 				Assert.Same(orders, MainForm.Designer.GetEditorSelectedObject());
 				Call(designer.fieldsEditor, "OnAdd");
 				Assert.Equal("OrderID,TableField", Names(orders.Fields));

@@ -223,7 +223,7 @@ namespace C1.Data.Tests
 				Assert.Equal("Orders_Orders", Texts(Tree(form, "relationshipsListCtrl", "listRelationships").Nodes));
 				Assert.Equal("Sales", Texts(Tree(form, "diagramsListCtrl", "listDiagrams").Nodes));
 				Assert.Equal("Northwind", Texts(Tree(form, "connectionsListCtrl", "listConnections").Nodes));
-				Assert.True(MainForm.Designer.dbe);
+				Assert.True(MainForm.Designer.IsModified);
 				Assert.Equal(Consts.strModified, form.schemaStatusPanel.Text);
 
 				orders.Name = "Order";
@@ -248,8 +248,8 @@ namespace C1.Data.Tests
 				DbTable orders = Table(schema, "Orders", connection);
 				Click(form, "verifyMenuItem");
 				Assert.Equal(Consts.strOutput, Get<Control>(form, "verificationCtrl").Text);
-				Assert.NotEmpty(MainForm.Designer.dbb.Nodes);
-				foreach (TreeNode node in MainForm.Designer.dbb.Nodes)
+				Assert.NotEmpty(MainForm.Designer.VerificationTree.Nodes);
+				foreach (TreeNode node in MainForm.Designer.VerificationTree.Nodes)
 					Assert.True(node.ImageIndex == Consts.imgVerifying || node.ImageIndex == Consts.imgDone, node.Text);
 
 				SimpleRelation relation = new SimpleRelation(schema);
@@ -257,7 +257,7 @@ namespace C1.Data.Tests
 				relation.Parent = orders;
 				relation.Child = Table(schema, "Details", connection);
 				Click(form, "verifyMenuItem");
-				Assert.Contains("Relation: OrderDetails(No join conditions specified)", Texts(MainForm.Designer.dbb.Nodes));
+				Assert.Contains("Relation: OrderDetails(No join conditions specified)", Texts(MainForm.Designer.VerificationTree.Nodes));
 			});
 		}
 

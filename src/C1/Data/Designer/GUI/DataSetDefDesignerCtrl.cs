@@ -214,7 +214,7 @@ namespace C1.Data.Designer.GUI
 			}
 
 			// Every property change except a refused rename reaches this point.
-			MainForm.Designer.Act(true);
+			MainForm.Designer.DataSetDefChanged(true);
 		}
 	}
 }

@@ -1073,9 +1073,9 @@ namespace C1.Data.Designer.GUI
 				else if (o is Relation)
 					MainForm.Designer.RelationChangeName((Relation) o, MainForm.CurrentSchema.Relations, e.OldValue);
 				else if (o is TableView)
-					MainForm.Designer.LZ(o, ((TableView) o).Diagram.TableViews, e.OldValue);
+					MainForm.Designer.PasteName(o, ((TableView) o).Diagram.TableViews, e.OldValue);
 				else if (o is ViewRelation)
-					MainForm.Designer.LZ(o, ((ViewRelation) o).Diagram.ViewRelations, e.OldValue);
+					MainForm.Designer.PasteName(o, ((ViewRelation) o).Diagram.ViewRelations, e.OldValue);
 			}
 			Rebuild();
 		}

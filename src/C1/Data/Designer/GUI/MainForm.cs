@@ -153,7 +153,7 @@ namespace C1.Data.Designer.GUI
 			// The schema and the designer context reference each other from the start, so the
 			// views can bind before any file is loaded.
 			currentSchema.DesignerInfo = designerContext;
-			designerContext.dbc = currentSchema;
+			designerContext.CurrentSchema = currentSchema;
 			panelLeft.Width = 180;
 			panelBottom.Height = 150;
 			panelTop.Height = 0;
@@ -183,10 +183,10 @@ namespace C1.Data.Designer.GUI
 			verificationCtrl = new VerificationCtrl();
 			e.ManualDock(verificationCtrl, DockStyle.Top);
 			// The four views are filled from the empty schema before the form is shown.
-			designerContext.KJ();
-			designerContext.KY();
-			designerContext.KV();
-			designerContext.KZ();
+			designerContext.FillTables();
+			designerContext.FillDataSetDefs();
+			designerContext.FillRelations();
+			designerContext.FillConnections();
 			// Cursors and the icon are read from embedded resources. The properties below fall
 			// back to stock cursors and icons when a field is null.
 			Assembly f = Assembly.GetAssembly(typeof(MainForm));
@@ -1023,7 +1023,7 @@ namespace C1.Data.Designer.GUI
 						C1.Data.Designer.Common.ApplicationServices.AddToRecentFilesList(schemaFileName);
 						// Only a standalone save clears the modified mark here. Hosted saves clear
 						// it after the host has taken the schema.
-						if (controlName == "" || controlName == null) Designer.LS(false);
+						if (controlName == "" || controlName == null) Designer.SetModified(false);
 					}
 					else
 					{
@@ -1074,7 +1074,7 @@ namespace C1.Data.Designer.GUI
 				if (schemaFileName.ToString() != "")
 				{
 					currentSchema.Save(schemaFileName);
-					Designer.LS(false);
+					Designer.SetModified(false);
 				}
 				// Runs when hosted by an IDE designer. The schema goes back through shared memory,
 				// whether or not a file name is also set.
@@ -1108,7 +1108,7 @@ namespace C1.Data.Designer.GUI
 						if (DesignerSharedMemory.GetState() == DesignerSharedMemory.SharedState.Idle) break;
 					}
 					schemaSentToDesigner = false;
-					Designer.LS(false);
+					Designer.SetModified(false);
 				}
 				else if (schemaFileName.ToString() == "")
 				{
@@ -1172,10 +1172,10 @@ namespace C1.Data.Designer.GUI
 
 		internal void RefreshSchemaViews()
 		{
-            Designer.KJ();
-            Designer.KV();
-            Designer.KY();
-            Designer.KZ();
+            Designer.FillTables();
+            Designer.FillRelations();
+            Designer.FillDataSetDefs();
+            Designer.FillConnections();
             // The graph designer, if open, is rebound to the current schema object.
             if (diagramDesignerCtrl != null) diagramDesignerCtrl.SchemaObject = currentSchema;
 		}
@@ -1189,7 +1189,7 @@ namespace C1.Data.Designer.GUI
 				diagramDesignerCtrl = new DiagramDesignerCtrl();
 				diagramDesignerCtrl.SchemaObject = currentSchema;
 				diagramDesignerCtrl.InitDone = true;
-				diagramDesignerCtrl.BL ();
+				diagramDesignerCtrl.ShowInTab ();
 			}
 			else
 			{
@@ -1209,25 +1209,25 @@ namespace C1.Data.Designer.GUI
 					if (loaded != null)
 					{						
 						schemaFileName = d;
-						// L0 and the node clear run before currentSchema is swapped, so state tied
+						// CloseTabs and the node clear run before currentSchema is swapped, so state tied
 						// to the old schema is dropped first.
-						Designer.L0();
-						Designer.dbb.Nodes.Clear();
+						Designer.CloseTabs();
+						Designer.VerificationTree.Nodes.Clear();
 						currentSchema = loaded;
 						currentSchema.DesignerInfo = designerContext;
-						designerContext.dbc = currentSchema;
+						designerContext.CurrentSchema = currentSchema;
                         RefreshSchemaViews();
 						this.Text = WindowTitle;
 						C1.Data.Designer.Common.ApplicationServices.AddToRecentFilesList((string) d);
-						// When hosted, the freshly opened schema is marked with LS(true), because
+						// When hosted, the freshly opened schema is marked with SetModified(true), because
 						// it differs from what the host holds; standalone it matches the file.
 						if (controlName == "")
 						{
-							Designer.LS(false);
+							Designer.SetModified(false);
 						}
 						else
 						{
-							Designer.LS( true );
+							Designer.SetModified( true );
 						}
 						a = true;
 					}
@@ -1274,7 +1274,7 @@ namespace C1.Data.Designer.GUI
 			// The schema and the designer context point at each other. Each place that replaces
 			// currentSchema repeats these two assignments.
 			currentSchema.DesignerInfo = designerContext;
-			designerContext.dbc = currentSchema;
+			designerContext.CurrentSchema = currentSchema;
 			RefreshSchemaViews();
 			this.Text = WindowTitle;
 			if (diagramDesignerCtrl != null) diagramDesignerCtrl.SchemaObject = currentSchema;
@@ -1285,7 +1285,7 @@ namespace C1.Data.Designer.GUI
 			SchemaItemDesignerBaseCtrl a = FindSchemaItemDesigner(c);
 			if (a != null)
 			{
-				designerTabs.SelectedTab = a.czs;
+				designerTabs.SelectedTab = a.DesignerTab;
 			}
 			return (a != null);
 		}
@@ -1315,7 +1315,7 @@ namespace C1.Data.Designer.GUI
 
 				// Another tab is selected before removal: the previous one, or the next one when
 				// the first tab is closed. This keeps the designer host showing a remaining page.
-				a = ((TabControl) b.czs.Parent).TabPages.IndexOf(b.czs);
+				a = ((TabControl) b.DesignerTab.Parent).TabPages.IndexOf(b.DesignerTab);
 				if (a > 0)
 				{
 					designerTabs.SelectedIndex = a - 1;
@@ -1325,7 +1325,7 @@ namespace C1.Data.Designer.GUI
 					designerTabs.SelectedIndex = a + 1;
 				}
 				b.Visible = false;
-				designerTabs.TabPages.Remove(b.czs);
+				designerTabs.TabPages.Remove(b.DesignerTab);
 				// Clearing the field lets ShowSchemaGraph and the View menu know the graph is no
 				// longer open.
 				if (b == diagramDesignerCtrl) diagramDesignerCtrl = null;
@@ -1550,7 +1550,7 @@ namespace C1.Data.Designer.GUI
 			DbImportForm dbImpForm = new DbImportForm();
 			if (dbImpForm.ShowDialog() == DialogResult.OK)
 			{
-				Designer.L0();
+				Designer.CloseTabs();
 			}
 		}
 
@@ -1606,9 +1606,9 @@ namespace C1.Data.Designer.GUI
 
 		private void OnSchemaClear(object a, System.EventArgs e)
 		{
-			Designer.L0();
+			Designer.CloseTabs();
 			ClearSchemaObjects();
-			Designer.LS(true);
+			Designer.SetModified(true);
 			RefreshSchemaViews();
 			OutputCtrl output = (OutputCtrl) verificationCtrl.ItemsControl;
 			output.diffTree.Nodes.Clear();
@@ -1617,14 +1617,14 @@ namespace C1.Data.Designer.GUI
 
 		private void OnWindowCloseAll(object a, System.EventArgs e)
 		{
-            Designer.L0();
+            Designer.CloseTabs();
 		}
 
 		private void OnFileOpen(object a, System.EventArgs e)
 		{
-			// The prompt appears only when dbe is set and the schema has content, so an empty
+			// The prompt appears only when IsModified is set and the schema has content, so an empty
 			// schema is replaced without asking.
-			if (Designer.dbe && HasSchemaObjects)
+			if (Designer.IsModified && HasSchemaObjects)
 			{
 				if (!QuerySaveSchema(true)) return;
 			}
@@ -1694,7 +1694,7 @@ namespace C1.Data.Designer.GUI
                 C1.Data.Designer.Common.ApplicationServices.SetRegValue("ShowRelations", relationshipsListCtrl.Visible);
                 C1.Data.Designer.Common.ApplicationServices.SetRegValue("ShowConnections", connectionsListCtrl.Visible);
                 C1.Data.Designer.Common.ApplicationServices.SetRegValue("ShowDBTables", tablesListCtrl.Visible);
-                C1.Data.Designer.Common.ApplicationServices.SetRegValue("ShowGraph", Designer.KO(currentSchema));
+                C1.Data.Designer.Common.ApplicationServices.SetRegValue("ShowGraph", Designer.IsGraphShown(currentSchema));
 				DesignerSharedMemory.SetState(schemaSentToDesigner ? DesignerSharedMemory.SharedState.Exiting : DesignerSharedMemory.SharedState.ExitingWithoutAsk);
             }
 		}
@@ -2178,7 +2178,7 @@ namespace C1.Data.Designer.GUI
 			int i;
 			if (m == null) return;
 			i = m.Index;
-			if (Designer.dbe && HasSchemaObjects)
+			if (Designer.IsModified && HasSchemaObjects)
 			{
 				if (!QuerySaveSchema(true)) return;
 			}
@@ -2229,7 +2229,7 @@ namespace C1.Data.Designer.GUI
 			DockPanel.ShowToolWindow(verificationCtrl, true);
 			OutputCtrl output = (OutputCtrl) verificationCtrl.ItemsControl;
             output.SelectVerificationView();
-			Designer.dbb.Nodes.Clear();
+			Designer.VerificationTree.Nodes.Clear();
 			TreeNode prevNode = null;
             for (int i = 0; i < sc.Codes.Count; i++)
 			{
@@ -2239,7 +2239,7 @@ namespace C1.Data.Designer.GUI
 				// information code.
 				if (sc.IsInformationCode((int) sc.Codes[i]))
 				{
-					r = Designer.dbb.Nodes.Add(Consts.FormatCheckMessage(sc, i));
+					r = Designer.VerificationTree.Nodes.Add(Consts.FormatCheckMessage(sc, i));
 					prevNode = r;
 				}
 				else
@@ -2375,7 +2375,7 @@ namespace C1.Data.Designer.GUI
 					if (v != null)
 					{
 						// Setting a plain property is enough. A Name change also passes the owning
-						// collection and the old name to LZ.
+						// collection and the old name to PasteName.
 						if (f.SelectedGridItem.PropertyDescriptor.Name != "Name")
 						{
 							f.SelectedGridItem.PropertyDescriptor.SetValue(f.SelectedObject, v);
@@ -2404,7 +2404,7 @@ namespace C1.Data.Designer.GUI
 							if (collection != null)
 							{
 								f.SelectedGridItem.PropertyDescriptor.SetValue(f.SelectedObject, v);
-								Designer.LZ(f.SelectedObject, collection, oldValue);
+								Designer.PasteName(f.SelectedObject, collection, oldValue);
 							}
 						}
 						f.Refresh();

@@ -11,11 +11,11 @@ namespace C1.Data.Designer.GUI
 	internal class SchemaDesignerContext : SchemaObjectChangeListener
 	{
 		/// <summary>The schema shown by the designer.</summary>
-		internal Schema dbc;
+		internal Schema CurrentSchema;
 		/// <summary>True when the schema has changes not yet saved.</summary>
-		internal bool dbe;
+		internal bool IsModified;
 		/// <summary>The tree of the verification output.</summary>
-		internal TreeView dbb;
+		internal TreeView VerificationTree;
 
 		// The trees of the tool windows; each window registers its own.
 		internal TreeView EntitiesTree;
@@ -50,18 +50,18 @@ namespace C1.Data.Designer.GUI
 			DragDropBuffer = new SchemaClipboard();
 		}
 
-		// KJ, KY, KV and KZ fill the four views of the schema objects.
+		// FillTables, FillDataSetDefs, FillRelations and FillConnections fill the four views of the schema objects.
 		/// <summary>
 		/// The tables: two groups, simple tables (Nodes[0]) and composite tables (Nodes[1]), each
 		/// table with its fields. Only table nodes carry their object in Tag.
 		/// </summary>
-		internal void KJ()
+		internal void FillTables()
 		{
 			EntitiesTree.BeginUpdate();
 			EntitiesTree.Nodes.Clear();
 			AddNode(EntitiesTree.Nodes, Consts.strDbTables, Consts.imgDbTables, null);
 			AddNode(EntitiesTree.Nodes, Consts.strCompositeTables, Consts.imgCompositeTables, null);
-			foreach (Table table in dbc.Tables)
+			foreach (Table table in CurrentSchema.Tables)
 			{
 				ShowTable(table);
 			}
@@ -71,21 +71,21 @@ namespace C1.Data.Designer.GUI
 		}
 
 		/// <summary>The data set definitions.</summary>
-		internal void KY()
+		internal void FillDataSetDefs()
 		{
-			FillList(DiagramListInstance, dbc.DataSetDefs, Consts.imgDataSetDef);
+			FillList(DiagramListInstance, CurrentSchema.DataSetDefs, Consts.imgDataSetDef);
 		}
 
 		/// <summary>The relations.</summary>
-		internal void KV()
+		internal void FillRelations()
 		{
-			FillList(m_SolutionTree, dbc.Relations, Consts.imgRelation);
+			FillList(m_SolutionTree, CurrentSchema.Relations, Consts.imgRelation);
 		}
 
 		/// <summary>The connections.</summary>
-		internal void KZ()
+		internal void FillConnections()
 		{
-			FillList(SchemaConnectionsTreeView, dbc.Connections, Consts.imgSchemaConnection);
+			FillList(SchemaConnectionsTreeView, CurrentSchema.Connections, Consts.imgSchemaConnection);
 		}
 
 		private static TreeNode AddNode(TreeNodeCollection nodes, string text, int image, object tag)
@@ -181,20 +181,20 @@ namespace C1.Data.Designer.GUI
 		}
 
 		/// <summary>Closes the designer tabs.</summary>
-		internal void L0()
+		internal void CloseTabs()
 		{
 			MainForm.Instance.CloseAllSchemaItemTabs();
 		}
 
 		/// <summary>Sets whether the schema has unsaved changes.</summary>
-		internal void LS(bool changed)
+		internal void SetModified(bool changed)
 		{
-			dbe = changed;
+			IsModified = changed;
 			MainForm.Instance.schemaStatusPanel.Text = changed ? Consts.strModified : "";
 		}
 
 		/// <summary>True when the graph of the schema is shown.</summary>
-		internal bool KO(Schema schema)
+		internal bool IsGraphShown(Schema schema)
 		{
 			return MainForm.Instance.FindSchemaItemDesigner(schema) != null;
 		}
@@ -203,7 +203,7 @@ namespace C1.Data.Designer.GUI
 		/// Applies a name pasted into the property grid: a name another object of the collection
 		/// has already (in any case) is refused and the old one is put back.
 		/// </summary>
-		internal void LZ(object obj, CollectionBase collection, object oldValue)
+		internal void PasteName(object obj, CollectionBase collection, object oldValue)
 		{
 			TakeName(obj, collection, oldValue);
 		}
@@ -264,24 +264,24 @@ namespace C1.Data.Designer.GUI
 		{
 			designer.SchemaObject = obj;
 			designer.InitDone = true;
-			designer.BL();
+			designer.ShowInTab();
 		}
 
 		internal void RefreshTables()
 		{
-			KJ();
+			FillTables();
 		}
 
 		internal void RefreshSolutionTree()
 		{
-			KV();
+			FillRelations();
 		}
 
 		/// <summary>Refills the relations; with keepSelection the selected relation stays selected.</summary>
 		internal void RefreshSolutionTree(bool keepSelection)
 		{
 			object selected = m_SolutionTree.SelectedNode != null ? m_SolutionTree.SelectedNode.Tag : null;
-			KV();
+			FillRelations();
 			if (keepSelection && selected != null)
 			{
 				m_SolutionTree.SelectedNode = ComCtrlServices.FindTreeNodeByTag(m_SolutionTree, selected);
@@ -290,12 +290,12 @@ namespace C1.Data.Designer.GUI
 
 		internal void ReBindControlBase()
 		{
-			KZ();
+			FillConnections();
 		}
 
 		internal void DiagramsListUpdate()
 		{
-			KY();
+			FillDataSetDefs();
 		}
 
 		/// <summary>
@@ -352,12 +352,12 @@ namespace C1.Data.Designer.GUI
 		/// <summary>A table added in the Tables window: the graph of the schema, when shown, shows it.</summary>
 		internal void OnDbTableAdded(DbTable table)
 		{
-			propertyGridEx1_PropertyValueChanged(dbc, false);
+			propertyGridEx1_PropertyValueChanged(CurrentSchema, false);
 		}
 
 		internal void OnCompositeTableAdded(CompositeTable table)
 		{
-			propertyGridEx1_PropertyValueChanged(dbc, false);
+			propertyGridEx1_PropertyValueChanged(CurrentSchema, false);
 		}
 
 		/// <summary>The fields of a table were edited in the collection editor.</summary>
@@ -387,10 +387,10 @@ namespace C1.Data.Designer.GUI
 			return TakeName(dataSetDef, dataSetDefs, oldValue);
 		}
 
-		/// <summary>A property of a data set definition was changed (b): the schema has a change to save.</summary>
-		internal void Act(bool b)
+		/// <summary>A property of a data set definition may have changed; when changed is set, the schema has a change to save.</summary>
+		internal void DataSetDefChanged(bool changed)
 		{
-			if (b)
+			if (changed)
 				SetDirty();
 		}
 
@@ -403,7 +403,7 @@ namespace C1.Data.Designer.GUI
 
 		internal void SetChanged(bool changed)
 		{
-			LS(changed);
+			SetModified(changed);
 		}
 
 		/// <summary>
@@ -437,7 +437,7 @@ namespace C1.Data.Designer.GUI
 
 		internal override void SetDirty()
 		{
-			LS(true);
+			SetModified(true);
 		}
 
 		/// <summary>The views follow the inserts of a paste one by one, so nothing is prepared.</summary>
@@ -447,7 +447,7 @@ namespace C1.Data.Designer.GUI
 
 		// The notifications below come from the schema objects (through C1DataSchemaManager) after
 		// each change: the views follow them and the schema is marked as changed. The views show
-		// the designer's schema (dbc) only.
+		// the designer's schema (CurrentSchema) only.
 
 		/// <summary>The place of a table or table view in a diagram changed.</summary>
 		internal override void DesignTimeInfoChangeComplete(object schemaObject)
@@ -496,7 +496,7 @@ namespace C1.Data.Designer.GUI
 
 		internal override void Entities_InsertComplete(Table e)
 		{
-			if (e.Schema != dbc) return;
+			if (e.Schema != CurrentSchema) return;
 			ShowTable(e);
 			RefreshGraph();
 			SetDirty();
@@ -504,14 +504,14 @@ namespace C1.Data.Designer.GUI
 
 		internal override void Entities_RemoveComplete(Table e)
 		{
-			if (e.Schema != dbc) return;
+			if (e.Schema != CurrentSchema) return;
 			RemoveFromList(EntitiesTree, e);
 			RefreshGraph();
 		}
 
 		internal override void Entity_NameChangeComplete(Table e)
 		{
-			if (e.Schema != dbc) return;
+			if (e.Schema != CurrentSchema) return;
 			ShowName(EntitiesTree, e);
 			RefreshGraph();
 		}
@@ -523,7 +523,7 @@ namespace C1.Data.Designer.GUI
 		/// <summary>Shows the fields of a table of the schema again, after a change of them.</summary>
 		private void ShowTableChange(Table table)
 		{
-			if (table == null || table.Schema != dbc) return;
+			if (table == null || table.Schema != CurrentSchema) return;
 			if (ComCtrlServices.FindTreeNodeByTag(EntitiesTree, table) != null)
 			{
 				ShowTable(table);
@@ -589,19 +589,19 @@ namespace C1.Data.Designer.GUI
 
 		internal override void Diagrams_InsertComplete(Diagram d)
 		{
-			if (d.Schema != dbc) return;
+			if (d.Schema != CurrentSchema) return;
 			ShowInList(DiagramListInstance, d, Consts.imgDataSetDef);
 		}
 
 		internal override void Diagrams_RemoveComplete(Diagram d)
 		{
-			if (d.Schema != dbc) return;
+			if (d.Schema != CurrentSchema) return;
 			RemoveFromList(DiagramListInstance, d);
 		}
 
 		internal override void Diagram_NameChangeComplete(Diagram d)
 		{
-			if (d.Schema != dbc) return;
+			if (d.Schema != CurrentSchema) return;
 			ShowName(DiagramListInstance, d);
 		}
 
@@ -675,35 +675,35 @@ namespace C1.Data.Designer.GUI
 
 		internal override void Relationships_RemoveComplete(Relation r)
 		{
-			if (r.Schema != dbc) return;
+			if (r.Schema != CurrentSchema) return;
 			RemoveFromList(m_SolutionTree, r);
 			RefreshGraph();
 		}
 
 		internal override void Relationships_InsertComplete(Relation r)
 		{
-			if (r.Schema != dbc) return;
+			if (r.Schema != CurrentSchema) return;
 			ShowInList(m_SolutionTree, r, Consts.imgRelation);
 			RefreshGraph();
 		}
 
 		internal override void Relationship_NameChangeComplete(Relation r)
 		{
-			if (r.Schema != dbc) return;
+			if (r.Schema != CurrentSchema) return;
 			ShowName(m_SolutionTree, r);
 			RefreshGraph();
 		}
 
 		internal override void Relationship_ParentChangeComplete(Relation r)
 		{
-			if (r.Schema == dbc)
+			if (r.Schema == CurrentSchema)
 				RefreshGraph();
 			SetDirty();
 		}
 
 		internal override void Relationship_ChildChangeComplete(Relation r)
 		{
-			if (r.Schema == dbc)
+			if (r.Schema == CurrentSchema)
 				RefreshGraph();
 			SetDirty();
 		}
@@ -721,19 +721,19 @@ namespace C1.Data.Designer.GUI
 
 		internal override void Connections_RemoveComplete(Connection c)
 		{
-			if (c.Schema != dbc) return;
+			if (c.Schema != CurrentSchema) return;
 			RemoveFromList(SchemaConnectionsTreeView, c);
 		}
 
 		internal override void Connections_InsertComplete(Connection c)
 		{
-			if (c.Schema != dbc) return;
+			if (c.Schema != CurrentSchema) return;
 			ShowInList(SchemaConnectionsTreeView, c, Consts.imgSchemaConnection);
 		}
 
 		internal override void Connection_NameChangeComplete(Connection c)
 		{
-			if (c.Schema != dbc) return;
+			if (c.Schema != CurrentSchema) return;
 			ShowName(SchemaConnectionsTreeView, c);
 		}
 	}

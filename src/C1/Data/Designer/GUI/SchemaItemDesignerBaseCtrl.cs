@@ -13,7 +13,7 @@ namespace C1.Data.Designer.GUI
 	public class SchemaItemDesignerBaseCtrl : Panel
 	{
 		/// <summary>The tab page of the main window that shows this designer.</summary>
-		internal TabPage czs;
+		internal TabPage DesignerTab;
 		private object _schemaObject;
 		private bool _initDone;
 
@@ -36,9 +36,9 @@ namespace C1.Data.Designer.GUI
 		/// </summary>
 		public virtual void RefreshObjectInfo(bool captionOnly)
 		{
-			if (czs != null)
+			if (DesignerTab != null)
 			{
-				czs.Text = Consts.GetObjectName(SchemaObject);
+				DesignerTab.Text = Consts.GetObjectName(SchemaObject);
 			}
 			if (MainForm.Instance != null)
 			{
@@ -53,18 +53,18 @@ namespace C1.Data.Designer.GUI
 		}
 
 		/// <summary>Shows the designer for its schema object in a new tab of the main window.</summary>
-		internal void BL()
+		internal void ShowInTab()
 		{
 			MainForm form = MainForm.Instance;
 			object o = SchemaObject;
-			czs = new TabPage(Consts.GetObjectName(o));
-			czs.ImageIndex = o is Schema ? Consts.imgDbTables : o is CompositeTableDef || o is CompositeTable ? Consts.imgCompositeTable : o is Table ? Consts.imgDbTable
+			DesignerTab = new TabPage(Consts.GetObjectName(o));
+			DesignerTab.ImageIndex = o is Schema ? Consts.imgDbTables : o is CompositeTableDef || o is CompositeTable ? Consts.imgCompositeTable : o is Table ? Consts.imgDbTable
 				: o is Relation ? Consts.imgRelation : o is Connection ? Consts.imgSchemaConnection : Consts.imgDataSetDef;
-			czs.Tag = this;
-			form.designerTabs.TabPages.Add(czs);
+			DesignerTab.Tag = this;
+			form.designerTabs.TabPages.Add(DesignerTab);
 			form.designerTabs.Visible = true;
 			form.closePageButton.Enabled = true;
-			form.designerTabs.SelectedTab = czs;
+			form.designerTabs.SelectedTab = DesignerTab;
 		}
 	}
 }

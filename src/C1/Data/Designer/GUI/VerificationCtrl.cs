@@ -13,7 +13,7 @@ namespace C1.Data.Designer.GUI
 			OutputCtrl output = new OutputCtrl();
 			Controls.Add(output);
 			ItemsControl = output;
-			MainForm.Designer.dbb = output.verificationTree;
+			MainForm.Designer.VerificationTree = output.verificationTree;
 			Text = Consts.strOutput;
 		}
 	}
