@@ -29,7 +29,7 @@ namespace App.Data {
 		/// </summary>
 		internal ActionContext(ActionItem actionItem) { 
 			session = actionItem.ActiveSession;
-			session.cac(this);
+			session.RegisterContext(this);
 			baseQueue = new ActionQueue(this, null, null);
 			baseQueue.QueuePhase = session.CurrentExecutionMode;
 			baseQueue.Enqueue(actionItem);

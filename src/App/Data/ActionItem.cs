@@ -44,18 +44,18 @@ namespace App.Data {
 		/// </summary>
 		internal void ExecuteIn(bool isStandard, EditMode queueMode) { 
 
-			// bzv and bzw are paired through finally, so every path reaches bzw.
-			Session.bzv();
+			// EnterChange and ExitChange are paired through finally, so every path reaches ExitChange.
+			Session.EnterChange();
 			try { 
 
-				Context = Session.cae();
+				Context = Session.GetActionContext();
 				if (Context == null) { 
 					Context = new ActionContext(this); 
 					try {
 						Context.CurrentQueue.Process();
 					}
 					finally {
-						Session.cad(Context);
+						Session.RemoveContext(Context);
 					}
 				}
 				else { 
@@ -84,7 +84,7 @@ namespace App.Data {
 				}
 			}
 			finally {
-				Session.bzw();
+				Session.ExitChange();
 			}
 		}
 

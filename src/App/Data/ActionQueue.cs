@@ -78,9 +78,9 @@ namespace App.Data {
 				if (context.FieldSetStore != null) { 
 					// Collected field sets go to the session when dmf is set. Otherwise they
 					// become a RowUpdateBatch that runs on this queue at once.
-					if (context.Session.dmf) { 
+					if (context.Session.ChangeInProgress) { 
 					
-						context.Session.cai(context.FieldSetStore);
+						context.Session.AddPendingFieldSets(context.FieldSetStore);
 					}
 					else { 
 					
@@ -230,11 +230,11 @@ namespace App.Data {
 		/// <summary>
 		/// Spreads each change to linked rowsets and value-linked relations, restarting the scan
 		/// after any new addition until nothing changes. It then merges per target and raises
-		/// ListChanged once per entry. Nothing is raised while the session's dmg flag is set.
+		/// ListChanged once per entry. Nothing is raised while the session's NotificationsBlocked flag is set.
 		/// </summary>
 		internal void FlushChanges() {
 
-			if (context.Session.dmg) { 
+			if (context.Session.NotificationsBlocked) { 
 			
 				return;
 			}

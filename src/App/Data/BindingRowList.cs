@@ -143,7 +143,7 @@ internal class BindingRowList : ITypedList, IBindingList
 	{
 		// While this session flag is set, no notification of any kind is sent: not to subscribers,
 		// related rowsets or sinks.
-		if(sourceRowset.CurrentSession.dmg)
+		if(sourceRowset.CurrentSession.NotificationsBlocked)
 		{
 			return;
 		}
@@ -255,7 +255,7 @@ internal class BindingRowList : ITypedList, IBindingList
 		// Removes a row from this list without the AllowDelete check; a deletion change is queued
 		// only when the session returns a transaction.
 		RowProxy r = (RowProxy) items[index];
-		var transaction = sourceRowset.CurrentSession.cae(); //#19154 - only transactional event
+		var transaction = sourceRowset.CurrentSession.GetActionContext(); // only transactional event
 		
 		r.RemoveFromChangedRows();
 		// The row is locked before it leaves the list, so later notifications for it stay local.
@@ -654,7 +654,7 @@ internal class DependencyTracker{
 		
 		// Validators run in order until the first one reports that the row needs an update; the
 		// rest are skipped.
-		for(int i = 0; !needsUpdate && i < validators.Count; needsUpdate = ((IRowCalculation)validators[i]).VI(rowPosition), i++);
+		for(int i = 0; !needsUpdate && i < validators.Count; needsUpdate = ((IRowCalculation)validators[i]).CalculateRow(rowPosition), i++);
 		
 		// The row is stamped with the newest dependency timestamp, so GetRowState sees it as valid
 		// until a dependency changes.

@@ -98,7 +98,7 @@ namespace App.Data
 	internal interface IRowCalculation
 	{
 		bool HandleRowChanged(int row);
-		bool VI(int row);
+		bool CalculateRow(int row);
 		void InterestingRowNosChanged(int row);
 		int GetColumnOrdinal();
 	}

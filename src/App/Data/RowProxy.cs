@@ -648,7 +648,7 @@ namespace App.Data
 		}
 		internal void AcceptChangesRecursive()
 		{
-			Rowset.CurrentSession.bzv();
+			Rowset.CurrentSession.EnterChange();
 			try
 			{
 				this.CheckDisposed();
@@ -665,12 +665,12 @@ namespace App.Data
 			}
 			finally
 			{
-				Rowset.CurrentSession.bzw();
+				Rowset.CurrentSession.ExitChange();
 			}
 		}
 		internal void RejectRowChanges()
 		{
-			Rowset.CurrentSession.bzv();
+			Rowset.CurrentSession.EnterChange();
 			try
 			{
 				this.CheckDisposed();
@@ -686,7 +686,7 @@ namespace App.Data
 			}
 			finally
 			{
-				Rowset.CurrentSession.bzw();
+				Rowset.CurrentSession.ExitChange();
 			}
 		}
 		internal void RejectChangesInternal(BaseRowset c, RowProxy d, RowsetRelation e)

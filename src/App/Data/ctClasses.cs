@@ -407,7 +407,7 @@ namespace App.Data{
       return dependencies.ValidateRow(row);
     }
     //只要操作的行在行集合中，它将进行值的更新
-    bool IRowCalculation.VI(int row)
+    bool IRowCalculation.CalculateRow(int row)
     {
       if(MatchesCondition(row)&&ApplyToRow(row))	//检查筛选条件
         return true;

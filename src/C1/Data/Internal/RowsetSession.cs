@@ -25,7 +25,7 @@ namespace C1.Data.Internal
 
 		// The rowsets attached to the session, in the order they were attached.
 		private ArrayList _rowsets = new ArrayList();
-		// The action context of each thread that runs an action (see cac, cad).
+		// The action context of each thread that runs an action (see RegisterContext, RemoveContext).
 		private Hashtable _contexts = new Hashtable();
 		// Storage rows being written between BeginRowEdit and EndRowEdit, innermost on top.
 		private Stack _editRows = new Stack();
@@ -143,7 +143,7 @@ namespace C1.Data.Internal
 			_internalDataSet.Dispose();
 		}
 
-		/// <summary>While a fill or merge writes the storage, no list change is raised (see dmg).</summary>
+		/// <summary>While a fill or merge writes the storage, no list change is raised (see NotificationsBlocked).</summary>
 		internal void PreventingObjectToStorageMovement()
 		{
 			_preventDepth++;
@@ -175,7 +175,7 @@ namespace C1.Data.Internal
 		/// <summary>Tells the lists bound to every rowset that all their rows changed.</summary>
 		internal void OnDataSetChanged()
 		{
-			if (!_storageToObjectsAllowed || dmg)
+			if (!_storageToObjectsAllowed || NotificationsBlocked)
 			{
 				return;
 			}
@@ -276,13 +276,13 @@ namespace C1.Data.Internal
 			rowset.RaiseListChanged(changeType, rowNo, state, sourceRowset, sourceRow, sourceField, sourceRef);
 		}
 
-		/// <summary>Enters the session for a change; paired with bzw.</summary>
-		internal void bzv()
+		/// <summary>Enters the session for a change; paired with ExitChange.</summary>
+		internal void EnterChange()
 		{
 			Monitor.Enter(this);
 		}
 
-		internal void bzw()
+		internal void ExitChange()
 		{
 			Monitor.Exit(this);
 		}
@@ -291,6 +291,7 @@ namespace C1.Data.Internal
 
 		#region action contexts and execution mode
 
+		/// <summary>The action context of the running action; null when none runs.</summary>
 		internal ActionContext GetActionContext()
 		{
 			lock (_contexts)
@@ -304,14 +305,8 @@ namespace C1.Data.Internal
 			return GetActionContext();
 		}
 
-		/// <summary>The action context of the running action; null when none runs.</summary>
-		internal ActionContext cae()
-		{
-			return GetActionContext();
-		}
-
-		/// <summary>Registers a new action context (see cad).</summary>
-		internal void cac(ActionContext context)
+		/// <summary>Registers a new action context (see RemoveContext).</summary>
+		internal void RegisterContext(ActionContext context)
 		{
 			lock (_contexts)
 			{
@@ -320,7 +315,7 @@ namespace C1.Data.Internal
 		}
 
 		/// <summary>Removes an action context when its top-level run ends.</summary>
-		internal void cad(ActionContext context)
+		internal void RemoveContext(ActionContext context)
 		{
 			lock (_contexts)
 			{
@@ -331,13 +326,8 @@ namespace C1.Data.Internal
 			}
 		}
 
-		/// <summary>When set, field sets collected by a finished run go to cai.</summary>
-		internal bool dmf
-		{
-			get { return _changeInProgress; }
-		}
-
-		internal void cai(RowFieldSetCollection fieldSets)
+		/// <summary>While ChangeInProgress is set, field sets collected by a finished run come here.</summary>
+		internal void AddPendingFieldSets(RowFieldSetCollection fieldSets)
 		{
 			if (_pendingFieldSets == null)
 			{
@@ -384,7 +374,7 @@ namespace C1.Data.Internal
 		}
 
 		/// <summary>While set, no list change is raised.</summary>
-		internal bool dmg
+		internal bool NotificationsBlocked
 		{
 			get { return _suppressNotifications || _preventDepth > 0 || _WriteToNotification; }
 		}
