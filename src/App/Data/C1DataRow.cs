@@ -159,7 +159,7 @@ namespace App.Data
 		/// </summary>
 		/// <param name="version">One of the <b>DataRowVersionEnum</b> values.</param>
 		/// <seealso cref="DataRowVersionEnum" />
-		[R("C1DataRow.HasVersion", "Gets a value indicating whether a specified row version exists.")]
+		[LocalizedDescription("C1DataRow.HasVersion", "Gets a value indicating whether a specified row version exists.")]
 		public bool HasVersion(DataRowVersionEnum version)
 		{
 			return rowProxy.HasVersionRecursive(version);
@@ -169,7 +169,7 @@ namespace App.Data
 		/// Begins an edit operation on the row.
 		/// </summary>
 		/// <seealso cref="EndEdit" />
-		[R("C1DataRow.BeginEdit", "Begins an edit operation on the row.")]
+		[LocalizedDescription("C1DataRow.BeginEdit", "Begins an edit operation on the row.")]
 		public void BeginEdit()
 		{
 			// BeginEdit passes false to the proxy. EndEdit and CancelEdit below go through the
@@ -181,7 +181,7 @@ namespace App.Data
 		/// Ends the edit on the row
 		/// </summary>
 		/// <seealso cref="BeginEdit" />
-		[R("C1DataRow.EndEdit", "Ends the edit on the row")]
+		[LocalizedDescription("C1DataRow.EndEdit", "Ends the edit on the row")]
 		public void EndEdit()
 		{
 			((IEditableObject)rowProxy).EndEdit();
@@ -191,7 +191,7 @@ namespace App.Data
 		/// Cancels the current edit on the row.
 		/// </summary>
 		/// <seealso cref="BeginEdit" />
-		[R("C1DataRow.CancelEdit", "Cancels the current edit on the row.")]
+		[LocalizedDescription("C1DataRow.CancelEdit", "Cancels the current edit on the row.")]
 		public void CancelEdit()
 		{
 			((IEditableObject)rowProxy).CancelEdit();
@@ -200,7 +200,7 @@ namespace App.Data
 		/// <summary>
 		/// Deletes the row.
 		/// </summary>
-		[R("C1DataRow.Delete", "Deletes the row.")]
+		[LocalizedDescription("C1DataRow.Delete", "Deletes the row.")]
 		public void Delete()
 		{
 			rowProxy.ApplyDelete();
@@ -209,7 +209,7 @@ namespace App.Data
 		/// <summary>
 		/// Refreshes field values in the row.
 		/// </summary>
-		[R("C1DataRow.Refresh", "Refreshes field values in the row.")]
+		[LocalizedDescription("C1DataRow.Refresh", "Refreshes field values in the row.")]
 		public void Refresh()
 		{
 			rowProxy.RefreshOperation();
@@ -218,7 +218,7 @@ namespace App.Data
 		/// <summary>
 		/// Gets the parent row of this C1DataRow using the specified relation.
 		/// </summary>
-		[R("C1DataRow.GetParentRow", "Gets the parent row of this C1DataRow using the specified relation.")]
+		[LocalizedDescription("C1DataRow.GetParentRow", "Gets the parent row of this C1DataRow using the specified relation.")]
 		public C1DataRow GetParentRow(string relationName)
 		{
 			// An unknown relation throws ArgumentException with no message. A resolved index
@@ -239,7 +239,7 @@ namespace App.Data
 		/// <summary>
 		/// Gets the parent row of this C1DataRow using the specified relation.
 		/// </summary>
-		[R("C1DataRow.GetParentRow", "Gets the parent row of this C1DataRow using the specified relation.")]
+		[LocalizedDescription("C1DataRow.GetParentRow", "Gets the parent row of this C1DataRow using the specified relation.")]
 		public C1DataRow GetParentRow()
 		{
 			// Passes an empty relation name through unchanged, and the rowset lookup decides what
@@ -250,7 +250,7 @@ namespace App.Data
 		/// <summary>
 		/// Gets the child rows of this C1DataRow using the specified relation.
 		/// </summary>
-		[R("C1DataRow.GetChildRows", "Gets the child rows of this C1DataRow using the specified relation.")]
+		[LocalizedDescription("C1DataRow.GetChildRows", "Gets the child rows of this C1DataRow using the specified relation.")]
 		public C1DataRow[] GetChildRows(string relationName)
 		{
 			// An unknown relation throws ArgumentException. A null index list gives an empty
@@ -271,7 +271,7 @@ namespace App.Data
 		/// <summary>
 		/// Gets the child rows of this C1DataRow using the specified relation.
 		/// </summary>
-		[R("C1DataRow.GetChildRows", "Gets the child rows of this C1DataRow using the specified relation.")]
+		[LocalizedDescription("C1DataRow.GetChildRows", "Gets the child rows of this C1DataRow using the specified relation.")]
 		public C1DataRow[] GetChildRows()
 		{
 			return GetChildRows("");
@@ -281,7 +281,7 @@ namespace App.Data
 		/// Gets a value indicating whether the specified field contains a null value in this row.
 		/// </summary>
 		/// <param name="fieldIndex">Field index.</param>
-		[R("C1DataRow.IsNull", "Gets a value indicating whether the specified field contains a null value in this row.")]
+		[LocalizedDescription("C1DataRow.IsNull", "Gets a value indicating whether the specified field contains a null value in this row.")]
 		public bool IsNull(int fieldIndex)
 		{
 			// Compares against DBNull.Value, so a field that holds a C# null does not count as
@@ -293,7 +293,7 @@ namespace App.Data
 		/// Gets a value indicating whether the specified field contains a null value in this row.
 		/// </summary>
 		/// <param name="fieldName">Field name.</param>
-		[R("C1DataRow.IsNull", "Gets a value indicating whether the specified field contains a null value in this row.")]
+		[LocalizedDescription("C1DataRow.IsNull", "Gets a value indicating whether the specified field contains a null value in this row.")]
 		public bool IsNull(string fieldName)
 		{
 			return (rowProxy[fieldName] == Convert.DBNull);
@@ -303,7 +303,7 @@ namespace App.Data
 		/// Sets the value of the specified field to null.
 		/// </summary>
 		/// <param name="field">DataField.</param>
-		[R("C1DataRow.SetNull", "Sets the value of the specified field to null.")]
+		[LocalizedDescription("C1DataRow.SetNull", "Sets the value of the specified field to null.")]
 		public void SetNull(DataField field)
 		{
 			// Writes DBNull straight through SetValueInternal, addressed by the field's ordinal.
@@ -313,7 +313,7 @@ namespace App.Data
 		/// <summary>
 		/// Clears the errors for the row, including the RowError and errors set with SetFieldError.
 		/// </summary>
-		[R("C1DataRow.ClearErrors", "Clears the errors for the row, including the RowError and errors set with SetFieldError.")]
+		[LocalizedDescription("C1DataRow.ClearErrors", "Clears the errors for the row, including the RowError and errors set with SetFieldError.")]
 		public void ClearErrors()
 		{
 			// Field errors are cleared first, then the row error is reset to an empty string.
@@ -325,7 +325,7 @@ namespace App.Data
 		/// <summary>
 		/// Gets an array of fields that have errors in this row.
 		/// </summary>
-		[R("C1DataRow.GetFieldsInError", "Gets an array of fields that have errors in this row.")]
+		[LocalizedDescription("C1DataRow.GetFieldsInError", "Gets an array of fields that have errors in this row.")]
 		public DataField[] GetFieldsInError()
 		{
 			// A field counts as in error when its error text for this row is non-empty. With no
@@ -341,7 +341,7 @@ namespace App.Data
 		/// Gets the error description for a field.
 		/// </summary>
 		/// <param name="fieldIndex">Field index.</param>
-		[R("C1DataRow.GetFieldError", "Gets the error description for a field.")]
+		[LocalizedDescription("C1DataRow.GetFieldError", "Gets the error description for a field.")]
 		public string GetFieldError(int fieldIndex)
 		{
 			// Bad indexes are turned into ArgumentException before the Columns indexer can throw
@@ -356,7 +356,7 @@ namespace App.Data
 		/// Gets the error description for a field.
 		/// </summary>
 		/// <param name="fieldName">Field name.</param>
-		[R("C1DataRow.GetFieldError", "Gets the error description for a field.")]
+		[LocalizedDescription("C1DataRow.GetFieldError", "Gets the error description for a field.")]
 		public string GetFieldError(string fieldName)
 		{
 			// IndexOfName returns -1 for an unknown name, and that becomes ArgumentException.
@@ -370,7 +370,7 @@ namespace App.Data
 		/// Gets the error description for a field.
 		/// </summary>
 		/// <param name="field">DataField.</param>
-		[R("C1DataRow.GetFieldError", "Gets the error description for a field.")]
+		[LocalizedDescription("C1DataRow.GetFieldError", "Gets the error description for a field.")]
 		public string GetFieldError(DataField field)
 		{
 			// A field is rejected unless its DataTable is the same table this row belongs to.
@@ -384,7 +384,7 @@ namespace App.Data
 		/// </summary>
 		/// <param name="fieldIndex">Field index.</param>
 		/// <param name="error">Error message.</param>
-		[R("C1DataRow.SetFieldError", "Sets the error description for a field in the row.")]
+		[LocalizedDescription("C1DataRow.SetFieldError", "Sets the error description for a field in the row.")]
 		public void SetFieldError(int fieldIndex, string error)
 		{
 			// This overload passes the index on with no range check of its own.
@@ -396,7 +396,7 @@ namespace App.Data
 		/// </summary>
 		/// <param name="fieldName">Field name.</param>
 		/// <param name="error">Error text.</param>
-		[R("C1DataRow.SetFieldError", "Sets the error description for a field in the row.")]
+		[LocalizedDescription("C1DataRow.SetFieldError", "Sets the error description for a field in the row.")]
 		public void SetFieldError(string fieldName, string error)
 		{
 			int ind = rowProxy.Rowset2.Columns.IndexOfName(fieldName);
@@ -410,7 +410,7 @@ namespace App.Data
 		/// </summary>
 		/// <param name="field">DataField.</param>
 		/// <param name="error">Error text.</param>
-		[R("C1DataRow.SetFieldError", "Sets the error description for a field in the row.")]
+		[LocalizedDescription("C1DataRow.SetFieldError", "Sets the error description for a field in the row.")]
 		public void SetFieldError(DataField field, string error)
 		{
 			if (field.DataTable != DataTable)
@@ -422,7 +422,7 @@ namespace App.Data
 		/// Gets the C1DataTable to which the row belongs.
 		/// </summary>
 		/// <seealso cref="C1DataTable" />
-		[R("C1DataRow.DataTable", "Gets the C1DataTable to which the row belongs.")]
+		[LocalizedDescription("C1DataRow.DataTable", "Gets the C1DataTable to which the row belongs.")]
 		public C1DataTable DataTable
 		{
 			get { return rowProxy.Rowset2.Table; }
@@ -433,7 +433,7 @@ namespace App.Data
 		/// </summary>
 		/// <param name="fieldIndex">Field index.</param>
 		/// <value>Specifies the index of the field.</value>
-		[R("C1DataRow.Item", "Gets or sets the data stored in the row in one of the fields.")]
+		[LocalizedDescription("C1DataRow.Item", "Gets or sets the data stored in the row in one of the fields.")]
 		public object this[int fieldIndex]
 		{
 			get { return rowProxy[fieldIndex]; }
@@ -445,7 +445,7 @@ namespace App.Data
 		/// </summary>
 		/// <param name="fieldName">Field name.</param>
 		/// <value>Data stored in the row.</value>
-		[R("C1DataRow.Item", "Gets or sets the data stored in the row in one of the fields.")]
+		[LocalizedDescription("C1DataRow.Item", "Gets or sets the data stored in the row in one of the fields.")]
 		public object this[string fieldName]
 		{
 			get
@@ -463,7 +463,7 @@ namespace App.Data
 		/// </summary>
 		/// <param name="field">DataField.</param>
 		/// <value>Data stored in the row.</value>
-		[R("C1DataRow.Item", "Gets or sets the data stored in the row in one of the fields.")]
+		[LocalizedDescription("C1DataRow.Item", "Gets or sets the data stored in the row in one of the fields.")]
 		public object this[DataField field]
 		{
 			get
@@ -489,7 +489,7 @@ namespace App.Data
 		/// <param name="version">One of the <b>DataRowVersionEnum</b> values.</param>
 		/// <value>Specifies the index of the field.</value>
 		/// <seealso cref="DataRowVersionEnum" />
-		[R("C1DataRow.Item", "Gets or sets the data stored in the row in one of the fields.")]
+		[LocalizedDescription("C1DataRow.Item", "Gets or sets the data stored in the row in one of the fields.")]
 		public object this[int fieldIndex, DataRowVersionEnum version]
 		{
 			// The indexers that take a version have only a getter, so older versions can be read
@@ -507,7 +507,7 @@ namespace App.Data
 		/// <param name="version">One of the <b>DataRowVersionEnum</b> values.</param>
 		/// <value>Specifies the name of the field.</value>
 		/// <seealso cref="DataRowVersionEnum" />
-		[R("C1DataRow.Item", "Gets or sets the data stored in the row in one of the fields.")]
+		[LocalizedDescription("C1DataRow.Item", "Gets or sets the data stored in the row in one of the fields.")]
 		public object this[string fieldName, DataRowVersionEnum version]
 		{
 			get
@@ -523,7 +523,7 @@ namespace App.Data
 		/// <param name="version">One of the <b>DataRowVersionEnum</b> values.</param>
 		/// <value>Specifies the field.</value>
 		/// <seealso cref="DataRowVersionEnum" />
-		[R("C1DataRow.Item", "Gets or sets the data stored in the row in one of the fields.")]
+		[LocalizedDescription("C1DataRow.Item", "Gets or sets the data stored in the row in one of the fields.")]
 		public object this[DataField field, DataRowVersionEnum version]
 		{
 			get
@@ -537,7 +537,7 @@ namespace App.Data
 		/// <summary>
 		/// Gets or sets all of the field values for this row through an array.
 		/// </summary>
-		[R("C1DataRow.ItemArray", "Gets or sets all of the field values for this row through an array.")]
+		[LocalizedDescription("C1DataRow.ItemArray", "Gets or sets all of the field values for this row through an array.")]
 		public object[] ItemArray
 		{
 			get
@@ -563,7 +563,7 @@ namespace App.Data
 		/// Gets the current state of the row.
 		/// </summary>
 		/// <seealso cref="DataRowStateEnum" />
-		[R("C1DataRow.RowState", "Gets the current state of the row.")]
+		[LocalizedDescription("C1DataRow.RowState", "Gets the current state of the row.")]
 		public DataRowStateEnum RowState
 		{
 			get { return rowProxy.RowState; }
@@ -572,7 +572,7 @@ namespace App.Data
 		/// <summary>
 		/// Gets a value indicating whether there are errors in some of the row field values.
 		/// </summary>
-		[R("C1DataRow.HasErrors", "Gets a value indicating whether there are errors in some of the row field values.")]
+		[LocalizedDescription("C1DataRow.HasErrors", "Gets a value indicating whether there are errors in some of the row field values.")]
 		public bool HasErrors
 		{
 			get
@@ -591,7 +591,7 @@ namespace App.Data
 		/// <summary>
 		/// Gets or sets the custom error description for a row.
 		/// </summary>
-		[R("C1DataRow.RowError", "Gets or sets the custom error description for a row.")]
+		[LocalizedDescription("C1DataRow.RowError", "Gets or sets the custom error description for a row.")]
 		public string RowError
 		{
 			get { return rowProxy.RowError; }
@@ -601,7 +601,7 @@ namespace App.Data
 		/// <summary>
 		/// For a row in edit mode, gets a value indicating whether at least one of row values has been changed.
 		/// </summary>
-		[R("C1DataRow.Modified", "For a row in edit mode, gets a value indicating whether at least one of row values has been changed.")]
+		[LocalizedDescription("C1DataRow.Modified", "For a row in edit mode, gets a value indicating whether at least one of row values has been changed.")]
 		public bool Modified
 		{
 			// False when no change set exists yet or when it is empty.
@@ -773,7 +773,7 @@ namespace App.Data
 		/// <summary>
 		/// Gets the position of the row in the C1DataRowCollection.
 		/// </summary>
-		[R("C1DataRow.Ordinal", "Gets the position of the row in the C1DataRowCollection.")]
+		[LocalizedDescription("C1DataRow.Ordinal", "Gets the position of the row in the C1DataRowCollection.")]
 		public int Ordinal
 		{
 			// The index held by the proxy, so it follows whatever the rowset assigns.
@@ -783,7 +783,7 @@ namespace App.Data
 		/// <summary>
 		/// Gets a collection of custom user information associated with the row.
 		/// </summary>
-		[R("C1DataRow.ExtendedData", "Gets a collection of custom user information associated with the row.")]
+		[LocalizedDescription("C1DataRow.ExtendedData", "Gets a collection of custom user information associated with the row.")]
 		public object ExtendedData
 		{
 			// Stored only on this object. Copies made by CloneRow share the same reference.

@@ -53,7 +53,7 @@ namespace App.Data
 		/// <returns>
 		///		The new C1DataRow added to the C1DataTable.
 		/// </returns>
-		[C1.Util.Localization.R("C1DataTable.AddNew", "Adds a new row to the data table.")]
+		[C1.Util.Localization.LocalizedDescription("C1DataTable.AddNew", "Adds a new row to the data table.")]
 		public C1DataRow AddNew()
 		{
 			RowProxy		localDataRow;
@@ -66,7 +66,7 @@ namespace App.Data
 		///		Refreshes field values in all data table rows and notifies
 		///		data bound controls that the rows have changed.
 		/// </summary>
-		[C1.Util.Localization.R("C1DataTable.Refresh", "Refreshes field values in all data table rows and notifies data bound controls that the rows have changed.")]
+		[C1.Util.Localization.LocalizedDescription("C1DataTable.Refresh", "Refreshes field values in all data table rows and notifies data bound controls that the rows have changed.")]
 		public void Refresh()
 		{
 			this._rowset.Synchronize();
@@ -75,7 +75,7 @@ namespace App.Data
 		/// <summary>
 		///		Gets an array of C1DataRow objects that contain errors.
 		/// </summary>
-		[C1.Util.Localization.R("C1DataTable.GetErrors", "Gets an array of C1DataRow objects that contain errors.")]
+		[C1.Util.Localization.LocalizedDescription("C1DataTable.GetErrors", "Gets an array of C1DataRow objects that contain errors.")]
 		public C1DataRow[]		GetErrors()
 		{
 			ArrayList		coll;
@@ -100,7 +100,7 @@ namespace App.Data
 		/// <param name="type">Which type of values will be returned.</param>
 		/// <param name="filter">Filter expression.</param>
 		/// <returns>Computed value.</returns>
-		[C1.Util.Localization.R("C1DataTable.Compute", "Computes an aggregation expression on the rows that satisfy a filter condition.")]
+		[C1.Util.Localization.LocalizedDescription("C1DataTable.Compute", "Computes an aggregation expression on the rows that satisfy a filter condition.")]
 		public object		Compute(string expression, Type type, string filter)
 		{
 			DataExpression		parsedExpression;
@@ -132,7 +132,7 @@ namespace App.Data
 		///		Commits all the changes made to this table since it was loaded or 
 		///		since the last call to AcceptChanges.
 		/// </summary>
-		[C1.Util.Localization.R("C1DataTable.AcceptChanges", "Commits all the changes made to the table since it was filled with data or the last time AcceptChanges or RejectChanges was called.")]
+		[C1.Util.Localization.LocalizedDescription("C1DataTable.AcceptChanges", "Commits all the changes made to the table since it was filled with data or the last time AcceptChanges or RejectChanges was called.")]
 		public void AcceptChanges()
 		{
 			// Accepting changes is only allowed on a SimpleRowset with no LinkRelation among its
@@ -158,7 +158,7 @@ namespace App.Data
 		///		Rolls back all changes made to this table since it was loaded or
 		///		since the last call to AcceptChanges.
 		/// </summary>
-		[C1.Util.Localization.R("C1DataTable.RejectChanges", "Rolls back all changes made to the table since it was filled with data or the last time AcceptChanges or RejectChanges was called.")]
+		[C1.Util.Localization.LocalizedDescription("C1DataTable.RejectChanges", "Rolls back all changes made to the table since it was filled with data or the last time AcceptChanges or RejectChanges was called.")]
 		public void RejectChanges()
 		{
 			// Uses the same rules as AcceptChanges: only a SimpleRowset with no LinkRelation value
@@ -212,7 +212,7 @@ namespace App.Data
 		/// <summary>
 		///		Gets the data set this data table belongs to.
 		/// </summary>
-		[C1.Util.Localization.R("C1DataTable.DataSet", "Gets the data set this data table belongs to.")]
+		[C1.Util.Localization.LocalizedDescription("C1DataTable.DataSet", "Gets the data set this data table belongs to.")]
 		public		C1DataSet		DataSet
 		{
 			get {return this._rowset.CurrentSession.DataSet;}
@@ -221,7 +221,7 @@ namespace App.Data
 		/// <summary>
 		///		Gets a Table or TableView schema object representing the schema of this data table.
 		/// </summary>
-		[C1.Util.Localization.R("C1DataTable.SchemaTable", "Gets a Table or TableView schema object representing the schema of this data table.")]
+		[C1.Util.Localization.LocalizedDescription("C1DataTable.SchemaTable", "Gets a Table or TableView schema object representing the schema of this data table.")]
 		public		C1.Data.SchemaObjects.BaseTable		SchemaTable
 		{
 			get {return this._rowset.Entity;}
@@ -230,7 +230,7 @@ namespace App.Data
 		/// <summary>
 		///		Gets the name of the data table.
 		/// </summary>
-		[C1.Util.Localization.R("C1DataTable.Name", "Gets the name of the data table.")]
+		[C1.Util.Localization.LocalizedDescription("C1DataTable.Name", "Gets the name of the data table.")]
 		public		string		Name
 		{
 			get {return this._rowset.Entity.Name;}
@@ -239,7 +239,7 @@ namespace App.Data
 		/// <summary>
 		///		Gets the collection of rows belonging to this data table.
 		/// </summary>
-		[C1.Util.Localization.R("C1DataTable.Rows", "Gets the collection of rows belonging to this data table.")]
+		[C1.Util.Localization.LocalizedDescription("C1DataTable.Rows", "Gets the collection of rows belonging to this data table.")]
 		public		C1DataRowCollection		Rows
 		{
 			get {return this._rows;}
@@ -249,7 +249,7 @@ namespace App.Data
 		///		Returns the collection of fields in the data table.
 		/// </summary>
 		/// <value>A collection of fields (columns) in the data table.</value>
-		[C1.Util.Localization.R("C1DataTable.Fields", "Returns the collection of fields in the data table.")]
+		[C1.Util.Localization.LocalizedDescription("C1DataTable.Fields", "Returns the collection of fields in the data table.")]
 		public		DataFieldCollection		Fields
 		{
 			get {return this._columns;}
@@ -258,7 +258,7 @@ namespace App.Data
 		/// <summary>
 		///		Gets a collection of custom user information associated with the data table.
 		/// </summary>
-		[C1.Util.Localization.R("C1DataTable.ExtendedProperties", "Gets a collection of custom user information associated with the data table.")]
+		[C1.Util.Localization.LocalizedDescription("C1DataTable.ExtendedProperties", "Gets a collection of custom user information associated with the data table.")]
 		public		System.Data.PropertyCollection		ExtendedProperties
 		{
 			get {return this._extendedProperties;}
@@ -268,7 +268,7 @@ namespace App.Data
 		///		Determines the locale information used in string comparisons
 		///		within the data table.
 		/// </summary>
-		[C1.Util.Localization.R("C1DataTable.Locale", "Determines the locale information used in string comparisons within the data table.")]
+		[C1.Util.Localization.LocalizedDescription("C1DataTable.Locale", "Determines the locale information used in string comparisons within the data table.")]
 		public		System.Globalization.CultureInfo		Locale
 		{
 			get {return this._locale;}
@@ -278,7 +278,7 @@ namespace App.Data
 		/// <summary>
 		///		Determines whether string comparisons within the data table are case-sensitive.
 		/// </summary>
-		[C1.Util.Localization.R("C1DataTable.CaseSensitive", "Determines whether string comparisons within the data table are case-sensitive.")]
+		[C1.Util.Localization.LocalizedDescription("C1DataTable.CaseSensitive", "Determines whether string comparisons within the data table are case-sensitive.")]
 		public		bool		CaseSensitive
 		{
 			get {return this._caseSensitive;}
@@ -288,7 +288,7 @@ namespace App.Data
 		/// <summary>
 		///		Gets a value indicating whether there are errors in any of the rows of this data table.
 		/// </summary>
-		[C1.Util.Localization.R("C1DataTable.HasErrors", "Gets a value indicating whether there are errors in any of the rows of this data table.")]
+		[C1.Util.Localization.LocalizedDescription("C1DataTable.HasErrors", "Gets a value indicating whether there are errors in any of the rows of this data table.")]
 		public		bool		HasErrors
 		{
 			get {return this._rowset.ErrorRowsView != null && this._rowset.ErrorRowsView.Count != 0;}
@@ -297,7 +297,7 @@ namespace App.Data
 		/// <summary>
 		///		Gets an array of fields that function as primary key of this data table.
 		/// </summary>
-		[C1.Util.Localization.R("C1DataTable.PrimaryKey", "Gets an array of fields that function as primary key of this data table.")]
+		[C1.Util.Localization.LocalizedDescription("C1DataTable.PrimaryKey", "Gets an array of fields that function as primary key of this data table.")]
 		public		DataField[]		PrimaryKey
 		{
 			get
@@ -1078,7 +1078,7 @@ namespace App.Data
 		///		Returns the schema Field object on which the field is based.
 		///		You rarely need to access this property.
 		/// </summary>
-		[C1.Util.Localization.R("DataField.SchemaField", "Gets the schema Field object on which the field is based.")]
+		[C1.Util.Localization.LocalizedDescription("DataField.SchemaField", "Gets the schema Field object on which the field is based.")]
 		public C1.Data.SchemaObjects.Field	SchemaField
 		{
 			get {return this._entityField.SchemaField;}
@@ -1087,7 +1087,7 @@ namespace App.Data
 		/// <summary>
 		///		Returns the name of the field in the <see cref="DataFieldCollection">DataFieldCollection</see>.
 		/// </summary>
-		[C1.Util.Localization.R("DataField.Name", "Gets the name of the field in the DataFieldCollection.")]
+		[C1.Util.Localization.LocalizedDescription("DataField.Name", "Gets the name of the field in the DataFieldCollection.")]
 		public string Name
 		{
 			get {return _entityField.Name;}
@@ -1096,7 +1096,7 @@ namespace App.Data
 		/// <summary>
 		///		Returns the type of field data.
 		/// </summary>
-		[C1.Util.Localization.R("DataField.DataType", "Gets the type of field data.")]
+		[C1.Util.Localization.LocalizedDescription("DataField.DataType", "Gets the type of field data.")]
 		public System.Type DataType
 		{
 			get {return this._entityField.DataType;}
@@ -1106,7 +1106,7 @@ namespace App.Data
 		///		Returns the <see cref="C1DataTable">C1DataTable</see> to which 
 		///		the field belongs.
 		/// </summary>
-		[C1.Util.Localization.R("DataField.DataTable", "Gets the C1DataTable to which the field belongs.")]
+		[C1.Util.Localization.LocalizedDescription("DataField.DataTable", "Gets the C1DataTable to which the field belongs.")]
 		public C1DataTable DataTable
 		{
 			get { return _entityField.Rowset.Table;}
@@ -1117,7 +1117,7 @@ namespace App.Data
 		///		For storage purposes, the real column ordinal in the underlying storage datatable can be different.
 		/// </summary>
 		/// <value>Zero-based ordinal of the field, -1 if not available.</value>
-		[C1.Util.Localization.R("DataField.Ordinal", "Gets the position of the field in the DataFieldCollection.")]
+		[C1.Util.Localization.LocalizedDescription("DataField.Ordinal", "Gets the position of the field in the DataFieldCollection.")]
 		public int Ordinal
 		{
 			// Computed by name lookup on each call. It gives -1 when the name is no longer found.
@@ -1133,7 +1133,7 @@ namespace App.Data
 		///		custom user information on <see cref="System.Data.PropertyCollection">System.Data.PropertyCollection</see>.
 		///		You can store custom information in the Properties collection.
 		/// </value>
-		[C1.Util.Localization.R("DataField.ExtendedProperties", "Gets a collection of custom user information associated with the field.")]
+		[C1.Util.Localization.LocalizedDescription("DataField.ExtendedProperties", "Gets a collection of custom user information associated with the field.")]
 		public System.Data.PropertyCollection	ExtendedProperties
 		{
 			get {return this._extendedProperties;}

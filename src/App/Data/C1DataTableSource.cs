@@ -51,8 +51,8 @@ namespace App.Data
 		/// <summary>
 		/// Gets or sets the C1DataSet to which this component belongs
 		/// </summary>
-		[R("C1DataTableSource.DataSet", "Gets or sets the C1DataSet to which this component belongs."), 
-		S("Schema")]
+		[LocalizedDescription("C1DataTableSource.DataSet", "Gets or sets the C1DataSet to which this component belongs."), 
+		LocalizedCategory("Schema")]
 		new public C1DataSet DataSet
 		{
 			get
@@ -70,8 +70,8 @@ namespace App.Data
 		/// <summary>
 		/// Gets or sets the name of the table view represented by this component
 		/// </summary>
-		[R("C1DataTableSource.TableView", "Gets or sets the name of the table view represented by this component."), 
-		S("Schema"),
+		[LocalizedDescription("C1DataTableSource.TableView", "Gets or sets the name of the table view represented by this component."), 
+		LocalizedCategory("Schema"),
         Editor("C1.Data.Design.DiagramEntityNameEditor, C1.Data.Design", typeof(System.Drawing.Design.UITypeEditor))]
 		public string TableView
 		{

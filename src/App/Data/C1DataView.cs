@@ -427,7 +427,7 @@ namespace App.Data
 		/// <param name="dataSet">Data set of the relation</param>
 		/// <param name="relationName">The name of the relationship being used</param>
 		/// <param name="parentRow">Parent row to evaluate the expression</param>
-		[R("C1DataView.CreateChildView", "Creates and returns a C1DataView object containing child rows of a parent row.")]
+		[LocalizedDescription("C1DataView.CreateChildView", "Creates and returns a C1DataView object containing child rows of a parent row.")]
 		public static C1DataView CreateChildView(C1DataSet dataSet, string relationName, C1DataRow parentRow)
 		{
 			// get the view relation from diagram linking related views 
@@ -564,7 +564,7 @@ namespace App.Data
 		/// latest data, which is useful in an environment where more than one application may add 
 		/// rows to the same source table.</para>
 		///</summary>
-		[R("C1DataView.Refresh", "Refreshes view data.")]
+		[LocalizedDescription("C1DataView.Refresh", "Refreshes view data.")]
 		public void Refresh()
 		{
 			// A dynamic child view keeps its internal view because it cannot be rebuilt from
@@ -611,7 +611,7 @@ namespace App.Data
 		/// Adds a new row to the current data view.
 		/// </summary>
 		/// <returns>A C1DataRow to which new data is added.</returns>
-		[R("C1DataView.AddNew", "Adds a new row to the data view.")]
+		[LocalizedDescription("C1DataView.AddNew", "Adds a new row to the data view.")]
 		public C1DataRow AddNew()
 		{
 			// AllowAddNew is checked before the internal view, so a disabled operation reports
@@ -635,7 +635,7 @@ namespace App.Data
 		/// Deletes a row in the table or tableview for this data view.
 		/// </summary>
 		/// <param name="index">The index of the row to delete in the table or tableview for this data view</param>
-		[R("C1DataView.Delete", "Deletes a row from the source table view or table.")]
+		[LocalizedDescription("C1DataView.Delete", "Deletes a row from the source table view or table.")]
 		public void Delete(int index)
 		{
 			if (!AllowDelete)
@@ -652,7 +652,7 @@ namespace App.Data
 		}
 
 		/// <include file="DataViewDoc.xml" path="members[@name='Find']/Single/*" />
-		[R("C1DataView.Find", "Finds a row in the data view by the specified sort key value.")]
+		[LocalizedDescription("C1DataView.Find", "Finds a row in the data view by the specified sort key value.")]
 		public int Find(Object key)
 		{
 			if (m_internalView == null)
@@ -665,7 +665,7 @@ namespace App.Data
 		}
 
 		/// <include file="DataViewDoc.xml" path="members[@name='Find']/Multiple/*" />
-		[R("C1DataView.Find", "Finds a row in the data view by the specified sort key value.")]
+		[LocalizedDescription("C1DataView.Find", "Finds a row in the data view by the specified sort key value.")]
 		public int Find(Object[] key)
 		{
 			if (m_internalView == null)
@@ -756,7 +756,7 @@ namespace App.Data
 		/// Raised when the <see cref="C1DataView"/> needs to acquire the list of data rows, for example
 		/// because <see cref="Refresh"/> was called.
 		/// </summary>
-		[R("C1DataView.GetRows", "Used to programmatically specify the list of rows in a data view."), S("Misc")]
+		[LocalizedDescription("C1DataView.GetRows", "Used to programmatically specify the list of rows in a data view."), LocalizedCategory("Misc")]
 		public event GetListEventHandler GetRows;
 
 		// let handlers supply the list of rows
@@ -775,7 +775,7 @@ namespace App.Data
 		/// <summary>
 		/// Gets or sets the data set for the <see cref="C1DataView"/>.
 		/// </summary>
-		[R("C1DataView.DataSet", "Gets the data set object to which the data view belongs."), S("Schema")]
+		[LocalizedDescription("C1DataView.DataSet", "Gets the data set object to which the data view belongs."), LocalizedCategory("Schema")]
 		public virtual C1DataSet DataSet
 		{
 			get { return m_dataSet; }
@@ -804,7 +804,7 @@ namespace App.Data
 		/// </summary>
 		/// <value>Type: String<br/>The name of the specified table view, or an empty string.</value>
 		[Editor("C1.Data.Design.ViewDiagramEntityNameEditor, C1.Data.Design", typeof (UITypeEditor))]
-		[R("C1DataView.TableViewName", "Gets or sets the name of the source table view for this data view."), S("Schema")]
+		[LocalizedDescription("C1DataView.TableViewName", "Gets or sets the name of the source table view for this data view."), LocalizedCategory("Schema")]
 		public virtual String TableViewName
 		{
 			get { return m_tableViewName; }
@@ -837,7 +837,7 @@ namespace App.Data
 		/// Gets or sets the name of the table used for this control.
 		/// </summary>
 		/// <value>Type: String<br/>The name of the specified table, or an empty string.</value>
-		[R("C1DataView.TableName", "Gets or sets the name of the source table for this data view."), S("Schema")]
+		[LocalizedDescription("C1DataView.TableName", "Gets or sets the name of the source table for this data view."), LocalizedCategory("Schema")]
 		[Editor("C1.Data.Design.ViewEntityNameEditor, C1.Data.Design", typeof (UITypeEditor))]
 		public virtual String TableName
 		{
@@ -866,7 +866,7 @@ namespace App.Data
 		/// <summary>
 		/// Returns the schema TableView used in the data view, if the TableViewName property is set.
 		/// </summary>
-		[R("C1DataView.TableView", "Gets the schema TableView used in the data view, if the TableViewName property is set."), S("Schema"),
+		[LocalizedDescription("C1DataView.TableView", "Gets the schema TableView used in the data view, if the TableViewName property is set."), LocalizedCategory("Schema"),
 		Browsable(false)]
 		public virtual TableView TableView
 		{
@@ -888,7 +888,7 @@ namespace App.Data
 		/// <summary>
 		/// Returns the schema Table used in the data view, if the TableName property is set.
 		/// </summary>
-		[R("C1DataView.Table", "Gets the schema Table used in the data view, if the TableName property is set."), S("Schema"),
+		[LocalizedDescription("C1DataView.Table", "Gets the schema Table used in the data view, if the TableName property is set."), LocalizedCategory("Schema"),
 		Browsable(false)]
 		public virtual Table Table
 		{
@@ -911,7 +911,7 @@ namespace App.Data
 		/// Gets or sets a value indicating whether the row filter and sort
 		/// settings are applied to any binding to the table view in the data set.
 		/// </summary>
-		[R("C1DataView.IsDefault", "Gets or sets a value indicating whether this component's RowFilter and Sort settings are applied to any binding to the table view in the data set."), S("Schema")]
+		[LocalizedDescription("C1DataView.IsDefault", "Gets or sets a value indicating whether this component's RowFilter and Sort settings are applied to any binding to the table view in the data set."), LocalizedCategory("Schema")]
 		[DefaultValue(false)]
 		public bool IsDefault
 		{
@@ -923,8 +923,8 @@ namespace App.Data
 		/// Gets or sets the RowFilter for the C1DataView.
 		/// </summary>
 		/// <remarks>You can set the RowFilter property to the empty string if required.</remarks>
-		[R("C1DataView.RowFilter", "Gets or sets the expression used to filter rows in the data view.")]
-		[S("Data")]
+		[LocalizedDescription("C1DataView.RowFilter", "Gets or sets the expression used to filter rows in the data view.")]
+		[LocalizedCategory("Data")]
 		[DefaultValue("")]
 		public String RowFilter
 		{
@@ -950,7 +950,7 @@ namespace App.Data
 		/// Gets or sets the RowStateFilter for the C1DataView.
 		/// </summary>
 		/// <remarks>You can set the RowStateFilter property.</remarks>
-		[R("C1DataView.RowStateFilter", "Gets or sets the row state filter used in the data view."), S("Data")]
+		[LocalizedDescription("C1DataView.RowStateFilter", "Gets or sets the row state filter used in the data view."), LocalizedCategory("Data")]
 		[DefaultValue(DataViewRowStateEnum.CurrentRows)]
 		public DataViewRowStateEnum RowStateFilter
 		{
@@ -971,7 +971,7 @@ namespace App.Data
 		}
 
 		/// <include file="DataViewDoc.xml" path="members[@name='Sort']/prop_Sort/*" />
-		[R("C1DataView.Sort", "Gets or sets the sort field or fields, and sort order for the data view."), S("Data")]
+		[LocalizedDescription("C1DataView.Sort", "Gets or sets the sort field or fields, and sort order for the data view."), LocalizedCategory("Data")]
 		[DefaultValue("")]
 		public String Sort
 		{
@@ -1003,7 +1003,7 @@ namespace App.Data
 		/// <summary>
 		/// Gets the DataTable object which is the source of this C1DataView object.
 		/// </summary>
-		[R("C1DataView.DataTable", "Gets the data table object which is the source of this data view."), S("Data")]
+		[LocalizedDescription("C1DataView.DataTable", "Gets the data table object which is the source of this data view."), LocalizedCategory("Data")]
 		[Browsable(false)]
 		public override C1DataTable DataTable
 		{
@@ -1022,7 +1022,7 @@ namespace App.Data
 		/// refreshed when one of the following properties is set:
 		/// TableViewName, TableName, RowFilter, RowStateFilter, or Sort.
 		/// </summary>
-		[R("C1DataView.AutoRefresh", "Gets or sets a value indicating whether the data view is automatically refreshed when one of the following properties changes: TableViewName, TableName, RowFilter, RowStateFilter, Sort."), S("Data")]
+		[LocalizedDescription("C1DataView.AutoRefresh", "Gets or sets a value indicating whether the data view is automatically refreshed when one of the following properties changes: TableViewName, TableName, RowFilter, RowStateFilter, Sort."), LocalizedCategory("Data")]
 		[DefaultValue(true)]
 		public bool AutoRefresh
 		{
@@ -1033,7 +1033,7 @@ namespace App.Data
 		/// <summary>
 		/// Gets or sets a value indicating whether changes to the rows of this data view are allowed.
 		/// </summary>
-		[R("C1DataView.ReadOnly", "Gets or sets a value indicating whether changes to the rows of this data view are allowed."), S("Data")]
+		[LocalizedDescription("C1DataView.ReadOnly", "Gets or sets a value indicating whether changes to the rows of this data view are allowed."), LocalizedCategory("Data")]
 		[DefaultValue(false)]
 		public bool ReadOnly
 		{
@@ -1068,7 +1068,7 @@ namespace App.Data
 		/// <summary>
 		/// Gets or sets a value indicating whether a new row can be added to the source table through this C1DataView component.
 		/// </summary>
-		[R("C1DataView.AllowAddNew", "Gets or sets a value indicating whether adding new rows to this data view is allowed."), S("Data")]
+		[LocalizedDescription("C1DataView.AllowAddNew", "Gets or sets a value indicating whether adding new rows to this data view is allowed."), LocalizedCategory("Data")]
 		[DefaultValue(true)]
 		public bool AllowAddNew
 		{
@@ -1103,7 +1103,7 @@ namespace App.Data
 		/// <summary>
 		/// Gets or sets a value indicating whether rows can be deleted from the source table through this C1DataView component.
 		/// </summary>
-		[R("C1DataView.AllowDelete", "Gets or sets a value indicating whether deleting rows from this data view is allowed."), S("Data")]
+		[LocalizedDescription("C1DataView.AllowDelete", "Gets or sets a value indicating whether deleting rows from this data view is allowed."), LocalizedCategory("Data")]
 		[DefaultValue(true)]
 		public bool AllowDelete
 		{
@@ -1135,7 +1135,7 @@ namespace App.Data
 		}
 
 		/// <include file="DataViewDoc.xml" path="members[@name='Count']/prop_Count/*" />
-		[R("C1DataView.Count", "Gets the total number of rows in the data view."), S("Data")]
+		[LocalizedDescription("C1DataView.Count", "Gets the total number of rows in the data view."), LocalizedCategory("Data")]
 		[Browsable(false)]
 		public int Count
 		{
@@ -1156,7 +1156,7 @@ namespace App.Data
 		}
 
 		/// <include file="DataViewDoc.xml" path="members[@name='Item']/prop_Item/*" />
-		[R("C1DataView.Item", "Gets the row at the specified index in the data view."), S("Data")]
+		[LocalizedDescription("C1DataView.Item", "Gets the row at the specified index in the data view."), LocalizedCategory("Data")]
 		public C1DataRow this[int index]
 		{
 			get

@@ -127,7 +127,7 @@ namespace App.Data
 		/// Returns or sets the Schema object corresponding to the current component.
 		/// </summary>
 		[
-			Localization.S("Schema"), 
+			Localization.LocalizedCategory("Schema"), 
             Browsable(false),
             DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden),
 		]
@@ -218,8 +218,8 @@ namespace App.Data
 		/// Returns or sets the name of the <see cref="C1SchemaDef"/> component referred to by this component.
 		/// </summary>
 		[
-			Localization.S("Schema"), 
-			Localization.R("C1SchemaRef.SchemaDef", "Returns or sets the name of the C1SchemaDef component referred to by this component."),
+			Localization.LocalizedCategory("Schema"), 
+			Localization.LocalizedDescription("C1SchemaRef.SchemaDef", "Returns or sets the name of the C1SchemaDef component referred to by this component."),
 			Editor("C1.Data.Design.SchemaNameEditor, C1.Data.Design", typeof(System.Drawing.Design.UITypeEditor)),
 		]
 		public string SchemaDef
@@ -253,7 +253,7 @@ namespace App.Data
 		/// Returns the Schema object of the <see cref="C1SchemaDef"/> component referred to by this component.
 		/// </summary>
 		[
-			Localization.R("C1SchemaRef.Schema", "Returns the Schema object of the C1SchemaDef component referred to by this component."),
+			Localization.LocalizedDescription("C1SchemaRef.Schema", "Returns the Schema object of the C1SchemaDef component referred to by this component."),
 		]
 		public override Schema Schema
 		{

@@ -195,8 +195,8 @@ namespace C1.Data.SchemaObjects
         /// <summary>
         /// The Open method opens database connection.
         /// </summary>
-        [R("Connection.Open", "Opens database connection.")]
-        [S("Data")]
+        [LocalizedDescription("Connection.Open", "Opens database connection.")]
+        [LocalizedCategory("Data")]
         public void Open()
         {
             ConnectionSession connData;
@@ -219,8 +219,8 @@ namespace C1.Data.SchemaObjects
         /// <summary>
         /// The Close method closes database connection.
         /// </summary>
-        [R("Connection.Close", "Closes database connection.")]
-        [S("Data")]
+        [LocalizedDescription("Connection.Close", "Closes database connection.")]
+        [LocalizedCategory("Data")]
         public void Close()
         {
             ConnectionSession connData;
@@ -330,8 +330,8 @@ namespace C1.Data.SchemaObjects
         /// <summary>
         /// The BeginTransaction method starts a transaction on the connection object.
         /// </summary>
-        [S("Data")]
-        [R("Connection.BeginTransaction", "Starts a transaction on the connection object.")]
+        [LocalizedCategory("Data")]
+        [LocalizedDescription("Connection.BeginTransaction", "Starts a transaction on the connection object.")]
         public virtual void BeginTransaction()
         {
             ConnectionSession connData;
@@ -349,8 +349,8 @@ namespace C1.Data.SchemaObjects
         /// <summary>
         /// Commits the current transaction for the connection object.
         /// </summary>
-        [R("Connection.CommitTransaction", "Commits the current transaction.")]
-        [S("Data")]
+        [LocalizedDescription("Connection.CommitTransaction", "Commits the current transaction.")]
+        [LocalizedCategory("Data")]
         public virtual void CommitTransaction()
         {
             ConnectionSession connData;
@@ -367,8 +367,8 @@ namespace C1.Data.SchemaObjects
         /// <summary>
         /// Rolls back a transaction for the connection.
         /// </summary>
-        [S("Data")]
-        [R("Connection.RollbackTransaction", "Rolls back the current transaction.")]
+        [LocalizedCategory("Data")]
+        [LocalizedDescription("Connection.RollbackTransaction", "Rolls back the current transaction.")]
         public virtual void RollbackTransaction()
         {
             ConnectionSession connData;
@@ -584,8 +584,8 @@ namespace C1.Data.SchemaObjects
         /// <summary>
         /// Gets the schema to which the connection object belongs.
         /// </summary>
-        [R("Connection.Schema", "Gets the schema to which the connection object belongs.")]
-        [S("Schema")]
+        [LocalizedDescription("Connection.Schema", "Gets the schema to which the connection object belongs.")]
+        [LocalizedCategory("Schema")]
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public Schema Schema
@@ -596,8 +596,8 @@ namespace C1.Data.SchemaObjects
         /// <summary>
         /// Gets or sets the name of the connection object.
         /// </summary>
-        [S("Data")]
-        [R("Connection.Name", "Gets or sets the name of the connection object.")]
+        [LocalizedCategory("Data")]
+        [LocalizedDescription("Connection.Name", "Gets or sets the name of the connection object.")]
         [Browsable(false)]
         [XmlAttribute]
         public string Name
@@ -618,9 +618,9 @@ namespace C1.Data.SchemaObjects
         /// Gets or sets the wait time (in seconds) before terminating an attempt to execute a command and generating an error.
         /// </summary>
         [XmlAttribute]
-        [S("Data")]
+        [LocalizedCategory("Data")]
         [DefaultValue(30)]
-        [R("Connection.CommandTimeout", "Gets or sets the wait time before terminating an attempt to execute a command and generating an error.")]
+        [LocalizedDescription("Connection.CommandTimeout", "Gets or sets the wait time before terminating an attempt to execute a command and generating an error.")]
         public int CommandTimeout
 		{
 			get
@@ -637,8 +637,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets the SqlDialectInfo object containing information about SQL dialect
 		/// (either specified or inferred from the connection type) supported by the connection.
 		/// </summary>
-		[S("Schema")]
-		[R("Connection.SqlInfo", "Gets the SqlDialectInfo object containing information about SQL dialect supported by the connection.")]
+		[LocalizedCategory("Schema")]
+		[LocalizedDescription("Connection.SqlInfo", "Gets the SqlDialectInfo object containing information about SQL dialect supported by the connection.")]
         public SqlDialectInfo SqlInfo
         {
             get { return m_sqlInfo; }
@@ -653,8 +653,8 @@ namespace C1.Data.SchemaObjects
         /// <summary>
         /// Gets .NET IDbConnection object representing open connection.
         /// </summary>
-        [R("Connection.DbConnection", "Gets .NET IDbConnection object representing open connection.")]
-        [S("Data")]
+        [LocalizedDescription("Connection.DbConnection", "Gets .NET IDbConnection object representing open connection.")]
+        [LocalizedCategory("Data")]
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public IDbConnection DbConnection
@@ -678,9 +678,9 @@ namespace C1.Data.SchemaObjects
         /// Gets .NET IDbTransaction object representing current transaction.
         /// </summary>
         [Browsable(false)]
-        [R("Connection.DbTransaction", "Gets .NET IDbTransaction object representing current transaction.]")]
+        [LocalizedDescription("Connection.DbTransaction", "Gets .NET IDbTransaction object representing current transaction.]")]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        [S("Data")]
+        [LocalizedCategory("Data")]
         public IDbTransaction DbTransaction
         {
             get 
@@ -700,8 +700,8 @@ namespace C1.Data.SchemaObjects
         /// Gets or sets the connection string which is cloned and then used in actual connections.
         /// </summary>
         [Browsable(false)]
-        [R("Connection.ConnectionString", "Information used to connect to a data source.")]
-        [S("Data")]
+        [LocalizedDescription("Connection.ConnectionString", "Information used to connect to a data source.")]
+        [LocalizedCategory("Data")]
         public string ConnectionString
 		{
 			get

@@ -86,8 +86,8 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets or sets a value indicating whether modifying table data is allowed.
 		/// </summary>
-		[R("BaseTable.ReadOnly", "Gets or sets a value indicating whether modifying table data is allowed.")]
-		[S("Data")]
+		[LocalizedDescription("BaseTable.ReadOnly", "Gets or sets a value indicating whether modifying table data is allowed.")]
+		[LocalizedCategory("Data")]
 		[DefaultValue(false)]
 		[XmlAttribute()]
 		public bool ReadOnly
@@ -109,8 +109,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets the effective value of the ReadOnly property at run time.
 		/// </summary>
 		[Browsable(false)]
-		[R("BaseTable.EffectiveReadOnly", "Gets the effective value of the ReadOnly property at run time.")]
-		[S("Misc")]
+		[LocalizedDescription("BaseTable.EffectiveReadOnly", "Gets the effective value of the ReadOnly property at run time.")]
+		[LocalizedCategory("Misc")]
 		public virtual bool EffectiveReadOnly
 		{
 			get
@@ -123,8 +123,8 @@ namespace C1.Data.SchemaObjects
 		///	Gets or sets a value indicating whether adding new rows to the table is allowed.
 		/// </summary>
 		[XmlAttribute()]
-		[R("BaseTable.AllowAddNew", "Gets or sets a value indicating whether adding new rows to the table is allowed.")]
-		[S("Data")]
+		[LocalizedDescription("BaseTable.AllowAddNew", "Gets or sets a value indicating whether adding new rows to the table is allowed.")]
+		[LocalizedCategory("Data")]
 		[DefaultValue(true)]
 		public virtual bool AllowAddNew
 		{
@@ -143,8 +143,8 @@ namespace C1.Data.SchemaObjects
 		///	Gets the effective value of the AllowAddNew property at run time.
 		/// </summary>
 		[Browsable(false)]
-		[R("BaseTable.EffectiveAllowAddNew", "Gets the effective value of the AllowAddNew property at run time.")]
-		[S("Misc")]
+		[LocalizedDescription("BaseTable.EffectiveAllowAddNew", "Gets the effective value of the AllowAddNew property at run time.")]
+		[LocalizedCategory("Misc")]
 		public virtual bool EffectiveAllowAddNew
 		{
 			get
@@ -160,8 +160,8 @@ namespace C1.Data.SchemaObjects
 		///	Gets or sets a value indicating whether deleting rows from the table is allowed.
 		/// </summary>
 		[XmlAttribute()]
-		[R("BaseTable.AllowDelete", "Gets or sets a value indicating whether deleting rows from the table is allowed.")]
-		[S("Data")]
+		[LocalizedDescription("BaseTable.AllowDelete", "Gets or sets a value indicating whether deleting rows from the table is allowed.")]
+		[LocalizedCategory("Data")]
 		[DefaultValue(true)]
 		public virtual bool AllowDelete
 		{
@@ -180,8 +180,8 @@ namespace C1.Data.SchemaObjects
 		///	Gets the effective value of the AllowDelete property at run time.
 		/// </summary>
 		[Browsable(false)]
-		[R("BaseTable.EffectiveAllowDelete", "Gets the effective value of the AllowDelete property at run time.")]
-		[S("Misc")]
+		[LocalizedDescription("BaseTable.EffectiveAllowDelete", "Gets the effective value of the AllowDelete property at run time.")]
+		[LocalizedCategory("Misc")]
 		public virtual bool EffectiveAllowDelete
 		{
 			get
@@ -196,8 +196,8 @@ namespace C1.Data.SchemaObjects
 		///	Gets a collection of record level constraints.
 		/// </summary>
 		[CollectionElementType(typeof(ConstraintInfo))]
-		[R("BaseTable.ConstraintsRecordLevel", "Gets the collection of record level constraints.")]
-		[S("Data")]
+		[LocalizedDescription("BaseTable.ConstraintsRecordLevel", "Gets the collection of record level constraints.")]
+		[LocalizedCategory("Data")]
 		[Editor(typeof(C1.Data.Designer.ConstraintCollectionEditor), typeof(UITypeEditor))]
 		public virtual ConstraintCollection ConstraintsRecordLevel
 		{
@@ -211,8 +211,8 @@ namespace C1.Data.SchemaObjects
 		///	Gets a collection of field level constraints.
 		/// </summary>
 		[CollectionElementType(typeof(ConstraintInfo))]
-		[R("BaseTable.ConstraintsFieldLevel", "Gets the collection of field level constraints.")]
-		[S("Data")]
+		[LocalizedDescription("BaseTable.ConstraintsFieldLevel", "Gets the collection of field level constraints.")]
+		[LocalizedCategory("Data")]
 		[Editor(typeof(C1.Data.Designer.ConstraintCollectionEditor), typeof(UITypeEditor))]
 		public virtual ConstraintCollection ConstraintsFieldLevel
 		{
@@ -230,8 +230,8 @@ namespace C1.Data.SchemaObjects
 		///	Gets or sets the table name.
 		/// </summary>
 		[XmlAttribute()]
-		[R("BaseTable.Name", "Gets or sets the table name.")]
-		[S("Data")]
+		[LocalizedDescription("BaseTable.Name", "Gets or sets the table name.")]
+		[LocalizedCategory("Data")]
 		public abstract string Name
 		{
 			get;
@@ -269,8 +269,8 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets the name(s) of the table primary key field(s).
 		/// </summary>
-		[R("BaseTable.PrimaryKey", "Gets the name(s) of the table primary key field(s).")]
-		[S("Data")]
+		[LocalizedDescription("BaseTable.PrimaryKey", "Gets the name(s) of the table primary key field(s).")]
+		[LocalizedCategory("Data")]
 		public abstract string PrimaryKey
 		{
 			get;

@@ -172,8 +172,8 @@ namespace C1.Data.SchemaObjects
 		#endregion
 
 		#region Public properties
-		[S("Data")]
-		[R("C1CustomConnection.CustomProviderInfo", "Gets the CustomProviderInfo object containing information necessary to access a generic .NET data provider.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("C1CustomConnection.CustomProviderInfo", "Gets the CustomProviderInfo object containing information necessary to access a generic .NET data provider.")]
 		public CustomProviderInfo CustomProviderInfo
 		{
 			get { return _customProviderInfo; }
@@ -273,8 +273,8 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets or sets the name of the assembly implementing the .NET data provider.
 		/// </summary>
-		[R("CustomProviderInfo.AssemblyName", "Gets or sets the name of the assembly implementing the .NET data provider.")]
-		[S("Data")]
+		[LocalizedDescription("CustomProviderInfo.AssemblyName", "Gets or sets the name of the assembly implementing the .NET data provider.")]
+		[LocalizedCategory("Data")]
 		[DefaultValue("")]
 		[XmlAttribute]
 		public string AssemblyName
@@ -291,8 +291,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets the full name of the type implementing the IDbConnection interface.
 		/// </summary>
 		[DefaultValue("")]
-		[R("CustomProviderInfo.ConnectionTypeName", "Gets or sets the full name of the type implementing the IDbConnection interface.")]
-		[S("Data")]
+		[LocalizedDescription("CustomProviderInfo.ConnectionTypeName", "Gets or sets the full name of the type implementing the IDbConnection interface.")]
+		[LocalizedCategory("Data")]
 		[XmlAttribute]
 		public string ConnectionTypeName
 		{
@@ -308,8 +308,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets the full name of the type implementing the IDbCommand interface.
 		/// </summary>
 		[DefaultValue("")]
-		[R("CustomProviderInfo.CommandTypeName", "Gets or sets the full name of the type implementing the IDbCommand interface.")]
-		[S("Data")]
+		[LocalizedDescription("CustomProviderInfo.CommandTypeName", "Gets or sets the full name of the type implementing the IDbCommand interface.")]
+		[LocalizedCategory("Data")]
 		[XmlAttribute]
 		public string CommandTypeName
 		{
@@ -325,8 +325,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets the full name of the type implementing the IDbDataParameter interface.
 		/// </summary>
 		[DefaultValue("")]
-		[R("CustomProviderInfo.ParameterTypeName", "Gets or sets the full name of the type implementing the IDbDataParameter interface.")]
-		[S("Data")]
+		[LocalizedDescription("CustomProviderInfo.ParameterTypeName", "Gets or sets the full name of the type implementing the IDbDataParameter interface.")]
+		[LocalizedCategory("Data")]
 		[XmlAttribute]
 		public string ParameterTypeName
 		{
@@ -342,8 +342,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets the full type name of the native database type enumeration.
 		/// </summary>
 		[DefaultValue("")]
-		[R("CustomProviderInfo.NativeTypeTypeName", "Gets or sets the full type name of the native database type enumeration.")]
-		[S("Data")]
+		[LocalizedDescription("CustomProviderInfo.NativeTypeTypeName", "Gets or sets the full type name of the native database type enumeration.")]
+		[LocalizedCategory("Data")]
 		[XmlAttribute]
 		public string NativeTypeTypeName
 		{
@@ -359,8 +359,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets the full name of the type implementing the IDbDataAdapter interface.
 		/// </summary>
 		[DefaultValue("")]
-		[R("CustomProviderInfo.DataAdapterTypeName", "Gets or sets the full name of the type implementing the IDbDataAdapter interface.")]
-		[S("Data")]
+		[LocalizedDescription("CustomProviderInfo.DataAdapterTypeName", "Gets or sets the full name of the type implementing the IDbDataAdapter interface.")]
+		[LocalizedCategory("Data")]
 		[XmlAttribute]
 		public string DataAdapterTypeName
 		{
@@ -376,8 +376,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets the name of the property of the parameter class specifying parameter native data type.
 		/// </summary>
 		[DefaultValue("")]
-		[R("CustomProviderInfo.ParameterNativeTypeProperty", "Gets or sets the name of the property of the parameter class specifying parameter native data type.")]
-		[S("Data")]
+		[LocalizedDescription("CustomProviderInfo.ParameterNativeTypeProperty", "Gets or sets the name of the property of the parameter class specifying parameter native data type.")]
+		[LocalizedCategory("Data")]
 		[XmlAttribute]
 		public string ParameterNativeTypeProperty
 		{
@@ -393,8 +393,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets a format string used to generate parameter names in SQL statements from parameter number {0} and name {1}.
 		/// </summary>
 		[DefaultValue("?")]
-		[R("CustomProviderInfo.SqlParameterNameFormat", "Gets or sets a format string used to generate parameter names in SQL statements from parameter number {0} and name {1}.")]
-		[S("Data")]
+		[LocalizedDescription("CustomProviderInfo.SqlParameterNameFormat", "Gets or sets a format string used to generate parameter names in SQL statements from parameter number {0} and name {1}.")]
+		[LocalizedCategory("Data")]
 		[XmlAttribute]
 		public string SqlParameterNameFormat
 		{
@@ -411,8 +411,8 @@ namespace C1.Data.SchemaObjects
 		/// parameter.ParameterName from parameter number {1} and name {2}.
 		/// </summary>
 		[DefaultValue("Param{0}")]
-		[R("CustomProviderInfo.ParameterNameFormat", "Gets or sets a format string used to generate the value of parameter.ParameterName from parameter number {1} and name {2}.")]
-		[S("Data")]
+		[LocalizedDescription("CustomProviderInfo.ParameterNameFormat", "Gets or sets a format string used to generate the value of parameter.ParameterName from parameter number {1} and name {2}.")]
+		[LocalizedCategory("Data")]
 		[XmlAttribute]
 		public string ParameterNameFormat
 		{

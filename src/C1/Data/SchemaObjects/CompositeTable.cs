@@ -58,9 +58,9 @@ namespace C1.Data.SchemaObjects
 			base.AttachToSchema(schema);
 		}
 
-		[R("CompositeTable.CompositeTableDef", "Gets the composite table definition diagram.")]
+		[LocalizedDescription("CompositeTable.CompositeTableDef", "Gets the composite table definition diagram.")]
 		[TypeSerialization(TypeSerialization.Custom)]
-		[S("Schema")]
+		[LocalizedCategory("Schema")]
 		[Browsable(false)]
 		public CompositeTableDef CompositeTableDef
 		{
@@ -93,9 +93,9 @@ namespace C1.Data.SchemaObjects
 			}
 		}
 		
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		[DefaultValue(false)]
-		[R("CompositeTable.AllowMultipleConnections", "Gets or sets a value indicating whether constituent tables are allowed to use different connections.")]
+		[LocalizedDescription("CompositeTable.AllowMultipleConnections", "Gets or sets a value indicating whether constituent tables are allowed to use different connections.")]
 		[XmlAttribute]
 		public bool AllowMultipleConnections
 		{

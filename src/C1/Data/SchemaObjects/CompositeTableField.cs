@@ -86,10 +86,10 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets or sets the table view field on which this field is based.
 		/// </summary>
-		[R("CompositeTableField.TableViewField", "Gets or sets the table view field on which this field is based.")]
+		[LocalizedDescription("CompositeTableField.TableViewField", "Gets or sets the table view field on which this field is based.")]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		[Editor(typeof(C1.Data.Designer.DiagramFieldEditor), typeof(System.Drawing.Design.UITypeEditor))]
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		public TableViewField TableViewField
 		{
 			get

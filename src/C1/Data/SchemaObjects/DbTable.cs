@@ -25,8 +25,8 @@ namespace C1.Data.SchemaObjects
 		{
 		}
 		
-		[R("DbTable.Connection", "Gets or sets the Connection object used for the table.")]
-		[S("Data")]
+		[LocalizedDescription("DbTable.Connection", "Gets or sets the Connection object used for the table.")]
+		[LocalizedCategory("Data")]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		[Editor(typeof(C1.Data.Designer.ConnectionEditor), typeof(System.Drawing.Design.UITypeEditor))]
 		public Connection Connection
@@ -66,8 +66,8 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets or sets the name of a database table on which the table is based.
 		/// </summary>
-		[S("Data")]
-		[R("DbTable.DbTableName", "Gets or sets the name of a database table on which the table is based.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("DbTable.DbTableName", "Gets or sets the name of a database table on which the table is based.")]
 		[XmlAttribute]
 		[Editor(typeof(C1.Data.Designer.DbTableNameEditor), typeof(System.Drawing.Design.UITypeEditor))]
 		public string DbTableName
@@ -87,9 +87,9 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets the table data mode.
 		/// </summary>
 		[XmlAttribute]
-		[R("DbTable.DataMode", "Gets or sets the table data mode.")]
+		[LocalizedDescription("DbTable.DataMode", "Gets or sets the table data mode.")]
 		[DefaultValue(DataModeEnum.Bound)]
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		public DataModeEnum DataMode
 		{
 			get
@@ -107,8 +107,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets the command text for fetching data used in DataMode = SqlBased.
 		/// </summary>
 		[DefaultValue("")]
-		[S("Data")]
-		[R("DbTable.SelectCommandText", "Gets or sets the command text for fetching data used in DataMode = SqlBased.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("DbTable.SelectCommandText", "Gets or sets the command text for fetching data used in DataMode = SqlBased.")]
 		[Editor(typeof(C1.Data.Design.SelectSqlEditor), typeof(UITypeEditor))]
 		[XmlAttribute]
 		public string SelectCommandText
@@ -128,8 +128,8 @@ namespace C1.Data.SchemaObjects
 		/// How to interpret SelectCommandText in DataMode = SqlBased.
 		/// </summary>
 		[DefaultValue(CommandTypeEnum.Text)]
-		[S("Data")]
-		[R("DbTable.SelectCommandType", "How to interpret SelectCommandText in DataMode = SqlBased.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("DbTable.SelectCommandType", "How to interpret SelectCommandText in DataMode = SqlBased.")]
 		[XmlAttribute]
 		public CommandTypeEnum SelectCommandType
 		{

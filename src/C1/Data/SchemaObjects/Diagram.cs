@@ -162,8 +162,8 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets a reference to the containing schema object.
 		/// </summary>
-		[R("Diagram.Schema", "Gets the schema the diagram belongs to.")]
-		[S("Schema")]
+		[LocalizedDescription("Diagram.Schema", "Gets the schema the diagram belongs to.")]
+		[LocalizedCategory("Schema")]
 		[Browsable(false)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public Schema Schema
@@ -178,8 +178,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets the name of the diagram object.
 		/// </summary>
 		[XmlAttribute()]
-		[S("Schema")]
-		[R("Diagram.Name", "Gets or sets the name of the diagram object.")]
+		[LocalizedCategory("Schema")]
+		[LocalizedDescription("Diagram.Name", "Gets or sets the name of the diagram object.")]
 		public virtual string Name
 		{
 			get
@@ -199,8 +199,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets the collection of table views.
 		/// </summary>
 		[CollectionElementType(typeof(TableView))]
-		[R("Diagram.TableViews", "Gets the collection of table views.")]
-		[S("Schema")]
+		[LocalizedDescription("Diagram.TableViews", "Gets the collection of table views.")]
+		[LocalizedCategory("Schema")]
 		[Browsable(false)]
 		public virtual TableViewCollection TableViews
 		{
@@ -214,8 +214,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets the collection of view relations.
 		/// </summary>
 		[CollectionElementType(typeof(ViewRelation))]
-		[R("Diagram.ViewRelations", "Gets the collection of view relations.")]
-		[S("Schema")]
+		[LocalizedDescription("Diagram.ViewRelations", "Gets the collection of view relations.")]
+		[LocalizedCategory("Schema")]
 		[Browsable(false)]
 		public virtual ViewRelationCollection ViewRelations
 		{
@@ -267,7 +267,7 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Access the XML element CacheSettings.
 		/// </summary>
-		[R("DataSetDef.CacheProperties", "Gets the CacheProperties object containing cache settings.")]
+		[LocalizedDescription("DataSetDef.CacheProperties", "Gets the CacheProperties object containing cache settings.")]
 		public CacheProperties CacheProperties
 		{
 			get
@@ -283,7 +283,7 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Access the XML element FieldDefaults.
 		/// </summary>
-		[R("DataSetDef.FieldDefaults", "Gets the FieldDefaults object containing default settings used for fields accessed through this data set.")]
+		[LocalizedDescription("DataSetDef.FieldDefaults", "Gets the FieldDefaults object containing default settings used for fields accessed through this data set.")]
 		public FieldDefaults FieldDefaults
 		{
 			get
@@ -353,7 +353,7 @@ namespace C1.Data.SchemaObjects
 		/// </remarks>					
 		[DefaultValue(m_defaultPoolSize)]
 		[XmlAttribute()]
-		[R("CacheProperties.PoolSize", "Gets or sets the maximum number of data set objects that can be used simultaneously for fetching data by different threads on a server.")]
+		[LocalizedDescription("CacheProperties.PoolSize", "Gets or sets the maximum number of data set objects that can be used simultaneously for fetching data by different threads on a server.")]
 		public int PoolSize
 		{
 			get	{ return m_poolSize; }
@@ -367,7 +367,7 @@ namespace C1.Data.SchemaObjects
 		/// </summary>					
 		[DefaultValue(m_defaultPoolTimeout)]
 		[XmlAttribute()]
-		[R("CacheProperties.PoolTimeout", "Gets or sets the number of seconds to wait while all existing data set objects are busy serving other threads on the server and a new object cannot be created because there the PoolSize limit is already reached. PoolTimeout = 0 means wait indefinitely.")]
+		[LocalizedDescription("CacheProperties.PoolTimeout", "Gets or sets the number of seconds to wait while all existing data set objects are busy serving other threads on the server and a new object cannot be created because there the PoolSize limit is already reached. PoolTimeout = 0 means wait indefinitely.")]
 		public int PoolTimeout
 		{
 			get	{ return m_poolTimeout; }
@@ -379,7 +379,7 @@ namespace C1.Data.SchemaObjects
 		/// </summary>					
 		[XmlAttribute()]
 		[DefaultValue(m_defaultCacheMode)]
-		[R("CacheProperties.CacheMode", "Gets or sets a value indicating under what conditions caching is enabled.")]
+		[LocalizedDescription("CacheProperties.CacheMode", "Gets or sets a value indicating under what conditions caching is enabled.")]
 		public CacheModeEnum CacheMode
 		{
 			get	{ return m_cacheMode; }
@@ -391,7 +391,7 @@ namespace C1.Data.SchemaObjects
 		/// </summary>					
 		[XmlAttribute()]
 		[DefaultValue(m_defaultCacheStorage)]
-		[R("CacheProperties.CacheStorage", "Gets or sets the storage medium used to cache data.")]
+		[LocalizedDescription("CacheProperties.CacheStorage", "Gets or sets the storage medium used to cache data.")]
 		public CacheStorageEnum CacheStorage
 		{
 			get	{ return m_cacheStorage; }
@@ -403,7 +403,7 @@ namespace C1.Data.SchemaObjects
 		/// </summary>					
 		[XmlAttribute()]
 		[DefaultValue(m_defaultCacheCompressed)]
-		[R("SessionCacheProperties.CacheCompressed", "Gets or sets a value indicating whether the data in cache should be compressed.")]
+		[LocalizedDescription("SessionCacheProperties.CacheCompressed", "Gets or sets a value indicating whether the data in cache should be compressed.")]
 		public bool CacheCompressed
 		{
 			get	{ return m_cacheCompressed; }
@@ -415,7 +415,7 @@ namespace C1.Data.SchemaObjects
 		/// </summary>					
 		[XmlAttribute()]
 		[DefaultValue(m_defaultCacheStoragePath)]
-		[R("CacheProperties.CacheStoragePath", "Gets or sets the path for storing cache data files, if CacheStorage = File.")]
+		[LocalizedDescription("CacheProperties.CacheStoragePath", "Gets or sets the path for storing cache data files, if CacheStorage = File.")]
 		public string CacheStoragePath
 		{
 			get	{ return m_cacheStoragePath; }
@@ -427,7 +427,7 @@ namespace C1.Data.SchemaObjects
 		/// </summary>					
 		[XmlAttribute()]
 		[DefaultValue(m_defaultMaxCount)]
-		[R("CacheProperties.MaxCount", "Gets or sets the maximum number of data sets that can be stored in the cache for this DataSetDef.")]
+		[LocalizedDescription("CacheProperties.MaxCount", "Gets or sets the maximum number of data sets that can be stored in the cache for this DataSetDef.")]
 		public int MaxCount
 		{
 			get	{ return m_maxCount; }
@@ -439,7 +439,7 @@ namespace C1.Data.SchemaObjects
 		/// </summary>					
 		[DefaultValue(m_defaultChangesCacheStorage)]
 		[XmlAttribute()]
-		[R("CacheProperties.ChangesCacheStorage", "Gets or sets the storage medium used to cache changes made by the user.")]
+		[LocalizedDescription("CacheProperties.ChangesCacheStorage", "Gets or sets the storage medium used to cache changes made by the user.")]
 		public CacheStorageEnum ChangesCacheStorage
 		{
 			get	{ return m_changesCacheStorage; }
@@ -451,7 +451,7 @@ namespace C1.Data.SchemaObjects
 		/// </summary>					
 		[DefaultValue(m_defaultChangesCacheCompressed)]
 		[XmlAttribute()]
-		[R("SessionCacheProperties.ChangesCacheCompressed", "Gets or sets a value indicationg whether the cached changes should be compressed.")]
+		[LocalizedDescription("SessionCacheProperties.ChangesCacheCompressed", "Gets or sets a value indicationg whether the cached changes should be compressed.")]
 		public bool ChangesCacheCompressed
 		{
 			get	{ return m_changesCacheCompressed; }
@@ -463,7 +463,7 @@ namespace C1.Data.SchemaObjects
 		/// </summary>					
 		[XmlAttribute()]
 		[DefaultValue(m_defaultChangesCacheStoragePath)]
-		[R("CacheProperties.ChangesCacheStoragePath", "Gets or sets the path for storing cached changes, if ChangesCacheMode = File.")]
+		[LocalizedDescription("CacheProperties.ChangesCacheStoragePath", "Gets or sets the path for storing cached changes, if ChangesCacheMode = File.")]
 		public string ChangesCacheStoragePath
 		{
 			get	{ return m_changesCacheStoragePath; }
@@ -485,7 +485,7 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[XmlAttribute()]
 		[DefaultValue(false)]
-		[R("FieldDefaults.ConvertNullToEmpty", "Gets or sets a value indicating whether DbNull values of string fields are returned as empty strings.")]
+		[LocalizedDescription("FieldDefaults.ConvertNullToEmpty", "Gets or sets a value indicating whether DbNull values of string fields are returned as empty strings.")]
 		public bool ConvertNullToEmpty
 		{
 			get
@@ -503,7 +503,7 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[XmlAttribute()]
 		[DefaultValue(false)]
-		[R("FieldDefaults.ConvertEmptyToNull", "Gets or sets a value indicating whether empty strings are stored as DbNull values for string fields.")]
+		[LocalizedDescription("FieldDefaults.ConvertEmptyToNull", "Gets or sets a value indicating whether empty strings are stored as DbNull values for string fields.")]
 		public bool ConvertEmptyToNull
 		{
 			get
@@ -576,9 +576,9 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets the composite table the diagram belongs to.
 		/// </summary>
-		[R("CompositeTableDef.CompositeTable", "Gets the composite table the diagram belongs to.")]
+		[LocalizedDescription("CompositeTableDef.CompositeTable", "Gets the composite table the diagram belongs to.")]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		[S("Schema")]
+		[LocalizedCategory("Schema")]
 		public CompositeTable CompositeTable
 		{
 			get

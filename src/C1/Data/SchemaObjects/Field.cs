@@ -253,8 +253,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets the name of the field.
 		/// </summary>
 		[XmlAttribute]
-		[R("Field.Name", "Gets or sets the name of the field.")]
-		[S("Data")]
+		[LocalizedDescription("Field.Name", "Gets or sets the name of the field.")]
+		[LocalizedCategory("Data")]
 		[Browsable(false)]
 		#region ** property Name
 		public string Name
@@ -280,10 +280,10 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets or sets the type of field data.
 		/// </summary>
-		[R("Field.Type", "Gets or sets the type of field data.")]
+		[LocalizedDescription("Field.Type", "Gets or sets the type of field data.")]
 		[Browsable(false)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		#region ** property Type
 		public System.Type Type
 		{
@@ -311,9 +311,9 @@ namespace C1.Data.SchemaObjects
 		#endregion
 		[XmlAttribute]
 		[Editor(typeof(FieldTypeEditor), typeof(UITypeEditor))]
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
-		[R("Field.Type", "Gets or sets the type of field data.")]
+		[LocalizedDescription("Field.Type", "Gets or sets the type of field data.")]
 		#region ** property DataType
 		/// <summary>
 		/// Gets or sets a DataType associated with the field.
@@ -368,11 +368,11 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets or sets the field data type as a native data type of the underlying database.
 		/// </summary>
-		[R("Field.NativeDbType", "Gets or sets the field data type as a native data type of the underlying database.")]
+		[LocalizedDescription("Field.NativeDbType", "Gets or sets the field data type as a native data type of the underlying database.")]
 		[XmlAttribute]
 		[TypeConverter(typeof(FieldNativeDbTypeConverter))]
 		[DefaultValue(-1)]
-		[S("Misc")]
+		[LocalizedCategory("Misc")]
 		#region ** property NativeDbType
 		public virtual int NativeDbType
 		{
@@ -390,10 +390,10 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets or sets a value indicating whether the field belongs to the table’s primary key.
 		/// </summary>
-		[R("Field.PrimaryKey", "Gets or sets a value indicating whether the field belongs to the table’s primary key.")]
+		[LocalizedDescription("Field.PrimaryKey", "Gets or sets a value indicating whether the field belongs to the table’s primary key.")]
 		[XmlAttribute]
 		[DefaultValue(false)]
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		#region ** property PrimaryKey
 		public virtual bool PrimaryKey
 		{
@@ -442,8 +442,8 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[DefaultValue(true)]
 		[XmlAttribute]
-		[S("Data")]
-		[R("Field.AllowDbNull", "Gets or sets a value indicating whether null or empty string values are allowed in this field.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("Field.AllowDbNull", "Gets or sets a value indicating whether null or empty string values are allowed in this field.")]
 		#region ** property AllowDbNull
 		public virtual bool AllowDbNull
 		{
@@ -466,9 +466,9 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets the effective value of the AllowDbNull property at run time.
 		/// </summary>
-		[R("Field.EffectiveAllowDbNull", "Gets the effective value of the AllowDbNull property at run time.")]
+		[LocalizedDescription("Field.EffectiveAllowDbNull", "Gets the effective value of the AllowDbNull property at run time.")]
 		[Browsable(false)]
-		[S("Misc")]
+		[LocalizedCategory("Misc")]
 		#region ** property EffectiveAllowDbNull
 		public bool EffectiveAllowDbNull
 		{
@@ -488,8 +488,8 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[DefaultValue(false)]
 		[XmlAttribute]
-		[S("Data")]
-		[R("Field.Unique", "Gets or sets a value indicating whether the values of this field in each row must be unique.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("Field.Unique", "Gets or sets a value indicating whether the values of this field in each row must be unique.")]
 		#region ** property Unique
 		public virtual bool Unique
 		{
@@ -517,8 +517,8 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[DefaultValue(AutoIncrementEnum.None)]
 		[XmlAttribute]
-		[S("Data")]
-		[R("Field.AutoIncrement", "Gets or sets a value indicating whether the field automatically receives an incremented value for a new row added to the table.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("Field.AutoIncrement", "Gets or sets a value indicating whether the field automatically receives an incremented value for a new row added to the table.")]
 		#region ** property AutoIncrement
 		public virtual AutoIncrementEnum AutoIncrement
 		{
@@ -546,8 +546,8 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[XmlAttribute]
 		[DefaultValue(1L)]
-		[S("Data")]
-		[R("Field.AutoIncrementSeed", "Gets or sets the starting value for a field with AutoIncrement value other than None.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("Field.AutoIncrementSeed", "Gets or sets the starting value for a field with AutoIncrement value other than None.")]
 		#region ** property AutoIncrementSeed
 		public virtual long AutoIncrementSeed
 		{
@@ -579,8 +579,8 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[XmlAttribute]
 		[DefaultValue(typeof(string), "")]
-		[S("Data")]
-		[R("Field.AutoIncrementSequenceName", "Gets or sets the name of a sequence database object used (with Oracle) for autoincrement on the server.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("Field.AutoIncrementSequenceName", "Gets or sets the name of a sequence database object used (with Oracle) for autoincrement on the server.")]
 		#region ** property AutoIncrementSequenceName
 		public virtual string AutoIncrementSequenceName
 		{
@@ -608,8 +608,8 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[XmlAttribute]
 		[DefaultValue(1L)]
-		[S("Data")]
-		[R("Field.AutoIncrementStep", "Gets or sets the increment for a field with AutoIncrement value other than None.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("Field.AutoIncrementStep", "Gets or sets the increment for a field with AutoIncrement value other than None.")]
 		#region ** property AutoIncrementStep
 		public virtual long AutoIncrementStep
 		{
@@ -641,8 +641,8 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[XmlAttribute]
 		[DefaultValue(0)]
-		[S("Misc")]
-		[R("Field.MaxLength", "Gets or sets the maximum length of a string field, in characters.")]
+		[LocalizedCategory("Misc")]
+		[LocalizedDescription("Field.MaxLength", "Gets or sets the maximum length of a string field, in characters.")]
 		#region ** property MaxLength
 		public virtual int MaxLength
 		{
@@ -670,8 +670,8 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[XmlAttribute]
 		[DefaultValue((byte)0)]
-		[S("Misc")]
-		[R("Field.Precision", "Gets or sets the maximum number of digits used to represent the field value.")]
+		[LocalizedCategory("Misc")]
+		[LocalizedDescription("Field.Precision", "Gets or sets the maximum number of digits used to represent the field value.")]
 		#region ** property Precision
 		public virtual byte Precision
 		{
@@ -697,10 +697,10 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets or sets the number of decimal places to in the field value.
 		/// </summary>
-		[R("Field.Scale", "Gets or sets the number of decimal places to in the field value.")]
+		[LocalizedDescription("Field.Scale", "Gets or sets the number of decimal places to in the field value.")]
 		[XmlAttribute]
 		[DefaultValue((byte)0)]
-		[S("Misc")]
+		[LocalizedCategory("Misc")]
 		#region ** property Scale
 		public virtual byte Scale
 		{
@@ -728,8 +728,8 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[TypeConverter(typeof(StringConverter))]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		[R("Field.DefaultValue", "Gets or sets the default value for the field when creating new rows.")]
-		[S("Data")]
+		[LocalizedDescription("Field.DefaultValue", "Gets or sets the default value for the field when creating new rows.")]
+		[LocalizedCategory("Data")]
 		#region ** property DefaultValue
 		public object DefaultValue
 		{
@@ -835,8 +835,8 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[DefaultValue(false)]
 		[XmlAttribute]
-		[R("Field.ReadOnly", "Gets or sets a value indicating whether modifications to field values are allowed.")]
-		[S("Data")]
+		[LocalizedDescription("Field.ReadOnly", "Gets or sets a value indicating whether modifications to field values are allowed.")]
+		[LocalizedCategory("Data")]
 		#region ** property ReadOnly
 		public virtual bool ReadOnly
 		{
@@ -859,9 +859,9 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets the effective value of the ReadOnly property at run time.
 		/// </summary>
-		[R("Field.EffectiveReadOnly", "Gets the effective value of the ReadOnly property at run time.")]
+		[LocalizedDescription("Field.EffectiveReadOnly", "Gets the effective value of the ReadOnly property at run time.")]
 		[Browsable(false)]
-		[S("Misc")]
+		[LocalizedCategory("Misc")]
 		#region ** property EffectiveReadOnly
 		public virtual bool EffectiveReadOnly
 		{
@@ -877,10 +877,10 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets or sets a value indicating whether modifications to field values are allowed only in newly added rows.
 		/// </summary>
-		[R("Field.ReadOnlyUnlessNew", "Gets or sets a value indicating whether modifications to field values are allowed only in newly added rows.")]
+		[LocalizedDescription("Field.ReadOnlyUnlessNew", "Gets or sets a value indicating whether modifications to field values are allowed only in newly added rows.")]
 		[XmlAttribute]
 		[DefaultValue(false)]
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		#region ** property ReadOnlyUnlessNew
 		public virtual bool ReadOnlyUnlessNew
 		{
@@ -904,8 +904,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets the effective value of the ReadOnlyUnlessNew property at run time.
 		/// </summary>
 		[Browsable(false)]
-		[R("Field.EffectiveReadOnlyUnlessNew", "Gets the effective value of the ReadOnlyUnlessNew property at run time.")]
-		[S("Misc")]
+		[LocalizedDescription("Field.EffectiveReadOnlyUnlessNew", "Gets the effective value of the ReadOnlyUnlessNew property at run time.")]
+		[LocalizedCategory("Misc")]
 		#region ** property EffectiveReadOnlyUnlessNew
 		public virtual bool EffectiveReadOnlyUnlessNew
 		{
@@ -922,9 +922,9 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets the expression producing the result of a calculation.
 		/// </summary>
 		[DefaultValue(typeof(string), "")]
-		[R("Field.CalculationExpression", "Gets or sets the expression producing the result of a calculation.")]
+		[LocalizedDescription("Field.CalculationExpression", "Gets or sets the expression producing the result of a calculation.")]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		#region ** property CalculationExpression
 		public string CalculationExpression
 		{
@@ -955,8 +955,8 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		[DefaultValue(typeof(string), "")]
-		[R("Field.CalculationCondition", "Gets or sets an optional boolean expression defining applicability of a calculation.")]
-		[S("Data")]
+		[LocalizedDescription("Field.CalculationCondition", "Gets or sets an optional boolean expression defining applicability of a calculation.")]
+		[LocalizedCategory("Data")]
 		#region ** property CalculationCondition
 		public string CalculationCondition
 		{
@@ -981,8 +981,8 @@ namespace C1.Data.SchemaObjects
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		[DefaultValue(false)]
 		[BrowsableAttribute(false)]
-		[S("Data")]
-		[R("Field.CalculationFireEvent", "Gets or sets a value indicating whether calculation triggers the same events as field modification by the user.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("Field.CalculationFireEvent", "Gets or sets a value indicating whether calculation triggers the same events as field modification by the user.")]
 		#region ** property CalculationFireEvent
 		public bool CalculationFireEvent
 		{
@@ -1007,8 +1007,8 @@ namespace C1.Data.SchemaObjects
 		[Browsable(false)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		[DefaultValue(typeof(string), "")]
-		[R("Field.ConstraintExpression", "Gets or sets the boolean expression used to test a constraint.")]
-		[S("Data")]
+		[LocalizedDescription("Field.ConstraintExpression", "Gets or sets the boolean expression used to test a constraint.")]
+		[LocalizedCategory("Data")]
 		#region ** property ConstraintExpression
 		public string ConstraintExpression
 		{
@@ -1034,9 +1034,9 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[DefaultValue(typeof(string), "")]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		[R("Field.ConstraintCondition", "Gets or sets an optional boolean expression defining applicability of a constraint.")]
+		[LocalizedDescription("Field.ConstraintCondition", "Gets or sets an optional boolean expression defining applicability of a constraint.")]
 		[Browsable(false)]
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		#region ** property ConstraintCondition
 		public string ConstraintCondition
 		{
@@ -1059,10 +1059,10 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets the string used as the error description in the exception thrown when a constraint is not satisfied.
 		/// </summary>
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		[R("Field.ConstraintErrorDescription", "Gets or sets the string used as the error description in the exception thrown when a constraint is not satisfied.")]
+		[LocalizedDescription("Field.ConstraintErrorDescription", "Gets or sets the string used as the error description in the exception thrown when a constraint is not satisfied.")]
 		[DefaultValue(typeof(string), "")]
 		[Browsable(false)]
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		#region ** property ConstraintErrorDescription
 		public string ConstraintErrorDescription
 		{
@@ -1085,9 +1085,9 @@ namespace C1.Data.SchemaObjects
 		/// Gets the collection of field constraints, ConstraintInfo objects.
 		/// </summary>
 		[CollectionElementType(typeof(ConstraintInfo))]
-		[R("Field.Constraints", "Gets the collection of field constraints, ConstraintInfo objects.")]
+		[LocalizedDescription("Field.Constraints", "Gets the collection of field constraints, ConstraintInfo objects.")]
 		[Editor(typeof(ConstraintCollectionEditor), typeof(UITypeEditor))]
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		#region ** property Constraints
 		public ConstraintCollection Constraints
 		{
@@ -1106,9 +1106,9 @@ namespace C1.Data.SchemaObjects
 		/// Gets the collection of field calculations, FieldCalculationInfo objects.
 		/// </summary>
 		[CollectionElementType(typeof(FieldCalculationInfo))]
-		[R("Field.Calculations", "Gets the collection of field calculations, FieldCalculationInfo objects.")]
+		[LocalizedDescription("Field.Calculations", "Gets the collection of field calculations, FieldCalculationInfo objects.")]
 		[Editor(typeof(CalculationCollectionEditor), typeof(UITypeEditor))]
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		#region ** property Calculations
 		public FieldCalculationCollection Calculations
 		{
@@ -1126,10 +1126,10 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets or sets a value indicating whether DbNull values of a string field are returned as empty strings.
 		/// </summary>
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		[XmlAttribute]
 		[DefaultValue(YesNoDefaultEnum.Default)]
-		[R("Field.ConvertNullToEmpty", "Gets or sets a value indicating whether DbNull values of a string field are returned as empty strings.")]
+		[LocalizedDescription("Field.ConvertNullToEmpty", "Gets or sets a value indicating whether DbNull values of a string field are returned as empty strings.")]
 		#region ** property ConvertNullToEmpty
 		public virtual YesNoDefaultEnum ConvertNullToEmpty
 		{
@@ -1152,10 +1152,10 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets or sets a value indicating whether empty strings are stored as DbNull values.
 		/// </summary>
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		[XmlAttribute]
 		[DefaultValue(YesNoDefaultEnum.Default)]
-		[R("Field.ConvertEmptyToNull", "Gets or sets a value indicating whether empty strings are stored as DbNull values.")]
+		[LocalizedDescription("Field.ConvertEmptyToNull", "Gets or sets a value indicating whether empty strings are stored as DbNull values.")]
 		#region ** property ConvertEmptyToNull
 		public virtual YesNoDefaultEnum ConvertEmptyToNull
 		{
@@ -1291,8 +1291,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets the table to which the field belongs.
 		/// </summary>
 		[Browsable(false)]
-		[S("Data")]
-		[R("TableField.Table", "Gets the table to which the field belongs.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("TableField.Table", "Gets the table to which the field belongs.")]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		#region ** property Table
 		public Table Table
@@ -1430,10 +1430,10 @@ namespace C1.Data.SchemaObjects
 		/// <remarks>
 		/// The form "[table name.]field name" is expected, where "table name" is the same name as returned by the <see cref="DbTable.TableName"></see> property.
 		/// </remarks>
-		[R("DbTableField.DbFieldName", "Gets or sets the name of the database field this field is based on.")]
+		[LocalizedDescription("DbTableField.DbFieldName", "Gets or sets the name of the database field this field is based on.")]
 		[XmlAttribute]
 		[Editor(typeof(DbFieldNameEditor), typeof(UITypeEditor))]
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		#region ** property DbFieldName
 		public string DbFieldName
 		{
@@ -1454,8 +1454,8 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[DefaultValue(false)]
 		[XmlAttribute]
-		[R("DbTableField.DataSourceReadOnly", "Gets or sets the value indicating whether the field value in the database can be changed.")]
-		[S("Data")]
+		[LocalizedDescription("DbTableField.DataSourceReadOnly", "Gets or sets the value indicating whether the field value in the database can be changed.")]
+		[LocalizedCategory("Data")]
 		#region ** property DataSourceReadOnly
 		public bool DataSourceReadOnly
 		{
@@ -1492,10 +1492,10 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets or sets a value indicating whether the field value is sent to the database (to the server) for update.
 		/// </summary>
-		[R("DbTableField.UpdateIgnore", "Gets or sets a value indicating whether the field value is sent to the database (to the server) for update.")]
+		[LocalizedDescription("DbTableField.UpdateIgnore", "Gets or sets a value indicating whether the field value is sent to the database (to the server) for update.")]
 		[DefaultValue(false)]
 		[XmlAttribute]
-		[S("Update")]
+		[LocalizedCategory("Update")]
 		#region ** property UpdateIgnore
 		public bool UpdateIgnore
 		{
@@ -1514,10 +1514,10 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets or sets a value indicating whether the field value is used to locate the database record that is going to be updated.
 		/// </summary>
-		[R("DbTableField.UpdateLocate", "Gets or sets a value indicating whether the field value is used to locate the database record that is going to be updated.")]
+		[LocalizedDescription("DbTableField.UpdateLocate", "Gets or sets a value indicating whether the field value is used to locate the database record that is going to be updated.")]
 		[DefaultValue(true)]
 		[XmlAttribute]
-		[S("Update")]
+		[LocalizedCategory("Update")]
 		#region ** property UpdateLocate
 		public bool UpdateLocate
 		{
@@ -1537,8 +1537,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets a value indicating whether the field value is set in the database record.
 		/// </summary>
 		[DefaultValue(FieldUpdateSetModeEnum.IfChanged)]
-		[S("Update")]
-		[R("DbTableField.UpdateSet", "Gets or sets a value indicating whether the field value is set in the database record.")]
+		[LocalizedCategory("Update")]
+		[LocalizedDescription("DbTableField.UpdateSet", "Gets or sets a value indicating whether the field value is set in the database record.")]
 		[XmlAttribute]
 		#region ** property UpdateSet
 		public FieldUpdateSetModeEnum UpdateSet
@@ -1560,8 +1560,8 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[DefaultValue(true)]
 		[XmlAttribute]
-		[S("Update")]
-		[R("DbTableField.UpdateRefresh", "Gets or sets a value indicating whether the field value is refreshed, retrieved from the database after updating the database record.")]
+		[LocalizedCategory("Update")]
+		[LocalizedDescription("DbTableField.UpdateRefresh", "Gets or sets a value indicating whether the field value is refreshed, retrieved from the database after updating the database record.")]
 		#region ** property UpdateRefresh
 		public bool UpdateRefresh
 		{

@@ -56,8 +56,8 @@ namespace C1.Data.SchemaObjects
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		[Editor(typeof(C1.Data.Designer.EntityFieldEditor), typeof(System.Drawing.Design.UITypeEditor))]
 		[LookupSource("Parent")]
-		[S("Data")]
-		[R("JoinCondition.ParentField", "Gets or sets the parent field of the join condition.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("JoinCondition.ParentField", "Gets or sets the parent field of the join condition.")]
 		public TableField ParentField
 		{
 			get
@@ -95,8 +95,8 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[Editor(typeof(C1.Data.Designer.EntityFieldEditor), typeof(System.Drawing.Design.UITypeEditor))]
 		[LookupSource("Child")]
-		[S("Data")]
-		[R("JoinCondition.ChildField", "Gets or sets the child field of the join condition.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("JoinCondition.ChildField", "Gets or sets the child field of the join condition.")]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public TableField ChildField
 		{
@@ -133,8 +133,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets the collection to which the join object belongs.
 		/// </summary>
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		[S("Schema")]
-		[R("JoinCondition.Owner", "Gets the collection to which the join object belongs.")]
+		[LocalizedCategory("Schema")]
+		[LocalizedDescription("JoinCondition.Owner", "Gets the collection to which the join object belongs.")]
 		[Browsable(false)]
 		public JoinConditionCollection Owner
 		{

@@ -86,10 +86,10 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets the schema the relation belongs to.
 		/// </summary>
-		[S("Schema")]
+		[LocalizedCategory("Schema")]
 		[Browsable(false)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		[R("Relation.Schema", "Gets the schema the relation belongs to.")]
+		[LocalizedDescription("Relation.Schema", "Gets the schema the relation belongs to.")]
 		public Schema Schema
 		{
 			get
@@ -101,8 +101,8 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets or sets the relation name.
 		/// </summary>
-		[S("Schema")]
-		[R("Relation.Name", "Gets or sets the relation name.")]
+		[LocalizedCategory("Schema")]
+		[LocalizedDescription("Relation.Name", "Gets or sets the relation name.")]
 		[XmlAttribute]
 		public string Name
 		{
@@ -124,8 +124,8 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		[Editor(typeof(C1.Data.Designer.EntityEditor), typeof(System.Drawing.Design.UITypeEditor))]
-		[S("Schema")]
-		[R("Relation.Parent", "Gets or sets the parent table of the relation.")]
+		[LocalizedCategory("Schema")]
+		[LocalizedDescription("Relation.Parent", "Gets or sets the parent table of the relation.")]
 		public Table Parent
 		{
 			get { return parentTable; }
@@ -164,8 +164,8 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		[Editor(typeof(C1.Data.Designer.EntityEditor), typeof(System.Drawing.Design.UITypeEditor))]
-		[S("Schema")]
-		[R("Relation.Child", "Gets or sets the child table of the relation.")]
+		[LocalizedCategory("Schema")]
+		[LocalizedDescription("Relation.Child", "Gets or sets the child table of the relation.")]
 		public Table Child
 		{
 			get { return childTable; }
@@ -199,8 +199,8 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[XmlAttribute]
 		[DefaultValue(RelationCardinalityEnum.OneToMany)]
-		[S("Data")]
-		[R("Relation.Cardinality", "Gets or sets one of the two RelationCardinalityEnum values.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("Relation.Cardinality", "Gets or sets one of the two RelationCardinalityEnum values.")]
 		public RelationCardinalityEnum Cardinality
 		{
 			get
@@ -286,8 +286,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets the joins collection of the relation.
 		/// </summary>
 		[C1.Util.Xml.Serialization.CollectionElementType(typeof(JoinCondition))]
-		[S("Data")]
-		[R("SimpleRelation.Joins", "Gets the joins collection of the relation.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("SimpleRelation.Joins", "Gets the joins collection of the relation.")]
 		[Browsable(false)]
 		public JoinConditionCollection Joins
 		{
@@ -320,8 +320,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets a value indicating whether the rule prohibiting child rows without parent is enforced.
 		/// </summary>
 		[DefaultValue(true)]
-		[R("SimpleRelation.EnforceConstraints", "Gets or sets a value indicating whether the rule prohibiting child rows without parent is enforced.")]
-		[S("Data")]
+		[LocalizedDescription("SimpleRelation.EnforceConstraints", "Gets or sets a value indicating whether the rule prohibiting child rows without parent is enforced.")]
+		[LocalizedCategory("Data")]
 		public bool EnforceConstraints
 		{
 			get { return enforceConstraints; }
@@ -336,10 +336,10 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets a value specifying the action applied to child rows when their parent
 		/// key is modified.
 		/// </summary>
-		[R("SimpleRelation.UpdateCascadeRule", "Gets or sets a value specifying the action applied to child rows when their parent key is modified.")]
+		[LocalizedDescription("SimpleRelation.UpdateCascadeRule", "Gets or sets a value specifying the action applied to child rows when their parent key is modified.")]
 		[XmlAttribute]
 		[DefaultValue(ReferentialIntegrityRuleEnum.Cascade)]
-		[S("Update")]
+		[LocalizedCategory("Update")]
 		public ReferentialIntegrityRuleEnum UpdateCascadeRule
 		{
 			get { return updateCascadeRule; }
@@ -356,8 +356,8 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[DefaultValue(ReferentialIntegrityRuleEnum.None)]
 		[XmlAttribute]
-		[R("SimpleRelation.DeleteCascadeRule", "Gets or sets a value specifying the action applied to child rows when their parent key is deleted.")]
-		[S("Update")]
+		[LocalizedDescription("SimpleRelation.DeleteCascadeRule", "Gets or sets a value specifying the action applied to child rows when their parent key is deleted.")]
+		[LocalizedCategory("Update")]
 		public ReferentialIntegrityRuleEnum DeleteCascadeRule
 		{
 			get { return deleteCascadeRule; }
@@ -373,9 +373,9 @@ namespace C1.Data.SchemaObjects
 		/// of child key values when their parent key value is modified.
 		/// </summary>
 		[XmlAttribute]
-		[R("SimpleRelation.UpdateCascadeServer", "Gets or sets a value indicating whether the database performs cascade update of child key values when their parent key value is modified.")]
+		[LocalizedDescription("SimpleRelation.UpdateCascadeServer", "Gets or sets a value indicating whether the database performs cascade update of child key values when their parent key value is modified.")]
 		[DefaultValue(true)]
-		[S("Update")]
+		[LocalizedCategory("Update")]
 		public bool UpdateCascadeServer
 		{
 			get { return updateCascadeServerSide; }
@@ -461,8 +461,8 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets or sets the SimpleRelation on which this composite relation is based.
 		/// </summary>
-		[S("Schema")]
-		[R("CompositeRelation.SimpleRelation", "Gets or sets the SimpleRelation on which this composite relation is based.")]
+		[LocalizedCategory("Schema")]
+		[LocalizedDescription("CompositeRelation.SimpleRelation", "Gets or sets the SimpleRelation on which this composite relation is based.")]
 		[Editor(typeof(C1.Data.Designer.RelationshipEditor), typeof(System.Drawing.Design.UITypeEditor))]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public SimpleRelation SimpleRelation
@@ -500,8 +500,8 @@ namespace C1.Data.SchemaObjects
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		[Editor(typeof(C1.Data.Designer.DiagramEntityEditor), typeof(System.Drawing.Design.UITypeEditor))]
 		[LookupSource("Parent")]
-		[S("Schema")]
-		[R("CompositeRelation.ParentTableView", "Gets or sets the table view in the Parent composite table that is used as the parent table for the SimpleRelation.")]
+		[LocalizedCategory("Schema")]
+		[LocalizedDescription("CompositeRelation.ParentTableView", "Gets or sets the table view in the Parent composite table that is used as the parent table for the SimpleRelation.")]
 		public TableView ParentTableView
 		{
 			get
@@ -540,8 +540,8 @@ namespace C1.Data.SchemaObjects
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		[Editor(typeof(C1.Data.Designer.DiagramEntityEditor), typeof(System.Drawing.Design.UITypeEditor))]
 		[LookupSource("Child")]
-		[S("Schema")]
-		[R("CompositeRelation.ChildTableView", "Gets or sets the table view in the Child composite table that is used as the child table for the SimpleRelation.")]
+		[LocalizedCategory("Schema")]
+		[LocalizedDescription("CompositeRelation.ChildTableView", "Gets or sets the table view in the Child composite table that is used as the child table for the SimpleRelation.")]
 		public TableView ChildTableView
 		{
 			get

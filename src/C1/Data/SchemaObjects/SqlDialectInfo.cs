@@ -69,9 +69,9 @@ namespace C1.Data.SchemaObjects
 		/// Gets the Connection object to which this object belongs.
 		/// </summary>
 		[
-		R("SqlDialectInfo.Connection", "Gets the Connection object to which this object belongs."),
+		LocalizedDescription("SqlDialectInfo.Connection", "Gets the Connection object to which this object belongs."),
 		Browsable(false),
-		S("Schema")
+		LocalizedCategory("Schema")
 		]
 		public Connection Connection
 		{
@@ -103,8 +103,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets one of the SqlSyntaxEnum values specifying the SQL dialect syntax.
 		/// </summary>
 		[
-		R("SqlDialectInfo.Syntax", "Gets or sets one of the SqlSyntaxEnum values specifying the SQL dialect syntax."),
-		S("Data"),
+		LocalizedDescription("SqlDialectInfo.Syntax", "Gets or sets one of the SqlSyntaxEnum values specifying the SQL dialect syntax."),
+		LocalizedCategory("Data"),
 		DefaultValue(SqlSyntaxEnum.SQL2),
 		XmlAttribute
 		]
@@ -125,8 +125,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets one of the SqlQuoteEnum values specifying the quotation rule for names.
 		/// </summary>
 		[
-		R("SqlDialectInfo.NameQuote", "Gets or sets one of the SqlQuoteEnum values specifying the quotation rule for names."),
-		S("Data"),
+		LocalizedDescription("SqlDialectInfo.NameQuote", "Gets or sets one of the SqlQuoteEnum values specifying the quotation rule for names."),
+		LocalizedCategory("Data"),
 		DefaultValue(SqlQuoteEnum.Brackets),
 		XmlAttribute
 		]
@@ -145,8 +145,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets a value indicating whether to add "AS" between table name and table alias.
 		/// </summary>
 		[
-		R("SqlDialectInfo.AddAsToTableAlias", "Gets or sets a value indicating whether to add \"AS\" between table name and table alias."),
-		S("Data"),
+		LocalizedDescription("SqlDialectInfo.AddAsToTableAlias", "Gets or sets a value indicating whether to add \"AS\" between table name and table alias."),
+		LocalizedCategory("Data"),
 		DefaultValue(false),
 		XmlAttribute
 		]
@@ -165,8 +165,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets a value indicating whether DEFAULT keyword is supported in the VALUES() list in INSERT statement.
 		/// </summary>
 		[
-		R("SqlDialectInfo.DefaultInInsertValues", "Gets or sets a value indicating whether DEFAULT keyword is supported in the VALUES() list in INSERT statement."),
-		S("Data"),
+		LocalizedDescription("SqlDialectInfo.DefaultInInsertValues", "Gets or sets a value indicating whether DEFAULT keyword is supported in the VALUES() list in INSERT statement."),
+		LocalizedCategory("Data"),
 		DefaultValue(false),
 		XmlAttribute
 		]
@@ -185,8 +185,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets a string representing the SELECT command returning the last assigned identity (autoincrement) value in the current database connection.
 		/// </summary>
 		[
-		R("SqlDialectInfo.IdentityColumnLastValueSelect", "Gets or sets a string representing the SELECT command returning the last assigned identity (autoincrement) value in the current database connection."),
-		S("Data"),
+		LocalizedDescription("SqlDialectInfo.IdentityColumnLastValueSelect", "Gets or sets a string representing the SELECT command returning the last assigned identity (autoincrement) value in the current database connection."),
+		LocalizedCategory("Data"),
 		DefaultValue(""),
 		XmlAttribute
 		]
@@ -205,8 +205,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets a value indicating whether every table and column name must be quoted to avoid collision with reserved keywords.
 		/// </summary>
 		[
-		R("SqlDialectInfo.AlwaysEscapeNames", "Gets or sets a value indicating whether every table and column name must be quoted to avoid collision with reserved keywords."),
-		S("Data"),
+		LocalizedDescription("SqlDialectInfo.AlwaysEscapeNames", "Gets or sets a value indicating whether every table and column name must be quoted to avoid collision with reserved keywords."),
+		LocalizedCategory("Data"),
 		DefaultValue(false)
 		]
 		public bool AlwaysEscapeNames

@@ -71,9 +71,9 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets the schema to which the table belongs.
 		/// </summary>
-		[R("Table.Schema", "Gets the schema to which the table belongs.")]
+		[LocalizedDescription("Table.Schema", "Gets the schema to which the table belongs.")]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		[S("Schema")]
+		[LocalizedCategory("Schema")]
 		[Browsable(false)]
 		public Schema Schema
 		{
@@ -87,8 +87,8 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		///  Gets or sets the name of the table.
 		/// </summary>
-		[S("Data")]
-		[R("Table.Name", "Gets or sets the name of the table.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("Table.Name", "Gets or sets the name of the table.")]
 		[XmlAttribute]
 		public override string Name
 		{
@@ -108,8 +108,8 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets the collection of table fields.
 		/// </summary>
-		[S("Data")]
-		[R("Table.Fields", "Gets the collection of table fields.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("Table.Fields", "Gets the collection of table fields.")]
 		[Browsable(false)]
 		public TableFieldCollection Fields
 		{
@@ -125,8 +125,8 @@ namespace C1.Data.SchemaObjects
 		///  Gets or sets a value specifying which field values participate in locating the database record for update.
 		/// </summary>
 		[DefaultValue(TableUpdateLocateModeEnum.PrimaryKeyAndChangedFields)]
-		[R("Table.UpdateLocateMode", "Gets or sets a value specifying which field values participate in locating the database record for update.")]
-		[S("Update")]
+		[LocalizedDescription("Table.UpdateLocateMode", "Gets or sets a value specifying which field values participate in locating the database record for update.")]
+		[LocalizedCategory("Update")]
 		[XmlAttribute]
 		public virtual TableUpdateLocateModeEnum UpdateLocateMode
 		{
@@ -147,8 +147,8 @@ namespace C1.Data.SchemaObjects
 		///  Gets or sets a value specifying how refresh after updating the database is done.
 		/// </summary>
 		[XmlAttribute]
-		[S("Update")]
-		[R("Table.UpdateRefreshMode", "Gets or sets a value specifying how refresh after updating the database is done.")]
+		[LocalizedCategory("Update")]
+		[LocalizedDescription("Table.UpdateRefreshMode", "Gets or sets a value specifying how refresh after updating the database is done.")]
 		[DefaultValue(TableUpdateRefreshModeEnum.IfPossible)]
 		public virtual TableUpdateRefreshModeEnum UpdateRefreshMode
 		{
@@ -170,8 +170,8 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[XmlAttribute]
 		[DefaultValue(true)]
-		[S("Update")]
-		[R("Table.IgnoreDeleteError", "Gets or sets a value indicating whether the absence of a record to delete in the database is interpreted as an error.")]
+		[LocalizedCategory("Update")]
+		[LocalizedDescription("Table.IgnoreDeleteError", "Gets or sets a value indicating whether the absence of a record to delete in the database is interpreted as an error.")]
 		public virtual bool IgnoreDeleteError
 		{
 			get

@@ -237,9 +237,9 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets the diagram this table view belongs to.
 		/// </summary>
-		[R("TableView.Diagram", "Gets the diagram this table view belongs to.")]
+		[LocalizedDescription("TableView.Diagram", "Gets the diagram this table view belongs to.")]
 		[Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		[S("Schema")]
+		[LocalizedCategory("Schema")]
 		public Diagram Diagram
 		{
 			get { return _diagram; }
@@ -248,8 +248,8 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets the table this table view is based on.
 		/// </summary>
-		[S("Schema")]
-		[R("TableView.Table", "Gets the table this table view is based on.")]
+		[LocalizedCategory("Schema")]
+		[LocalizedDescription("TableView.Table", "Gets the table this table view is based on.")]
 		[Editor(typeof(EntityEditor), typeof(UITypeEditor)), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public Table Table
 		{
@@ -267,8 +267,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets the name of the table view.
 		/// </summary>
 		[XmlAttribute]
-		[R("TableView.Name", "Gets or sets the name of the table view.")]
-		[S("Schema")]
+		[LocalizedDescription("TableView.Name", "Gets or sets the name of the table view.")]
+		[LocalizedCategory("Schema")]
 		public override string Name
 		{
 			get { return _name; }
@@ -301,8 +301,8 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[XmlAttribute]
 		[DefaultValue(typeof(string), "")]
-		[S("Fill")]
-		[R("TableView.FillSort", "Gets or sets the sort field or fields, and sort order for filling the table view with data.")]
+		[LocalizedCategory("Fill")]
+		[LocalizedDescription("TableView.FillSort", "Gets or sets the sort field or fields, and sort order for filling the table view with data.")]
 		public virtual string FillSort
 		{
 			get { return _fillSort; }
@@ -320,9 +320,9 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets a value indicating whether this table view is skipped when the data set is filled with data.
 		/// </summary>
 		[DefaultValue(false)]
-		[R("TableView.FillIgnore", "Gets or sets a value indicating whether this table view is skipped when the data set is filled with data.")]
+		[LocalizedDescription("TableView.FillIgnore", "Gets or sets a value indicating whether this table view is skipped when the data set is filled with data.")]
 		[XmlAttribute]
-		[S("Fill")]
+		[LocalizedCategory("Fill")]
 		public virtual bool FillIgnore
 		{
 			get { return _fillIgnore; }
@@ -341,8 +341,8 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		[XmlAttribute]
 		[DefaultValue(true)]
-		[S("AddNew")]
-		[R("TableView.AutoEndAddNew", "Gets or sets a value indicating whether EndEdit must be called automatically for newly added rows once their primary key is defined.")]
+		[LocalizedCategory("AddNew")]
+		[LocalizedDescription("TableView.AutoEndAddNew", "Gets or sets a value indicating whether EndEdit must be called automatically for newly added rows once their primary key is defined.")]
 		public virtual bool AutoEndAddNew
 		{
 			get { return _autoEndAddNew; }
@@ -378,8 +378,8 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets the field collection of the table view.
 		/// </summary>
-		[R("TableView.Fields", "Gets the field collection of the table view.")]
-		[S("Data")]
+		[LocalizedDescription("TableView.Fields", "Gets the field collection of the table view.")]
+		[LocalizedCategory("Data")]
 		[Browsable(false)]
 		[Description("TableView fields")]
 		[CollectionElementType(typeof(TableViewField))]
@@ -427,10 +427,10 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets or sets a value specifying how data is fetched from the database to the table view.
 		/// </summary>
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		[XmlAttribute]
 		[DefaultValue(DataAccessModeEnum.Static)]
-		[R("TableView.DataAccessMode", "Gets or sets a value specifying how data is fetched from the database to the table view.")]
+		[LocalizedDescription("TableView.DataAccessMode", "Gets or sets a value specifying how data is fetched from the database to the table view.")]
 		public virtual DataAccessModeEnum DataAccessMode
 		{
 			get { return _dataAccessMode; }
@@ -446,10 +446,10 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		/// <remarks><para>This property is only used when DataAccessMode is <b>Virtual</b>. The default number is
 		/// suitable for most needs.</para></remarks>
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		[XmlAttribute]
 		[DefaultValue(4)]
-		[R("TableView.VirtualSegmentCount", "Gets or sets the maximum number of segments in the cache in virtual mode.")]
+		[LocalizedDescription("TableView.VirtualSegmentCount", "Gets or sets the maximum number of segments in the cache in virtual mode.")]
 		public virtual int VirtualSegmentCount
 		{
 			get { return _virtualSegmentCount; }
@@ -480,10 +480,10 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		/// <remarks>This property is only used when the table view DataAccessMode is Virtual. The number of rows in a segment must be
 		/// even (it will be automatically adjusted if you set it to an odd number). </remarks>
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		[XmlAttribute]
 		[DefaultValue(400)]
-		[R("TableView.VirtualSegmentSize", "Gets or sets the size (number of rows) of a segment of rows fetched from the database in virtual mode.")]
+		[LocalizedDescription("TableView.VirtualSegmentSize", "Gets or sets the size (number of rows) of a segment of rows fetched from the database in virtual mode.")]
 		public virtual int VirtualSegmentSize
 		{
 			get { return _virtualSegmentSize; }
@@ -520,10 +520,10 @@ namespace C1.Data.SchemaObjects
 		/// </summary>
 		/// <remarks>The user can jump within the rowset, for example by using the cursor keys and the Page Up/Page Down keys. If the
 		/// target row belongs to a segment that is not cached, the dataset will asynchronously fetch the segment.</remarks>
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		[XmlAttribute]
 		[DefaultValue(30)]
-		[R("TableView.VirtualAsyncThreshold", "Gets or sets a percent value from 0 to 100 determining (in virtual mode) the distance to the end of a segment that is considered a \"preemptive fetch zone\".")]
+		[LocalizedDescription("TableView.VirtualAsyncThreshold", "Gets or sets a percent value from 0 to 100 determining (in virtual mode) the distance to the end of a segment that is considered a \"preemptive fetch zone\".")]
 		public virtual int VirtualAsyncThreshold
 		{
 			get { return _virtualAsyncThreshold; }
@@ -547,10 +547,10 @@ namespace C1.Data.SchemaObjects
 		/// <remarks>The user can jump within the rowset, for example by using the cursor keys and the Page Up/Page Down keys. If the
 		/// target row belongs to a segment that is not cached and is within the mandatory fetch zone of its last segment,
 		/// the dataset will synchronously fetch the segment and therefore suspend user input momentarily.</remarks>
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		[XmlAttribute]
 		[DefaultValue(12)]
-		[R("TableView.VirtualSyncThreshold", "Gets or sets a percent value from 0 to 100 determining (in virtual mode) the distance to the end of a segment that is considered a \"mandatory fetch zone\".")]
+		[LocalizedDescription("TableView.VirtualSyncThreshold", "Gets or sets a percent value from 0 to 100 determining (in virtual mode) the distance to the end of a segment that is considered a \"mandatory fetch zone\".")]
 		public virtual int VirtualSyncThreshold
 		{
 			get { return _virtualSyncThreshold; }
@@ -569,9 +569,9 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets a value indicating (in VirtualAutomatic mode) whether the table view rebuilds its rowset
 		/// after all rows are fetched.
 		/// </summary>
-		[R("TableView.VirtualConsolidateRows", "Gets or sets a value indicating (in VirtualAutomatic mode) whether the table view rebuilds its rowset after all rows are fetched.")]
+		[LocalizedDescription("TableView.VirtualConsolidateRows", "Gets or sets a value indicating (in VirtualAutomatic mode) whether the table view rebuilds its rowset after all rows are fetched.")]
 		[DefaultValue(true)]
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		[XmlAttribute]
 		public virtual bool VirtualConsolidateRows
 		{
@@ -588,9 +588,9 @@ namespace C1.Data.SchemaObjects
 		/// optimize performance (can only be used in read-only mode).
 		/// </summary>
 		[DefaultValue(false)]
-		[S("Data")]
+		[LocalizedCategory("Data")]
 		[XmlAttribute]
-		[R("TableView.MemoryResident", "Gets or sets a value indicating whether this table view data must be kept in its entirety in memory at all times, to optimize performance (can only be used in read-only mode).")]
+		[LocalizedDescription("TableView.MemoryResident", "Gets or sets a value indicating whether this table view data must be kept in its entirety in memory at all times, to optimize performance (can only be used in read-only mode).")]
 		public bool MemoryResident
 		{
 			get { return _memoryResident; }
@@ -698,10 +698,10 @@ namespace C1.Data.SchemaObjects
 		/// composite table.
 		/// </summary>
 		[XmlAttribute]
-		[R("CompositeDefView.Alias", "Gets or sets the alias used for this table view in the SQL statement generated for fetching rows into the composite table.")]
+		[LocalizedDescription("CompositeDefView.Alias", "Gets or sets the alias used for this table view in the SQL statement generated for fetching rows into the composite table.")]
 		[Browsable(true), EditorBrowsable(EditorBrowsableState.Always)]
 		[DefaultValue(typeof(string), "")]
-		[S("Misc")]
+		[LocalizedCategory("Misc")]
 		public override string Alias
 		{
 			get { return base.Alias; }

@@ -83,8 +83,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets the table view to which the field belongs.
 		/// </summary>
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		[S("Data")]
-		[R("TableViewField.TableView", "Gets or sets the table view to which the field belongs.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("TableViewField.TableView", "Gets or sets the table view to which the field belongs.")]
 		[Browsable(false)]
 		public TableView TableView
 		{
@@ -97,8 +97,8 @@ namespace C1.Data.SchemaObjects
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		[Editor(typeof(C1.Data.Designer.EntityFieldEditor), typeof(System.Drawing.Design.UITypeEditor))]
 		[LookupSource("Table")]
-		[S("Data")]
-		[R("TableViewField.TableField", "Gets or sets the table field on which this field is based.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("TableViewField.TableField", "Gets or sets the table field on which this field is based.")]
 		public TableField TableField
 		{
 			get { return tableField; }

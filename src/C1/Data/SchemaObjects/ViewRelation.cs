@@ -106,9 +106,9 @@ namespace C1.Data.SchemaObjects
 		/// Gets the diagram this view relation belongs to.
 		/// </summary>
 		[Browsable(false)]
-		[R("ViewRelation.Diagram", "Gets the diagram this view relation belongs to.")]
+		[LocalizedDescription("ViewRelation.Diagram", "Gets the diagram this view relation belongs to.")]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		[S("Schema")]
+		[LocalizedCategory("Schema")]
 		public Diagram Diagram
 		{
 			get { return _diagram; }
@@ -118,9 +118,9 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets the relation between tables this view relation is based on.
 		/// </summary>
 		[Editor(typeof(RelationshipEditor), typeof(UITypeEditor))]
-		[S("Schema")]
+		[LocalizedCategory("Schema")]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		[R("ViewRelation.Relation", "Gets or sets the relation between tables this view relation is based on.")]
+		[LocalizedDescription("ViewRelation.Relation", "Gets or sets the relation between tables this view relation is based on.")]
 		public Relation Relation
 		{
 			get { return _relation; }
@@ -153,10 +153,10 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets or sets the name of the view relation.
 		/// </summary>
-		[S("Schema")]
+		[LocalizedCategory("Schema")]
 		[XmlAttribute]
 		[DefaultValue(typeof(string), "")]
-		[R("ViewRelation.Name", "Gets or sets the name of the view relation.")]
+		[LocalizedDescription("ViewRelation.Name", "Gets or sets the name of the view relation.")]
 		public string Name
 		{
 			get { return _name; }
@@ -170,9 +170,9 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// Gets or sets the parent table view.
 		/// </summary>
-		[S("Schema")]
+		[LocalizedCategory("Schema")]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		[R("ViewRelation.Parent", "Gets or sets the parent table view.")]
+		[LocalizedDescription("ViewRelation.Parent", "Gets or sets the parent table view.")]
 		public TableView Parent
 		{
 			get { return _parent; }
@@ -207,8 +207,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets the child table view.
 		/// </summary>
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		[R("ViewRelation.Child", "Gets or sets the child table view.")]
-		[S("Schema")]
+		[LocalizedDescription("ViewRelation.Child", "Gets or sets the child table view.")]
+		[LocalizedCategory("Schema")]
 		public TableView Child
 		{
 			get { return _child; }
@@ -255,8 +255,8 @@ namespace C1.Data.SchemaObjects
 		/// Gets view relation cardinality, which is determined by the relation cardinality with possible inversion.
 		/// </summary>
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		[S("Data")]
-		[R("ViewRelation.Cardinality", "Gets view relation cardinality, which is determined by the relation cardinality with possible inversion.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("ViewRelation.Cardinality", "Gets view relation cardinality, which is determined by the relation cardinality with possible inversion.")]
 		public RelationCardinalityEnum Cardinality
 		{
 			get
@@ -278,10 +278,10 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets a value indicating whether relation is specified in code in GetChildRows and GetParentRow event
 		/// (and not based on a Relation between tables).
 		/// </summary>
-		[S("Misc")]
+		[LocalizedCategory("Misc")]
 		[XmlAttribute]
 		[DefaultValue(false)]
-		[R("ViewRelation.GetRowsEvent", "Gets or sets a value indicating whether relation is specified in code in GetChildRows and GetParentRow event (and not based on a Relation between tables).")]
+		[LocalizedDescription("ViewRelation.GetRowsEvent", "Gets or sets a value indicating whether relation is specified in code in GetChildRows and GetParentRow event (and not based on a Relation between tables).")]
 		public virtual bool GetRowsEvent
 		{
 			get { return _getRowsEvent; }
@@ -295,10 +295,10 @@ namespace C1.Data.SchemaObjects
 		/// <summary>
 		/// For a relation specified in code in GetChildRows event, indicates whether GetParentRow is not available.
 		/// </summary>
-		[S("Misc")]
+		[LocalizedCategory("Misc")]
 		[XmlAttribute]
 		[DefaultValue(false)]
-		[R("ViewRelation.OneWay", "For a relation specified in code in GetChildRows event, indicates whether GetParentRow is not available.")]
+		[LocalizedDescription("ViewRelation.OneWay", "For a relation specified in code in GetChildRows event, indicates whether GetParentRow is not available.")]
 		public virtual bool OneWay
 		{
 			get { return _oneWay; }
@@ -313,9 +313,9 @@ namespace C1.Data.SchemaObjects
 		/// Gets or sets a value indicating whether relation is used for data binding (shown in the DataMember
 		/// property of bound controls).
 		/// </summary>
-		[S("Misc")]
+		[LocalizedCategory("Misc")]
 		[XmlAttribute]
-		[R("ViewRelation.ExposedInBinding", "Gets or sets a value indicating whether relation is used for data binding (shown in the DataMember property of bound controls).")]
+		[LocalizedDescription("ViewRelation.ExposedInBinding", "Gets or sets a value indicating whether relation is used for data binding (shown in the DataMember property of bound controls).")]
 		[DefaultValue(true)]
 		public virtual bool ExposedInBinding
 		{
@@ -365,8 +365,8 @@ namespace C1.Data.SchemaObjects
 		[DefaultValue(true)]
 		[Browsable(true), EditorBrowsable(EditorBrowsableState.Always)]
 		[XmlAttribute]
-		[S("Data")]
-		[R("CompositeDefRelation.OuterJoinInManyToOne", "Gets or sets a value indicating whether to use outer join in generated SQL, if Cardinality=ManyToOne.")]
+		[LocalizedCategory("Data")]
+		[LocalizedDescription("CompositeDefRelation.OuterJoinInManyToOne", "Gets or sets a value indicating whether to use outer join in generated SQL, if Cardinality=ManyToOne.")]
 		public override bool OuterJoinInManyToOne
 		{
 			get { return base.OuterJoinInManyToOne; }

@@ -17,20 +17,6 @@ namespace C1.Util.Localization
 		}
 	}
 
-	/// <summary>Description of a schema object property: a key and its text.</summary>
-	[AttributeUsage(AttributeTargets.All)]
-	public sealed class RAttribute : DescriptionAttribute
-	{
-		public RAttribute(string key, string description) : base(T.NH(description)) {}
-	}
-
-	/// <summary>Category of a schema object property.</summary>
-	[AttributeUsage(AttributeTargets.All)]
-	public sealed class SAttribute : CategoryAttribute
-	{
-		public SAttribute(string category) : base(T.NH(category)) {}
-	}
-
 	/// <summary>Description of a component member: a key and its text.</summary>
 	[AttributeUsage(AttributeTargets.All)]
 	public sealed class C1DescriptionAttribute : DescriptionAttribute
@@ -45,14 +31,14 @@ namespace C1.Util.Localization
 		public C1CategoryAttribute(string category) : base(T.NH(category)) {}
 	}
 
-	/// <summary>Description of a data source member: a key and its text.</summary>
+	/// <summary>Description of a data source member or schema object property: a key and its text.</summary>
 	[AttributeUsage(AttributeTargets.All)]
 	public sealed class LocalizedDescriptionAttribute : DescriptionAttribute
 	{
 		public LocalizedDescriptionAttribute(string key, string description) : base(T.NH(description)) {}
 	}
 
-	/// <summary>Category of a data source member.</summary>
+	/// <summary>Category of a data source member or schema object property.</summary>
 	[AttributeUsage(AttributeTargets.All)]
 	public sealed class LocalizedCategoryAttribute : CategoryAttribute
 	{
