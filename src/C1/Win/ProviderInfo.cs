@@ -85,9 +85,9 @@ namespace C1.Win
 			AssemblyProductAttribute product = (AssemblyProductAttribute)Attribute.GetCustomAttribute(assembly, typeof(AssemblyProductAttribute));
 			string name = product != null ? product.Product : assembly.GetName().Name;
 			MessageBox.Show(
-				string.Format(C1.Util.Localization.T.NH("{0}\nVersion {1}\n\n{2}: this copy is not licensed and runs in evaluation mode."),
+				string.Format(C1.Util.Localization.Localizer.Text("{0}\nVersion {1}\n\n{2}: this copy is not licensed and runs in evaluation mode."),
 					name, assembly.GetName().Version, component.GetType().Name),
-				C1.Util.Localization.T.NH("About ") + name, MessageBoxButtons.OK, MessageBoxIcon.Information);
+				C1.Util.Localization.Localizer.Text("About ") + name, MessageBoxButtons.OK, MessageBoxIcon.Information);
 		}
 	}
 }

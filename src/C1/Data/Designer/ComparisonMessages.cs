@@ -10,73 +10,73 @@ namespace C1.Data.Designer
 		/// is the node's tag and {1} and {2} are the extra arguments.
 		/// </summary>
 		static internal readonly string ConnectionErrorMessage =
-			T.NH("Connection error: Could not connect to {0}. Error message: {1}");
+			Localizer.Text("Connection error: Could not connect to {0}. Error message: {1}");
 		static internal readonly string ErrorMessage =
-			T.NH("Error: {0}");
+			Localizer.Text("Error: {0}");
 		static internal readonly string RetrieveFieldsErrorMessage =
-			T.NH("Error: Could not retrieve fields for SQL-based table {0}. Error message: {1}");
+			Localizer.Text("Error: Could not retrieve fields for SQL-based table {0}. Error message: {1}");
 		static internal readonly string ComparingObjectsMessage =
-			T.NH("Comparing objects from {0}...");
+			Localizer.Text("Comparing objects from {0}...");
 		static internal readonly string ComparisonFinishedMessage =
-			T.NH("Comparison finished. Total {0} error(s), {1} warning(s).");
+			Localizer.Text("Comparison finished. Total {0} error(s), {1} warning(s).");
 		static internal readonly string TableErrorsWarningsMessage =
-			T.NH("Table {0} (Schema table name: {1}) errors/warnings");
+			Localizer.Text("Table {0} (Schema table name: {1}) errors/warnings");
 		static internal readonly string TableOkMessage =
-			T.NH("Table {0} (Schema table name: {1}): OK.");
+			Localizer.Text("Table {0} (Schema table name: {1}): OK.");
 		static internal readonly string TableNotInSchemaWarning =
-			T.NH("Warning: Table {0} does not exist in the schema.");
+			Localizer.Text("Warning: Table {0} does not exist in the schema.");
 		static internal readonly string BoundTableNoDatabaseTableError =
-			T.NH("Error: Bound schema table {0} has no corresponding database table '{1}'.");
+			Localizer.Text("Error: Bound schema table {0} has no corresponding database table '{1}'.");
 		static internal readonly string SelectCommandEmptyWarning =
-			T.NH("Warning: SelectCommandText property is empty.");
+			Localizer.Text("Warning: SelectCommandText property is empty.");
 		static internal readonly string FieldMissingWarning =
-			T.NH("Warning: Field {0}.{1} does not exist in the schema table.");
+			Localizer.Text("Warning: Field {0}.{1} does not exist in the schema table.");
 		static internal readonly string BoundFieldDbNameError =
-			T.NH("Error: Bound schema field {0} has incorrect DbFieldName property (does not exist in the database).");
+			Localizer.Text("Error: Bound schema field {0} has incorrect DbFieldName property (does not exist in the database).");
 		static internal readonly string SqlFieldDbNameError =
-			T.NH("Error: SQL-based schema field {0} has incorrect DbFieldName property.");
+			Localizer.Text("Error: SQL-based schema field {0} has incorrect DbFieldName property.");
 		static internal readonly string FieldPropertyInconsistentWarning =
-			T.NH("Warning: Schema field {0} has {1} property value inconsistent with the database field property value. Recommended value: {2}");
+			Localizer.Text("Warning: Schema field {0} has {1} property value inconsistent with the database field property value. Recommended value: {2}");
 
 		/// <summary>
 		/// The placeholder indices are swapped compared with RelationOkMessage, so {1} here gets
 		/// the second argument. Callers must pass the arguments in the order each message expects.
 		/// </summary>
 		static internal readonly string RelationErrorsWarningsMessage =
-			T.NH("Relation {1} (Schema relation name: {0}) errors/warnings");
+			Localizer.Text("Relation {1} (Schema relation name: {0}) errors/warnings");
 		static internal readonly string RelationOkMessage  =
-			T.NH("Relation {0} (Schema relation name: {1}): OK.");
+			Localizer.Text("Relation {0} (Schema relation name: {1}): OK.");
 		/// <summary>
 		/// This text ends with a colon because the relationship conditions are listed beneath it as
 		/// child nodes.
 		/// </summary>
 		static internal readonly string DatabaseRelationNoSchemaWarning =
-			T.NH("Warning: Database relationship {0} has no corresponding schema relation. Relationship condition(s):");
+			Localizer.Text("Warning: Database relationship {0} has no corresponding schema relation. Relationship condition(s):");
 		static internal readonly string RelationConditionMissingWarning =
-			T.NH("Warning: Database relationship condition {1} does not exist in the schema relation {0}.");
+			Localizer.Text("Warning: Database relationship condition {1} does not exist in the schema relation {0}.");
 		static internal readonly string SchemaRelationNoDatabaseWarning =
-			T.NH("Warning: Schema relation {0} has no corresponding database relationship.");
+			Localizer.Text("Warning: Schema relation {0} has no corresponding database relationship.");
 		static internal readonly string JoinConditionMissingWarning =
-			T.NH("Warning: Schema join condition {0} does not exist in the database relationship.");
+			Localizer.Text("Warning: Schema join condition {0} does not exist in the database relationship.");
 		static internal readonly string CardinalityInconsistentError =
-			T.NH("Error: Schema relation Cardinality is inconsistent with database relationship cardinality (set to RelationCardinalityEnum.OneToMany).");
+			Localizer.Text("Error: Schema relation Cardinality is inconsistent with database relationship cardinality (set to RelationCardinalityEnum.OneToMany).");
 		/// <summary>
 		/// Uses all three placeholders, so it must be used with the three-argument Init or Add
 		/// overload. Fewer arguments make String.Format throw.
 		/// </summary>
 		static internal readonly string RelationBetweenTablesMissingWarning =
-			T.NH("Warning: Database relationship {2} has no corresponding schema relation between tables {0} and {1}. Relationship condition(s):");
+			Localizer.Text("Warning: Database relationship {2} has no corresponding schema relation between tables {0} and {1}. Relationship condition(s):");
 		static internal readonly string DifferentConnectionsWarning =
-			T.NH("Warning: Could not process schema relation {0}. Its parent and child tables use different connections.");
+			Localizer.Text("Warning: Could not process schema relation {0}. Its parent and child tables use different connections.");
 		static internal readonly string ParentChildNotSpecifiedWarning =
-			T.NH("Warning: Could not process schema relation {0}. Parent or child table not specified.");
+			Localizer.Text("Warning: Could not process schema relation {0}. Parent or child table not specified.");
 
 
 		static internal readonly string ConnectingMessage =
-			T.NH("Connecting to the database...");
+			Localizer.Text("Connecting to the database...");
 		static internal readonly string ComparingRelationsMessage =
-			T.NH("Comparing relations...");
+			Localizer.Text("Comparing relations...");
 		static internal readonly string ComparingTablesMessage =
-			T.NH("Comparing tables...");
+			Localizer.Text("Comparing tables...");
 	}
 }

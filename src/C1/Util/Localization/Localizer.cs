@@ -7,11 +7,11 @@ namespace C1.Util.Localization
 	/// Passes user-visible texts through one place, so that they can be localized; this build
 	/// carries no translations, so each text is returned as it is.
 	/// </summary>
-	public sealed class T
+	public sealed class Localizer
 	{
-		private T() {}
+		private Localizer() {}
 
-		public static string NH(string text)
+		public static string Text(string text)
 		{
 			return text;
 		}
@@ -21,27 +21,27 @@ namespace C1.Util.Localization
 	[AttributeUsage(AttributeTargets.All)]
 	public sealed class C1DescriptionAttribute : DescriptionAttribute
 	{
-		public C1DescriptionAttribute(string key, string description) : base(T.NH(description)) {}
+		public C1DescriptionAttribute(string key, string description) : base(Localizer.Text(description)) {}
 	}
 
 	/// <summary>Category of a component member.</summary>
 	[AttributeUsage(AttributeTargets.All)]
 	public sealed class C1CategoryAttribute : CategoryAttribute
 	{
-		public C1CategoryAttribute(string category) : base(T.NH(category)) {}
+		public C1CategoryAttribute(string category) : base(Localizer.Text(category)) {}
 	}
 
 	/// <summary>Description of a data source member or schema object property: a key and its text.</summary>
 	[AttributeUsage(AttributeTargets.All)]
 	public sealed class LocalizedDescriptionAttribute : DescriptionAttribute
 	{
-		public LocalizedDescriptionAttribute(string key, string description) : base(T.NH(description)) {}
+		public LocalizedDescriptionAttribute(string key, string description) : base(Localizer.Text(description)) {}
 	}
 
 	/// <summary>Category of a data source member or schema object property.</summary>
 	[AttributeUsage(AttributeTargets.All)]
 	public sealed class LocalizedCategoryAttribute : CategoryAttribute
 	{
-		public LocalizedCategoryAttribute(string category) : base(T.NH(category)) {}
+		public LocalizedCategoryAttribute(string category) : base(Localizer.Text(category)) {}
 	}
 }
