@@ -572,15 +572,16 @@ namespace App.Data {
             }
 
             {
-                // The direction flag flips when the existing dataset relation was matched in
+                // The inverse flag is set for many-to-one, whose dataset relation runs from the schema
+                // child. It flips when the existing dataset relation was matched in
                 // reverse. That case has already thrown above, so only a fresh or same-direction
                 // match gets here.
-                bool parentToChild = r.Cardinality == RelationCardinalityEnum.ManyToOne;
+                bool inverse = r.Cardinality == RelationCardinalityEnum.ManyToOne;
                 if (isReverse)
-                    parentToChild = !parentToChild;
-                _diagramSession.AddRelationMap(r, rel, parentToChild);
+                    inverse = !inverse;
+                _diagramSession.AddRelationMap(r, rel, inverse);
 
-                DataRelationLink dsetRel = new DataRelationLink(parentCont, childCont, r.Name, rel, parentToChild);
+                DataRelationLink dsetRel = new DataRelationLink(parentCont, childCont, r.Name, rel, inverse);
                 parentCont.RegisterRelation(dsetRel);
                 childCont.RegisterRelation(dsetRel);
                 dsetRel.Initialize();
@@ -652,8 +653,8 @@ namespace App.Data {
 
             Relation relationToGet = compRel != null ? compRel.SimpleRelation : schemaRel;
 
-            bool parentToChild;
-            DataRelation relation = _diagramSession.FindDataRelation(relationToGet, out parentToChild);
+            bool inverse;
+            DataRelation relation = _diagramSession.FindDataRelation(relationToGet, out inverse);
 
             Table tableParent = parent.Table;
             Table tableChild = child.Table;
@@ -663,7 +664,7 @@ namespace App.Data {
             bool thereIsReverseRelation = relationToGet.Parent == tableChild;
 
             if (thereIsReverseRelation)
-                parentToChild = !parentToChild;
+                inverse = !inverse;
 
             int parentSerieId = -1, childSerieId = -1;
             if (simpleRel != null) {
@@ -700,7 +701,7 @@ namespace App.Data {
             }
 
             dsetRel = new RelationRowResolver(parentContainer, childContainer, viewRelation.Name,
-                relation, parentSerieId, childSerieId, parentToChild, false, false);
+                relation, parentSerieId, childSerieId, inverse, false, false);
             parentContainer.RegisterRelation(dsetRel);
             childContainer.RegisterRelation(dsetRel);
 
@@ -718,7 +719,7 @@ namespace App.Data {
                     dsetRel = new RelationRowResolver(parentC, childC, compRel.Name, relation,
                         cParentContainer != null ? parentSerieId : -1,
                         cChildContainer != null ? childSerieId : -1,
-                        parentToChild, false, false);
+                        inverse, false, false);
 
                     parentC.RegisterRelation(dsetRel);
                     childC.RegisterRelation(dsetRel);

@@ -390,7 +390,7 @@ namespace App.Data
                     {
                         //--- last condition
                         isDescending = fi.Descending;
-                        bool includeB = true;
+                        bool excludeBookmark = true;
                         // When fetching forward with the full key, the bookmark row itself is
                         // read (>= or <=), so the part after the bookmark starts at it. In every
                         // other case the comparison is strict.
@@ -400,14 +400,14 @@ namespace App.Data
                             isDescending = !fi.Descending;
                             if (this.FilterByBookmarkNVC == this.FilterBySegmentStartBookmark.KeyValue.Count)
                             {
-                                // this is key - we have unique condition - exclude 'prevLast'
-                                includeB = false;
+                                // this is key - we have unique condition - the bookmark row itself is read
+                                excludeBookmark = false;
                             }
                         }
 
-                        // When the bookmark value is NULL and the range goes upward, no condition
-                        // is added. This step adds no closing parenthesis.
-                        if (isNull && !includeB)
+                        // When the bookmark value is NULL, the bookmark row is read, and the range goes
+                        // upward, no condition is added. This step adds no closing parenthesis.
+                        if (isNull && !excludeBookmark)
                         {
                             if (isDescending)
                             {
@@ -415,12 +415,12 @@ namespace App.Data
                             }
                         }
 
-                        // When the bookmark value is NULL, the bookmark row is included, and the
+                        // When the bookmark value is NULL, the bookmark row is excluded, and the
                         // range goes downward, the code treats the result as empty. The query is
                         // still generated, but it is never executed.
                         if (isNull)
                         {
-                            if (includeB && !isDescending)
+                            if (excludeBookmark && !isDescending)
                             {
                                 isEmptyResult = true;
                                 break;
@@ -445,11 +445,11 @@ namespace App.Data
                         {
                             if (isDescending)
                             {
-                                this.whereText += (includeB ? " > " : " >= ");
+                                this.whereText += (excludeBookmark ? " > " : " >= ");
                             }
                             else
                             {
-                                this.whereText += (includeB ? " < " : " <= ");
+                                this.whereText += (excludeBookmark ? " < " : " <= ");
                             }
                         }
                     }
