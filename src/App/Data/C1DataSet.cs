@@ -2020,7 +2020,7 @@ namespace App.Data
 			{
 				// The new flags are stored only when the validator accepts the change against the
 				// current value. Otherwise the set is silently ignored.
-				if (m_notificationModeFlagsUpdateValidator.AreEquivalent(
+				if (m_notificationModeFlagsUpdateValidator.IsChange(
 					m_notificationModeFlags, value))
 				{
 					m_notificationModeFlags = value;

@@ -894,9 +894,9 @@ namespace App.Data
 			}
 			set
 			{
-                // A value is stored only when the validator accepts it as equivalent; any other
+                // A value is stored only when the validator accepts it as a change; any other
                 // value is ignored without an error.
-                if (_dataObjectsAssemblyFlagsValidator.AreEquivalent(_dataObjectsAssemblyFlags, value))
+                if (_dataObjectsAssemblyFlagsValidator.IsChange(_dataObjectsAssemblyFlags, value))
 					_dataObjectsAssemblyFlags = value;
 			}
 		}

@@ -20,10 +20,11 @@ namespace App.Util.Design
 
 	interface IValueComparer
 	{
+		/// <summary>True when the new value p1 is a change from p0 that is to be stored.</summary>
+		bool IsChange(object p0, object p1);
 		/// <summary>
 		/// Reset clears any state kept between comparisons.
 		/// </summary>
-		bool AreEquivalent(object p0, object p1);
 		void Reset();
 	}
 }

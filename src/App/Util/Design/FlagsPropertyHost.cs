@@ -118,7 +118,7 @@ internal class FlagsPropertyHost : IValueComparer {
     // order.
     flagProperties = new System.ComponentModel.PropertyDescriptorCollection(sorted).Sort(names);
   }
-  bool IValueComparer.AreEquivalent(object oldValue, object newValue) {
+  bool IValueComparer.IsChange(object oldValue, object newValue) {
     System.Boolean result = true;
     // A write made by ApplyFlags counts as no change when the new value equals the value recorded
     // before the write, so it is not reported as an edit.
