@@ -20,8 +20,8 @@ namespace App.Util.Design
 
 	interface IValueComparer
 	{
-		/// <summary>True when the new value p1 is a change from p0 that is to be stored.</summary>
-		bool IsChange(object p0, object p1);
+		/// <summary>True when newValue is a change from oldValue that is to be stored.</summary>
+		bool IsChange(object oldValue, object newValue);
 		/// <summary>
 		/// Reset clears any state kept between comparisons.
 		/// </summary>
