@@ -55,8 +55,8 @@ namespace C1.Data.Tests
 		[Fact]
 		public void GridsShowTableViewAndFollowParentRow()
 		{
-			PgSchema.CreateTables("i7a");
-			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i7a"));
+			PgSchema.CreateTables("binda");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("binda"));
 			using (Form form = new Form())
 			{
 				DataGridView customers = new DataGridView();
@@ -87,8 +87,8 @@ namespace C1.Data.Tests
 		[Fact]
 		public void TableSourceMovesBoundTextBoxAndTakesItsEdit()
 		{
-			PgSchema.CreateTables("i7b");
-			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i7b"));
+			PgSchema.CreateTables("bindb");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("bindb"));
 			using (Form form = new Form())
 			{
 				TextBox name = new TextBox();
@@ -121,8 +121,8 @@ namespace C1.Data.Tests
 		[Fact]
 		public void UpdateLeavingRowWritesTheRowLeft()
 		{
-			PgSchema.CreateTables("i7c");
-			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i7c"));
+			PgSchema.CreateTables("bindc");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("bindc"));
 			using (Form form = new Form())
 			{
 				TextBox amount = new TextBox();
@@ -137,7 +137,7 @@ namespace C1.Data.Tests
 				Assert.True(source.MovePrevious());
 
 				Assert.False(dataSet.HasChanges());
-				C1DataSet copy = PgSchema.NewDataSet(PgSchema.Build("i7c"));
+				C1DataSet copy = PgSchema.NewDataSet(PgSchema.Build("bindc"));
 				copy.Fill();
 				Assert.Equal(111, copy.TableViews["Orders"].Rows[1]["Amount"]);
 			}
@@ -146,8 +146,8 @@ namespace C1.Data.Tests
 		[Fact]
 		public void ViewFiltersSortsFindsAndListsChildren()
 		{
-			PgSchema.CreateTables("i7d");
-			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i7d"));
+			PgSchema.CreateTables("bindd");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("bindd"));
 			dataSet.Fill();
 			C1DataView view = NewView(dataSet, "Orders");
 			view.RowFilter = "Amount > 105";
@@ -171,8 +171,8 @@ namespace C1.Data.Tests
 		[Fact]
 		public void AddedRowAppearsInViewAndChildView()
 		{
-			PgSchema.CreateTables("i7e");
-			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i7e"));
+			PgSchema.CreateTables("binde");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("binde"));
 			dataSet.Fill();
 			C1DataView view = NewView(dataSet, "Orders");
 			view.Sort = "Amount DESC";
@@ -194,8 +194,8 @@ namespace C1.Data.Tests
 		[Fact]
 		public void RowFilterThatDoesNotParseRaisesExpressionException()
 		{
-			PgSchema.CreateTables("i7f");
-			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i7f"));
+			PgSchema.CreateTables("bindf");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("bindf"));
 			dataSet.Fill();
 			C1DataView view = NewView(dataSet, "Orders");
 			Assert.IsType<ExpressionException>(Record.Exception(() => { view.RowFilter = "Amount >"; return view.Count; }));
@@ -205,8 +205,8 @@ namespace C1.Data.Tests
 		[Fact]
 		public void TableSourceViewSortsAndFiltersTheRowsNavigated()
 		{
-			PgSchema.CreateTables("i7g");
-			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i7g"));
+			PgSchema.CreateTables("bindg");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("bindg"));
 			using (Form form = new Form())
 			{
 				TextBox amount = new TextBox();
@@ -230,8 +230,8 @@ namespace C1.Data.Tests
 		[Fact]
 		public void SuppressedNotificationsEndInOneReset()
 		{
-			PgSchema.CreateTables("i7h");
-			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i7h"));
+			PgSchema.CreateTables("bindh");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("bindh"));
 			dataSet.Fill();
 			C1DataView view = NewView(dataSet, "Orders");
 			view.RowFilter = "Amount > 150";

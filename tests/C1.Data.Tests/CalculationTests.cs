@@ -20,8 +20,8 @@ namespace C1.Data.Tests
 		[Fact]
 		public void CalculatedFieldsFollowTheFieldsTheyRead()
 		{
-			PgSchema.CreateTables("i8a");
-			Schema schema = PgSchema.Build("i8a");
+			PgSchema.CreateTables("calca");
+			Schema schema = PgSchema.Build("calca");
 			AddCalculated(schema, "Orders", "Twice", typeof(int), "Amount * 2");
 			AddCalculated(schema, "Orders", "Was", typeof(int), "Original(Amount)");
 			AddCalculated(schema, "Orders", "Big", typeof(string), "'big ' + Parent(CustomerOrders).Name").CalculationCondition = "Amount > 150";
@@ -49,8 +49,8 @@ namespace C1.Data.Tests
 		[Fact]
 		public void ComputeAggregatesOverAFilter()
 		{
-			PgSchema.CreateTables("i8b");
-			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i8b"));
+			PgSchema.CreateTables("calcb");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("calcb"));
 			dataSet.Fill();
 			C1DataTable orders = dataSet.TableViews["Orders"];
 

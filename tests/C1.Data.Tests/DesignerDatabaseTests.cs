@@ -32,12 +32,12 @@ namespace C1.Data.Tests
 			}
 		}
 
-		/// <summary>Customers and their orders; the i14_note table goes (and all three at the end of each test).</summary>
+		/// <summary>Customers and their orders; the dsgn_note table goes (and all three at the end of each test).</summary>
 		private static void CreateTables()
 		{
-			Exec("DROP TABLE IF EXISTS i14_note; DROP TABLE IF EXISTS i14_ord; DROP TABLE IF EXISTS i14_cust;" +
-				"CREATE TABLE i14_cust (id serial PRIMARY KEY, name varchar(40) NOT NULL);" +
-				"CREATE TABLE i14_ord (id serial PRIMARY KEY, cust_id int REFERENCES i14_cust, amount numeric(8,2))");
+			Exec("DROP TABLE IF EXISTS dsgn_note; DROP TABLE IF EXISTS dsgn_ord; DROP TABLE IF EXISTS dsgn_cust;" +
+				"CREATE TABLE dsgn_cust (id serial PRIMARY KEY, name varchar(40) NOT NULL);" +
+				"CREATE TABLE dsgn_ord (id serial PRIMARY KEY, cust_id int REFERENCES dsgn_cust, amount numeric(8,2))");
 		}
 
 		/// <summary>The two tables and their relation imported into the designer's schema, with the connection "Sales".</summary>
@@ -51,8 +51,8 @@ namespace C1.Data.Tests
 			importer.IncludeTables = true;
 			importer.Open(connection.ConnectionString);
 			importer.Connection = connection;
-			importer.SelectedTables.Add("i14_cust");
-			importer.SelectedTables.Add("i14_ord");
+			importer.SelectedTables.Add("dsgn_cust");
+			importer.SelectedTables.Add("dsgn_ord");
 			importer.Import(true);
 			return connection;
 		}
@@ -68,7 +68,7 @@ namespace C1.Data.Tests
 
 		private static string Texts(TreeNodeCollection nodes)
 		{
-			return string.Join(",", nodes.Cast<TreeNode>().Where(n => !n.Text.StartsWith("i13")).Select(n => n.Nodes.Count > 0 ? n.Text + "(" + Texts(n.Nodes) + ")" : n.Text));
+			return string.Join(",", nodes.Cast<TreeNode>().Where(n => !n.Text.StartsWith("sqls")).Select(n => n.Nodes.Count > 0 ? n.Text + "(" + Texts(n.Nodes) + ")" : n.Text));
 		}
 
 		private static TreeNode Node(TreeView tree, string text)
@@ -152,7 +152,7 @@ namespace C1.Data.Tests
 			finally
 			{
 				// Other tests read every relation of this database.
-				Exec("DROP TABLE IF EXISTS i14_note; DROP TABLE IF EXISTS i14_ord; DROP TABLE IF EXISTS i14_cust");
+				Exec("DROP TABLE IF EXISTS dsgn_note; DROP TABLE IF EXISTS dsgn_ord; DROP TABLE IF EXISTS dsgn_cust");
 			}
 			if (failure != null)
 				throw new Exception("in a dialog", failure);
@@ -187,20 +187,20 @@ namespace C1.Data.Tests
 				Assert.StartsWith(Consts.strDbConnectionError, messages[1]);
 				Assert.Equal(2, messages.Count);
 				TreeView tables = MainForm.Designer.mDatabaseTables;
-				Assert.Contains("i14_cust(id,name),i14_ord(id,cust_id,amount)", Texts(tables.Nodes));
+				Assert.Contains("dsgn_cust(id,name),dsgn_ord(id,cust_id,amount)", Texts(tables.Nodes));
 				EntityItemEditorCtrl picker = new EntityItemEditorCtrl();
 				picker.ItemType = Consts.imgDatabaseTable;
-				Assert.Contains("i14_ord", Get<ListView>(picker, "listEntities").Items.Cast<ListViewItem>().Select(i => i.Text));
+				Assert.Contains("dsgn_ord", Get<ListView>(picker, "listEntities").Items.Cast<ListViewItem>().Select(i => i.Text));
 
-				tables.SelectedNode = Node(tables, "i14_cust").Nodes[1];
+				tables.SelectedNode = Node(tables, "dsgn_cust").Nodes[1];
 				Get<ToolWindowBaseCtrl>(form, "tablesListCtrl").HandleCopyClick(null, null);
 				Get<ToolWindowBaseCtrl>(form, "entitiesListCtrl").HandlePasteClick(null, null);
-				DbTable customers = (DbTable) MainForm.CurrentSchema.Tables["i14_cust"];
-				Assert.Equal("i14_cust", customers.DbTableName);
+				DbTable customers = (DbTable) MainForm.CurrentSchema.Tables["dsgn_cust"];
+				Assert.Equal("dsgn_cust", customers.DbTableName);
 				Assert.Equal(new[] { "id", "name" }, Fields(customers));
 				Assert.True(customers.Fields["id"].PrimaryKey);
 				Assert.Equal(typeof(string), customers.Fields["name"].Type);
-				Assert.Equal("Simple Tables(i14_cust(id,name)),Composite Tables", Texts(MainForm.Designer.EntitiesTree.Nodes));
+				Assert.Equal("Simple Tables(dsgn_cust(id,name)),Composite Tables", Texts(MainForm.Designer.EntitiesTree.Nodes));
 			});
 		}
 
@@ -219,22 +219,22 @@ namespace C1.Data.Tests
 					f.passwordTextBox.Text = PgSchema.Setting("C1TEST_PG_PASSWORD", "c1test");
 					f.buttonOK.PerformClick();
 					Click(f, "buttonConnect");
-					f.tablesList.SetItemChecked(f.tablesList.Items.IndexOf("i14_cust"), true);
-					f.tablesList.SetItemChecked(f.tablesList.Items.IndexOf("i14_ord"), true);
+					f.tablesList.SetItemChecked(f.tablesList.Items.IndexOf("dsgn_cust"), true);
+					f.tablesList.SetItemChecked(f.tablesList.Items.IndexOf("dsgn_ord"), true);
 					f.buttonOK.PerformClick();
 				});
 				answer = DialogResult.Yes;
 				Click(form, "importMenuItem");
 				Assert.Equal(new[] { Consts.strNoSelectedTables, Consts.strConfirmClearBeforeImporting }, messages);
 				Schema schema = MainForm.CurrentSchema;
-				Assert.Equal(new[] { "i14_cust", "i14_ord" }, schema.Tables.Cast<Table>().Select(t => t.Name));
-				Assert.Equal("Simple Tables(i14_cust(id,name),i14_ord(id,cust_id,amount)),Composite Tables", Texts(MainForm.Designer.EntitiesTree.Nodes));
-				DbTable orders = (DbTable) schema.Tables["i14_ord"];
+				Assert.Equal(new[] { "dsgn_cust", "dsgn_ord" }, schema.Tables.Cast<Table>().Select(t => t.Name));
+				Assert.Equal("Simple Tables(dsgn_cust(id,name),dsgn_ord(id,cust_id,amount)),Composite Tables", Texts(MainForm.Designer.EntitiesTree.Nodes));
+				DbTable orders = (DbTable) schema.Tables["dsgn_ord"];
 				Assert.True(orders.Fields["id"].PrimaryKey);
 				Assert.Equal((byte) 2, ((DbTableField) orders.Fields["amount"]).Scale);
 				Assert.Equal(PgSchema.TdsConnectionString, orders.Connection.ConnectionString);
 				SimpleRelation relation = (SimpleRelation) schema.Relations[0];
-				Assert.Same(schema.Tables["i14_cust"], relation.Parent);
+				Assert.Same(schema.Tables["dsgn_cust"], relation.Parent);
 				Assert.Same(orders.Fields["cust_id"], relation.Joins[0].ChildField);
 				Assert.Equal(relation.Parent.DesignInfo.Top, orders.DesignInfo.Top);
 				// the open schema graph draws their boxes apart
@@ -251,8 +251,8 @@ namespace C1.Data.Tests
 			Designer(delegate(MainForm form)
 			{
 				ImportTables();
-				Exec("ALTER TABLE i14_cust ADD COLUMN email varchar(60);" +
-					"CREATE TABLE i14_note (id serial PRIMARY KEY, ord_id int REFERENCES i14_ord, txt varchar(200))");
+				Exec("ALTER TABLE dsgn_cust ADD COLUMN email varchar(60);" +
+					"CREATE TABLE dsgn_note (id serial PRIMARY KEY, ord_id int REFERENCES dsgn_ord, txt varchar(200))");
 				string offered = null, relations = null;
 				When<ImportNewFieldsForm>(f =>
 				{
@@ -260,9 +260,9 @@ namespace C1.Data.Tests
 					ImportNewObjectsCtrl fields = Get<ImportNewObjectsCtrl>(f, "importFieldsControl");
 					offered = Texts(fields.AvailableObjectsTree.Nodes);
 					Control buttons = Get<Control>(fields, "doubleTreeViewCtrl1");
-					fields.AvailableObjectsTree.SelectedNode = Node(fields.AvailableObjectsTree, "i14_cust").Nodes[0];
+					fields.AvailableObjectsTree.SelectedNode = Node(fields.AvailableObjectsTree, "dsgn_cust").Nodes[0];
 					Click(buttons, "buttonAdd");
-					fields.AvailableObjectsTree.SelectedNode = Node(fields.AvailableObjectsTree, "i14_note");
+					fields.AvailableObjectsTree.SelectedNode = Node(fields.AvailableObjectsTree, "dsgn_note");
 					Click(buttons, "buttonAdd");
 					Click(f, "buttonOK");
 					ImportNewObjectsCtrl relationsPage = Get<ImportNewObjectsCtrl>(f, "importRelationsControl");
@@ -271,14 +271,14 @@ namespace C1.Data.Tests
 					Click(f, "buttonOK");
 				});
 				Click(form, "addAbsentObjectsMenuItem");
-				Assert.Equal("i14_cust(email),i14_note(id,ord_id,txt)", offered);
-				Assert.Equal("i14_ord - i14_note", relations);
+				Assert.Equal("dsgn_cust(email),dsgn_note(id,ord_id,txt)", offered);
+				Assert.Equal("dsgn_ord - dsgn_note", relations);
 				Schema schema = MainForm.CurrentSchema;
-				Assert.Equal(new[] { "id", "name", "email" }, Fields(schema.Tables["i14_cust"]));
-				Assert.Equal(new[] { "id", "ord_id", "txt" }, Fields(schema.Tables["i14_note"]));
-				Relation relation = schema.Relations["i14_ord - i14_note"];
-				Assert.Same(schema.Tables["i14_note"].Fields["ord_id"], ((SimpleRelation) relation).Joins[0].ChildField);
-				Assert.Contains("i14_ord - i14_note", Texts(MainForm.Designer.m_SolutionTree.Nodes));
+				Assert.Equal(new[] { "id", "name", "email" }, Fields(schema.Tables["dsgn_cust"]));
+				Assert.Equal(new[] { "id", "ord_id", "txt" }, Fields(schema.Tables["dsgn_note"]));
+				Relation relation = schema.Relations["dsgn_ord - dsgn_note"];
+				Assert.Same(schema.Tables["dsgn_note"].Fields["ord_id"], ((SimpleRelation) relation).Joins[0].ChildField);
+				Assert.Contains("dsgn_ord - dsgn_note", Texts(MainForm.Designer.m_SolutionTree.Nodes));
 			});
 		}
 
@@ -298,23 +298,23 @@ namespace C1.Data.Tests
 				Assert.True(stayed);
 				Assert.Equal(new[] { Consts.strSpecifyConnecion }, messages);
 				ImportTables();
-				new DbTableField(MainForm.CurrentSchema.Tables["i14_cust"]) { Name = "gone", DbFieldName = "gone" };
-				Exec("ALTER TABLE i14_ord DROP CONSTRAINT i14_ord_cust_id_fkey; CREATE TABLE i14_note (id int)");
+				new DbTableField(MainForm.CurrentSchema.Tables["dsgn_cust"]) { Name = "gone", DbFieldName = "gone" };
+				Exec("ALTER TABLE dsgn_ord DROP CONSTRAINT dsgn_ord_cust_id_fkey; CREATE TABLE dsgn_note (id int)");
 				TreeView diff = ((OutputCtrl) Get<ToolWindowBaseCtrl>(form, "verificationCtrl").ItemsControl).diffTree;
 				Assert.NotEqual(IntPtr.Zero, diff.Handle);
 				When<DiffToolForm>(f => Click(f, "buttonOK"));
 				Click(form, "compareDbMenuItem");
 				string result = Texts(diff.Nodes);
-				Assert.Contains(string.Format(ComparisonMessages.TableNotInSchemaWarning, "i14_note"), result);
-				Assert.Contains(string.Format(ComparisonMessages.BoundFieldDbNameError, "i14_cust.gone"), result);
-				Assert.Contains(string.Format(ComparisonMessages.SchemaRelationNoDatabaseWarning, "i14_cust - i14_ord"), result);
+				Assert.Contains(string.Format(ComparisonMessages.TableNotInSchemaWarning, "dsgn_note"), result);
+				Assert.Contains(string.Format(ComparisonMessages.BoundFieldDbNameError, "dsgn_cust.gone"), result);
+				Assert.Contains(string.Format(ComparisonMessages.SchemaRelationNoDatabaseWarning, "dsgn_cust - dsgn_ord"), result);
 
 				string status = null;
 				using (NpgsqlConnection locker = new NpgsqlConnection(PgSchema.ConnectionString.Replace("Database=" + PgSchema.Setting("C1TEST_PG_DB", "c1test"), "Database=" + PgSchema.Setting("C1TEST_TDS_DB", "c1test_tds"))))
 				{
 					locker.Open();
 					NpgsqlTransaction transaction = locker.BeginTransaction();
-					new NpgsqlCommand("LOCK TABLE i14_ord IN ACCESS EXCLUSIVE MODE", locker, transaction).ExecuteNonQuery();
+					new NpgsqlCommand("LOCK TABLE dsgn_ord IN ACCESS EXCLUSIVE MODE", locker, transaction).ExecuteNonQuery();
 					When<DiffToolForm>(f =>
 					{
 						When<DiffProcessForm>(p =>
@@ -363,7 +363,7 @@ namespace C1.Data.Tests
 		public void SelectCommandTextEditorListsProceduresOrEditsTheText()
 		{
 			CreateTables();
-			Exec("DROP FUNCTION IF EXISTS i14_total(int); CREATE FUNCTION i14_total(c int) RETURNS bigint AS 'SELECT COUNT(*) FROM i14_ord WHERE cust_id = c' LANGUAGE sql");
+			Exec("DROP FUNCTION IF EXISTS dsgn_total(int); CREATE FUNCTION dsgn_total(c int) RETURNS bigint AS 'SELECT COUNT(*) FROM dsgn_ord WHERE cust_id = c' LANGUAGE sql");
 			Designer(delegate(MainForm form)
 			{
 				Schema schema = new Schema();
@@ -373,11 +373,11 @@ namespace C1.Data.Tests
 				table.Connection = connection;
 				table.DataMode = DataModeEnum.SqlBased;
 				table.SelectCommandType = CommandTypeEnum.StoredProcedure;
-				EditorHost host = new EditorHost { Table = table, Pick = "i14_total" };
+				EditorHost host = new EditorHost { Table = table, Pick = "dsgn_total" };
 				SelectSqlEditor editor = new SelectSqlEditor();
 				Assert.Equal(UITypeEditorEditStyle.DropDown, editor.GetEditStyle(host));
-				Assert.Equal("i14_total", editor.EditValue(host, host, ""));
-				Assert.Contains("i14_total", host.Listed);
+				Assert.Equal("dsgn_total", editor.EditValue(host, host, ""));
+				Assert.Contains("dsgn_total", host.Listed);
 
 				table.SelectCommandType = CommandTypeEnum.Text;
 				Assert.Equal(UITypeEditorEditStyle.Modal, editor.GetEditStyle(host));
@@ -385,10 +385,10 @@ namespace C1.Data.Tests
 				When<SelectSqlEditorForm>(f =>
 				{
 					shown = f.sqlTextBox.Text;
-					f.sqlTextBox.Text = "SELECT name FROM i14_cust";
+					f.sqlTextBox.Text = "SELECT name FROM dsgn_cust";
 					Click(f, "okButton");
 				});
-				Assert.Equal("SELECT name FROM i14_cust", editor.EditValue(host, host, "SELECT 1"));
+				Assert.Equal("SELECT name FROM dsgn_cust", editor.EditValue(host, host, "SELECT 1"));
 				Assert.Equal("SELECT 1", shown);
 			});
 		}
@@ -397,13 +397,13 @@ namespace C1.Data.Tests
 		public void RetrieveFieldsReadsATableAlsoThroughAPostgreSqlConnectionAndReportsAFailure()
 		{
 			CreateTables();
-			PgSchema.Exec("DROP TABLE IF EXISTS i14_pg; CREATE TABLE i14_pg (id int PRIMARY KEY, name varchar(20), price numeric(8,2))");
+			PgSchema.Exec("DROP TABLE IF EXISTS dsgn_pg; CREATE TABLE dsgn_pg (id int PRIMARY KEY, name varchar(20), price numeric(8,2))");
 			Designer(delegate(MainForm form)
 			{
 				Schema schema = MainForm.CurrentSchema;
 				DbTable pg = new DbTable(schema);
 				pg.Connection = PgSchema.CreateConnection(schema, "pg");
-				pg.DbTableName = "i14_pg";
+				pg.DbTableName = "dsgn_pg";
 				MainForm.Designer.UpdateDbTableFields2(pg, true);
 				Assert.Equal(new[] { "id", "name", "price" }, Fields(pg));
 				Assert.Equal(typeof(decimal), pg.Fields["price"].Type);
@@ -412,7 +412,7 @@ namespace C1.Data.Tests
 				DbTable sql = new DbTable(schema);
 				sql.Connection = new C1SqlServerConnection(schema);
 				sql.Connection.ConnectionString = PgSchema.TdsConnectionString;
-				sql.DbTableName = "i14_cust";
+				sql.DbTableName = "dsgn_cust";
 				new DbTableField(sql) { Name = "name", DbFieldName = "name" };
 				MainForm.Designer.UpdateDbTableFields2(sql, false);
 				Assert.Equal(new[] { "name", "id" }, Fields(sql));

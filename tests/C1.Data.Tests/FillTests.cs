@@ -13,8 +13,8 @@ namespace C1.Data.Tests
 		[Fact]
 		public void FillsTableViewsRelationAndComposite()
 		{
-			PgSchema.CreateTables("i5a");
-			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i5a"));
+			PgSchema.CreateTables("filla");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("filla"));
 			dataSet.Fill();
 
 			Assert.Equal(new[] { "1|Ann", "2|Bob", "3|Cy" }, PgSchema.Rows(dataSet.TableViews["Customers"], "Id", "Name"));
@@ -32,14 +32,14 @@ namespace C1.Data.Tests
 
 			public SalesLibrary()
 			{
-				Schema.SetSchema(PgSchema.Build("i5b"));
+				Schema.SetSchema(PgSchema.Build("fillb"));
 			}
 		}
 
 		[Fact]
 		public void FillsThroughSchemaClassName()
 		{
-			PgSchema.CreateTables("i5b");
+			PgSchema.CreateTables("fillb");
 			C1DataSet dataSet = new C1DataSet();
 			dataSet.SchemaClassName = typeof(SalesLibrary).FullName;
 			dataSet.DataLibrary = typeof(SalesLibrary).Assembly.GetName().Name;
@@ -53,8 +53,8 @@ namespace C1.Data.Tests
 		[Fact]
 		public void FillsWithFiltersAndSubsetRaisingFillEvents()
 		{
-			PgSchema.CreateTables("i5c");
-			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i5c"));
+			PgSchema.CreateTables("fillc");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("fillc"));
 			List<string> events = new List<string>();
 			dataSet.BeforeFill += (s, e) => events.Add("before " + e.Filter.Count);
 			dataSet.AfterFill += (s, e) => events.Add("after");
@@ -67,7 +67,7 @@ namespace C1.Data.Tests
 			Assert.Equal(new[] { "1|Ann", "3|Cy" }, PgSchema.Rows(dataSet.TableViews["Customers"], "Id", "Name"));
 			Assert.Equal(new[] { "11|110", "20|200" }, PgSchema.Rows(dataSet.TableViews["Orders"], "Id", "Amount"));
 
-			C1DataSet subset = PgSchema.NewDataSet(PgSchema.Build("i5c"));
+			C1DataSet subset = PgSchema.NewDataSet(PgSchema.Build("fillc"));
 			subset.Fill(new[] { "Customers" });
 			Assert.Equal(3, subset.TableViews["Customers"].Rows.Count);
 			Assert.Empty(subset.TableViews["Orders"].Rows);
@@ -76,13 +76,13 @@ namespace C1.Data.Tests
 		[Fact]
 		public void RefillReplacesRowsAndResetsBoundLists()
 		{
-			PgSchema.CreateTables("i5h");
-			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i5h"));
+			PgSchema.CreateTables("fillh");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("fillh"));
 			dataSet.Fill();
 			System.ComponentModel.IBindingList list = (System.ComponentModel.IBindingList)dataSet.TableViews["CustOrders"].GetList();
 			List<System.ComponentModel.ListChangedType> changes = new List<System.ComponentModel.ListChangedType>();
 			list.ListChanged += (s, e) => changes.Add(e.ListChangedType);
-			PgSchema.Exec("UPDATE i5h_cust SET name = 'Anna' WHERE id = 1");
+			PgSchema.Exec("UPDATE fillh_cust SET name = 'Anna' WHERE id = 1");
 			dataSet.Fill();
 
 			Assert.Equal(new[] { System.ComponentModel.ListChangedType.Reset }, changes.ToArray());
@@ -93,22 +93,22 @@ namespace C1.Data.Tests
 		[Fact]
 		public void FilterOnUnknownFieldIsRefused()
 		{
-			PgSchema.CreateTables("i5d");
-			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i5d"));
+			PgSchema.CreateTables("filld");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("filld"));
 			Assert.Throws<System.ArgumentException>(() => dataSet.Fill(new FilterCondition(dataSet, "Orders", "[Nothing] > 1"), false));
 		}
 
 		[Fact]
 		public void FillsSqlTextUnboundTableAndDynamicConnection()
 		{
-			PgSchema.CreateTables("i5e");
-			Schema schema = PgSchema.Build("i5e");
+			PgSchema.CreateTables("fille");
+			Schema schema = PgSchema.Build("fille");
 			// The schema's connection points at a database that is not there; the dynamic
 			// connection of the same name replaces it.
-			schema.Connections["pg"].ConnectionString = PgSchema.ConnectionString.Replace("Database=", "Database=i5_absent_");
+			schema.Connections["pg"].ConnectionString = PgSchema.ConnectionString.Replace("Database=", "Database=fill_absent_");
 			DbTable big = PgSchema.AddTable(schema, schema.Connections["pg"], "BigOrders", "", "Id", "id", typeof(int), "Amount", "amount", typeof(int));
 			big.DataMode = DataModeEnum.SqlBased;
-			big.SelectCommandText = "SELECT id, amount FROM i5e_ord WHERE amount > 105";
+			big.SelectCommandText = "SELECT id, amount FROM fille_ord WHERE amount > 105";
 			DbTable extra = PgSchema.AddTable(schema, null, "Extra", "", "Id", "id", typeof(int), "Note", "note", typeof(string));
 			extra.DataMode = DataModeEnum.Unbound;
 			DataSetDef sales = (DataSetDef)schema.DataSetDefs["Sales"];
@@ -141,13 +141,13 @@ namespace C1.Data.Tests
 		[Fact]
 		public void XmlRoundTripAndRowsSuppliedByCode()
 		{
-			PgSchema.CreateTables("i5f");
-			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i5f"));
+			PgSchema.CreateTables("fillf");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("fillf"));
 			dataSet.Fill();
 			MemoryStream xml = new MemoryStream();
 			dataSet.WriteXml(xml);
 
-			C1DataSet copy = PgSchema.NewDataSet(PgSchema.Build("i5f"));
+			C1DataSet copy = PgSchema.NewDataSet(PgSchema.Build("fillf"));
 			copy.FillInternal(new FilterConditions(), false, false, null);
 			copy.ReadXml(new MemoryStream(xml.ToArray()));
 			Assert.Equal(PgSchema.Rows(dataSet.TableViews["Orders"], "Id", "CustId", "Amount"), PgSchema.Rows(copy.TableViews["Orders"], "Id", "CustId", "Amount"));
@@ -169,12 +169,12 @@ namespace C1.Data.Tests
 		[Fact]
 		public void MissingTableRaisesDbAccessException()
 		{
-			PgSchema.CreateTables("i5g");
-			PgSchema.Exec("DROP TABLE IF EXISTS i5g_ord");
-			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i5g"));
+			PgSchema.CreateTables("fillg");
+			PgSchema.Exec("DROP TABLE IF EXISTS fillg_ord");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("fillg"));
 			Assert.Throws<DbAccessException>(() => dataSet.Fill());
 
-			C1DataSet bound = PgSchema.NewDataSet(PgSchema.Build("i5g"));
+			C1DataSet bound = PgSchema.NewDataSet(PgSchema.Build("fillg"));
 			System.Exception error = null;
 			bound.Error += (s, e) => { error = e.Error; e.Status = DataSetEventStatusEnum.Skip; };
 			((System.ComponentModel.IListSource)bound).GetList();

@@ -20,8 +20,8 @@ namespace C1.Data.Tests
 		[Fact]
 		public void ConstraintsRejectBadValuesWithTheirDescription()
 		{
-			PgSchema.CreateTables("i8c");
-			Schema schema = PgSchema.Build("i8c");
+			PgSchema.CreateTables("logicc");
+			Schema schema = PgSchema.Build("logicc");
 			TableView orders = schema.DataSetDefs["Sales"].TableViews["Orders"];
 			schema.Tables["Orders"].Fields["Amount"].Constraints.Add(Constraint("Amount > 0", "", "positive amount"));
 			orders.ConstraintsFieldLevel.Add(Constraint("Amount <> 13", "", "unlucky"));
@@ -48,8 +48,8 @@ namespace C1.Data.Tests
 		[Fact]
 		public void RelationRulesFollowEnforceConstraints()
 		{
-			PgSchema.CreateTables("i8d");
-			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i8d"));
+			PgSchema.CreateTables("logicd");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("logicd"));
 			dataSet.Fill();
 			C1DataTable orders = dataSet.TableViews["Orders"];
 			C1DataRow orphan = orders.AddNew();
@@ -70,8 +70,8 @@ namespace C1.Data.Tests
 		[Fact]
 		public void TableLogicSeesItsRowsAndTheirUpdate()
 		{
-			PgSchema.CreateTables("i8e");
-			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i8e"));
+			PgSchema.CreateTables("logice");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("logice"));
 			C1TableLogic logic = new C1TableLogic();
 			logic.Table = "Orders";
 			logic.SchemaComponent = dataSet.SchemaDef;
@@ -111,7 +111,7 @@ namespace C1.Data.Tests
 
 			Assert.Equal(new[] { "BeforeUpdateRow Deleted", "AfterUpdateRow Continue Succeeded", "BeforeUpdateRow Modified", "AfterUpdateRow Continue Succeeded",
 				"BeforeUpdateRow Added", "AfterUpdateRow Continue Succeeded" }, seen);
-			Assert.Equal(new[] { "10|0", "20|200", "30|5" }, PgSchema.Query("SELECT id, amount FROM i8e_ord ORDER BY id"));
+			Assert.Equal(new[] { "10|0", "20|200", "30|5" }, PgSchema.Query("SELECT id, amount FROM logice_ord ORDER BY id"));
 		}
 
 		/// <summary>A custom row class: the rows of a table view made with its prototype are of this class.</summary>
@@ -123,8 +123,8 @@ namespace C1.Data.Tests
 		[Fact]
 		public void RowsAreMadeFromTheRowPrototype()
 		{
-			PgSchema.CreateTables("i8g");
-			Schema schema = PgSchema.Build("i8g");
+			PgSchema.CreateTables("logicg");
+			Schema schema = PgSchema.Build("logicg");
 			TableView view = new TableView(schema.DataSetDefs["Sales"], schema.Tables["Orders"], new OrderRow());
 			view.Name = "TypedOrders";
 			view.RetrieveFields();
@@ -136,8 +136,8 @@ namespace C1.Data.Tests
 		[Fact]
 		public void DataSetLogicInASchemaRefShapesTheFetch()
 		{
-			PgSchema.CreateTables("i8f");
-			Schema schema = PgSchema.Build("i8f");
+			PgSchema.CreateTables("logicf");
+			Schema schema = PgSchema.Build("logicf");
 			C1DataSet dataSet = PgSchema.NewDataSet(schema);
 			C1SchemaRef schemaRef = new C1SchemaRef();
 			C1DataSetLogic logic = new C1DataSetLogic();
@@ -149,7 +149,7 @@ namespace C1.Data.Tests
 			{
 				if (e.TableView.Name == "Orders")
 				{
-					e.Sql = "SELECT id, cust_id, amount FROM i8f_ord WHERE amount > 105";
+					e.Sql = "SELECT id, cust_id, amount FROM logicf_ord WHERE amount > 105";
 					e.Status = DataSetEventStatusEnum.Skip;
 				}
 			};
@@ -157,7 +157,7 @@ namespace C1.Data.Tests
 			logic.AfterFetch += (s, e) => { if (e.TableView != null && e.TableView.Name == "Orders") seen.Add("AfterFetch"); };
 			dataSet.Fill();
 
-			Assert.Equal(new[] { "BeforeFetch SELECT id, cust_id, amount FROM i8f_ord WHERE amount > 105", "AfterFetch" }, seen);
+			Assert.Equal(new[] { "BeforeFetch SELECT id, cust_id, amount FROM logicf_ord WHERE amount > 105", "AfterFetch" }, seen);
 			C1DataTable orders = dataSet.TableViews["Orders"];
 			Assert.Equal(new object[] { 2, 110, 200 }, new[] { orders.Rows.Count, orders.Rows[0]["Amount"], orders.Rows[1]["Amount"] });
 		}

@@ -25,7 +25,7 @@ namespace C1.Data.Tests
 
 			public RemoteSalesLibrary()
 			{
-				Schema.SetSchema(PgSchema.Build("i10r"));
+				Schema.SetSchema(PgSchema.Build("remote"));
 				// Only the server reaches the database: the client's copy points at none.
 				if (!s_isServer)
 					Schema.Schema.Connections["pg"].ConnectionString = "Host=127.0.0.1;Port=1";
@@ -78,7 +78,7 @@ namespace C1.Data.Tests
 		[Fact]
 		public void ClientFillsAndUpdatesThroughRemoteService()
 		{
-			PgSchema.CreateTables("i10r");
+			PgSchema.CreateTables("remote");
 			C1DataSet dataSet = NewClient();
 			dataSet.Fill();
 			Assert.Equal(3, dataSet.TableViews["Customers"].Rows.Count);
@@ -95,7 +95,7 @@ namespace C1.Data.Tests
 			dee.EndEdit();
 			dataSet.TableViews["Orders"].Rows[0].Delete();
 			dataSet.Update();
-			Assert.Equal(new[] { "Ann Bobby Cy Dee 2" }, PgSchema.Query("SELECT string_agg(name, ' ' ORDER BY id) || ' ' || (SELECT count(*) FROM i10r_ord) FROM i10r_cust"));
+			Assert.Equal(new[] { "Ann Bobby Cy Dee 2" }, PgSchema.Query("SELECT string_agg(name, ' ' ORDER BY id) || ' ' || (SELECT count(*) FROM remote_ord) FROM remote_cust"));
 			Assert.False(dataSet.HasChanges());
 
 			// The filter travels to the server, whose pooled session fetches again.
@@ -107,10 +107,10 @@ namespace C1.Data.Tests
 		[Fact]
 		public void ServerUpdateConflictComesBackToClientRow()
 		{
-			PgSchema.CreateTables("i10r");
+			PgSchema.CreateTables("remote");
 			C1DataSet dataSet = NewClient();
 			dataSet.Fill();
-			PgSchema.Exec("UPDATE i10r_cust SET name = 'Robert' WHERE id = 2");
+			PgSchema.Exec("UPDATE remote_cust SET name = 'Robert' WHERE id = 2");
 			C1DataRow bob = dataSet.TableViews["Customers"].Rows[1];
 			bob["Name"] = "Bobby";
 			OperationFailureException error = Assert.Throws<OperationFailureException>(() => dataSet.Update());
@@ -122,15 +122,15 @@ namespace C1.Data.Tests
 		public void ClientDynamicConnectionReplacesServerConnection()
 		{
 			C1DataSet dataSet = NewClient();
-			dataSet.DynamicConnections.Add(PgSchema.CreateConnection(null, "pg", PgSchema.ConnectionString.Replace("Database=", "Database=i10_absent_")));
+			dataSet.DynamicConnections.Add(PgSchema.CreateConnection(null, "pg", PgSchema.ConnectionString.Replace("Database=", "Database=remote_absent_")));
 			DbAccessException error = Assert.Throws<DbAccessException>(() => dataSet.Fill());
-			Assert.Contains("i10_absent_", error.Message);
+			Assert.Contains("remote_absent_", error.Message);
 		}
 
 		[Fact]
 		public void ClientFillsWithServiceRegisteredAsWellKnownClientType()
 		{
-			PgSchema.CreateTables("i10r");
+			PgSchema.CreateTables("remote");
 			C1DataSet dataSet = NewClient();
 			// As a remoting configuration file does; the client then makes no local service instance.
 			RemotingConfiguration.RegisterWellKnownClientType(typeof(SalesService), dataSet.DataLibraryUrl);

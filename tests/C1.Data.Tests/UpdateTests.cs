@@ -35,8 +35,8 @@ namespace C1.Data.Tests
 		[Fact]
 		public void AddEditDeleteThenUpdateWritesTheDatabase()
 		{
-			CreateSerialTables("i6a");
-			C1DataSet dataSet = PgSchema.NewDataSet(SerialSchema("i6a"));
+			CreateSerialTables("upda");
+			C1DataSet dataSet = PgSchema.NewDataSet(SerialSchema("upda"));
 			dataSet.Fill();
 			C1DataTable customers = dataSet.TableViews["Customers"];
 			C1DataTable orders = dataSet.TableViews["Orders"];
@@ -56,8 +56,8 @@ namespace C1.Data.Tests
 			Assert.Equal(DataRowStateEnum.Added, dee.RowState);
 			dataSet.Update();
 
-			Assert.Equal(new[] { "1|Ann", "2|Bobby", "3|Cy", "100|Dee" }, PgSchema.Query("SELECT id, name FROM i6a_cust ORDER BY id"));
-			Assert.Equal(new[] { "10|1|100", "11|1|110", "1000|100|300", "1001|100|310" }, PgSchema.Query("SELECT id, cust_id, amount FROM i6a_ord ORDER BY id"));
+			Assert.Equal(new[] { "1|Ann", "2|Bobby", "3|Cy", "100|Dee" }, PgSchema.Query("SELECT id, name FROM upda_cust ORDER BY id"));
+			Assert.Equal(new[] { "10|1|100", "11|1|110", "1000|100|300", "1001|100|310" }, PgSchema.Query("SELECT id, cust_id, amount FROM upda_ord ORDER BY id"));
 			Assert.Equal(100, dee["Id"]);
 			Assert.Equal(DataRowStateEnum.Unchanged, dee.RowState);
 			Assert.Equal(new[] { 1000, 1001 }, Array.ConvertAll(dee.GetChildRows("CustomerOrders"), r => (int)r["Id"]));
@@ -67,12 +67,12 @@ namespace C1.Data.Tests
 		[Fact]
 		public void ConcurrencyConflictGoesToUpdateErrorWhoseChoiceIsFollowed()
 		{
-			CreateSerialTables("i6b");
-			Schema schema = SerialSchema("i6b");
+			CreateSerialTables("updb");
+			Schema schema = SerialSchema("updb");
 			C1DataSet dataSet = PgSchema.NewDataSet(schema);
 			dataSet.Fill();
 			C1DataRow bob = dataSet.TableViews["Customers"].Rows[1];
-			PgSchema.Exec("UPDATE i6b_cust SET name = 'Robert' WHERE id = 2");
+			PgSchema.Exec("UPDATE updb_cust SET name = 'Robert' WHERE id = 2");
 			bob["Name"] = "Bobby";
 			List<string> seen = new List<string>();
 			DataSetEventStatusEnum choice = DataSetEventStatusEnum.Skip;
@@ -88,20 +88,20 @@ namespace C1.Data.Tests
 			choice = DataSetEventStatusEnum.ErrorsOccured;
 			OperationFailureException error = Assert.Throws<OperationFailureException>(() => dataSet.Update());
 			Assert.Equal(MessageStrings.RowNotFoundForUpdate, error.Message);
-			Assert.Equal(new[] { "2|Robert" }, PgSchema.Query("SELECT id, name FROM i6b_cust WHERE id = 2"));
+			Assert.Equal(new[] { "2|Robert" }, PgSchema.Query("SELECT id, name FROM updb_cust WHERE id = 2"));
 
 			// Located by its key only, the row is found and overwritten.
 			((DbTable)schema.Tables["Customers"]).UpdateLocateMode = TableUpdateLocateModeEnum.PrimaryKey;
 			dataSet.Update();
-			Assert.Equal(new[] { "2|Bobby" }, PgSchema.Query("SELECT id, name FROM i6b_cust WHERE id = 2"));
+			Assert.Equal(new[] { "2|Bobby" }, PgSchema.Query("SELECT id, name FROM updb_cust WHERE id = 2"));
 		}
 
 		[Fact]
 		public void FailedStatementRollsBackAndRetryFollowsTheHandler()
 		{
-			CreateSerialTables("i6c");
-			PgSchema.Exec("ALTER TABLE i6c_ord ADD CHECK (amount >= 0)");
-			C1DataSet dataSet = PgSchema.NewDataSet(SerialSchema("i6c"));
+			CreateSerialTables("updc");
+			PgSchema.Exec("ALTER TABLE updc_ord ADD CHECK (amount >= 0)");
+			C1DataSet dataSet = PgSchema.NewDataSet(SerialSchema("updc"));
 			dataSet.Fill();
 			dataSet.TableViews["Customers"].Rows[0]["Name"] = "Anna";
 			C1DataRow order = dataSet.TableViews["Orders"].AddNew();
@@ -111,23 +111,23 @@ namespace C1.Data.Tests
 			List<string> seen = new List<string>();
 			dataSet.UpdateError += (s, e) =>
 			{
-				seen.Add(e.Error.GetType().Name + " " + string.Join(",", PgSchema.Query("SELECT name FROM i6c_cust WHERE id = 1")));
+				seen.Add(e.Error.GetType().Name + " " + string.Join(",", PgSchema.Query("SELECT name FROM updc_cust WHERE id = 1")));
 				order["Amount"] = 5;
 				e.Status = DataSetEventStatusEnum.Continue;
 			};
 			dataSet.Update();
 
 			Assert.Equal(new[] { "DbAccessException Ann" }, seen);
-			Assert.Equal(new[] { "Anna" }, PgSchema.Query("SELECT name FROM i6c_cust WHERE id = 1"));
-			Assert.Equal(new[] { "1|5" }, PgSchema.Query("SELECT cust_id, amount FROM i6c_ord WHERE id > 100"));
+			Assert.Equal(new[] { "Anna" }, PgSchema.Query("SELECT name FROM updc_cust WHERE id = 1"));
+			Assert.Equal(new[] { "1|5" }, PgSchema.Query("SELECT cust_id, amount FROM updc_ord WHERE id > 100"));
 			Assert.False(dataSet.HasChanges());
 		}
 
 		[Fact]
 		public void RejectChangesErrorsAndCancelEdit()
 		{
-			CreateSerialTables("i6d");
-			C1DataSet dataSet = PgSchema.NewDataSet(SerialSchema("i6d"));
+			CreateSerialTables("updd");
+			C1DataSet dataSet = PgSchema.NewDataSet(SerialSchema("updd"));
 			dataSet.Fill();
 			C1DataTable customers = dataSet.Tables["Customers"];
 			C1DataRow ann = customers.Rows[0];
@@ -167,8 +167,8 @@ namespace C1.Data.Tests
 		[Fact]
 		public void BeforeFieldChangeSetsTheValueThatAfterFieldChangeSees()
 		{
-			CreateSerialTables("i6e");
-			C1DataSet dataSet = PgSchema.NewDataSet(SerialSchema("i6e"));
+			CreateSerialTables("upde");
+			C1DataSet dataSet = PgSchema.NewDataSet(SerialSchema("upde"));
 			dataSet.Fill();
 			C1DataTableSource source = new C1DataTableSource();
 			source.DataSet = dataSet;
@@ -184,10 +184,10 @@ namespace C1.Data.Tests
 		[Fact]
 		public void UpdateOfNamedTableWritesOnlyThatTable()
 		{
-			CreateSerialTables("i6f");
-			PgSchema.Exec("DROP TABLE IF EXISTS i6f_note; CREATE TABLE i6f_note (id int PRIMARY KEY, note varchar(40)); INSERT INTO i6f_note VALUES (1, 'one')");
-			Schema schema = SerialSchema("i6f");
-			DbTable notes = PgSchema.AddTable(schema, schema.Connections["pg"], "Notes", "i6f_note", "Id", "id", typeof(int), "Note", "note", typeof(string));
+			CreateSerialTables("updf");
+			PgSchema.Exec("DROP TABLE IF EXISTS updf_note; CREATE TABLE updf_note (id int PRIMARY KEY, note varchar(40)); INSERT INTO updf_note VALUES (1, 'one')");
+			Schema schema = SerialSchema("updf");
+			DbTable notes = PgSchema.AddTable(schema, schema.Connections["pg"], "Notes", "updf_note", "Id", "id", typeof(int), "Note", "note", typeof(string));
 			PgSchema.AddView((DataSetDef)schema.DataSetDefs["Sales"], notes, "Notes");
 			C1DataSet dataSet = PgSchema.NewDataSet(schema);
 			dataSet.Fill();
@@ -195,8 +195,8 @@ namespace C1.Data.Tests
 			dataSet.TableViews["Customers"].Rows[2]["Name"] = "Cyd";
 			dataSet.Update(new[] { "Notes" });
 
-			Assert.Equal(new[] { "first" }, PgSchema.Query("SELECT note FROM i6f_note"));
-			Assert.Equal(new[] { "Cy" }, PgSchema.Query("SELECT name FROM i6f_cust WHERE id = 3"));
+			Assert.Equal(new[] { "first" }, PgSchema.Query("SELECT note FROM updf_note"));
+			Assert.Equal(new[] { "Cy" }, PgSchema.Query("SELECT name FROM updf_cust WHERE id = 3"));
 			Assert.Equal(DataRowStateEnum.Unchanged, dataSet.Tables["Notes"].Rows[0].RowState);
 			Assert.Equal(DataRowStateEnum.Modified, dataSet.Tables["Customers"].Rows[2].RowState);
 			// Customers is joined one-to-many in the composite table CustOrders.
@@ -216,27 +216,27 @@ namespace C1.Data.Tests
 		[Fact]
 		public void DataSetLogicSeesTheUpdate()
 		{
-			CreateSerialTables("i6g");
-			C1DataSet dataSet = PgSchema.NewDataSet(SerialSchema("i6g"));
+			CreateSerialTables("updg");
+			C1DataSet dataSet = PgSchema.NewDataSet(SerialSchema("updg"));
 			C1DataSetLogic logic = new C1DataSetLogic();
 			logic.DataSetDef = "Sales";
 			C1.Data.Design.DesignTimeHelper.SetSchema(logic, dataSet.SchemaDef);
 			List<string> seen = new List<string>();
-			logic.BeforeUpdate += (s, e) => seen.Add("before " + string.Join(",", PgSchema.Query("SELECT amount FROM i6g_ord WHERE id = 20")));
-			logic.AfterUpdate += (s, e) => seen.Add("after " + e.Status + " " + (e.Error == null) + " " + string.Join(",", PgSchema.Query("SELECT amount FROM i6g_ord WHERE id = 20")));
+			logic.BeforeUpdate += (s, e) => seen.Add("before " + string.Join(",", PgSchema.Query("SELECT amount FROM updg_ord WHERE id = 20")));
+			logic.AfterUpdate += (s, e) => seen.Add("after " + e.Status + " " + (e.Error == null) + " " + string.Join(",", PgSchema.Query("SELECT amount FROM updg_ord WHERE id = 20")));
 			dataSet.Fill();
 			dataSet.TableViews["Orders"].Rows[2]["Amount"] = 250;
 			dataSet.Update();
 
 			Assert.Equal(new[] { "before 200", "after Continue True 250" }, seen);
-			Assert.Equal(new[] { "250" }, PgSchema.Query("SELECT amount FROM i6g_ord WHERE id = 20"));
+			Assert.Equal(new[] { "250" }, PgSchema.Query("SELECT amount FROM updg_ord WHERE id = 20"));
 		}
 
 		[Fact]
 		public void DeferredModeRunsWhatAHandlerDoesAfterTheRunningAction()
 		{
-			PgSchema.CreateTables("i6h");
-			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("i6h"));
+			PgSchema.CreateTables("updh");
+			C1DataSet dataSet = PgSchema.NewDataSet(PgSchema.Build("updh"));
 			dataSet.Fill();
 			C1DataTableSource source = new C1DataTableSource();
 			source.DataSet = dataSet;

@@ -71,7 +71,7 @@ namespace C1.Data.Tests
 		[Fact]
 		public void TableSourceMovesToLastRowAndBackThroughSegments()
 		{
-			C1DataSet dataSet = Paged("i9a", DataAccessModeEnum.Virtual, 100);
+			C1DataSet dataSet = Paged("virta", DataAccessModeEnum.Virtual, 100);
 			C1DataSetLogic logic = new C1DataSetLogic();
 			logic.DataSetDef = "Paged";
 			C1.Data.Design.DesignTimeHelper.SetSchema(logic, dataSet.SchemaDef);
@@ -97,13 +97,13 @@ namespace C1.Data.Tests
 				Assert.True(table.Rows.Count <= 100 && dataSet.Tables["Big"].Rows.Count <= 100 && SegmentCount(table) <= 4);
 			}
 			while (source.MoveNext());
-			Assert.Equal(DbIds("SELECT id FROM i9a_big ORDER BY id"), walked);
+			Assert.Equal(DbIds("SELECT id FROM virta_big ORDER BY id"), walked);
 		}
 
 		[Fact]
 		public void DataGridOnFormFollowsSegments()
 		{
-			C1DataSet dataSet = Paged("i9b", DataAccessModeEnum.Virtual, 100);
+			C1DataSet dataSet = Paged("virtb", DataAccessModeEnum.Virtual, 100);
 			dataSet.Fill();
 			C1DataTable table = dataSet.TableViews["Big"];
 			using (Form form = new Form())
@@ -155,7 +155,7 @@ namespace C1.Data.Tests
 		[Fact]
 		public void ComplexBoundControlScrollsThroughSegments()
 		{
-			C1DataSet dataSet = Paged("i9c", DataAccessModeEnum.Virtual, 100);
+			C1DataSet dataSet = Paged("virtc", DataAccessModeEnum.Virtual, 100);
 			dataSet.Fill();
 			C1DataTable table = dataSet.TableViews["Big"];
 			IC1DataSource shared = ((IC1GetDataSource)Source(dataSet)).GetDataSource();
@@ -189,7 +189,7 @@ namespace C1.Data.Tests
 		[Fact]
 		public void AutomaticModeConsolidatesAllRowsInTheBackground()
 		{
-			C1DataSet dataSet = Paged("i9d", DataAccessModeEnum.VirtualAutomatic, 2000);
+			C1DataSet dataSet = Paged("virtd", DataAccessModeEnum.VirtualAutomatic, 2000);
 			dataSet.Fill();
 			C1DataTable table = dataSet.TableViews["Big"];
 			Assert.Equal(new[] { 2000, 1, 2000 }, Held(table));
@@ -199,19 +199,19 @@ namespace C1.Data.Tests
 			List<int> ids = new List<int>();
 			foreach (C1DataRow row in table.Rows)
 				ids.Add((int)row["Id"]);
-			Assert.Equal(DbIds("SELECT id FROM i9d_big ORDER BY id"), ids);
+			Assert.Equal(DbIds("SELECT id FROM virtd_big ORDER BY id"), ids);
 		}
 
 		[Fact]
 		public void SortAndFilterRefetchFromServerAndDataViewIsRefused()
 		{
-			C1DataSet dataSet = Paged("i9e", DataAccessModeEnum.Virtual, 100);
+			C1DataSet dataSet = Paged("virte", DataAccessModeEnum.Virtual, 100);
 			FilterCondition filter = new FilterCondition(dataSet, "Big", "[Amount] >= 500");
 			filter.FillSort = "Amount DESC, Id";
 			dataSet.Fill(filter, false);
 			C1DataTable table = dataSet.TableViews["Big"];
 			C1DataTableSource source = Source(dataSet);
-			List<int> expected = DbIds("SELECT id FROM i9e_big WHERE amount >= 500 ORDER BY amount DESC, id");
+			List<int> expected = DbIds("SELECT id FROM virte_big WHERE amount >= 500 ORDER BY amount DESC, id");
 			Assert.Equal(expected[0], (int)table.Rows[0]["Id"]);
 			Assert.True(source.MoveLast());
 			Assert.Equal(expected[expected.Count - 1], (int)source.CurrentRow["Id"]);
@@ -238,7 +238,7 @@ namespace C1.Data.Tests
 		[Fact]
 		public void SortWithoutUniqueKeyIsRefused()
 		{
-			C1DataSet dataSet = Paged("i9f", DataAccessModeEnum.Virtual, 100);
+			C1DataSet dataSet = Paged("virtf", DataAccessModeEnum.Virtual, 100);
 			FilterCondition sort = new FilterCondition(dataSet, "Big", "");
 			sort.FillSort = "Amount";
 			SchemaException error = Assert.Throws<SchemaException>(() => dataSet.Fill(sort, false));

@@ -25,7 +25,7 @@ namespace C1.Data.Tests
 			public override object GetObject(string name)
 			{
 				MemoryStream xml = new MemoryStream();
-				PgSchema.Build("i10w").Save(xml);
+				PgSchema.Build("webw").Save(xml);
 				return name == "c1SchemaDef1.SerializedSchemaXML" ? new StreamReader(new MemoryStream(xml.ToArray())).ReadToEnd() : null;
 			}
 		}
@@ -109,14 +109,14 @@ namespace C1.Data.Tests
 		[Fact]
 		public void PageFillsAndShowsRowsSharingPooledSession()
 		{
-			PgSchema.CreateTables("i10w");
+			PgSchema.CreateTables("webw");
 			// The first request of the evaluation copy comes within 10 seconds of its first data set.
 			Assert.Contains(MessageStrings.EvaluationModeExceptionMessage, Get());
 
 			string second = Get();
 			Assert.Contains("<td>1</td><td>Ann</td>", second);
 			Assert.Contains("<td>2</td><td>Bob</td>", second);
-			PgSchema.Exec("UPDATE i10w_cust SET name = 'Bobby' WHERE id = 2");
+			PgSchema.Exec("UPDATE webw_cust SET name = 'Bobby' WHERE id = 2");
 			string third = Get();
 			Assert.Contains("<td>2</td><td>Bobby</td>", third);
 			Assert.Equal(Regex.Match(second, "session -?[0-9]+").Value, Regex.Match(third, "session -?[0-9]+").Value);
@@ -126,7 +126,7 @@ namespace C1.Data.Tests
 		public void PoolRefusesSessionPastPoolSizeAfterPoolTimeout()
 		{
 			C1SchemaDef schemaDef = new C1SchemaDef();
-			schemaDef.SetSchema(PgSchema.Build("i10p"));
+			schemaDef.SetSchema(PgSchema.Build("webp"));
 			DataSetDef sales = (DataSetDef)schemaDef.Schema.DataSetDefs["Sales"];
 			sales.CacheProperties.PoolSize = 1;
 			sales.CacheProperties.PoolTimeout = 1;
@@ -177,7 +177,7 @@ namespace C1.Data.Tests
 			{
 				Data = cache;
 				SchemaDef = new C1SchemaDef();
-				SchemaDef.SetSchema(PgSchema.Build("i10c"));
+				SchemaDef.SetSchema(PgSchema.Build("webc"));
 				DataSetDef = "Sales";
 			}
 		}
@@ -185,13 +185,13 @@ namespace C1.Data.Tests
 		[Fact]
 		public void FillTakesCachedDataAndCachedChanges()
 		{
-			PgSchema.CreateTables("i10c");
+			PgSchema.CreateTables("webc");
 			MemoryDataCache cache = new MemoryDataCache();
 			CachedSet first = new CachedSet(cache);
 			first.Fill();
 			first.TableViews["Customers"].Rows[0]["Name"] = "Anna";
 			cache.CacheChanges(first);
-			PgSchema.Exec("UPDATE i10c_cust SET name = 'Bobby' WHERE id = 2");
+			PgSchema.Exec("UPDATE webc_cust SET name = 'Bobby' WHERE id = 2");
 
 			CachedSet second = new CachedSet(cache);
 			second.Fill();
