@@ -111,8 +111,8 @@ namespace C1.Data.Designer
 			errorCount = 0;
 			warningCount = 0;
 			DiffNode startNode = new DiffNode(Consts.imgDiffChecking, ComparisonMessages.ComparingObjectsMessage, this.cur);
-			(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(startNode))))});
-			(outputControl).BeginInvoke(new C1.Data.Designer.GUI.DiffProgressStatusEventHandler(C1.Data.Designer.GUI.MainForm.UpdateDiffProgress), new System.Object[] {((System.Object)(this)), ((C1.Data.Designer.GUI.DiffProgressEventArgs)(new C1.Data.Designer.GUI.DiffProgressEventArgs(ComparisonMessages.ConnectingMessage)))});
+			outputControl.BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {this, new System.Windows.Forms.TreeViewEventArgs(startNode)});
+			outputControl.BeginInvoke(new C1.Data.Designer.GUI.DiffProgressStatusEventHandler(C1.Data.Designer.GUI.MainForm.UpdateDiffProgress), new System.Object[] {this, new C1.Data.Designer.GUI.DiffProgressEventArgs(ComparisonMessages.ConnectingMessage)});
 
 			try
 			{
@@ -126,8 +126,8 @@ namespace C1.Data.Designer
 				if((!(ex is System.Threading.ThreadAbortException)))
 				{
 					DiffNode node = new DiffNode(Consts.imgError, ComparisonMessages.ConnectionErrorMessage, this.cur.Name, ex.Message);
-					(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(node))))});
-					(outputControl).BeginInvoke(new System.ComponentModel.CancelEventHandler(C1.Data.Designer.GUI.MainForm.DiffThreadClosing), new System.Object[] {((System.Object)(this)), ((CancelEventArgs)(new System.ComponentModel.CancelEventArgs()))});
+					outputControl.BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {this, new System.Windows.Forms.TreeViewEventArgs(node)});
+					outputControl.BeginInvoke(new System.ComponentModel.CancelEventHandler(C1.Data.Designer.GUI.MainForm.DiffThreadClosing), new System.Object[] {this, new System.ComponentModel.CancelEventArgs()});
 					return;
 				}
 				else
@@ -135,7 +135,7 @@ namespace C1.Data.Designer
 			}
 			if(this.checkTables)
 			{
-				(outputControl).BeginInvoke(new C1.Data.Designer.GUI.DiffProgressStatusEventHandler(C1.Data.Designer.GUI.MainForm.UpdateDiffProgress), new System.Object[] {((System.Object)(this)), ((C1.Data.Designer.GUI.DiffProgressEventArgs)(new C1.Data.Designer.GUI.DiffProgressEventArgs(ComparisonMessages.ComparingTablesMessage)))});
+				outputControl.BeginInvoke(new C1.Data.Designer.GUI.DiffProgressStatusEventHandler(C1.Data.Designer.GUI.MainForm.UpdateDiffProgress), new System.Object[] {this, new C1.Data.Designer.GUI.DiffProgressEventArgs(ComparisonMessages.ComparingTablesMessage)});
 				ArrayList dbTables = new ArrayList();
 				for(int tabPos = 0; tabPos < this.importer.InternalDataSet.Tables.Count; tabPos++)
 				{
@@ -160,7 +160,7 @@ namespace C1.Data.Designer
 								{
 									tableNode.Init(Consts.imgWarning, ComparisonMessages.TableNotInSchemaWarning, table);
 									this.warningCount++;
-									(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(tableNode))))});
+									outputControl.BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {this, new System.Windows.Forms.TreeViewEventArgs(tableNode)});
 								}
 								break;
 							}
@@ -251,7 +251,7 @@ namespace C1.Data.Designer
 							else
 								tableNode.Init(Consts.imgTableOK, ComparisonMessages.TableOkMessage, t.DbTableName, t.Name);							
 							tableNode.Tag = t;
-							(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(tableNode))))});
+							outputControl.BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {this, new System.Windows.Forms.TreeViewEventArgs(tableNode)});
 						}//unlimited
 					}
 					catch(System.Exception ex)
@@ -259,7 +259,7 @@ namespace C1.Data.Designer
 						if((!(ex is System.Threading.ThreadAbortException)))					
 						{
 							DiffNode node = new DiffNode(Consts.imgError, ComparisonMessages.ErrorMessage, ex.Message);
-							(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(node))))});
+							outputControl.BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {this, new System.Windows.Forms.TreeViewEventArgs(node)});
 							this.errorCount++;
 						}
 						else
@@ -295,7 +295,7 @@ namespace C1.Data.Designer
 									node.Init(Consts.imgTableError, ComparisonMessages.TableErrorsWarningsMessage, Consts.strSqlBasedMark, t);
 									node.Tag = t;
 									node.Add(Consts.imgWarning, ComparisonMessages.SelectCommandEmptyWarning, t);
-									(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(node))))});
+									outputControl.BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {this, new System.Windows.Forms.TreeViewEventArgs(node)});
 									this.warningCount++;
 									continue;
 								}
@@ -311,7 +311,7 @@ namespace C1.Data.Designer
 									if((!(ex is System.Threading.ThreadAbortException)))
 									{
 										DiffNode subnode = new DiffNode(Consts.imgError, ComparisonMessages.RetrieveFieldsErrorMessage, t, ex.Message);
-										(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(subnode))))});										
+										outputControl.BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {this, new System.Windows.Forms.TreeViewEventArgs(subnode)});										
 										this.errorCount++;
 									}
 									else
@@ -405,7 +405,7 @@ namespace C1.Data.Designer
 									}
 									if(node.Nodes.Count>0)			
 										node.Init(Consts.imgTableError, ComparisonMessages.TableErrorsWarningsMessage, Consts.strSqlBasedMark, t.Name);			
-									(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(node))))});
+									outputControl.BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {this, new System.Windows.Forms.TreeViewEventArgs(node)});
 								}
 								
 							}
@@ -413,7 +413,7 @@ namespace C1.Data.Designer
 							{
 								DiffNode node = new DiffNode(Consts.imgTableError, ComparisonMessages.BoundTableNoDatabaseTableError, t, t.DbTableName);
 								this.errorCount++;
-								(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(node))))});
+								outputControl.BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {this, new System.Windows.Forms.TreeViewEventArgs(node)});
 							}							
 						}
 					}
@@ -422,7 +422,7 @@ namespace C1.Data.Designer
 						if((!(ex is System.Threading.ThreadAbortException)))					
 						{
 							DiffNode node = new DiffNode(Consts.imgError, ComparisonMessages.ErrorMessage, ex.Message);
-							(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(node))))});
+							outputControl.BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {this, new System.Windows.Forms.TreeViewEventArgs(node)});
 							this.errorCount++;
 						}
 						else
@@ -433,7 +433,7 @@ namespace C1.Data.Designer
 			}
 			if(this.checkRelations)
 			{
-				(outputControl).BeginInvoke(new C1.Data.Designer.GUI.DiffProgressStatusEventHandler(C1.Data.Designer.GUI.MainForm.UpdateDiffProgress), new System.Object[] {((System.Object)(this)), ((C1.Data.Designer.GUI.DiffProgressEventArgs)(new C1.Data.Designer.GUI.DiffProgressEventArgs(ComparisonMessages.ComparingRelationsMessage)))});
+				outputControl.BeginInvoke(new C1.Data.Designer.GUI.DiffProgressStatusEventHandler(C1.Data.Designer.GUI.MainForm.UpdateDiffProgress), new System.Object[] {this, new C1.Data.Designer.GUI.DiffProgressEventArgs(ComparisonMessages.ComparingRelationsMessage)});
 				ArrayList checkedRelations = new System.Collections.ArrayList();
 
 
@@ -501,7 +501,7 @@ namespace C1.Data.Designer
 											if(good1)
 											{
 												node.Init(Consts.imgRelationOK, ComparisonMessages.RelationOkMessage, relName, cur.Name);
-												(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(node))))});
+												outputControl.BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {this, new System.Windows.Forms.TreeViewEventArgs(node)});
 												checkedRelations.Add(cur);
 												good++;
 											}
@@ -519,7 +519,7 @@ namespace C1.Data.Designer
 									{
 										node.Add(Consts.imgWarning, row.ParentTableName + "." + row.ParentFieldNames[l] + " = " + row.ChildTableName + "." + row.ChildFieldNames[l], row);
 									}
-									(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(node))))});
+									outputControl.BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {this, new System.Windows.Forms.TreeViewEventArgs(node)});
 									this.warningCount++;
 								}
 							}
@@ -536,7 +536,7 @@ namespace C1.Data.Designer
 								{
 									node.Add(Consts.imgWarning, row.ParentTableName + "." + row.ParentFieldNames[l] + " = " + row.ChildTableName + "." + row.ChildFieldNames[l], row);
 								}
-								(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(node))))});
+								outputControl.BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {this, new System.Windows.Forms.TreeViewEventArgs(node)});
 								this.warningCount++;
 							}
 						}
@@ -546,7 +546,7 @@ namespace C1.Data.Designer
 						if((!(ex is System.Threading.ThreadAbortException)))					
 						{
 							DiffNode node = new DiffNode(Consts.imgError, ComparisonMessages.ErrorMessage, ex.Message);
-							(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(node))))});					
+							outputControl.BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {this, new System.Windows.Forms.TreeViewEventArgs(node)});					
 							errorCount++;
 						}
 						else
@@ -577,14 +577,14 @@ namespace C1.Data.Designer
 								if((ch!=null && ch.Connection == cur) || (pr != null && pr.Connection == cur))
 								{
 									DiffNode node = new DiffNode(Consts.imgRelationError, ComparisonMessages.ParentChildNotSpecifiedWarning, rel);
-									(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(node))))});
+									outputControl.BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {this, new System.Windows.Forms.TreeViewEventArgs(node)});
 									this.warningCount++;
 								}
 							}
 							else if(ch.Connection != this.cur && pr.Connection == cur || ch.Connection == this.cur && pr.Connection != this.cur)
 							{
 								DiffNode node = new DiffNode(Consts.imgRelationError, ComparisonMessages.DifferentConnectionsWarning, rel);
-								(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(node))))});
+								outputControl.BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {this, new System.Windows.Forms.TreeViewEventArgs(node)});
 								this.warningCount++;
 							}
 							else if(ch.Connection == this.cur)
@@ -609,7 +609,7 @@ namespace C1.Data.Designer
 									node = new DiffNode(Consts.imgRelationError, ComparisonMessages.SchemaRelationNoDatabaseWarning, rel);
 									this.warningCount++;
 								}
-								(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(node))))});	
+								outputControl.BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {this, new System.Windows.Forms.TreeViewEventArgs(node)});	
 							}						
 						}
 					}
@@ -618,7 +618,7 @@ namespace C1.Data.Designer
 						if((!(ex is System.Threading.ThreadAbortException)))					
 						{
 							DiffNode node = new DiffNode(Consts.imgError, ComparisonMessages.ErrorMessage, ex.Message);
-							(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(node))))});					
+							outputControl.BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {this, new System.Windows.Forms.TreeViewEventArgs(node)});					
 							errorCount++;
 						}
 						else
@@ -629,8 +629,8 @@ namespace C1.Data.Designer
 			// The totals node is added last so its counts include every warning and error above.
 			DiffNode done = new DiffNode();
 			done.Init(Consts.imgDone, ComparisonMessages.ComparisonFinishedMessage, this.errorCount, this.warningCount);
-			(outputControl).BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {((System.Object)(this)), ((System.Windows.Forms.TreeViewEventArgs)(new System.Windows.Forms.TreeViewEventArgs((System.Windows.Forms.TreeNode)(done))))});
-			(outputControl).BeginInvoke(new System.ComponentModel.CancelEventHandler(C1.Data.Designer.GUI.MainForm.DiffThreadClosing), new System.Object[] {((System.Object)(this)), ((CancelEventArgs)(new System.ComponentModel.CancelEventArgs()))});
+			outputControl.BeginInvoke(new System.Windows.Forms.TreeViewEventHandler(C1.Data.Designer.GUI.MainForm.AddDiffTreeNode), new System.Object[] {this, new System.Windows.Forms.TreeViewEventArgs(done)});
+			outputControl.BeginInvoke(new System.ComponentModel.CancelEventHandler(C1.Data.Designer.GUI.MainForm.DiffThreadClosing), new System.Object[] {this, new System.ComponentModel.CancelEventArgs()});
 		}
 		/// <summary>
 		/// Returns true only if every column pair of the candidate has a join in the relation,
