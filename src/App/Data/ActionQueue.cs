@@ -76,7 +76,7 @@ namespace App.Data {
 			}
 			else { 
 				if (context.FieldSetStore != null) { 
-					// Collected field sets go to the session when dmf is set. Otherwise they
+					// Collected field sets go to the session when ChangeInProgress is set. Otherwise they
 					// become a RowUpdateBatch that runs on this queue at once.
 					if (context.Session.ChangeInProgress) { 
 					
