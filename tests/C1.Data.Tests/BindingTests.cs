@@ -81,6 +81,10 @@ namespace C1.Data.Tests
 				customers.CurrentCell = customers.Rows[2].Cells[0];
 				Assert.Equal("", Cells(orders, 0));
 				Assert.Equal(new[] { "_Customers.CustomerOrders>0", "_Customers>1", "_Customers.CustomerOrders>-1", "_Customers>2" }, moves);
+				// Cancelling an edit on the data set's own list keeps its one item, whose properties are the table views.
+				CurrencyManager lists = (CurrencyManager)form.BindingContext[dataSet];
+				lists.CancelCurrentEdit();
+				Assert.Equal(1, lists.Count);
 			}
 		}
 

@@ -302,8 +302,29 @@ namespace C1.Data.Tests
 				Exec("ALTER TABLE dsgn_ord DROP CONSTRAINT dsgn_ord_cust_id_fkey; CREATE TABLE dsgn_note (id int)");
 				TreeView diff = ((OutputCtrl) Get<ToolWindowBaseCtrl>(form, "verificationCtrl").ItemsControl).diffTree;
 				Assert.NotEqual(IntPtr.Zero, diff.Handle);
-				When<DiffToolForm>(f => Click(f, "buttonOK"));
-				Click(form, "compareDbMenuItem");
+				// The diff runs on a thread of its own and changes the tree only through the tree's
+				// thread; a progress window left open by a failed diff is cancelled.
+				When<DiffToolForm>(f =>
+				{
+					When<DiffProcessForm>(p =>
+					{
+						for (int i = 0; i < 250 && p.Visible; i++)
+						{
+							Application.DoEvents();
+							System.Threading.Thread.Sleep(20);
+						}
+					});
+					Click(f, "buttonOK");
+				});
+				Control.CheckForIllegalCrossThreadCalls = true;
+				try
+				{
+					Click(form, "compareDbMenuItem");
+				}
+				finally
+				{
+					Control.CheckForIllegalCrossThreadCalls = false;
+				}
 				string result = Texts(diff.Nodes);
 				Assert.Contains(string.Format(ComparisonMessages.TableNotInSchemaWarning, "dsgn_note"), result);
 				Assert.Contains(string.Format(ComparisonMessages.BoundFieldDbNameError, "dsgn_cust.gone"), result);

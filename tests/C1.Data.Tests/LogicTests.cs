@@ -83,7 +83,7 @@ namespace C1.Data.Tests
 					e.NewValue = 0;
 			};
 			logic.AfterFieldChange += (s, e) => seen.Add("AfterFieldChange " + e.OldValue + ">" + e.NewValue);
-			foreach (string name in new[] { "AfterChanges", "BeforeAddNew", "AfterAddNew", "BeforeBeginEdit", "AfterBeginEdit", "BeforeEndEdit", "AfterEndEdit", "BeforeDelete", "AfterDelete" })
+			foreach (string name in new[] { "AfterChanges", "BeforeAddNew", "AfterAddNew", "BeforeBeginEdit", "AfterBeginEdit", "BeforeEndEdit", "AfterEndEdit", "AfterEndAddNew", "BeforeDelete", "AfterDelete" })
 			{
 				string n = name;
 				typeof(BaseLogic).GetEvent(n).AddEventHandler(logic, new RowChangeEventHandler((s, e) => seen.Add(n + " " + ((C1DataTable)s).Name)));
@@ -103,6 +103,18 @@ namespace C1.Data.Tests
 			added["Id"] = 30;
 			added["CustId"] = 3;
 			added["Amount"] = 5;
+			Assert.Contains("AfterEndAddNew Orders", seen);
+			// An automatic end of add-new that fails on a key already there is reported and not
+			// followed by AfterEndAddNew.
+			dataSet.Error += (s, e) => { seen.Add("Error " + e.Error.GetType().Name); e.Status = DataSetEventStatusEnum.Skip; };
+			C1DataRow duplicate = orders.AddNew();
+			seen.Clear();
+			duplicate["Id"] = 10;
+			duplicate["CustId"] = 1;
+			duplicate["Amount"] = 1;
+			Assert.Contains("Error ConstraintException", seen);
+			Assert.DoesNotContain("AfterEndAddNew Orders", seen);
+			duplicate.CancelEdit();
 			seen.Clear();
 			orders.Rows[1].Delete();
 			Assert.Equal(new[] { "BeforeDelete Orders", "AfterDelete Orders" }, seen);

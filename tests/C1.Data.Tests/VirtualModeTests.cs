@@ -104,6 +104,11 @@ namespace C1.Data.Tests
 		public void DataGridOnFormFollowsSegments()
 		{
 			C1DataSet dataSet = Paged("virtb", DataAccessModeEnum.Virtual, 100);
+			// a second paged view of the same table, whose rows stay while the first one moves
+			Schema schema = dataSet.SchemaDef.Schema;
+			TableView second = PgSchema.AddView(schema.DataSetDefs["Paged"], schema.Tables["Big"], "Big2");
+			second.DataAccessMode = DataAccessModeEnum.Virtual;
+			second.VirtualSegmentSize = 100;
 			dataSet.Fill();
 			C1DataTable table = dataSet.TableViews["Big"];
 			using (Form form = new Form())
@@ -118,12 +123,16 @@ namespace C1.Data.Tests
 
 				Assert.True(source.MoveLast());
 				Assert.Equal(3000, (int)table.Rows[grid.CurrentRowIndex]["Id"]);
+				Assert.Equal(new[] { 100, 1, 100 }, Held(dataSet.TableViews["Big2"]));
+				// an edit in the rows that the next segment holds too stays
+				table.Rows[9]["Name"] = "edited";
 				// near the top of the last segment the grid gets a segment around its row
 				grid.CurrentRowIndex = 5;
 				Pump(100);
 				Assert.Equal(2906, (int)table.Rows[grid.CurrentRowIndex]["Id"]);
 				Assert.Equal(2906, (int)source.CurrentRow["Id"]);
 				Assert.Equal(new[] { 100, 2856, 2955 }, Held(table));
+				Assert.Equal(new object[] { 2910, "edited" }, new[] { table.Rows[54]["Id"], table.Rows[54]["Name"] });
 				Assert.True(source.MoveFirst());
 				Assert.Equal(1, (int)table.Rows[grid.CurrentRowIndex]["Id"]);
 			}

@@ -302,8 +302,7 @@ namespace App.Data
 		{
 			get
 			{
-				// Despite the property's name, this maps every field of the rowset, not only key
-				// fields. A null field array gives an empty array.
+				// The rowset's Fields are its key fields. A null field array gives an empty array.
 				BaseField[]		localFields = this._rowset.Fields;
 				if (localFields == null)
 				{

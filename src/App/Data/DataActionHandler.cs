@@ -98,11 +98,13 @@ namespace App.Data
                     catch (Exception ex)
                     {
                         // Explicit commits rethrow. Automatic ones report the error to the data
-                        // set, if there is one, and carry on.
+                        // set, if there is one, and skip the rest, so the After phase does not
+                        // report the row as committed.
                         if (!this.automatic)
                         {
                             throw;
                         }
+                        root.skipped = true;
                         C1DataSet dataSet = this.RowsetTarget.Table.DataSet;
                         if (dataSet != null)
                         {
@@ -112,7 +114,7 @@ namespace App.Data
                     break;
 
                 case ActionPhase.After:
-                    // In the After phase the row is marked unchanged.
+                    // In the After phase the row is marked unchanged, which raises AfterEndAddNew.
                     this.Row.MarkUnchanged();
                     break;
             }
@@ -120,7 +122,7 @@ namespace App.Data
     }
 
     /// <summary>
-    /// Deletes rows and keeps their values, one set per rowset on the root, so the After phase can
+    /// Deletes rows and keeps their values, one set per row on the root, so the After phase can
     /// restore them.
     /// </summary>
     internal class RowSnapshotAction : RowAction
@@ -156,9 +158,8 @@ namespace App.Data
                     try
                     {
                         this.Row.ValidateRow();
-                        // Values are stored on the root keyed by rowset. A second row from the
-                        // same rowset is stored too, but Fetch returns only the first match.
-                        root.snapshots.Store(this.RowsetTarget, this.Row.UserRow2.ItemArray);
+                        // Values are stored on the root keyed by row, so each row gets its own back.
+                        root.snapshots.Store(this.Row, this.Row.UserRow2.ItemArray);
                     }
                     catch (Exception ex)
                     {
@@ -171,8 +172,8 @@ namespace App.Data
                     break;
 
                 case ActionPhase.After:
-                    // Fetch returns null when no snapshot exists for this rowset.
-                    this.Row.SetItemArray(root.snapshots.Fetch(this.RowsetTarget));
+                    // Fetch returns null when no snapshot exists for this row.
+                    this.Row.SetItemArray(root.snapshots.Fetch(this.Row));
                     break;
             }
         }
@@ -184,22 +185,22 @@ namespace App.Data
         }
 
         /// <summary>
-        /// Parallel lists: entry i of itemArrays belongs to entry i of rowsets.
+        /// Parallel lists: entry i of itemArrays belongs to entry i of rows.
         /// </summary>
         internal class RowSnapshotStore
         {
-            private ArrayList rowsets = new ArrayList();
+            private ArrayList rows = new ArrayList();
             private ArrayList itemArrays = new ArrayList();
 
-            internal void Store(BaseRowset rowset, object[] values)
+            internal void Store(RowProxy row, object[] values)
             {
-                this.rowsets.Add(rowset);
+                this.rows.Add(row);
                 this.itemArrays.Add(values);
             }
 
-            internal object[] Fetch(BaseRowset rowset)
+            internal object[] Fetch(RowProxy row)
             {
-                int index = this.rowsets.IndexOf(rowset);
+                int index = this.rows.IndexOf(row);
                 if (index == -1)
                 {
                     return null;

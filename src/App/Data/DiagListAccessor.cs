@@ -94,10 +94,7 @@ namespace App.Data
 
 		void IEditableObject.CancelEdit()
 		{
-			// Cancelling an edit on the wrapper drops it from the list, as for a new row that was
-			// not committed.
-			if (m_list.Contains(this))
-				m_list.Remove(this);
+			// The wrapper is the list's only item, not a new row, so cancelling an edit keeps it.
 		}
 		#endregion
 	}

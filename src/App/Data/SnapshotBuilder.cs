@@ -234,7 +234,7 @@ namespace App.Data
                         if ((object)otherRowset == (object)exposedColumns || otherRowset.Diagram == null)
                             continue;
                         ArrayList links = new ArrayList();
-                        exposedColumns.CollectRequiredLinks(links, true);
+                        otherRowset.CollectRequiredLinks(links, true);
                         RowsetRelation link = null;
                         foreach (RowsetRelation candidate in links)
                         {
@@ -275,14 +275,14 @@ namespace App.Data
                         {
                             urow.Position = ri;
                             // On refresh a matched row keeps its cached values and stays unmarked.
-                            // Otherwise fetched values overwrite it only when it has unaccepted
-                            // changes.
+                            // Otherwise fetched values overwrite it only when it has no unaccepted
+                            // changes, so local edits are kept.
                             if (!refresh)
                             {
                                 RowProxy esRow = tableView.Rows[ri] as RowProxy;
                                 if (reuseRows)
                                     ((ColumnMark)marks[ri]).IsMarked = true;
-                                if (esRow.HasUnacceptedChanges)
+                                if (!esRow.HasUnacceptedChanges)
                                 {
                                     esRow.StorageRow.ItemArray = dataRow.ItemArray;
                                     esRow.StorageRow.AcceptChanges();

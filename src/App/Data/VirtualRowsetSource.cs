@@ -926,11 +926,16 @@ namespace App.Data
 				// The key is read before ResetState, which discards every segment, so a new
 				// segment can be fetched around the same row.
 				KeyValue keyValue = new KeyValue(m_dataSet.GetValues(m_firstKey), m_dataSet);
+				SnapshotBuilder segmentLeft = m_dataSetManager;
 				ResetState();
 				VirtualFetchInfo fetchInfo = new VirtualFetchInfo(m_tableView.Name, EffectiveSegmentSize, keyValue, m_sort);
 				SnapshotBuilder mgr = CreateDataSet(fetchInfo);
 				if(mgr.RowCount != 0)
+				{
+					// MigrateTo translates the current and first rows through the segment left.
+					m_dataSetManager = segmentLeft;
 					MigrateTo(mgr);
+				}
 				m_dataSet.Rows.FireListChanged(DependencyState.None, ListChangedType.Reset, -1);
 			}
 		}

@@ -271,7 +271,7 @@ namespace C1.Data.Designer.GUI
 
 			DockPanel dock = null;
 			if(ctrlContainer != null)
-				dock = (DockPanel)ctrlContainer.Parent;
+				dock = ctrlContainer.Parent as DockPanel;
 
 			if(dock == null && ctrl is DockPanel && ctrl.Parent is DockPanel)
 				dock = (DockPanel)ctrl.Parent;

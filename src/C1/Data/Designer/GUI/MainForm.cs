@@ -1387,7 +1387,7 @@ namespace C1.Data.Designer.GUI
 			checker.IncludeTables = diffIncludeTables;
 			checker.IncludeViews = diffIncludeViews;
 			checker.IncludeAliases = diffIncludeAliases;
-			diffTreeView.Nodes.Clear ();
+			diffTreeView.BeginInvoke (new MethodInvoker (diffTreeView.Nodes.Clear));
 			checker.Execute (diffTreeView);
 		}
 
@@ -2777,10 +2777,11 @@ namespace C1.Data.Designer.GUI
 			}
 			set
 			{
-				// The designer info is attached on assignment, so a schema set here is linked to
-				// the context.
+				// The designer info is attached on assignment, and the context takes the schema, so
+				// a schema set here is linked to the context both ways.
 				currentSchema = value;
 				currentSchema.DesignerInfo = designerContext;
+				designerContext.CurrentSchema = currentSchema;
 			}
 		}
 
